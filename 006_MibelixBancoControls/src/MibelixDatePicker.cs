@@ -1,0 +1,22 @@
+using System.Windows;
+using Mibelix.Banco.Serializer;
+using System.Windows.Controls;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// Date picker with the shared font, button height and vertical centring.
+    /// </summary>
+    public class MibelixDatePicker : DatePicker
+    {
+        public MibelixDatePicker()
+        {
+            this.FontSize = AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.Height = (double)AldaTraettings.BUTTON_HEIGHT;
+            this.VerticalAlignment = VerticalAlignment.Center;
+            this.VerticalContentAlignment = VerticalAlignment.Center;
+            this.IsTabStop = true;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// Group box using the shared font family and size.
+    /// </summary>
+    public class MibelixGroupBox : GroupBox
+    {
+        public MibelixGroupBox()
+        {
+            this.FontSize = AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using System.Windows;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// Label with the shared font, centred vertically.
+    /// </summary>
+    public class MibelixLabel : Label
+    {
+        public MibelixLabel()
+        {
+            this.FontSize = AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.VerticalAlignment = VerticalAlignment.Center;
+            this.VerticalContentAlignment = VerticalAlignment.Center;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// List box with the shared font that is reachable by Tab.
+    /// </summary>
+    public class MibelixListBox : ListBox
+    {
+        public MibelixListBox()
+        {
+            this.FontSize = AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.IsTabStop = true;
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Media;
+using System.Windows.Controls;
+using System.Windows;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// TabControl with the shared font and tab-stop settings.
+    /// </summary>
+    public class MibelixTabControl : TabControl
+    {
+        public MibelixTabControl()
+        {
+            this.FontSize = AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;   
+            this.IsTabStop = true;
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Win32;
+using System.Windows;
+
+namespace Mibelix.Banco.Option
+{
+    //---------------------------------------------------------------------------
+    public class MibelixPaths
+    {
+        public string Root;
+        public string CurUser;
+        public string AllUser;
+        public string FixData;
+        public string Skin;
+        public string Layouts;
+        public bool IsUSBVersion = false;
+
+        const string REG_KEY = @"HKEY_LOCAL_MACHINE\SOFTWARE\MIBELIX AG\MIBELIX-BanCo8\Path";
+        const string FIX_DATA = @"FixData\";
+        const string SKIN_PATH = @"Skins\";
+        const string LAYOUT_PATH = @"Layouts\";
+
+        //---------------------------------------------------------------------------
+        public void ReadPaths()
+        {
+            // --- nach den Pfaden im Registry suchen
+            string Root = Convert.ToString(Registry.GetValue(REG_KEY, "Root", ""));
+            // The check is on the parent of the registry path, not on the path itself. An empty
+            // value or a missing parent falls back to the folder of the running assembly.
+            if (string.IsNullOrEmpty(Root) || !Directory.Exists(Path.GetDirectoryName(Root)))
+            {
+                string path = Assembly.GetExecutingAssembly().Location;
+                Root = Path.GetDirectoryName(path);
+            }
+
+            if (Directory.Exists(Root))
+            {
+                //Unterverzeichnisse festlegen
+                if (! (Root.EndsWith(@"\"))) { Root = Root + @"\"; }
+                this.Root = Root;
+                FixData = Root + FIX_DATA;
+                Skin = Root + SKIN_PATH;
+                // Layouts sits inside the skin folder. For example, a Root of C:\App\ gives
+                // C:\App\Skins\Layouts\.
+                Layouts = Skin + LAYOUT_PATH;
+
+                // -- USB-Version ?
+                if( File.Exists(Root + "USB.ini") ) { 
+                    IsUSBVersion = true; 
+                }
+                else { 
+                    IsUSBVersion = false; 
+                }
+            }
+            else {
+                // When this runs, none of the path fields are set, so they keep their previous
+                // values.
+                MessageBox.Show("Verzeichnis existiert nicht:" + Environment.NewLine + Root, "BralaLia.Paths.ReadPaths");
+            }
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+
+using System.Data.SqlClient;
+
+using System.IO;
+using System.Xml;
+
+using Mibelix.Main.Global;
+
+namespace Mibelix.Banco.Parser
+{
+    public class MibelixZUGFeRD
+    {
+        private string pdfFile;
+
+        // Konstruktor
+        public MibelixZUGFeRD() { }
+
+        // Konstruktor
+        public MibelixZUGFeRD(string sFile)
+        {
+            pdfFile = sFile;
+            // The result of ParseZUGFeRD is discarded here.
+            ParseZUGFeRD();
+        }
+
+        private bool ParseZUGFeRD()
+        {
+            string RechnungData = GetRechnungData();
+            string sUEid = "";
+            string sUEnam = "";
+
+            try
+            {
+                XmlDocument xDoc = new XmlDocument();
+                // An empty string from GetRechnungData makes LoadXml throw, which lands in the
+                // catch and yields false.
+                xDoc.LoadXml(RechnungData);
+                XmlNodeList XmlNodeList = xDoc.ChildNodes;
+
+                foreach (XmlNode n in XmlNodeList)
+                {
+                    // The indexer returns null when the child is missing, so InnerText throws and
+                    // the whole parse reports false.
+                    sUEid = n["ram:ID"].InnerText;
+                    sUEnam = n["ram:Name"].InnerText;
+                }
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
+        }
+
+        private string GetRechnungData()
+        {
+            string sZuge = "";
+
+            try
+            {
+                using (StreamReader sr = new StreamReader(pdfFile))
+                {
+                    string sSource = "";
+                    int iStart = 0;
+                    int iEnd = 0;
+
+                    sSource = sr.ReadToEnd();
+                    iStart = sSource.IndexOf("<rsm:CrossIndustryDocument");
+                    // IndexOf returns -1 when the closing tag is missing, so iEnd becomes the tag
+                    // length minus 1; the iEnd > iStart check rejects that case instead of cutting
+                    // a wrong range.
+                    iEnd = sSource.IndexOf("</rsm:CrossIndustryDocument>") + "</rsm:CrossIndustryDocument>".Length;
+                    if ((iStart >= 0) && (iEnd > 0) && (iEnd > iStart))
+                        sZuge = sSource.Substring(iStart, iEnd - iStart);
+                }
+            }
+            catch
+            {
+                return "";
+            }
+
+            return sZuge;
+        }
+    }
+}

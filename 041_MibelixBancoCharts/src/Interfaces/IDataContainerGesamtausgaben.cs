@@ -1,0 +1,21 @@
+using Mibelix.Banco.Charts.Classes;
+using Mibelix.Banco.Charts.Enums;
+using System.Runtime.InteropServices;
+
+namespace Mibelix.Banco.Charts.Interfaces
+{
+    /// <summary>
+    /// Yearly chart of total expenses.
+    /// </summary>
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IDataContainerGesamtausgaben
+    {
+        DataItemYear createYear(int year);
+
+        void addYear(DataItemYear year);
+
+        void createRandom(int startYear, int count);
+
+        string ChartTitel { get; set; }
+    }
+}
