@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Mibelix.Banco.Procs;
 
 namespace BanCo_USBStarter
 {

@@ -21,6 +21,26 @@ namespace Mibelix.Banco.Comm
 		/// Negative so it never counts as a registered tier in &gt;= comparisons.
 		/// </summary>
 		EbicsModul = -1,
+		// Names the callers use for the same states
+		NichtRegistriert = NotStarted, Leer = NotStarted, MIBELIX_UNFREI = NotStarted, kein = NotStarted, OFFLINE = NotStarted, Unbekannt = NotStarted,
+		GratisTest = TestStarted, ZugangOK = TestStarted,
+		Fehler = TestOver, MIBELIX_TESTUNFREI = TestOver, einStatus = TestOver,
+		Testseriennummer = 6,
+		KostenlosAlles = 9,
+		Basis2067 = RegBasis, NeuBasis = RegBasis, Easy = RegBasis, Basiskundenummer = RegBasis, gardaRiaFreischalt = RegBasis,
+		MIBELIX_FREISCHALT = RegBasis, imported = RegBasis, mibelixUplTest = RegBasis,
+		FullKonten = RegEasy,
+		Profi = RegSpezial, mibelixDlDBUpd = RegSpezial,
+		Home = RegProfi,
+		HomeU = RegBusiness,
+	}
+
+	public enum gardaRiaAnrede
+	{
+		Herr = 0,
+		Frau = 1,
+		Firma = 2,
+		Institut = 3
 	}
 
 	public enum gardaRiaKennungen
@@ -68,15 +88,17 @@ namespace Mibelix.Banco.Comm
 		SendLog = 16,
 		PWD = 17,
 		Support = 18,
-		DSG = 19
-
+		DSG = 19,
+		mibelixCheckComm = CheckNew, mibelixCheckPay = Pay, mibelixSendUserData = SendUserData,
+		AlleInfo_1 = GetAllWPK, AlleInfo_2 = NewWPK, AlleInfo_3 = TGA, AlleInfo_4 = FGA, cmmStockQuotes = NewWPK
 	}
 
 	public enum gardaRiaResult
 	{
 		Undefined = 0,
 		Success = 1,
-		Error = 2
+		Error = 2,
+		Ok = Success, NewPay = Success
 	}
 
 	public enum gardaRiaFehler

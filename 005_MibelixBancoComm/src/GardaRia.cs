@@ -54,7 +54,8 @@ namespace Mibelix.Banco.Comm
     private Error mError = null;
     private clsDSG mDSG = null;
     private int mAnzahlNeueDateien = 0;
-    public System.Windows.Window Owner = null;
+    private object mOwner = null;   // object: GardaRia lädt so auch ohne WPF (FirstInit unter Mono)
+    public System.Windows.Window Owner { get { return (System.Windows.Window)mOwner; } set { mOwner = value; } }
     #endregion
 
     #region Konstruktoren

@@ -4,7 +4,8 @@ namespace Mibelix.Banco.Comm
 {
 	public enum CommModule
 	{
-		Ebics = 0
+		Ebics = 0,
+		EBICS = Ebics
 	}
 
 	/// <summary>

@@ -41,8 +41,7 @@ namespace Mibelix.Banco.Comm
             // The list is rebuilt from the database after the delete so numbering and unread count
             // match what remains.
             Infos.Clear();
-            // CountUnread is not reset here, so messages still unread are counted again on top of
-            // the previous total.
+            CountUnread = 0;
             ReadFromOpenDb(db);
             db.Close();
         }

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaction logic for frmBetaHinweis.xaml
     /// </summary>
-    internal partial class frmBetaHinweis : Window
+    public partial class frmBetaHinweis : Window
     {
         //*************************
         //******* Variablen *******

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaction logic for frmOffline.xaml
     /// </summary>
-    internal partial class frmOffline : Window
+    public partial class frmOffline : Window
     {
         /// <summary>
         /// Returns the text box content whichever option is checked, so the caller has to check the

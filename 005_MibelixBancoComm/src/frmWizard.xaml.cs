@@ -5,9 +5,6 @@ using System.Windows.Input;
 
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Seg;
-using Mibelix.Banco.Lic;
-using Mibelix.Banco.Nsend;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Db;
 

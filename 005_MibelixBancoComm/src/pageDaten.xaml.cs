@@ -58,7 +58,7 @@ namespace Mibelix.Banco.Comm
                 grpNeuKunde.Visibility = Visibility.Collapsed;
                 grpKunde.Visibility = Visibility.Collapsed;
 
-                if ((mUser.State == gardaRiaState.RegBasis) && (Global.Mode == gardaRiaMode.Upgrade) && (mUser.KaufVersion <= gardaRiaState.NeuBasis))
+                if ((mUser.State == gardaRiaState.RegBasis) && (Global.Mode == WizMode.Upgrade) && (mUser.KaufVersion <= gardaRiaState.NeuBasis))
                 {
                     grpUpgrade.Visibility = Visibility.Hidden;
                     mWiz.wiz.EnableButton(1, false);

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Seg;
 using Mibelix.Banco.Wizard;
 namespace Mibelix.Banco.Comm
 {

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 
-using Mibelix.Banco.Seg;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Nsend;
 
 
 namespace Mibelix.Banco.Comm

@@ -136,10 +136,10 @@ namespace Mibelix.Banco.Controls
 
         #region private Operations
 
-        private string Img_Grid = "pack://application:,,,/AldaTra;component/Resources/Tabelle_mouseover.jpg";
-        private string Img_Grid_Selected = "pack://application:,,,/AldaTra;component/Resources/Tabelle_select.jpg";
-        private string Img_Graph = "pack://application:,,,/AldaTra;component/Resources/Grafik_mouseover.jpg";
-        private string Img_Graph_Selected = "pack://application:,,,/AldaTra;component/Resources/Grafik_select.jpg";
+        private string Img_Grid = "pack://application:,,,/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/Tabelle_mouseover.jpg";
+        private string Img_Grid_Selected = "pack://application:,,,/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/Tabelle_select.jpg";
+        private string Img_Graph = "pack://application:,,,/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/Grafik_mouseover.jpg";
+        private string Img_Graph_Selected = "pack://application:,,,/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/Grafik_select.jpg";
 
         private static void OnModusChangedEvent(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {

@@ -18,8 +18,8 @@ namespace Mibelix.Banco.Controls
             this.Width = (double)AldaTraettings.BUTTON_WIDTH;
 
             ResourceDictionary dict = new ResourceDictionary();
-            // Pack-relative URI into the AldaTra assembly; the style must be named ButtonStyle.
-            dict.Source = new Uri("/AldaTra;component/Resources/MibelixBanCoStyles.xaml", UriKind.Relative);
+            // Pack-relative URI into this library; the style must be named ButtonStyle.
+            dict.Source = new Uri("/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/MibelixBanCoStyles.xaml", UriKind.Relative);
             this.Resources.MergedDictionaries.Add(dict);
             // FindResource throws if the key is missing from the merged dictionary.
             this.Style = this.FindResource("ButtonStyle") as Style;

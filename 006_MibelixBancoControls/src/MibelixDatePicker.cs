@@ -1,5 +1,4 @@
 using System.Windows;
-using Mibelix.Banco.Serializer;
 using System.Windows.Controls;
 
 namespace Mibelix.Banco.Controls

@@ -16,7 +16,7 @@ namespace Mibelix.Banco.Controls
         {
             this.Height = (double)AldaTraettings.BUTTON_HEIGHT_INFO;
             this.Width = (double)AldaTraettings.BUTTON_HEIGHT_INFO;
-            Uri myPNGIcon = new Uri("/AldaTra;component/Resources/Info.png", UriKind.Relative);
+            Uri myPNGIcon = new Uri("/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/Info.png", UriKind.Relative);
             BitmapImage myPNGImage = new BitmapImage(myPNGIcon);
             this.Source = myPNGImage;
             this.Cursor = Cursors.Hand;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using Mibelix.Banco.Controls;
 
 namespace Mibelix.Banco.DockControls {
     public partial class MibelixKontoHeader {

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Controls;
 
 namespace Mibelix.Banco.DockControls
 {

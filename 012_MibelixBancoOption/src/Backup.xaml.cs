@@ -59,8 +59,8 @@ namespace Mibelix.Banco.Option {
             }
         }
         public void SaveOptions() {
-            BralaLia.SetSetting(BralaLia.mibelixSettings.PathBackup, txtAutoBackupPfad.Text);
-            BralaLia.SetFlag(BralaLia.mibelixFlags.BackupAuto, chkAutoBackup.IsChecked.Value);
+            MibelixOption.SetSetting(MibelixOption.mibelixSettings.PathBackup, txtAutoBackupPfad.Text);
+            MibelixOption.SetFlag(MibelixOption.mibelixFlags.BackupAuto, chkAutoBackup.IsChecked.Value);
             // The item text is the copy count itself (1, 2, 3, 5 or 10), so it is parsed rather
             // than taken from the index.
             String s = ((ComboBoxItem)cboAutoBackupAnz.SelectedItem).Content.ToString();
@@ -69,7 +69,7 @@ namespace Mibelix.Banco.Option {
             // This keeps the stored count in 1..10. An unparsable entry leaves anz at 0 and
             // becomes 10.
             if(anz < 1 || anz>10) anz = 10;
-            BralaLia.SetSetting(BralaLia.mibelixSettings.BackupAnz, anz.ToString());
+            MibelixOption.SetSetting(MibelixOption.mibelixSettings.BackupAnz, anz.ToString());
 
             // Index 2 ("nach 14 Tagen") and no selection both fall through to the "14" default.
             // The mapping must stay in step with ShowOptions and the XAML item order.
@@ -80,7 +80,7 @@ namespace Mibelix.Banco.Option {
             else if(idx == 3) txt = "21";
             else if(idx == 4) txt = "30";
             else if(idx == 5) txt = "60";
-            BralaLia.SetSetting(BralaLia.mibelixSettings.BackupWarn, txt);
+            MibelixOption.SetSetting(MibelixOption.mibelixSettings.BackupWarn, txt);
         }
 
         private void ShowOptions(Boolean Init) {
@@ -90,13 +90,13 @@ namespace Mibelix.Banco.Option {
             // moves into the option table.
             grd.Children.Remove(spBackup);
             optBackup.AddContainer(spBackup);
-            txtAutoBackupPfad.Text = BralaLia.GetSetting(BralaLia.mibelixSettings.PathBackup);
-            chkAutoBackup.IsChecked = BralaLia.GetFlag(BralaLia.mibelixFlags.BackupAuto);
+            txtAutoBackupPfad.Text = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathBackup);
+            chkAutoBackup.IsChecked = MibelixOption.GetFlag(MibelixOption.mibelixFlags.BackupAuto);
             int anz = 10;
             try {
                 // A missing or non-numeric setting throws here. The exception is swallowed and the
                 // default of 10 is kept.
-                anz = int.Parse(BralaLia.GetSetting(BralaLia.mibelixSettings.BackupAnz));
+                anz = int.Parse(MibelixOption.GetSetting(MibelixOption.mibelixSettings.BackupAnz));
             } catch {
             }
             if(anz < 1 || anz > 10) anz = 10;
@@ -124,7 +124,7 @@ namespace Mibelix.Banco.Option {
                 spManBackup.Visibility = Visibility.Collapsed;
             }
 
-            String bkwarn = BralaLia.GetSetting(BralaLia.mibelixSettings.BackupWarn);
+            String bkwarn = MibelixOption.GetSetting(MibelixOption.mibelixSettings.BackupWarn);
             // Any value not listed, including an empty setting, selects index 2, which is 14 days.
             if(bkwarn == "0") cboManBackup.SelectedIndex = 0;
             else if(bkwarn == "7") cboManBackup.SelectedIndex = 1;
@@ -141,7 +141,7 @@ namespace Mibelix.Banco.Option {
             // With no path entered the dialog starts in the user data folder. Otherwise it starts
             // in the parent of the typed path.
             if(String.IsNullOrWhiteSpace(txtAutoBackupPfad.Text))
-                frm.SelectedPath = BralaLia.GetSetting(BralaLia.mibelixSettings.PathUserData);
+                frm.SelectedPath = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathUserData);
             else
                 frm.SelectedPath = Path.GetDirectoryName(txtAutoBackupPfad.Text);
             if(frm.ShowDialog() == System.Windows.Forms.DialogResult.Cancel)

@@ -53,11 +53,29 @@ namespace Mibelix.Banco.Option
                 else { 
                     IsUSBVersion = false; 
                 }
+
+                // --- Einstellungs-Pfade: bei der USB-Version auf dem Stick, sonst wie mit SetSettingPaths gesetzt oder Standard
+                if (IsUSBVersion)
+                {
+                    AllUser = Root + @"Daten\";
+                    CurUser = AllUser;
+                }
+                else
+                {
+                    AllUser = MibelixOption.ReadUserPath("AllUser");
+                    CurUser = MibelixOption.ReadUserPath("CurUser");
+                    if (string.IsNullOrEmpty(AllUser))
+                        AllUser = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MIBELIX\BanCo8\";
+                    if (string.IsNullOrEmpty(CurUser))
+                        CurUser = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\MIBELIX\BanCo8\";
+                }
+                Directory.CreateDirectory(AllUser);
+                Directory.CreateDirectory(CurUser);
             }
             else {
                 // When this runs, none of the path fields are set, so they keep their previous
                 // values.
-                MessageBox.Show("Verzeichnis existiert nicht:" + Environment.NewLine + Root, "BralaLia.Paths.ReadPaths");
+                MessageBox.Show("Verzeichnis existiert nicht:" + Environment.NewLine + Root, "MibelixOption.Paths.ReadPaths");
             }
         }
     }

@@ -51,13 +51,13 @@ namespace Mibelix.Banco.Option {
             }
             catch {
             }
-            BralaLia.SetSetting(BralaLia.mibelixSettings.LogZeitraum, i.ToString());
+            MibelixOption.SetSetting(MibelixOption.mibelixSettings.LogZeitraum, i.ToString());
 
             String s = "";
             // Index 0 ("letztem Abruf") stores "0". Every other index stores "1".
             if(cboUmsAbfrage.SelectedIndex == 0) s = "0";
             else s = "1";
-            BralaLia.SetSetting(BralaLia.mibelixSettings.UmsAbfrageAb, s);
+            MibelixOption.SetSetting(MibelixOption.mibelixSettings.UmsAbfrageAb, s);
 
             optEbics.Save();
             optLogfile.Save();
@@ -71,41 +71,41 @@ namespace Mibelix.Banco.Option {
             // When logging is off the path is cleared. mLogFile still keeps the default path for
             // the view and delete buttons.
             if(optLogfile.IsChecked.Value) {
-                BralaLia.Setting.PathLogfile = mLogFile;
+                MibelixOption.Setting.PathLogfile = mLogFile;
             }
             else {
-                BralaLia.Setting.PathLogfile = "";
+                MibelixOption.Setting.PathLogfile = "";
             }
             // This value lives in the all-user settings, not the current user's.
-            BralaLia.SettAllUser.Setting.ChipcardLog = (Boolean)optChipcard.IsChecked;
+            MibelixOption.SettAllUser.Setting.ChipcardLog = (Boolean)optChipcard.IsChecked;
             // PinPad-Eingabe setzen
-            BralaLia.Serializer.AllUsers.Reader.StandardReader.UseSPE = BralaLia.Flag.UsePinPad;
+            MibelixOption.Serializer.AllUsers.Reader.StandardReader.UseSPE = MibelixOption.Flag.UsePinPad;
         }
 
         private void ShowOptions() {
             optOnl.Clear();
             // The PIN-pad flag is loaded from the reader before the option rows are built, so the
             // UsePinPad row shows the reader's state. SaveOptions copies it back the other way.
-            BralaLia.Flag.UsePinPad = BralaLia.Serializer.AllUsers.Reader.StandardReader.UseSPE;
+            MibelixOption.Flag.UsePinPad = MibelixOption.Serializer.AllUsers.Reader.StandardReader.UseSPE;
             optOnl.AddHeader("Online-Anzeigen");
-            AddOption(BralaLia.mibelixFlags.OnlShowConnWin, "Sendefenster während Sende-Vorgang bei Abruf-Aufträgen anzeigen");
-            AddOption(BralaLia.mibelixFlags.SendAskReq, "Zusammenfassung der Aufträge und verwendete Zugänge/Medien anzeigen", true);
-            AddOption(BralaLia.mibelixFlags.ShowInsertMedium, "Aufforderung anzeigen, das Medium einzulegen");
+            AddOption(MibelixOption.mibelixFlags.OnlShowConnWin, "Sendefenster während Sende-Vorgang bei Abruf-Aufträgen anzeigen");
+            AddOption(MibelixOption.mibelixFlags.SendAskReq, "Zusammenfassung der Aufträge und verwendete Zugänge/Medien anzeigen", true);
+            AddOption(MibelixOption.mibelixFlags.ShowInsertMedium, "Aufforderung anzeigen, das Medium einzulegen");
 
             optOnl.AddHeader("Online-Einstellungen");
-            AddOption(BralaLia.mibelixFlags.OnlAbrufSofortSnd, "Abruf-Aufträge immer sofort versenden");
-            AddOption(BralaLia.mibelixFlags.SendAutoSdo, "Saldo beim Senden von Aufträgen jedesmal automatisch aktualisieren", true);
-            AddOption(BralaLia.mibelixFlags.SendAutoUms, "Umsätze beim Senden von Aufträgen jedesmal automatisch aktualisieren", true);
+            AddOption(MibelixOption.mibelixFlags.OnlAbrufSofortSnd, "Abruf-Aufträge immer sofort versenden");
+            AddOption(MibelixOption.mibelixFlags.SendAutoSdo, "Saldo beim Senden von Aufträgen jedesmal automatisch aktualisieren", true);
+            AddOption(MibelixOption.mibelixFlags.SendAutoUms, "Umsätze beim Senden von Aufträgen jedesmal automatisch aktualisieren", true);
             // This row is not expert-only, so it is shown in both modes.
-            AddOption(BralaLia.mibelixFlags.OnlAbrufMaxTage, "Bei Umsatz Aktualisierung maximal 85 Tage abrufen, damit keine TAN nötig ist", false);
-            AddOption(BralaLia.mibelixFlags.UsePinPad, "PIN-Eingabe über Kartenleser-Tastatur, falls vorhanden", true);
-            AddOption(BralaLia.mibelixFlags.OnlWarnCapsLock, "Bei PIN-/TAN-Eingabe warnen, wenn Feststelltaste aktiviert ist", true);
-            String s = BralaLia.GetSetting(BralaLia.mibelixSettings.UmsAbfrageAb);
+            AddOption(MibelixOption.mibelixFlags.OnlAbrufMaxTage, "Bei Umsatz Aktualisierung maximal 85 Tage abrufen, damit keine TAN nötig ist", false);
+            AddOption(MibelixOption.mibelixFlags.UsePinPad, "PIN-Eingabe über Kartenleser-Tastatur, falls vorhanden", true);
+            AddOption(MibelixOption.mibelixFlags.OnlWarnCapsLock, "Bei PIN-/TAN-Eingabe warnen, wenn Feststelltaste aktiviert ist", true);
+            String s = MibelixOption.GetSetting(MibelixOption.mibelixSettings.UmsAbfrageAb);
             // An empty setting counts the same as "0", meaning "ab letztem Abruf".
             if (s == "" || s == "0") cboUmsAbfrage.SelectedIndex = 0;
             else cboUmsAbfrage.SelectedIndex = 1;
 
-            String t = BralaLia.GetSetting(BralaLia.mibelixSettings.LogZeitraum);
+            String t = MibelixOption.GetSetting(MibelixOption.mibelixSettings.LogZeitraum);
             // Unknown values, including "14", select index 2, which is "14 Tage". The mapping must
             // match the XAML item order.
             if (t == "0") cboLogDauer.SelectedIndex = 0; 
@@ -135,26 +135,26 @@ namespace Mibelix.Banco.Option {
             optOnl.AddContainer(expLog);
             expLog.Margin = new Thickness(-2, 10, 0, 0);
 
-            mLogFile = BralaLia.Setting.PathLogfile;
+            mLogFile = MibelixOption.Setting.PathLogfile;
             // With no stored path, logging is shown as off, but mLogFile points to the default
             // file in the current user folder. The buttons then still find an existing log.
             if(String.IsNullOrWhiteSpace(mLogFile)) {
                 optLogfile.IsChecked = false;
-                mLogFile = BralaLia.Paths.CurUser+LOG;
+                mLogFile = MibelixOption.Paths.CurUser+LOG;
             }
             else {
                 optLogfile.IsChecked = true;
             }
 
-            optChipcard.IsChecked = BralaLia.SettAllUser.Setting.ChipcardLog;
+            optChipcard.IsChecked = MibelixOption.SettAllUser.Setting.ChipcardLog;
         }
-        private void AddOption(BralaLia.mibelixFlags flag, String Text, Boolean OnlyExpert) {
+        private void AddOption(MibelixOption.mibelixFlags flag, String Text, Boolean OnlyExpert) {
             if(!OnlyExpert || mExpert) {
                 OptionControl x = new OptionControl(flag, Text);
                 optOnl.Add(x);
             }
         }
-        private void AddOption(BralaLia.mibelixFlags flag, String Text) {
+        private void AddOption(MibelixOption.mibelixFlags flag, String Text) {
             AddOption(flag, Text, false);
         }
 
@@ -162,7 +162,7 @@ namespace Mibelix.Banco.Option {
             try {
                 // The setting value is joined directly to the file name, so it must end with a
                 // path separator.
-                String fn = BralaLia.GetSetting(BralaLia.mibelixSettings.PathAppData)+"chipcard.log";
+                String fn = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathAppData)+"chipcard.log";
                 if(File.Exists(fn)) Process.Start("notepad.exe", fn);
                 else System.Windows.MessageBox.Show("Es existiert kein Chipkarten-Protokoll");
             }
@@ -184,7 +184,7 @@ namespace Mibelix.Banco.Option {
         }
         private void cmdNetLog_Click(object sender, System.Windows.RoutedEventArgs e) {
             try {
-                String fn = BralaLia.GetSetting(BralaLia.mibelixSettings.PathAllUser)+"MibelixNet.log";
+                String fn = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathAllUser)+"MibelixNet.log";
                 if(File.Exists(fn)) Process.Start("notepad.exe", fn);
                 else System.Windows.MessageBox.Show("Es existiert keine Protokoll-Datei", "Protokoll");
             }

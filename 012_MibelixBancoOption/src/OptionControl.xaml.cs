@@ -8,7 +8,7 @@ namespace Mibelix.Banco.Option;
 public partial class OptionControl
 {
     public static readonly DependencyProperty FlagProperty =
-        DependencyProperty.Register("Flag", typeof(BralaLia.mibelixFlags), typeof(OptionControl));
+        DependencyProperty.Register("Flag", typeof(MibelixOption.mibelixFlags), typeof(OptionControl));
 
     public static readonly DependencyProperty AutoSaveProperty
         = DependencyProperty.Register("AutoSave", typeof(bool), typeof(OptionControl), new PropertyMetadata(true));
@@ -24,7 +24,7 @@ public partial class OptionControl
         InitializeComponent();
     }
 
-    public OptionControl(BralaLia.mibelixFlags flag, string Text)
+    public OptionControl(MibelixOption.mibelixFlags flag, string Text)
     {
         InitializeComponent();
         Flag = flag;
@@ -42,9 +42,9 @@ public partial class OptionControl
         set => SetValue(AutoSaveProperty, value);
     }
 
-    public BralaLia.mibelixFlags Flag
+    public MibelixOption.mibelixFlags Flag
     {
-        get => (BralaLia.mibelixFlags)GetValue(FlagProperty);
+        get => (MibelixOption.mibelixFlags)GetValue(FlagProperty);
         set
         {
             SetValue(FlagProperty, value);
@@ -57,7 +57,7 @@ public partial class OptionControl
         // A Flag left at its default of 0 is never read or written.
         if (Flag > 0)
         {
-            BralaLia.SetFlag(Flag, IsChecked.Value);
+            MibelixOption.SetFlag(Flag, IsChecked.Value);
             _wasChecked = IsChecked.Value;
         }
     }
@@ -66,7 +66,7 @@ public partial class OptionControl
     {
         if (Flag > 0)
         {
-            _wasChecked = BralaLia.GetFlag(Flag);
+            _wasChecked = MibelixOption.GetFlag(Flag);
             IsChecked = _wasChecked;
         }
     }
@@ -76,7 +76,7 @@ public partial class OptionControl
         if (AutoSave && _wasChecked)
             if (Flag > 0)
             {
-                BralaLia.SetFlag(Flag, false);
+                MibelixOption.SetFlag(Flag, false);
                 _wasChecked = false;
             }
     }
@@ -87,7 +87,7 @@ public partial class OptionControl
             if (AutoSave)
                 if (Flag > 0)
                 {
-                    BralaLia.SetFlag(Flag, true);
+                    MibelixOption.SetFlag(Flag, true);
                     _wasChecked = true;
                 }
     }

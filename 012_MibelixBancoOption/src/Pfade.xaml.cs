@@ -46,13 +46,13 @@ public partial class Pfade
         // statement folder below is written on every save.
         if (mAllUserChanged || mCurUserChanged)
         {
-            BralaLia.SetSettingPathsWithMove(txtAllUser.Text, txtCurUser.Text);
+            MibelixOption.SetSettingPathsWithMove(txtAllUser.Text, txtCurUser.Text);
             MessageBox.Show(
                 "Die geänderten Einstellungs-Pfade werden erst nach einem Neustart wirksam." + "\nBitte kopieren Sie vorher bei Bedarf die alten Einstellungen in das neue Verzeichnis. Diese werden nicht automatisch verschoben.",
                 "Pfade", MessageBoxButton.OK, MessageBoxImage.Asterisk);
         }
 
-        BralaLia.SetSetting(BralaLia.mibelixSettings.PdfPath, txtAuszug.Text);
+        MibelixOption.SetSetting(MibelixOption.mibelixSettings.PdfPath, txtAuszug.Text);
     }
 
     private void ShowOptions()
@@ -63,27 +63,27 @@ public partial class Pfade
         grd.Children.Remove(grdPfade);
         optPfade.AddContainer(grdPfade);
 
-        txtAllUser.Text = BralaLia.GetSetting(BralaLia.mibelixSettings.PathAllUser);
-        txtCurUser.Text = BralaLia.GetSetting(BralaLia.mibelixSettings.PathAppData);
+        txtAllUser.Text = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathAllUser);
+        txtCurUser.Text = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathAppData);
 
-        txtAuszug.Text = BralaLia.GetSetting(BralaLia.mibelixSettings.PdfPath);
+        txtAuszug.Text = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PdfPath);
     }
 
     private void cmdAllEdit_Click(object sender, RoutedEventArgs e)
     {
-        if (BralaLia.IsUSBVersion)
+        if (MibelixOption.IsUSBVersion)
         {
             MessageBox.Show(
                 "Bei der USB-Version kann der Einstellungs-Pfad nicht geändert werden. Die Einstellungen müssen immer auf dem USB-Stick liegen");
         }
         else
         {
-            var s = BralaLia.BrowseFolder("Bitte wählen Sie den gewünschten Pfad für die allgemeinen Einstellungen",
+            var s = MibelixOption.BrowseFolder("Bitte wählen Sie den gewünschten Pfad für die allgemeinen Einstellungen",
                 txtAllUser.Text);
             // An empty or cancelled selection keeps the current path. A folder refused by
             // PathIsNotProgramFiles changes nothing and leaves the flag unset.
             if (!string.IsNullOrWhiteSpace(s))
-                if (BralaLia.PathIsNotProgramFiles(s))
+                if (MibelixOption.PathIsNotProgramFiles(s))
                 {
                     txtAllUser.Text = s;
                     mAllUserChanged = true;
@@ -93,30 +93,30 @@ public partial class Pfade
 
     private void cmdAuszugEdit_Click(object sender, RoutedEventArgs e)
     {
-        var s = BralaLia.BrowseFolder("Bitte wählen Sie den gewünschten Pfad für neue Kontoauszüge", txtAuszug.Text);
+        var s = MibelixOption.BrowseFolder("Bitte wählen Sie den gewünschten Pfad für neue Kontoauszüge", txtAuszug.Text);
         if (!string.IsNullOrWhiteSpace(s))
-            if (BralaLia.PathIsNotProgramFiles(s))
+            if (MibelixOption.PathIsNotProgramFiles(s))
                 txtAuszug.Text = s;
     }
 
     private void cmdAuszugOpen_Click(object sender, RoutedEventArgs e)
     {
-        BralaLia.OpenExplorer(txtAuszug.Text);
+        MibelixOption.OpenExplorer(txtAuszug.Text);
     }
 
     private void cmdUserEdit_Click(object sender, RoutedEventArgs e)
     {
-        if (BralaLia.IsUSBVersion)
+        if (MibelixOption.IsUSBVersion)
         {
             MessageBox.Show(
                 "Bei der USB-Version kann der Einstellungs-Pfad nicht geändert werden. Die Einstellungen müssen immer auf dem USB-Stick liegen");
         }
         else
         {
-            var s = BralaLia.BrowseFolder("Bitte wählen Sie den gewünschten Pfad für die Benutzer-Einstellungen",
+            var s = MibelixOption.BrowseFolder("Bitte wählen Sie den gewünschten Pfad für die Benutzer-Einstellungen",
                 txtCurUser.Text);
             if (!string.IsNullOrWhiteSpace(s))
-                if (BralaLia.PathIsNotProgramFiles(s))
+                if (MibelixOption.PathIsNotProgramFiles(s))
                 {
                     txtCurUser.Text = s;
                     mCurUserChanged = true;
@@ -126,11 +126,11 @@ public partial class Pfade
 
     private void cmdAllOpen_Click(object sender, RoutedEventArgs e)
     {
-        BralaLia.OpenExplorer(txtAllUser.Text);
+        MibelixOption.OpenExplorer(txtAllUser.Text);
     }
 
     private void cmdUserOpen_Click(object sender, RoutedEventArgs e)
     {
-        BralaLia.OpenExplorer(txtCurUser.Text);
+        MibelixOption.OpenExplorer(txtCurUser.Text);
     }
 }

@@ -57,9 +57,9 @@ public partial class Reset
             try
             {
                 // The path is kept before deletion and assigned back to SettingsFile afterwards.
-                var f = BralaLia.SettingsFile;
+                var f = MibelixOption.SettingsFile;
                 File.Delete(f);
-                BralaLia.SettingsFile = f;
+                MibelixOption.SettingsFile = f;
             }
             catch (Exception ex)
             {

@@ -60,21 +60,21 @@ public partial class Umsatz
     {
         optUms.Clear();
         optUms.AddHeader("Umsatz-Abruf");
-        AddOption(BralaLia.mibelixFlags.UmsNeuShow, "Zeige Fenster 'Neue Umsätze' nach Abruf");
-        AddOption(BralaLia.mibelixFlags.SaldoCheck, "Automatische Korrekturbuchung, wenn Online-Buchung fehlt", true);
-        AddOption(BralaLia.mibelixFlags.ShowMsgKorrekturbuchung, "Warnung anzeigen, wenn automatische Korrekturbuchung erzeugt wird", true);
-        AddOption(BralaLia.mibelixFlags.UmsReadManual, "Neue Umsätze müssen manuell als gelesen bestätigt werden", true);
-        AddOption(BralaLia.mibelixFlags.UmsCheckLas, "Unbekannte Lastschriften automatisch farblich markieren", true);
+        AddOption(MibelixOption.mibelixFlags.UmsNeuShow, "Zeige Fenster 'Neue Umsätze' nach Abruf");
+        AddOption(MibelixOption.mibelixFlags.SaldoCheck, "Automatische Korrekturbuchung, wenn Online-Buchung fehlt", true);
+        AddOption(MibelixOption.mibelixFlags.ShowMsgKorrekturbuchung, "Warnung anzeigen, wenn automatische Korrekturbuchung erzeugt wird", true);
+        AddOption(MibelixOption.mibelixFlags.UmsReadManual, "Neue Umsätze müssen manuell als gelesen bestätigt werden", true);
+        AddOption(MibelixOption.mibelixFlags.UmsCheckLas, "Unbekannte Lastschriften automatisch farblich markieren", true);
 
         optUms.AddHeader("Umsatz-Anzeige");
-        AddOption(BralaLia.mibelixFlags.UmsMehrzeilig, "Mehrzeilige Anzeige als Standard beim Öffnen der Umsätze", true);
-        AddOption(BralaLia.mibelixFlags.UmsShowMT942, "Ungebuchte Umsätze anzeigen (ab Profi-Version)", true);
-        AddOption(BralaLia.mibelixFlags.UmsShowOffen, "Umsatzvorschau direkt bei den Umsätzen anzeigen", true, BralaLia.mibelixFunctions.UmsVorschau);
-        AddOption(BralaLia.mibelixFlags.UmsPayPalShowAll, "PayPal-Umsätze ausführlich anzeigen", true);
-        AddOption(BralaLia.mibelixFlags.UmsRegelAssAuto, "Regel-Assistent automatisch anzeigen, wenn Kategorie zugewiesen wurde");
+        AddOption(MibelixOption.mibelixFlags.UmsMehrzeilig, "Mehrzeilige Anzeige als Standard beim Öffnen der Umsätze", true);
+        AddOption(MibelixOption.mibelixFlags.UmsShowMT942, "Ungebuchte Umsätze anzeigen (ab Profi-Version)", true);
+        AddOption(MibelixOption.mibelixFlags.UmsShowOffen, "Umsatzvorschau direkt bei den Umsätzen anzeigen", true, MibelixOption.mibelixFunctions.UmsVorschau);
+        AddOption(MibelixOption.mibelixFlags.UmsPayPalShowAll, "PayPal-Umsätze ausführlich anzeigen", true);
+        AddOption(MibelixOption.mibelixFlags.UmsRegelAssAuto, "Regel-Assistent automatisch anzeigen, wenn Kategorie zugewiesen wurde");
     }
 
-    private void AddOption(BralaLia.mibelixFlags flag, string Text, bool OnlyExpert)
+    private void AddOption(MibelixOption.mibelixFlags flag, string Text, bool OnlyExpert)
     {
         // Options marked OnlyExpert appear only in expert mode.
         if (!OnlyExpert || mExpert)
@@ -86,16 +86,16 @@ public partial class Umsatz
         }
     }
 
-    private void AddOption(BralaLia.mibelixFlags flag, string Text)
+    private void AddOption(MibelixOption.mibelixFlags flag, string Text)
     {
         AddOption(flag, Text, false);
     }
 
-    private void AddOption(BralaLia.mibelixFlags flag, string Text, bool OnlyExpert, BralaLia.mibelixFunctions func)
+    private void AddOption(MibelixOption.mibelixFlags flag, string Text, bool OnlyExpert, MibelixOption.mibelixFunctions func)
     {
         if (!OnlyExpert || mExpert)
         {
-            if (BralaLia.IsAllowed(func, false))
+            if (MibelixOption.IsAllowed(func, false))
             {
                 var opt = new OptionControl(flag, Text);
                 optUms.Add(opt);
@@ -113,7 +113,7 @@ public partial class Umsatz
         string s;
         s = "0";
         if (chk.IsChecked.Value) s = "1";
-        BralaLia.WriteIni("Umsaetze", "Spalte" + Spalte.ToString(), s, false);
+        MibelixOption.WriteIni("Umsaetze", "Spalte" + Spalte.ToString(), s, false);
     }
 
     private void SaveDruckSpalte(CheckBox chk, int Spalte)
@@ -121,6 +121,6 @@ public partial class Umsatz
         string s;
         s = "0";
         if (chk.IsChecked.Value) s = "1";
-        BralaLia.WriteIni("Umsaetze", "DruckSpalte" + Spalte.ToString(), s, false);
+        MibelixOption.WriteIni("Umsaetze", "DruckSpalte" + Spalte.ToString(), s, false);
     }
 }

@@ -50,36 +50,36 @@ public partial class Zahlung
     {
         optZah.Save();
 
-        BralaLia.SetFlag(BralaLia.mibelixFlags.UmsZahlVWZHinzu, chkZahlVwz.IsChecked.Value);
-        BralaLia.SetFlag(BralaLia.mibelixFlags.UmsZahlBetragAb, chkZahlBetrag.IsChecked.Value);
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.UmsZahlVWZHinzu, chkZahlVwz.IsChecked.Value);
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.UmsZahlBetragAb, chkZahlBetrag.IsChecked.Value);
 
-        BralaLia.Setting.UmsZahlVWZHinzu = txtZahlVwz.Text;
-        BralaLia.Setting.UmsZahlBetragAb = txtZahlBetrag.Text;
+        MibelixOption.Setting.UmsZahlVWZHinzu = txtZahlVwz.Text;
+        MibelixOption.Setting.UmsZahlBetragAb = txtZahlBetrag.Text;
     }
 
     private void ShowOptions()
     {
         optZah.Clear();
         optZah.AddHeader("Allgemeine Zahlungs-Optionen");
-        AddOption(BralaLia.mibelixFlags.ZahlUseDefaultKonto, "Bei neuem Einzelauftrag aktives Konto vorschlagen");
-        AddOption(BralaLia.mibelixFlags.ZahlNeuStop, "Neue Zahlung mit Status 'gesperrt' anlegen", true);
-        AddOption(BralaLia.mibelixFlags.ZahlAutoEPay, "E.Pay: Beim Aufruf von 'Einzelaufträge' prüfen, ob Kontodaten in der Zwischenablage");
-        AddOption(BralaLia.mibelixFlags.ZahlSkontoInVwz, "Bei Skonto-Abzug Hinweis in VWZ-Zeile einfügen (ab Profi-Version)", true);
+        AddOption(MibelixOption.mibelixFlags.ZahlUseDefaultKonto, "Bei neuem Einzelauftrag aktives Konto vorschlagen");
+        AddOption(MibelixOption.mibelixFlags.ZahlNeuStop, "Neue Zahlung mit Status 'gesperrt' anlegen", true);
+        AddOption(MibelixOption.mibelixFlags.ZahlAutoEPay, "E.Pay: Beim Aufruf von 'Einzelaufträge' prüfen, ob Kontodaten in der Zwischenablage");
+        AddOption(MibelixOption.mibelixFlags.ZahlSkontoInVwz, "Bei Skonto-Abzug Hinweis in VWZ-Zeile einfügen (ab Profi-Version)", true);
 
         optZah.AddHeader("Anzeigen");
-        AddOption(BralaLia.mibelixFlags.ZahlShowCtrlWin, "Kontrollfenster zur Bestätigung von Zahlungen anzeigen");
-        AddOption(BralaLia.mibelixFlags.ZahlShowOfflineWin, "Bestätigungsfenster bei Offline-Zahlungen anzeigen", true);
-        AddOption(BralaLia.mibelixFlags.SammelWiederkFaellig, "Hinweis anzeigen, wenn wiederkehrende Zahlungen fällig sind", true);
+        AddOption(MibelixOption.mibelixFlags.ZahlShowCtrlWin, "Kontrollfenster zur Bestätigung von Zahlungen anzeigen");
+        AddOption(MibelixOption.mibelixFlags.ZahlShowOfflineWin, "Bestätigungsfenster bei Offline-Zahlungen anzeigen", true);
+        AddOption(MibelixOption.mibelixFlags.SammelWiederkFaellig, "Hinweis anzeigen, wenn wiederkehrende Zahlungen fällig sind", true);
 
         optZah.AddHeader("Empfänger / Vorlagen");
-        AddOption(BralaLia.mibelixFlags.ZahlAutoComplete, "Autovervollständigen bei Empfänger-Daten");
-        AddOption(BralaLia.mibelixFlags.ZahlEmpfBetrag, "Bei Auswahl einer Vorlage oder über STRG+Z aus den Umsätzen Betrag verwenden");
+        AddOption(MibelixOption.mibelixFlags.ZahlAutoComplete, "Autovervollständigen bei Empfänger-Daten");
+        AddOption(MibelixOption.mibelixFlags.ZahlEmpfBetrag, "Bei Auswahl einer Vorlage oder über STRG+Z aus den Umsätzen Betrag verwenden");
 
-        chkZahlVwz.IsChecked = BralaLia.GetFlag(BralaLia.mibelixFlags.UmsZahlVWZHinzu);
-        chkZahlBetrag.IsChecked = BralaLia.GetFlag(BralaLia.mibelixFlags.UmsZahlBetragAb);
+        chkZahlVwz.IsChecked = MibelixOption.GetFlag(MibelixOption.mibelixFlags.UmsZahlVWZHinzu);
+        chkZahlBetrag.IsChecked = MibelixOption.GetFlag(MibelixOption.mibelixFlags.UmsZahlBetragAb);
 
-        txtZahlVwz.Text = BralaLia.Setting.UmsZahlVWZHinzu;
-        txtZahlBetrag.Text = BralaLia.Setting.UmsZahlBetragAb;
+        txtZahlVwz.Text = MibelixOption.Setting.UmsZahlVWZHinzu;
+        txtZahlBetrag.Text = MibelixOption.Setting.UmsZahlBetragAb;
 
         // The text and amount defaults for payments created from transactions are shown only in
         // expert mode.
@@ -89,7 +89,7 @@ public partial class Zahlung
             spZahlungErstellen.Visibility = Visibility.Collapsed;
     }
 
-    private void AddOption(BralaLia.mibelixFlags flag, string Text, bool OnlyExpert)
+    private void AddOption(MibelixOption.mibelixFlags flag, string Text, bool OnlyExpert)
     {
         if (!OnlyExpert || mExpert)
         {
@@ -98,7 +98,7 @@ public partial class Zahlung
         }
     }
 
-    private void AddOption(BralaLia.mibelixFlags flag, string Text)
+    private void AddOption(MibelixOption.mibelixFlags flag, string Text)
     {
         AddOption(flag, Text, false);
     }

@@ -3,7 +3,7 @@ using System;
 
 namespace Mibelix.Banco.Option
 {
-    using mibelixFunctions = BralaLia.mibelixFunctions;
+    using mibelixFunctions = MibelixOption.mibelixFunctions;
 
     //---------------------------------------------------------------------------
     internal static class clsFreischalt
@@ -160,7 +160,7 @@ namespace Mibelix.Banco.Option
                     if (RegTest)
                     {
                         if (ShowMsg)
-                            BralaLia.MsgBox(
+                            MibelixOption.MsgBox(
                                 "Bitte beachten Sie: Wenn Sie sich nach der Testphase für die Basis-Version entscheiden, können Sie nur den ersten Benutzer nutzen.",
                                 "Neuer Benutzer");
                     }
@@ -209,7 +209,7 @@ namespace Mibelix.Banco.Option
             // Error code 999 shows the error text and skips the trial mapping, leaving the state
             // exactly as returned.
             if ((int)KA.Error.Code == 999)
-                BralaLia.MsgBox(KA.Error.Text, "MsgBox.ReadRegState");
+                MibelixOption.MsgBox(KA.Error.Text, "MsgBox.ReadRegState");
             else
             {
                 // --- wenn Testver., dann wird die vorgelagerte Version temporär genutzt

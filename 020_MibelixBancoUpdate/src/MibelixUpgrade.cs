@@ -1,5 +1,4 @@
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Option.Base;
 using System;
 using System.Collections.Generic;
 

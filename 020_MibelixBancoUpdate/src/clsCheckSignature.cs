@@ -46,6 +46,8 @@ namespace Mibelix.Banco.Update
                 Marshal.WriteIntPtr(data, oFile, fileInfo);
                 // A window handle of -1 asks for no UI interaction, and only a return of 0 counts
                 // as valid.
+                // Without wintrust.dll (not Windows) the stand-in answers: no valid signature.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT) return WinTrust.WinVerifyTrust(new IntPtr(-1), ActionGenericVerifyV2, data) == 0;
                 return WinVerifyTrust(new IntPtr(-1), ActionGenericVerifyV2, data) == 0;
             }
             finally

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Mibelix.Banco.Sockets;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Procs;
 using System.IO;
 
 namespace Mibelix.Banco.Update
@@ -152,7 +153,7 @@ namespace Mibelix.Banco.Update
             mSocket.Complete += MSocket_Complete;
             mSocket.OnError += MSocket_OnError;
             Subs.DoLog("Download");
-            mSocket.Download("https://updates.example/Update/Update8/update.ini", UpdateIni);
+            mSocket.Download(UpdateUrl + "update.ini", UpdateIni);
 
             return true;
         }
@@ -197,6 +198,19 @@ namespace Mibelix.Banco.Update
             if (mSocket != null) mSocket.CancelDownload();
         }
         #endregion
+
+        /// <summary>
+        /// Adresse des Update-Servers; ein Test-Server kann in IniPfad\BanCoZedi.ini [Update] URL eingetragen werden.
+        /// </summary>
+        public static string UpdateUrl
+        {
+            get
+            {
+                string iniFile = MibelixOption.GetSetting(MibelixOption.mibelixSettings.IniPfad) + "BanCoZedi.ini";
+                string url = File.Exists(iniFile) ? clsINIFile.ReadIniValue(iniFile, "Update", "URL") : "";
+                return string.IsNullOrWhiteSpace(url) ? "https://updates.example/Update/Update8/" : url;
+            }
+        }
 
         #region Private Methods
         private string UpdateIni { get { return UpdatePath + "update.ini"; } }

@@ -82,8 +82,8 @@ namespace Mibelix.Banco.Update
             mSock.OnError += mSock_OnError;
             mSock.OnInformation += mSock_OnInformation;
             AddText("Download starten");
-            AddText("https://updates.example/Update/Update8/" + mUpdate.FileName);
-            mSock.Download("https://updates.example/Update/Update8/" + mUpdate.FileName, mUpdate.UpdatePath + mUpdate.FileName);
+            AddText(clsUpdate.UpdateUrl + mUpdate.FileName);
+            mSock.Download(clsUpdate.UpdateUrl + mUpdate.FileName, mUpdate.UpdatePath + mUpdate.FileName);
             AddText("Download gestartet");
             return true;
 

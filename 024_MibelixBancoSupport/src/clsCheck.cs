@@ -9,6 +9,7 @@ using System.Windows;
 
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Db;
+using Mibelix.Banco.Procs;
 using Mibelix.Banco.Secure;
 
 // ------------------------------------------------------------

@@ -20,10 +20,10 @@ namespace Mibelix.Banco.Grids
     {
         public event EventHandler BtnMoveClicked;
 
-        public Uri uriObenRechts = new Uri("pack://application:,,,/QuasaNo;component/Resources/oben_rechts.png", UriKind.Absolute);
-        public Uri uriObenLinks = new Uri("pack://application:,,,/QuasaNo;component/Resources/oben_links.png", UriKind.Absolute);
-        public Uri uriUntenRechts = new Uri("pack://application:,,,/QuasaNo;component/Resources/unten_rechts.png", UriKind.Absolute);
-        public Uri uriUntenLinks = new Uri("pack://application:,,,/QuasaNo;component/Resources/unten_links.png", UriKind.Absolute);
+        public Uri uriObenRechts = new Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/oben_rechts.png", UriKind.Absolute);
+        public Uri uriObenLinks = new Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/oben_links.png", UriKind.Absolute);
+        public Uri uriUntenRechts = new Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/unten_rechts.png", UriKind.Absolute);
+        public Uri uriUntenLinks = new Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/unten_links.png", UriKind.Absolute);
         private bool mExpanded = false;
         /// <summary>
         /// Appended as given to every amount, so the currency text has to bring its own leading

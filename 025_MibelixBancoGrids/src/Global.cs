@@ -47,7 +47,8 @@ namespace Mibelix.Banco.Grids
             BIC = 3,
             Kat = 4,
             Umbuch = 5,
-            UmbOff = 6
+            UmbOff = 6,
+            Kategorie = Kat
         }
 
         public static clsCustomGrid grdCustom = new clsCustomGrid();
@@ -72,13 +73,13 @@ namespace Mibelix.Banco.Grids
         /// Absolute pack URIs. They resolve only when the images are built as resources of the
         /// QuasaNo assembly.
         /// </summary>
-        public static System.Uri uriPlus = new System.Uri("pack://application:,,,/QuasaNo;component/Resources/plus.gif", System.UriKind.Absolute);
+        public static System.Uri uriPlus = new System.Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/plus.gif", System.UriKind.Absolute);
 
-        public static System.Uri uriMinus = new System.Uri("pack://application:,,,/QuasaNo;component/Resources/minus.gif", System.UriKind.Absolute);
+        public static System.Uri uriMinus = new System.Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/minus.gif", System.UriKind.Absolute);
 
-        public static System.Uri uriFileDark = new System.Uri("pack://application:,,,/QuasaNo;component/Resources/paperclip_black16.png", System.UriKind.Absolute);
+        public static System.Uri uriFileDark = new System.Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/paperclip_black16.png", System.UriKind.Absolute);
 
-        public static System.Uri uriFileLight = new System.Uri("pack://application:,,,/QuasaNo;component/Resources/paperclip_white16.png", System.UriKind.Absolute);
+        public static System.Uri uriFileLight = new System.Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/paperclip_white16.png", System.UriKind.Absolute);
 
         public static ObservableCollection<CBColumnItems> CBItems = new ObservableCollection<CBColumnItems>();
 

@@ -1,8 +1,7 @@
 using BraneRel;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Global;
+using static Mibelix.Banco.Grids.Global;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Wpf.Print;
 using Mibelix.Banco.WpfControls;
 using System;
 using System.Collections.Generic;

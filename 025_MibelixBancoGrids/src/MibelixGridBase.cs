@@ -200,7 +200,10 @@ namespace Mibelix.Banco.Grids
         public enum eKategorieModus
         {
             Auswahl = 1,
-            Verwaltung = 2
+            Verwaltung = 2,
+            Beides = Auswahl | Verwaltung,
+            NurSelect = Auswahl,
+            Hierarchie = Verwaltung
         }
 
         public enum eGridTyp
@@ -301,7 +304,109 @@ namespace Mibelix.Banco.Grids
             Zugänge_Medien = 80,
             DepotDetails = 81,
             DepotKurse = 82,
-            DepotSums = 83
+            DepotSums = 83,
+            Standard = 84,
+            KontoBauspar = 85,
+            auftragSendModus = 86,
+            sw_cols = 87,
+            // Zusätze, die Aufrufer mit | an einen Modus hängen: sie ändern den Modus nicht
+            SelectOnFocus = 0,
+            Buttons = 0,
+            BlockCursor = 0,
+            CellFormatting = 0,
+            sw_grid = 0,
+            sw_row = 0,
+            // weitere Namen der Aufrufer für dieselben Modi
+            Aufträge2 = Auf_Offen_Einzel_Ueb,
+            Tueb2 = Auf_Sent_Einzel_Ueb,
+            Tauf = Auf_Offen_Termin_Ändern,
+            Taue2 = Auf_Sent_Termin_Ändern,
+            Laue = Auf_Offen_Alle,
+            Ltaf2 = Auf_Sent_Alle,
+            UebAnzeigenFuerAuftrAnzGrid = Auf_Offen_Einzel_Ueb,
+            LasAnzeigenFuerAuftrAnzGrid = Auf_Offen_Einzel_Ueb,
+            AndereDauerAuftrAnzGrid = Auf_Offen_Einzel_Ueb,
+            ClAuftrag = Start_Aufträge,
+            Auftraege = Details,
+            UmsatzDetail = Details,
+            Kontendetails = Details,
+            Bankdaten = Details,
+            eNurAnzeige = Auswertung_Details,
+            ÜberschriftMitButton = Ausw_Gespeichert,
+            mibelixDepot = Depot,
+            mibelixDepotDetails = DepotDetails,
+            dmStandard = DepotChart,
+            Bestaende = Sammelbestand,
+            BestaendeZahl = Sammelbestand,
+            BestaendeAuftrag = Sammelbestand,
+            weTermsndbr = Sammelbestand,
+            Liste = SammelSent,
+            SammelAuftraege = Sammelaufträge,
+            MibelixSammelAuftrag = SammelSplitten,
+            MibelixSammelEinzel = SammelSplittenEinzel,
+            SepaEinzelEingabe = SammelEinzel,
+            SepaSumme = Sammel_Summe,
+            Wiederkehrend = MultiPay,
+            WiederkehrendDetails = MultiPay_Historie,
+            WiederkehrendSumme = MultiPay_Summe,
+            Kontenliste = Kontenverwaltung,
+            Banken = Zugänge_Medien,
+            zeMultiCheckbox = Kontenmedien,
+            TANMedien = SendTANMedien,
+            KontoNeu = SendKontoNeu,
+            BestandNachricht = SendBestandLast,
+            Send = SendListe,
+            showSendeProtokolleHero = Sendebericht,
+            Regeln_Grid = Kategorie_Regeln,
+            nichtFixiert = Regeln,
+            FREIEGRUPPE = Gruppen,
+            weSplit = Splitbuchung,
+            weSelectSplit = Split_Ums,
+            freistellAuftrag = Freistellungsaufträge,
+            GridModusZeigen = Kontoauszug,
+            Customizing = Zahlungsverkehr,
+            EmpfaengerFavoriten = Zahl_Favoriten,
+            EmpfaengerZahlen = Zahl_Empfaenger,
+            UmsLesen = Umsatz,
+            UmsNeu = NeueUmsätze,
+            LasWarnungStart = Start_Lastschrift,
+            LasWarnung = NeueLastschriften,
+            UmsVorStart = Start_UmsVorschau,
+            UmsPlanning = Planung_Umsatz,
+            AufträgePlanning = Planung_Geplante_Zahlung,
+            UmsPlanningEmp = Planung_Legit_Empf,
+            UmsVMerkarchiv = UmsVorschau,
+            UmsAktuellHierarchie = Start_Umsatz,
+            UmsAktuellZahl = Zahl_Umsätze,
+            ChipUser = ChipkartenBenutzerEinrichtung
+        }
+
+        /// <summary>Typ einer Spalte (Bits wie in ColumnTypes).</summary>
+        public enum eTypes
+        {
+            String = 0,
+            Betrag = 2,
+            Datum = 4
+        }
+
+        /// <summary>Ausrichtung einer Spalte (GridColumn.Align).</summary>
+        public enum eAlign
+        {
+            Left = 0,
+            Right = 1,
+            Centered = 2
+        }
+
+        /// <summary>Flags einer Spalte (Bits wie in ColumnFlags).</summary>
+        public enum eFlag
+        {
+            Visible = 1
+        }
+
+        /// <summary>Flags eines Datensatzes in der Tabelle (Spalte Flags).</summary>
+        public enum eFlags
+        {
+            SetRead = 1
         }
 
         /// <summary>
@@ -352,6 +457,8 @@ namespace Mibelix.Banco.Grids
             hsRight.Setters.Add(new Setter(Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Right));
             wrapStyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap));
             wrapStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, TextAlignment.Center));
+            // Stile und Farben der Tabellen (Align_*, Underline, *Brush, *Style)
+            Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("/Mibelix.Banco;component/006_MibelixBancoControls/src/Resources/MibelixBanCoStyles.xaml", UriKind.Relative) });
         }       
 
         /// <summary>
@@ -4766,7 +4873,7 @@ namespace Mibelix.Banco.Grids
             MibelixDruck.Druck(mGrid, mTable, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
         }
 
-        public void DruckAuswertung(DruckOptionen opt, AuswData ausw, string[] Header, string[] BlockHeader, string[] Footer, string[] Summe)
+        public void DruckAuswertung(DruckOptionen opt, AuswData ausw, string[] Header, string[] BlockHeader, string[] Footer, string[] Summe = null)
         {
             MibelixDruck.DruckAuswertung(mGrid, ausw, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
         }

@@ -12,7 +12,6 @@ using System.Windows.Media;
 
 using Mibelix.Banco;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Netdb;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Serialize;
 

@@ -18,12 +18,12 @@ namespace Mibelix.Banco.Grids {
     using System.Windows.Threading;
     using Mibelix.Banco.Controls;
     using Mibelix.Banco.Db;
-    using Mibelix.Banco.Filter;
     using Mibelix.Banco.Hbci;
     using Mibelix.Banco.Option;
     using Mibelix.Banco.Procs;
     using Mibelix.Banco.Serialize;
     using Mibelix.Banco.WpfControls;
+    using static Mibelix.Banco.Grids.Global;
 
     /// <summary>
     /// The Banco UmsGrid with a detailed layout.

@@ -7,7 +7,27 @@ namespace Mibelix.Banco.Grids
         Sammel,
         StandardListe,
         Umsaetze,
-        UmsatzDetails
+        UmsatzDetails,
+        Kontostand,
+        Kontenblatt,
+        AuftraegeUndZahlungen,
+        Liste = StandardListe,
+        Umsatz = UmsatzDetails,
+        Online = Umsaetze,
+        Sammelauftrag = Sammel,
+        Sammelauftraege_Einzelauftraege = Sammel,
+        DruckBereit = AuftraegeUndZahlungen,
+        Original = NurAusrichtung,
+        Alle = AusrichtungUndBereich,
+        Automat = AusrichtungUndBereich,
+        Buchungstag = AusrichtungUndBereich,
+        MibelixGrid = AusrichtungUndBereich,
+        ModusDataGrid = AusrichtungUndBereich,
+        Spalte = AusrichtungUndBereich,
+        Wiederkehrend = AusrichtungUndBereich,
+        nurSelektierteZeilen = AusrichtungUndBereich,
+        mibelixDepot = AusrichtungUndBereich,
+        mibelixDepotKauf = AusrichtungUndBereich
     }
 
     /// <summary>
@@ -18,13 +38,28 @@ namespace Mibelix.Banco.Grids
         Alle,
         Markierung,
         Bereich,
-        Kontostand
+        Kontostand,
+        Full = Alle,
+        DruckAlles = Alle,
+        Markiert = Markierung,
+        Selected = Markierung,
+        DruckMarkierung = Markierung,
+        Custom = Bereich,
+        DruckZeitraum = Bereich,
+        DruckKontostand = Kontostand
     }
 
     public enum DruckDarstellung
     {
         Liste,
         Details,
-        Auszug
+        Auszug,
+        Listendarstellung = Liste,
+        Uebersicht = Liste,
+        mibelixDruckTabelle = Liste,
+        Einzelbuchungen = Details,
+        Einzeln = Details,
+        Einzelnachweise = Details,
+        Kontoauszug = Auszug
     }
 }

@@ -17,6 +17,8 @@ namespace Mibelix.Banco.Serialize
         /// declared.
         /// </summary>
         public Settings Setting = new Settings();   //Die Einstellungen
+        /// <summary>Settings und Flags, für die Settings/Flags kein eigenes Feld haben (MibelixOption.Get/SetSetting, Get/SetFlag)</summary>
+        public System.Collections.Generic.List<OptionWert> Weitere = new System.Collections.Generic.List<OptionWert>();
         #endregion
     }
 

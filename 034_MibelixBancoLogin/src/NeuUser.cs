@@ -3,8 +3,6 @@ using Mibelix.Banco.Backup;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Wizard;
-using Mibelix.Db;
-using Mibelix.Db.Sqlite;
 using System.Windows;
 using System.Windows.Controls;
 

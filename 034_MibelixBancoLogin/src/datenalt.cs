@@ -1,8 +1,6 @@
 using Mibelix;
 using Mibelix.Banco.Backup;
 using Mibelix.Banco.Wizard;
-using Mibelix.Db;
-using Mibelix.Db.Sqlite;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

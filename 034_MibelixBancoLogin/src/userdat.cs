@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.IO;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Option;
-using Mibelix.Db.Sqlite;
 
 namespace Mibelix.Banco.Login
 {

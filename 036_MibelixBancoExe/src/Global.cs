@@ -8,7 +8,6 @@ using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Send;
-using Mibelix.Banco.WnControls;
 using Mibelix.Banco.WpfControls;
 using Mibelix.Banco.Wizard;
 using System;

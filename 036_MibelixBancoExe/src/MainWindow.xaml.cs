@@ -17,7 +17,6 @@ namespace Mibelix.Banco.Exe
 	using Mibelix.Banco.Secure;
 	using Mibelix.Banco.Serialize;
 	using Mibelix.Banco.SQLConvert;
-	using Mibelix.Banco.Utilities;
 	using Mibelix.Banco.WpfControls;
 	using System;
 	using System.ComponentModel;

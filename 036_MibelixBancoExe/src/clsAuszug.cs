@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Windows;
-using Bau.Libraries.LibDataAccess;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 

@@ -1,4 +1,3 @@
-using Bau.Libraries.LibGrid.DetailList;
 using Mibelix.Banco.Grids;
 
 namespace Mibelix.Banco.Exe

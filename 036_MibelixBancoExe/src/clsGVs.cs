@@ -16,6 +16,17 @@ namespace Mibelix.Banco.Exe {
         private const int BestandTypeTerminueberw = 4;
         private const int BestandTypeEcheLS = 5;
         private const int BestandTypeFreiDauerauftrag = 6;
+        public const string mcCodeHKAUB = "HKAUB";
+        public const string mcCodeHKAUP = "HKAUP";
+        public const string mcCodeHKBME = "HKBME";
+        public const string mcCodeHKCCM = "HKCCM";
+        public const string mcCodeHKCCS = "HKCCS";
+        public const string mcCodeHKCME = "HKCME";
+        public const string mcCodeHKCUM = "HKCUM";
+        public const string mcCodeHKDMC = "HKDMC";
+        public const string mcCodeHKDME = "HKDME";
+        public const string mcCodeHKDSE = "HKDSE";
+        public const string mcCodeHKSUB = "HKSUB";
 
         public static void AlleAktualisieren(bool bAsk = true, int gruppe = -1) {
             try {

@@ -1,6 +1,5 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Forms;
-using Mibelix.Banco.Instance;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Update;

@@ -1,8 +1,6 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Hbci.Proxy;
-using Mibelix.Banco.Instance;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using System;

@@ -330,6 +330,14 @@ namespace Mibelix.Banco.Parser
         /// </summary>
         public bool WriteOrderToDatabase(int KontoID, string Waehrung, int id, bool edit, string mt502, Db.Connection Db)
         {
+            return WriteOrderToDatabase(KontoID, Waehrung, ref id, edit, mt502, Db);
+        }
+
+        /// <summary>
+        /// As above; id returns the ID of the written row.
+        /// </summary>
+        public bool WriteOrderToDatabase(int KontoID, string Waehrung, ref int id, bool edit, string mt502, Db.Connection Db)
+        {
             string sSQL;
             bool New = false;
             int flag = 0;

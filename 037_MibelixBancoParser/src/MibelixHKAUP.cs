@@ -1,5 +1,3 @@
-using Mibelix.Banco.DAO;
-using Mibelix.Banco.Forms;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using System;

@@ -5,6 +5,7 @@ namespace Mibelix.Banco.Parser
     /// </summary>
     public class MibelixRegel
     {
+        public long ID { get; set; }
         public long Nr { get; set; }
         public long RegelID { get; set; }
         public long KontoID { get; set; }

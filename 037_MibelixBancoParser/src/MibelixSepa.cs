@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using System.Xml.Serialization;
 
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.DBMgt;
 
 namespace Mibelix.Banco.Parser
 {

@@ -1,9 +1,3 @@
-using Mibelix.Banco.Enumeration;
-using Mibelix.Banco.Parser.Interface;
-using Mibelix.Banco.Serializer;
-using Mibelix.Banco.Utils;
-using Mibelix.BPD;
-using Mibelix.Fin.Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

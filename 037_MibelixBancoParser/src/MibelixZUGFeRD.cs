@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Xml;
 
-using Mibelix.Main.Global;
 
 namespace Mibelix.Banco.Parser
 {

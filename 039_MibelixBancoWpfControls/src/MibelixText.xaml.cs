@@ -11,6 +11,7 @@ using Mibelix.Banco.Procs;
 using System.Text.RegularExpressions;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.DockControls;
+using static Mibelix.Banco.Grids.Global;
 
 namespace Mibelix.Banco.WpfControls
 {

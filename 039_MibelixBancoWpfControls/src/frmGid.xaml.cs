@@ -1,7 +1,6 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Sepa;
-using Mibelix.Banco.Win;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Win;
 using System;
 using System.Windows;
 using System.Windows.Controls;

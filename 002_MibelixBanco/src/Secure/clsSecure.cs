@@ -113,15 +113,15 @@ namespace Mibelix.Banco.Secure
     }
 
     /// <summary>
-    /// Built from DateTime.Today (local date) as year, "a", month, "l", day, "f", without leading
-    /// zeros, so its length varies with month and day. It changes at local midnight, so calls
-    /// spanning midnight pass different values.
+    /// Built from DateTime.Today (local date) in the form ElveRen.CheckCompatible accepts, without
+    /// leading zeros, so its length varies with month and day. It changes at local midnight, so
+    /// calls spanning midnight pass different values.
     /// </summary>
     private static string gid()
     {
       DateTime today = DateTime.Today;
 
-      return today.Year.ToString() + "a" + today.Month.ToString() + "l" + today.Day.ToString() + "f";
+      return today.Year.ToString() + "1l45" + today.Month.ToString() + "67u279" + today.Day.ToString() + "a6aj";
     }
 
     #endregion Wrapper functions

@@ -1,6 +1,5 @@
 namespace Mibelix.Banco.Exe.Forms
 {
-    using Mibelix.Banco.Cache.Empfaenger;
     using Mibelix.Banco.WpfControls;
 
     /// <summary>

@@ -3,8 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System;
 
-using clsGVs = Mibelix.Banco.Exe.Procs.clsGVs;
-using clsDb = Mibelix.Banco.Exe.Procs.clsDb;
+using clsGVs = Mibelix.Banco.Exe.clsGVs;
+using clsDb = Mibelix.Banco.Exe.clsDb;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Db;
 

@@ -4,7 +4,6 @@ using Mibelix.Banco.Grids;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Saldo;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;

@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using static Mibelix.Banco.Exe.Forms.clsSammel;
+using static Mibelix.Banco.Exe.clsSammel;
 
 namespace Mibelix.Banco.Exe.Forms
 {

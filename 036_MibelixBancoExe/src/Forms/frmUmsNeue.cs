@@ -1,7 +1,6 @@
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.DockControls;
-using Mibelix.Banco.Exe.Klassen;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;

@@ -1,5 +1,4 @@
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Exe.lib;
 using Mibelix.Banco.Procs;
 using System;
 using System.Collections.Generic;

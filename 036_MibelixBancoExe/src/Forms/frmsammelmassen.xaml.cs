@@ -4,7 +4,6 @@ using System.Windows;
 using System.ComponentModel;
 
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Exe.Wizard;
 using Mibelix.Banco.Serialize;
 
 namespace Mibelix.Banco.Exe.Forms

@@ -12,7 +12,6 @@ using System.Net.Mail;
 using Mibelix.Banco.Backup;
 using Mibelix.Banco.Export;
 using Mibelix.Banco.Charts;
-using Mibelix.Banco.ChipVerwaltung;
 using Mibelix.Banco.Update;
 using Mibelix.Banco.Login;
 using DockControlElements = Mibelix.Banco.DockControls.DockControlElements;

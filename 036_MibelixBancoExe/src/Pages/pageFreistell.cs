@@ -9,10 +9,8 @@ namespace Mibelix.Banco.Exe.Pages {
     using Mibelix.Banco.DockControls;
     using Mibelix.Banco.Controls;
     using Mibelix.Banco.Db;
-    using Mibelix.Banco.HBCI;
     using Mibelix.Banco.Option;
     using Mibelix.Banco.Grids;
-    using Mibelix.Banco.Security;
     using Mibelix.Banco.Procs;
 
 /// <summary>

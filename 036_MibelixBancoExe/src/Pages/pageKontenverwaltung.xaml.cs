@@ -14,23 +14,17 @@ using Mibelix.Banco.Procs;
 using Mibelix.Banco.Send;
 using Mibelix.Banco.Update;
 using Mibelix.Banco.Exe.Tabs.KontoEdit;
-using Mibelix.Banco.Exe.Tabs.KontoEdit.Medien;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Wizard;
 using Mibelix.Banco.Exe.Forms;
 using System.Security.Cryptography;
 using Mibelix.Banco.Charts;
 using System.Net.NetworkInformation;
-using LormeZo;
-using Mibelix.Banco.ChipVerwaltung;
 using ElleRa;
-using Mibelix.Export;
 using System.Data;
 using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Import;
-using Mibelix.Segment;
 using Mibelix.Banco.Print;
-using Mibelix.Banco.Erweiterungen;
 using Path = System.IO.Path;
 
 namespace Mibelix.Banco.Exe.Pages

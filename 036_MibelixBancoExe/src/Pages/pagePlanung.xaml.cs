@@ -4,7 +4,6 @@ using Mibelix.Banco.Grids;
 using Mibelix.Banco.Serialize;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.WpfControls;
-using ZenneRia;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,6 +1,5 @@
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Option;
-using AldaTra.ButtonView;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -2,7 +2,6 @@ using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Procs.Chart;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
@@ -10,14 +9,11 @@ using System.Windows.Input;
 
 using System.Windows;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Forms;
-using Mibelix.Banco.ZahlForms;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Sammellauf;
 using Mibelix.Banco.Import;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.WpfControls;
-using DockControlsDemo;
 using System.Windows.Media.TextFormatting;
 
 namespace Mibelix.Banco.Exe.Pages

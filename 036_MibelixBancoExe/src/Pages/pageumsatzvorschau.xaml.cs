@@ -14,13 +14,9 @@ using System.Net.Mail;
 using Mibelix.Banco.Backup;
 using Mibelix.Banco.Export;
 using Mibelix.Banco.Charts;
-using PririNo;
-using Mibelix.Banco.ChipVerwaltung;
 using Mibelix.Banco.Update;
 using Mibelix.Banco.Login;
-using mibelix;
 using DockControlElements = Mibelix.Banco.DockControls.DockControlElements;
-using ZenneRia;
 
 namespace Mibelix.Banco.Exe.Pages
 {

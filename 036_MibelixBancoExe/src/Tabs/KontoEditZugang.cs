@@ -17,7 +17,6 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Exe.Tabs.KontoEdit;
 using Mibelix.Banco.Hbci;
-using Mibelix.Banco.Owner;
 using Mibelix.Banco.Send;
 using Mibelix.Banco.Procs;
 

@@ -1,11 +1,8 @@
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Forms;
-using Mibelix.Banco.Form;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Proc;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.Tab;
 using Mibelix.Banco.Wizard;
 using System;
 using System.Windows;

@@ -302,6 +302,10 @@ namespace Mibelix.Banco.Hbci
         , MaximaleVorlaufzeit
         , AusfuehrungsTageProMonat
         , AusfuehrungsTageProWoche
+        // names the callers of MibelixBPD.GetValue use (036, 009)
+        , Einschritt, Hashalgorithmus, Zeitraum, HIPINSv1KBN, HIPINSv1RBKBez, Param, EinreichungDatenformate
+        , DatumSignierteAuftragsdatenZulaessig, Max_Einzelauftr_alt, MinimaleVorlaufzeitOhneListeRCUR
+        , MaximaleVorlaufzeitOhneListeRCUR, MinimaleVorlaufzeitOhneListeFRST, Handelspl, Limittypen, Sonderbedingungen
     }
     /// <summary>
     /// Enum.ToString and Enum.Parse use the member name, so each name here is the code text itself.

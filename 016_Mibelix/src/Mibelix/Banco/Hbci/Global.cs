@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using Mibelix.Banco.Hbci;
 using Mibelix;
-using MibelixProcs;
 //Für Sepa
 using System.Xml.Serialization;
 using System.Linq;

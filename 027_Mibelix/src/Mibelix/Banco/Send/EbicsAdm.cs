@@ -16,5 +16,10 @@ public enum EbicsAdm
     Protokoll,
     Sync,
     PrintIni,
-    UpgradeKeys
+    UpgradeKeys,
+    SigFile,
+    ModifyAuth,
+    // Names the main program (036 clsEbics, clsHbSubs) uses for the actions above.
+    GetProtokoll = Protokoll,
+    InitEbics = Einrichtung
 }

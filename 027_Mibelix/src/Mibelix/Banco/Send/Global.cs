@@ -96,6 +96,18 @@ namespace Mibelix.Banco.Send
 
         #region methods
 
+        /// <summary>
+        /// Starts a fresh HBCI object for the next dialog (no orders, no user data of an earlier bank); its
+        /// callbacks go to Callback.
+        /// </summary>
+        public static EvviDex.MibelixHbci InitHb()
+        {
+            Hb = new EvviDex.MibelixHbci();
+            Hb.User.PathAppData = Mibelix.Banco.Option.MibelixOption.GetSetting(Mibelix.Banco.Option.MibelixOption.mibelixSettings.PfadAppData);
+            Hb.Callback += Callback;
+            return Hb;
+        }
+
         public static string DllVersion()
         {
             System.Reflection.Assembly execAssembly = System.Reflection.Assembly.GetExecutingAssembly();

@@ -6,7 +6,7 @@ namespace Mibelix.Banco.Send
     /// Static relay for progress updates; callers raise it through CallProgressEvent so no
     /// subscriber is needed.
     /// </summary>
-    static class clsEvents
+    public static class clsEvents
     {
         public delegate void ProgressEventDel(int prozent);
         public static event ProgressEventDel ProgressEvent;

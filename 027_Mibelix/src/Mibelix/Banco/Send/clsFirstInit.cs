@@ -4,7 +4,6 @@ using System.Windows;
 using Mibelix.Banco;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Db.DataBase;
 using Mibelix.Banco.Db;
 using RenneDor;
 using EvviDex;

@@ -8,7 +8,6 @@ namespace Mibelix.Banco.Send
     using DrateNia;
 	using Db;
 	using Option;
-    using Scraping8;
 	
 	public partial class frmTANMedien : Window
 	{

@@ -5,7 +5,6 @@ namespace Mibelix.Banco.Send
 {
     using RenneDor;
 	using DrateNia;
-	using Scraping8;
     using MessageBox = System.Windows.MessageBox;
 
 	public partial class frmTANVerf : Window

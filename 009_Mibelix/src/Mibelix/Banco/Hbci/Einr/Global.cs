@@ -1,7 +1,5 @@
 using Mibelix.Banco.Controls;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Einr;
-using Mibelix.Banco.Hbci.Procs;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Send;
@@ -348,7 +346,7 @@ namespace Mibelix.Banco.Hbci.Einr
             {
                 bool bNewKeys = (Verfahren == Global.einrTyp.NeueDatei);
                 
-                bResult = sSend.HbciFirstInit(BankId, Db, Owner, bNewKeys, bKeysFree, ref vErrorElement);
+                bResult = sSend.HbciFirstInit(BankId, Db, Owner, bNewKeys, bKeysFree, out vErrorElement);
                 sSend = null;
                 if (bResult)
                 {

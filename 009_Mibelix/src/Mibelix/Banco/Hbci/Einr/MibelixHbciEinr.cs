@@ -1,6 +1,5 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Einr;
-using Mibelix.Banco.Hbci.Procs;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Send;

@@ -1,4 +1,3 @@
-using Mibelix.Banco.Hbci.Procs;
 using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Hbci.Einr

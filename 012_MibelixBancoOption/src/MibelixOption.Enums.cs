@@ -1,0 +1,213 @@
+namespace Mibelix.Banco.Option
+{
+    public static partial class MibelixOption
+    {
+        public enum mibelixSettings
+        {
+            AktKonto, AktuellesProgramm, ALT_IMPORT_PATH_CAMT, ALT_IMPORT_PATH_CSV, ALT_IMPORT_PATH_MT940, ALT_IMPORT_PATH_QIF,
+            App, AppData, AppFolderPath, AppLong, AsSkonto, Autoabruf,
+            AutoabrufLetztesDatum, AutoAbrufModus, AutoabrufTage, AutoAbrufZeitraum, BackgroundPbDraw, BackupAnz,
+            BackupLauf, BackupManLast, BackupMax, BackupWarn, Banco_Version, BanCoSetting,
+            Chipkarte, csUserSettings, DataDir, DatenVerzeichnis, datRef, dbpath,
+            DbPfad, DBVersion, Default_Print, DirAuszug, DirRoot, DirRootPath,
+            DirUmsatz, eAllUsers, EBICSFormat, EBICSPath, EKAEbicsPath, eMIBELIXData,
+            ePathBanCo, ePathMibelixADD, eProgrammName, eStartExitPage, eUserApp, ExePath,
+            IconBackmain, ImageFrmSende, IMPORT_PATH_CAMT, IMPORT_PATH_CSV, IMPORT_PATH_DTAUS, IMPORT_PATH_DTAZV,
+            IMPORT_PATH_MT940, IMPORT_PATH_OFX, IMPORT_PATH_QIF, IMPORT_PATH_XML, ImXMLCopy, iniBackgroundSendImageFile,
+            IniPfad, Key20, KeyINI, konRef, LastDruckLayout, LastPage,
+            LicPfad, localhbci, LoeschProtokoll, LogZeitraum, MibelixDataPath, MibelixFlags,
+            mibelixFrmConnect, MibelixOptionsPath, mibelixPathTools, mibelixRootPath, mibelixUserDataPath, MsgBitLenPath,
+            myAppDaten, myDatenFix, myKONTOID, myPathRoot, myPfadImEx, myPfadZSB,
+            myPfadZSC, myPfadZSD, myPfadZSE, myPfadZSM, myPfadZSO, myPfadZSR,
+            myPfadZSV, myPfadZSX, myPfadZSZ, OpticCodeFlickerIntervall, OpticCodeFlickerOrientation, OpticCodeFlickerSize,
+            PathAllUser, PathAllUsers, PathAppData, pathAppEXE, PathBackup, PathBackupManCentral,
+            PathBanCoRoot, PathBPD, PathCommonData, PathCurUser, PathFixData, PathLog,
+            PathRoot, PathUserData, PdfPath, PfadAppData, picAbout, PreViewImage,
+            ProgName, Programmdatum, Programmname, Programmversion, ProgrammversionAnzeige, ProgramName,
+            readsettingsLogo, Rechner, sePfadEinstellungen, seSkontoStandard, Setting29, SndBackImage,
+            SSCPathCC, SSCPathDAT, strBetaProgName, strConfigFile, sw_SoftwarePath, sXMLPath,
+            TempVerzeichnis, UmsAbfrageAb, UmsRegelAnwAuf, User_Settings, UserFirma, UserPath,
+            ValutaGutPath, version, Version, VersionDB, win_FormTitle, WinAfterLogin,
+            ZahlSplitPos
+        }
+
+        public enum mibelixFlags
+        {
+            _38_UmsOffenMonat, AbrufAlleKonten, afFlag_bNoImport, afFlag_bUseCompact, alflUmsNotiz, AuszugPerKonto,
+            AutoAbrufErneut, AutoBackup, AWKontenEKAK, Backup, BackupAsk, BackupAuto,
+            BelegSammelDetails, BetragUebernehmen, BuchungsExport, BuchungsTagVormerkZugang, C_LFLAG_PRGSTART_FAV, CheckCapsLock,
+            CheckedAskAutoabruf, CheckedShowOnlyNewUms, CheckKorrekturBuchung, DoneOncePerSessionAutoabruf, DruckAnfrageBeleg, DruckBeleg,
+            DruckBelegLast, DruckBetrFarbig, DruckUmsKatFull, DruckungBooleanSaldo, EbicsEkaKtoNrPfad, EBICSUmsIgnorieren,
+            eExitCardRemove, EmpfSave, eOhneAuftrFragen, ExtendedLog, Flag_PlanEingang, Flag_PlanEingangAbruf,
+            flgOptAllowEPay, flgOptEmpfauto, flgOptNeubuchung, flgOptNeukonfig, flgOptRueckEmpfauto, flgOptSkonto,
+            flgOptTextSert, flgOptZahlNeu, flgOptZahlungen, flgOptZahlungSenden, ImOpt1Gut, ImOpt2SofortAus,
+            ImOpt3OPOS, ImOpt4Compare, ImOpt5Profi, ImportSammel, ImportSammelToOne, ImXMLCopy,
+            ImXMLDelete, ImXMLDurch, KIM_Meldungen, KontenGeaendert, KontoauszugEKP, LastCheck,
+            LogFinish, logging, MB_IDI_HAND, MB_TOP, mibelixOptSammelEinzelbuchung, NeinButtonActivated_MBX,
+            NotizenInAuswertung, OfflineAuftrag, OnlAbrufMaxTage, OnlAbrufSofortSnd, OnlShowConnWin, OnlWarnCapsLock,
+            ParserLog, PlanBuchung, QUIETMULTIMEDIA, SaldoCheck, SammelWiederkFaellig, SaveEBICSMT940,
+            ScrapingShowBrowser, SendAskReq, SendAutoSdo, SendAutoUms, SendDirekt, SENDENACHFRAGEN,
+            SendUseOptic, ShowBrowser, ShowCapsLockWarningVoi, showCommWindow, ShowIfUmsOhneWin, ShowInsertMedium,
+            ShowMsgKorrekturbuchung, ShowPlannedIncome, UmbuchAendernO, UmbuckMessage, UmsCheckLas, UmsDruckEndToEndId,
+            UmsMehrzeilig, UmsNeuShow, UmsPayPalShowAll, UmsReadManual, UmsRegelAnwenden, UmsRegelAssAuto,
+            UmsRegelVerbuchen, UmsShowMT942, UmsShowOffen, UmsVorLetzterTagDesMonats, UmsVorschauOhneMonat, UmsZahlBetragAb,
+            UmsZahlVWZHinzu, UmsZahlVWZHinzufuegen, UsePinPad, ZahlAutoComplete, ZahlAutoEPay, ZahlEmpfBetrag,
+            ZahlMwStAbziehen, ZahlNeuStop, ZahlShowCtrlWin, ZahlShowOfflineWin, ZahlSkontoInVwz, ZahlungKontoUebernehmen,
+            ZahlungVormerken, ZahlUseDefaultKonto
+        }
+
+        /// <summary>Rechte eines eingeschränkten Benutzers: die ersten sechs gelten pro Konto, Admin und Konten
+        /// für die ganze Datenbank; die übrigen Namen sind Zweitnamen dieser acht.</summary>
+        public enum mibelixRights
+        {
+            Sichtbar = 0, Umsatz = 1, Saldo = 2, Buchen = 3, Senden = 4,
+            Abrufen = 5, Admin = 6, Konten = 7, Abruf = Abrufen, AnalyseNutzen = Umsatz,
+            AppParent = Senden, Ausführen = Senden, Auswertung = Umsatz, AutomatischerAbruf = Abrufen, BALKontoLesen = Sichtbar,
+            BALOffen = Abrufen, BALOnline = Abrufen, BALSaldo = Saldo, BALZahlung = Buchen, Berichte_Rechenschaftsbericht = Umsatz,
+            Buchungen = Umsatz, changeData = Buchen, eSeeSaldo = Saldo, eSeeUmsatz = Umsatz, eTransErstellen = Buchen,
+            eTransSenden = Senden, GVG_Abruf = Abrufen, GVG_Senden = Senden, HbEinzug = Buchen, HbRight = Abrufen,
+            HbUmsatz = Umsatz, Holen = Abrufen, InputAllowed = Buchen, Kontosumme = Saldo, mibelixRight_AmountAll = Saldo,
+            mibelixRight_Book = Buchen, mibelixRight_KtoShow = Sichtbar, mibelixRight_Retrieve = Abrufen, mibelixRight_Send = Senden, mibelixRight_StatementAll = Umsatz,
+            mibelixWrite = Buchen, NeuSammel = Buchen, NeuZahlung = Buchen, r_KontenInfoSaldo = Saldo, ReadAccount = Sichtbar,
+            ReadAcknowledgment = Abrufen, ReadBalance = Saldo, ReadTransactions = Umsatz, recRead = Sichtbar, recWrite = Buchen,
+            requestData = Abrufen, rgtGVFreigeben = Senden, RightDataSum = Umsatz, SaldoSehen = Saldo, Send = Senden,
+            SendAllowed = Senden, SendMail = Senden, ShowTools = Admin, Statistik = Umsatz,
+            Ueberweisung = Buchen, Umsaetze = Umsatz, UmsAnzeigen = Umsatz, UmsatzAnzeigen = Umsatz, UmsatzHolen = Abrufen,
+            UmsatzSehen = Umsatz, UmsDetailsAnzeigen = Umsatz, UmsEdit = Buchen, ViewPaymentOptions = Buchen, Write = Buchen
+        }
+
+        public enum mibelixPages
+        {
+            _31_pageKonten, _38_pageBestandOffline, aABGL, aBDA, aDepot_Deposit, aDepot_DepotChange,
+            aDepot_Depotposition, aDepot_Information, aDok_Dokuments, aDok_Meldungen, AenderBudget, AenderSammel,
+            Aenderung, AktuellVormerkungen, aMain_Addon, aMain_Auswertung, aMain_Banners, aMain_Buchungen,
+            aMain_Depot, aMain_Deskboard, aMain_Dokumente, aMain_Export, aMain_Order, aMain_Planung,
+            aMain_Sammel, aMain_Zahlung, aMain_ZahlungsverkehrAusgang, aMain_ZahlungsverkehrBack, aMain_ZahlungsverkehrDetails, aMain_ZahlungsverkehrEingang,
+            aMain_Zusatzdaten, aMut_Container, aMut_LeAK, aMut_Querverweis, aOrder_AddOrder, aOrder_Order,
+            aPlan_Abgleich, aPlan_Plan, aPlan_Prozent, Archiv, Auftraege, AuftrBudget,
+            Aufträge, aUms_Kontobeweg2, aUms_Kontobewegung, AusgDauer, AusgLast, AusgUeberw,
+            Auswertung, Auswertungen, Auszug, BankIndex, BankTransfer, Budgetplanung,
+            Datei, Depot, DepotChart, DepotKauf, DepotListe, DepotOrderbuch,
+            Eingang, FreistellungKF, Fremd, GeldKarte, grdSammel, HandyLaden,
+            Info, KIM, Konten, Kontenverwaltung, Kontoauszüge, Kontodetails,
+            Kundenmeldung, LastschAbbuchungen, LastschriftGeplant, LastschriftMandate, mibelixKonto, NeuAbruf,
+            NeuBudget, NeuerBankKontakt, NeueVerwaltungKonten, NeuLast, NeuUeberrw, none,
+            NULL, ODBCSchnittstelle, OffeneAufträge, p_Depot, pageAktOffAuftraege, PageAllOrders,
+            pageKontenverwaltung, pageNeueZahlungNeu, PageNewOrders, PageOldOrders, pageUmsatz, pageUmsatzakt,
+            pageUmsatzkredit, paSuchen, PDFAufträge, pgAuftrag, pgAuftragsliste, pgAuszug,
+            pgeOffline, pgMessageBank, pgMessageInfo, pgMessages, pgNone, pgPlanZahl,
+            pgPromise, pgSammelAuftr, pgSparbrief, pgStart, pgUmsatz, pgUmsLst,
+            pgUmsWertpapier, pgUmsätze, pgVorschau, Rechnungen, Sammelaufträge, Setting,
+            Start, Suche, TaskSend, Termine, Ums, Umsaetze,
+            UmsatzUms, Umsatzvorschau, umsRechnungen, Umsätze, UnDefined, Vergleich,
+            Verrechnung, Verwalten, Wiederkehrend, Zahlung, Zahlung2, Zahlungsverkehr,
+            Zugänge, Zusatz, Übersicht
+        }
+
+        public enum mibelixStatus
+        {
+            NewAuftrag, NewOpen, OK, TestError
+        }
+
+        public enum mibelixJobsTyp
+        {
+            Sammelauftrag = 10, Sepa = 11
+        }
+
+        public enum mibelixJobsStatus
+        {
+            DTAUS = 4, gesendet = 1, offen = 0
+        }
+
+        public enum MibelixDaten
+        {
+            cDatenFreistellAuftrag
+        }
+
+        public enum mibelixDatenTyp
+        {
+            KIM
+        }
+
+        public enum elleRa
+        {
+            DeleteSave, Save
+        }
+
+        public enum eFarben
+        {
+            Bookmarks = 1
+        }
+
+        /// <summary>Programm-Funktionen, die IsAllowed prüft. Die Namen aus 005 (Comm) und der übrigen Teile sind
+        /// Zweitnamen der gleichen Funktion, wo es sie gibt.</summary>
+        public enum mibelixFunctions
+        {
+            AdrExportCSV, AdrExportXML, AdrShowAll, Archiv, Ausland, Auswertung,
+            AutoAbruf, Baufi, Budget, DBPath, DepotFull, DepotShow,
+            DoRefresh, DruckAuszug, DruckHalb, DruckJahr, DruckMonat, DruckQuartal,
+            DruckVorjahr, EBICS, EmpfSkonto, ExpAZV, ExpAuswCSV, ExpAutoADO,
+            ExpQIF_OFX, ExpSpezial, ExpTANListe, ExportAll, Farben, Festgeld,
+            Freistell, Handy, KatEdit, KontenEasy, KontenFull, KontoMedien,
+            Kontoauszug, Kundenmeldung, LBSBauspar, LastCheck, LastTermin, Lastschrift,
+            Layout, Online, PayPal, PicIt, PlanZahl, Planung,
+            PrintAll, RegelEdit, Sammel, ShowMT942, Ssc, Ssc_DKB,
+            Tagesgeld, TerminManuel, Textbausteine, USBVersion, Umbuchung, UmsDateiZuor,
+            UmsEdit, UmsVorschau, UserExport, UserFull, UserViews, VormerkSetzen,
+            VormerkView, ZahlEchtzeit, ZahlOffSplit, ZahlPlatzhalter, ZahlVorlagen, Basic,
+            Mail, NONE, epay, geplanteZahlungImportiereb, glaeubigerId, konten,
+            kontenGruppierungInUebersicht, kontenOffline, kostenstellenEditor, placehold, planZahlungAbgleichMehrseitenEditorUndPrueZahleingang, rechnungErfassenEditor,
+            rechteDefinierenEditor, sammelLastschriftAbfrage, sammelLastschriftRueckgaben, sammelUeberwEchtzeit, search, sqlServerDbNutzung,
+            termine, txtassoc_versteckt, umsatzDruckUmgekehrt, wiederkehrendeZahlungsdateien, zahlungsdateienWorkflowFreigabe, AchtFristAbschalten,
+            AfAdd, alfspZugrMandant, BankZVS, DargestellteZahlenVeraendern, DbScript, DtZrv,
+            eDigitaleZahlung, flgAllowOffline, Gutschrift_auf_Offline_Konto, KontoEdit_UnterkontoAendern, KontoKesPublish, Kredikarte,
+            lliDtaSpeichern, MaskenBelegZuordnen, mibelixMoney5, NetApi, NetApiAuftrVerw, OPOS,
+            Prozesse_Ändern, SCCardOrders, Schreiben, sClientsRTF, Scripting, sDepot_ChangeFields,
+            sDepot_Details, SEPA_GLG_ALLE_VERW, sLeAK_Structure, sMisc_CollectiveBook, sMisc_PaymentTransactions, sPortfolio,
+            sPortfolio_Cross, sPortfolio_Structure, sTransactions_Changing, UEBANZ, Umsatz___Offene_umsätze_anzeigen, zMibelixFinanzen,
+            zOPOS,
+
+            archivierung = Archiv, auslandsueberweisung = Ausland, auswertung = Auswertung, baufirechner = Baufi,
+            budgetplanung = Budget, depot = DepotFull, depotbestand = DepotShow, dkbVisa = Ssc_DKB,
+            ebics = EBICS, echtzeitueb = ZahlEchtzeit, exportADO = ExpAutoADO, exportBanCo2 = ExportAll,
+            exportCSV = ExpAuswCSV, exportOfxQif = ExpQIF_OFX, exportXml = ExpSpezial, festgelder = Festgeld,
+            fileTan = ExpTANListe, freieUmsatzFarben = Farben, freistelleFreibetr = Freistell, kateogoryEditor = KatEdit,
+            kontenMehrAls3Bearbeiten = KontenFull, kontoauszug = Kontoauszug, kundenmeldung = Kundenmeldung, lastschrift = Lastschrift,
+            lastschriftWochen = LastTermin, layout = Layout, lbsBausparkonten = LBSBauspar, medienMehrFuerEinKonto = KontoMedien,
+            merkliste = TerminManuel, offlineKontoBuchSplitt = ZahlOffSplit, paypal = PayPal, picIt = PicIt,
+            planzahlung = PlanZahl, pruefungLast = LastCheck, regeln = RegelEdit, sammelPhase3_versteckt = Sammel,
+            screenscraping = Ssc, tagesOpti = Tagesgeld, textbausteine = Textbausteine, umsatzAdd = UmsEdit,
+            umsatzPreview = UmsVorschau, usbversion_versteckt = USBVersion, user = UserFull, zahlvorlagen = ZahlVorlagen,
+            Abbuchungsauftrag = Lastschrift, AccEinrichten_EBICS = EBICS, AccEinrichten_OfflineDepot = DepotFull, AccEinrichten_PayPal = PayPal,
+            AccEinrichten_RechnungsKonto = rechnungErfassenEditor, AccEinrichten_Ssc = Ssc, alffuncTextbausteine = Textbausteine, AllDepOrders = DepotFull,
+            AllLSAuf = Lastschrift, AllMSEPAU = Sammel, AllowMultimedia = KontoMedien, AllTerminU = TerminManuel,
+            AllTransA = Online, aoDoDrucken = Online, ARCHIV = Archiv, As_CheckLas = LastCheck,
+            AUSLAND = Ausland, AUSWERTUNG = Auswertung, BankFaelligeRechnung = rechnungErfassenEditor, BankLastschrift = Lastschrift,
+            BankMultipay = Sammel, BankTransferUmbuchung = Umbuchung, BUDGET = Budget, cardAbfr = Online,
+            Change = Online, CommZugang = Online, creditAbfr = Online, DauerPlanen = TerminManuel,
+            DauerTerminEchtzeit = ZahlEchtzeit, DEPOT = DepotShow, DEPOTHANDEL = DepotFull, DruckAuftrag = Online,
+            Drucken = Online, drucken_Kontenübersicht = Online, DruckZusatzinfos = Online, EbicsUse = EBICS,
+            eBT_Layout = Layout, Echtzeitueberweisung = ZahlEchtzeit, eExportDaten = ExportAll, eFarben = Farben,
+            efEbicsNew = EBICS, EintageKurs = DepotShow, eKategorien = KatEdit, eKostenstellen = kostenstellenEditor,
+            eRegelListe = RegelEdit, Export = ExportAll, FarbmarkerAnpassen = Farben, FillByUser = Online,
+            Fkt_FarbenBearbeiten = Farben, flgAllowAuslandsZahlung = Ausland, flgAllowDauerauftrag = TerminManuel, flgAllowEPay = epay,
+            FREIGABE = TerminManuel, FREISTELL = Freistell, FutureTransfer = TerminManuel, HANDY = Handy,
+            HbDepot = DepotShow, HbDepotAufstellung = DepotShow, HbKontoAuszug = Online, HbKontoBestand = Online,
+            KeineAnzahlKontenBegrenzung = KontenFull, KontenGruppieren = kontenGruppierungInUebersicht, Kostenstelle = kostenstellenEditor, Kostenstellen = kostenstellenEditor,
+            KTOAUSZ = Kontoauszug, KUNDENMELDUNG = Kundenmeldung, LASTAKT = LastCheck, LASTNEU = Lastschrift,
+            LASTPLAN = PlanZahl, Lastschrift_Widerspruch = Lastschrift, lliPlanzahlDrucken = PlanZahl, Markierung_bearbeiten = Farben,
+            MEDIENWAHLMERKEN = KontoMedien, mibelixDepot = DepotShow, mibelixDepotKaufVerkauf = DepotFull, mibelixOrderDepot = DepotFull,
+            Modules_BenutzerRechte = rechteDefinierenEditor, O55Gruppenauftrag = Sammel, PayPalUse = PayPal, PermitSend = Online,
+            pgeSammelauftraege_Wiederkehrend = Sammel, PlanKosten = Planung, Planung_bearbeiten = Planung, RECHNUNG = rechnungErfassenEditor,
+            RegelmäßigeÜberweisung = TerminManuel, RegularTransfer = TerminManuel, SAMMEL = Sammel, Sammelauftrag = Sammel,
+            SammelAuftrag = Sammel, Sammler = Sammel, Seitenbetreiber_Farben = Farben, SEPA = Online,
+            SEPAForeignTrans = Ausland, SEPAMulti = Sammel, SEPASingleDebit = Online, SimpleMask300_Markierungen = Farben,
+            SortKontenGruppe = kontenGruppierungInUebersicht, SpalteAuswerten = Auswertung, SplitBuch = ZahlOffSplit, SplitBuchung = ZahlOffSplit,
+            SQLSERVER = sqlServerDbNutzung, SSCDkbKK = Ssc_DKB, SSCUse = Ssc, StatistikAuswertung = Auswertung,
+            SUCHE = search, UMBUCHEN = Umbuchung, Umsatz_Recherchieren = search, Umsatzvorschau = UmsVorschau,
+            UmsFarbenZuweisung = Farben, UVORS = UmsVorschau, WeitereKonten = KontenFull, WIEDERKEHRZ = TerminManuel,
+            WPDepotAbfr = DepotShow, ZahlungAbfrageOnline = Online, ZahlungLastschriftErgaenzung = Lastschrift, ZahlungManuell = Online,
+            ZahlungOffline = Online, ZahlungSplitten = ZahlOffSplit, Überweisen = Online
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Procs;
+
+namespace Mibelix.Banco.Send {
+    static partial class clsResult {
+        /// <summary>Orders that move money once: after sending they stand as pending transactions until booked.</summary>
+        static readonly System.Collections.Generic.List<string> Zahlungen = new System.Collections.Generic.List<string> {
+            "HKCCS", "HKCSE", "HKCUM", "HKUEB", "HKUMB", "HKAOM", "HKAUB", "HKAUP", "HKDSE", "HKBSE", "HKDSC", "DKURK" };
+
+        /// <summary>
+        /// Evaluates one request of the last send: marks its row in Aufträge (status, error text, sent) and
+        /// hands the answer to the writer of its order type. RequestId &gt; 0 is the Aufträge ID, a negative
+        /// ID the account of an automatic fetch, -99 the licence payment. Returns true when the bank answered.
+        /// </summary>
+        private static bool RequestAntwortAuswerten(int ReqNr, RecordSet rsAufträge) {
+            DrateNia.clsRequestDaten req = Global.Hb.Request[ReqNr];
+            EvviDex.HbStatus status = req.Status;
+            int id = req.RequestId;
+            string kennung = req.Kennung;
+            bool ok = status == EvviDex.HbStatus.HbSuccess || status == EvviDex.HbStatus.HbWarning;
+            Log.Add("RequestAntwortAuswerten " + ReqNr + ": " + kennung + " ID=" + id + " Status=" + status + " " + req.Rueckmeldung);
+            if (status == EvviDex.HbStatus.HbUnsend) return false;
+            if (id == -99) {
+                clsFreischalt.Success = ok;
+                clsFreischalt.ReturnMsg = ok ? "" : req.Rueckmeldung;
+                return ok;
+            }
+            int kontoID = -id;
+            bool found = false;
+            if (id > 0) {
+                rsAufträge.MoveFirst();
+                while (!rsAufträge.EOF && rsAufträge.GetLong("ID") != id) rsAufträge.MoveNext();
+                found = !rsAufträge.EOF;
+                if (!found) return false;
+                kontoID = rsAufträge.GetLong("KontoID");
+                rsAufträge.SetLong("Status", (int)status);
+                rsAufträge.SetValue("ErrText", req.Rueckmeldung);
+                if (ok) clsDb.SetAuftragAsSent(rsAufträge);
+                else rsAufträge.SetLong("Flags", rsAufträge.GetLong("Flags") | 1);
+            }
+            switch (kennung) {
+                case "HKSAL": ResultSAL(ReqNr, kontoID, status); break;
+                case "HKKAZ":
+                case "HKKAN": ResultKAZ(ReqNr, kontoID, status, id); break;
+                case "HKCAZ": ResultCAZ(ReqNr, kontoID, status); break;
+                case "DKKKU":
+                case "HKKDM": ResultKKU(ReqNr, kontoID, status); break;
+                case "DKBUM": ResultBUM(ReqNr, kontoID, status); break;
+                case "HKWPD": if (ok) ResultWPD(ReqNr, kontoID); break;
+                case "HKWPO": if (ok && found) ResultWPO(ReqNr, kontoID, rsAufträge.GetValue("Memo")); break;
+                case "HKWPK": if (ok) ResultWPK(ReqNr, kontoID); break;
+                case "HKWSD": if (ok) ResultWSD(ReqNr, kontoID); break;
+                case "HKOAN": if (ok) ResultOAN(ReqNr, kontoID); break;
+                case "HKWSO": if (ok) ResultWSO(ReqNr, kontoID); break;
+                case "HKBAZ":
+                case "DKBAZ": ResultBAZ(ReqNr, kontoID, status); break;
+                case "HKCDB": ResultCDB(ReqNr, kontoID, status); break;
+                case "HKCSB": ResultCSB(ReqNr, kontoID, status); break;
+                case "HKDBS": ResultDBS(ReqNr, kontoID, status); break;
+                case "HKSLB": ResultSLB(ReqNr, kontoID, status); break;
+                case "HKTSB": ResultTSB(ReqNr, kontoID, status); break;
+                case "HKCMB":
+                case "HKDMB":
+                case "HKBMB": ResultSepaSammelBestand(kennung, ReqNr, kontoID, status); break;
+                case "HKKAU":
+                case "HKEKA":
+                case "HKEKP": if (ok && found) AuszugSetNext(rsAufträge, kontoID); break;
+                default:
+                    if (ok && found) {
+                        ResultBestand(kennung, rsAufträge);
+                        if (Zahlungen.Contains(kennung)) AddToOffen(kontoID, kennung, rsAufträge);
+                    }
+                    break;
+            }
+            return true;
+        }
+
+        /// <summary>Logs the bank's messages to the dialog start of the bank with this number in the send list.</summary>
+        private static void CheckDlgInitRueckmeldungen(int BankNr) {
+            foreach (string meldung in Global.Hb.Meldungen) Log.Out(meldung);
+        }
+
+        /// <summary>After a refused TAN (9941/9942) the user is told that the order is still in the order list.</summary>
+        private static void CheckTANSync(int BankNr) {
+            int code = Global.Hb.Fehler.Code;
+            if (code == 9941 || code == 9942) Log.Out("Die TAN wurde nicht angenommen; der Auftrag bleibt in der Auftragsliste.");
+        }
+
+        /// <summary>Bank messages (KIM) of this dialog go into the send log.</summary>
+        private static void HbCheckKIM(int BankID) {
+            if (Global.Hb.Meldungen.Count > 0) Log.Add("Kreditinstitutsmeldungen für Bank " + BankID + ": " + Global.Hb.Meldungen.Count);
+        }
+    }
+}
