@@ -3,7 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Mibelix.Banco.Procs;
+using Mibelix.Banco.Option;
 
 namespace BanCo_USBStarter
 {

@@ -1,12 +1,10 @@
 using System;
-using Mibelix.Globals;
 using System.Windows;
 using System.Windows.Controls;
 using Mibelix.Banco.Chipcard;
 using System.Windows.Resources;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
-using Mibelix.Banco.SQL;
 
 
 namespace Mibelix.Banco.ChipcardVerwaltung
@@ -17,7 +15,10 @@ namespace Mibelix.Banco.ChipcardVerwaltung
         InitChip = 2,
         Chip = 4,
         ChangePIN = 6,
-        EntsperrenPIN = 7
+        EntsperrenPIN = 7,
+        // the names the bank-access wizard (009) uses
+        changePIN = ChangePIN,
+        eingabeGeheim = InitChip
     }
 
 

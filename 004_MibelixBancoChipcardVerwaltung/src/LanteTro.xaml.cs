@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
 using Mibelix.Banco.Chipcard;
-using Mibelix.Banco.Crypt;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Serialize;
@@ -17,7 +16,7 @@ namespace Mibelix.Banco.ChipcardVerwaltung
     public partial class LanteTro : Window
     {
         private RalleTor mSerializer;
-        private MibelixStandardReader stdReader;
+        private Serialize.CardReader stdReader;
         private eVersion mVersion;
         private Connection dbBLZ;
         private PeldaVio mReader = null;

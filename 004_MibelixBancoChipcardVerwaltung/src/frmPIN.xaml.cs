@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using Mibelix.Banco.Chipcard;
 using Mibelix.Banco.Controls;
-using Mibelix.Banco.Crypt;
 using Mibelix.Banco.WpfControls;
 
 

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Forms;
+using Mibelix.Banco.Option;
 
 namespace Mibelix.Banco.Comm
 {

@@ -158,7 +158,11 @@ namespace Mibelix.Banco.Controls
             /// Bereich means the text did not match any known range.
             /// </summary>
             Bereich = -1,
-            Zeitraum = 99
+            Zeitraum = 99,
+            /// <summary>
+            /// Offene (vorgemerkte) Umsätze, ohne Datumsgrenzen.
+            /// </summary>
+            offene = 31
         }
 
         public enum eModus

@@ -14,7 +14,7 @@ namespace Mibelix.Banco.Controls
     public partial class MibelixUmsDetails : UserControl
     {
         /// <summary>
-        /// Instance kept alongside; the header colours come from Global.grdCustom.
+        /// Instance kept alongside; the header colours come from Grids.Global.grdCustom.
         /// </summary>
         clsCustomGrid grdCustom = new clsCustomGrid();
 
@@ -39,13 +39,13 @@ namespace Mibelix.Banco.Controls
 
             // The header colours are read once when the style is built, so later colour changes do
             // not reach this grid.
-            style.Setters.Add(new Setter(DataGrid.BackgroundProperty, Global.grdCustom.Tabellenkopf));
-            style.Setters.Add(new Setter(DataGrid.BorderBrushProperty, Global.grdCustom.Tabellenkopflinie));
-            style.Setters.Add(new Setter(DataGrid.ForegroundProperty, Global.grdCustom.TextFarbe));
+            style.Setters.Add(new Setter(DataGrid.BackgroundProperty, Grids.Global.grdCustom.Tabellenkopf));
+            style.Setters.Add(new Setter(DataGrid.BorderBrushProperty, Grids.Global.grdCustom.Tabellenkopflinie));
+            style.Setters.Add(new Setter(DataGrid.ForegroundProperty, Grids.Global.grdCustom.TextFarbe));
 
             //Highlight
             Trigger trig = new Trigger { Property = UserControl.IsMouseOverProperty, Value = true };
-            trig.Setters.Add(new Setter(DataGrid.BackgroundProperty, Global.grdCustom.TabellenkopfMarkiert));
+            trig.Setters.Add(new Setter(DataGrid.BackgroundProperty, Grids.Global.grdCustom.TabellenkopfMarkiert));
             style.Triggers.Add(trig);
 
             return style;

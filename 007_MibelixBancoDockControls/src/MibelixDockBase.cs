@@ -78,7 +78,7 @@ namespace Mibelix.Banco.DockControls
             item.State = (DockState)bar.State;
             item.Pos = bar.Pos;
             item.Align = (DockAlign)bar.Align;
-            if (bar.Height > 0) item.ElementHeight = bar.Height;
+            if (bar.Height > 0) item.ElementHeight = (int)bar.Height;
         }
 
         /// <summary>Liest Lage und Zustand neu (nach frmStartAnpassen); wieder gezeigte Elemente melden "show".</summary>

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.DockControls
 {
@@ -31,7 +30,7 @@ namespace Mibelix.Banco.DockControls
             set
             {
                 mIcon = value;
-                imgIcon.Source = string.IsNullOrEmpty(value) ? null : new MibelixImages().ToolbarByName(value).Image;
+                imgIcon.Source = string.IsNullOrEmpty(value) ? null : Global.Images.ToolbarByName(value).Image;
                 imgIcon.Visibility = imgIcon.Source == null ? Visibility.Collapsed : Visibility.Visible;
             }
         }

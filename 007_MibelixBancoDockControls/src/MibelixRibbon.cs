@@ -34,7 +34,7 @@ namespace Mibelix.Banco.DockControls
         private readonly TabControl tabs = new TabControl();
         private readonly WrapPanel wpFavoriten = new WrapPanel();
         private readonly HashSet<string> mGefragt = new HashSet<string>();
-        private MibelixImages mImages = new MibelixImages();
+        private MibelixImages mImages = Global.Images;
         private bool mMinimized;
 
         public MibelixRibbon()

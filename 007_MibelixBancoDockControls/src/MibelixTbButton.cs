@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.DockControls
 {
@@ -43,7 +42,7 @@ namespace Mibelix.Banco.DockControls
             set
             {
                 mIcon = value;
-                ImageSource src = string.IsNullOrEmpty(value) ? null : new MibelixImages().ToolbarByName(value).Image;
+                ImageSource src = string.IsNullOrEmpty(value) ? null : Global.Images.ToolbarByName(value).Image;
                 img.Source = src;
                 img.Visibility = src == null ? Visibility.Collapsed : Visibility.Visible;
             }

@@ -52,13 +52,14 @@ namespace Mibelix.Banco.Option
                 case mibelixSettings.PathCommonData: case mibelixSettings.IniPfad: case mibelixSettings.LicPfad:
                 case mibelixSettings.datRef: case mibelixSettings.strConfigFile: case mibelixSettings.KeyINI:
                 case mibelixSettings.sePfadEinstellungen: case mibelixSettings.MibelixDataPath:
+                case mibelixSettings.Chipkarte:
                     return Paths.AllUser;
                 case mibelixSettings.PathCurUser: case mibelixSettings.PathAppData: case mibelixSettings.PfadAppData:
                 case mibelixSettings.eUserApp: case mibelixSettings.AppData: case mibelixSettings.UserPath:
                 case mibelixSettings.DataDir: case mibelixSettings.DbPfad: case mibelixSettings.dbpath:
                 case mibelixSettings.PathUserData: case mibelixSettings.mibelixUserDataPath: case mibelixSettings.myAppDaten:
                 case mibelixSettings.csUserSettings: case mibelixSettings.DatenVerzeichnis: case mibelixSettings.MibelixOptionsPath:
-                case mibelixSettings.User_Settings:
+                case mibelixSettings.User_Settings: case mibelixSettings.PathBPD: case mibelixSettings.MsgBitLenPath:
                     return Paths.CurUser;
                 case mibelixSettings.TempVerzeichnis:
                     return Path.GetTempPath();
@@ -68,6 +69,7 @@ namespace Mibelix.Banco.Option
                     return PROG_NAME;
                 case mibelixSettings.Version: case mibelixSettings.version: case mibelixSettings.Banco_Version:
                 case mibelixSettings.BanCoSetting: case mibelixSettings.Programmversion: case mibelixSettings.ProgrammversionAnzeige:
+                case mibelixSettings.Key20:
                     Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
                     return a.GetName().Version.ToString();
                 case mibelixSettings.Rechner:
@@ -82,14 +84,22 @@ namespace Mibelix.Banco.Option
             SchreibeWert(Serializer.CurUser.Option.Setting, Setting.ToString(), Value);
         }
 
+        // Flags, die nur für die laufende Sitzung gelten und nicht gespeichert werden
+        static readonly Dictionary<mibelixFlags, bool> mSitzung = new Dictionary<mibelixFlags, bool>
+        {
+            { mibelixFlags.DoneOncePerSessionAutoabruf, false }, { mibelixFlags.KontenGeaendert, false }
+        };
+
         public static bool GetFlag(mibelixFlags Flag)
         {
+            if (mSitzung.ContainsKey(Flag)) return mSitzung[Flag];
             return LeseWert(Serializer.CurUser.Option.Flag, Flag.ToString()) == "1";
         }
 
         public static void SetFlag(mibelixFlags Flag, bool Value)
         {
-            SchreibeWert(Serializer.CurUser.Option.Flag, Flag.ToString(), Value ? "1" : "0");
+            if (mSitzung.ContainsKey(Flag)) mSitzung[Flag] = Value;
+            else SchreibeWert(Serializer.CurUser.Option.Flag, Flag.ToString(), Value ? "1" : "0");
         }
 
         public static void SetFlag(mibelixFlags Flag, bool? Value)

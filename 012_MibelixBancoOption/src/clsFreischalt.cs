@@ -160,7 +160,7 @@ namespace Mibelix.Banco.Option
                     if (RegTest)
                     {
                         if (ShowMsg)
-                            MibelixOption.MsgBox(
+                            Meldung(
                                 "Bitte beachten Sie: Wenn Sie sich nach der Testphase für die Basis-Version entscheiden, können Sie nur den ersten Benutzer nutzen.",
                                 "Neuer Benutzer");
                     }
@@ -188,6 +188,12 @@ namespace Mibelix.Banco.Option
             return false;
         }
 
+        // eigene Methode: IsFunctionAllowed und ReadRegState laden so auch ohne WPF (MessageBoxResult)
+        private static void Meldung(string text, string titel)
+        {
+            MibelixOption.MsgBox(text, titel);
+        }
+
         //---------------------------------------------------------------------------
         private static bool zeigeRegHinweis(mibelixFunctions Funct)
         {
@@ -209,7 +215,7 @@ namespace Mibelix.Banco.Option
             // Error code 999 shows the error text and skips the trial mapping, leaving the state
             // exactly as returned.
             if ((int)KA.Error.Code == 999)
-                MibelixOption.MsgBox(KA.Error.Text, "MsgBox.ReadRegState");
+                Meldung(KA.Error.Text, "MsgBox.ReadRegState");
             else
             {
                 // --- wenn Testver., dann wird die vorgelagerte Version temporär genutzt

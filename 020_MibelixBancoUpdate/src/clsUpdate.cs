@@ -33,7 +33,8 @@ namespace Mibelix.Banco.Update
         public string NewVersion { get; set; } =""; 
         public MibelixUpgrade Upgrade = null;
         public string CommBlz { get; set; } = "";
-        private MibelixProgress mProgress = null;
+        private object mProgressWin = null;   // object: die Klasse lädt so auch ohne WPF
+        private MibelixProgress mProgress { get { return (MibelixProgress)mProgressWin; } set { mProgressWin = value; } }
         private MibelixSocket mSocket = null;
         #endregion
 
@@ -223,7 +224,7 @@ namespace Mibelix.Banco.Update
                 {
                     // The path is computed once and cached. The setting is concatenated directly,
                     // so it must end with a path separator.
-                    mUpdatePath = MibelixOption.GetSetting(MibelixOption.mibelixSettings.DatenVerzeichnis) + "Update\\";
+                    mUpdatePath = MibelixOption.GetSetting(MibelixOption.mibelixSettings.DatenVerzeichnis) + "Update" + Path.DirectorySeparatorChar;
                 }
 
                 return mUpdatePath;

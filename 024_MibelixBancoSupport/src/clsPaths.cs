@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Microsoft.Win32;
 using Mibelix.Banco.Option;
-using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Support
 {

@@ -70,8 +70,7 @@ namespace Mibelix.Banco.Grids
         public static string KEINE_DATEN_KONTO = "Für dieses Konto sind diese Daten nicht verfügbar. Bitte wählen Sie ein anderes Konto oder eine andere Funktion";
 
         /// <summary>
-        /// Absolute pack URIs. They resolve only when the images are built as resources of the
-        /// QuasaNo assembly.
+        /// Absolute pack URIs. The images are built as resources of this library.
         /// </summary>
         public static System.Uri uriPlus = new System.Uri("pack://application:,,,/Mibelix.Banco;component/025_MibelixBancoGrids/src/Resources/plus.gif", System.UriKind.Absolute);
 

@@ -10,6 +10,7 @@ namespace Mibelix.Banco.Grids
     {
         public const int VISIBLE = 1, EDIT = 2, CANNOT_RESIZE = 4, CANNOT_REORDER = 8, CANNOT_RESORT = 32;
         private readonly int mFlag;
+        public ColumnFlags() : this(0) { }
         public ColumnFlags(int flag) { mFlag = flag; }
         public bool Visible { get { return (mFlag & VISIBLE) != 0; } }
         public bool Edit { get { return (mFlag & EDIT) != 0; } }
@@ -22,6 +23,7 @@ namespace Mibelix.Banco.Grids
     public class ColumnTypes
     {
         private readonly int mType;
+        public ColumnTypes() : this(0) { }
         public ColumnTypes(int type) { mType = type; }
         private bool Bit(int b) { return (mType & b) != 0; }
         public bool CHK { get { return Bit(1); } }

@@ -2219,5 +2219,14 @@ namespace Mibelix.Banco.Grids
       }
 
       #endregion
+
+      /// <summary>Hängt eine Zeile "Titel | Wert" an (Übersichten mit zwei Spalten).</summary>
+      public void AddGridRow(string sTitel, string sWert)
+      {
+         int row = Rows;
+         Rows = row + 1;
+         SetText(row, 0, sTitel);
+         SetText(row, 1, sWert);
+      }
    }
 }

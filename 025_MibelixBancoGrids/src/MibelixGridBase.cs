@@ -4868,7 +4868,7 @@ namespace Mibelix.Banco.Grids
             _frmSuche.ShowDialog();
         }
 
-        public void Druck(DruckOptionen opt, string[] Header, string[] BlockHeader, string[] Footer, string[] Summe)
+        public void Druck(DruckOptionen opt, string[] Header, string[] BlockHeader, string[] Footer, string[] Summe = null)
         {
             MibelixDruck.Druck(mGrid, mTable, opt, SelectedRowNumbers, lColumns, BlockHeader, Header, Footer, Summe);
         }

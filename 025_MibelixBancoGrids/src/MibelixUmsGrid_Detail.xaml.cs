@@ -1010,7 +1010,7 @@ namespace Mibelix.Banco.Grids {
                     string nl = MibelixOption.GetSetting(MibelixOption.mibelixSettings.localhbci);
                     // Loads the bank parameters for the account as a side effect of the check.
                     Global.BPD.Load(kontoDat.BLZ_Bank, kontoDat.HBCIVersion, nl, true, false);
-                    return kontoDat.KontoTyp == MibelixProcs.mibelixKontoTyp.offLine || kontoDat.KontoTyp == MibelixProcs.mibelixKontoTyp.offlineBPD;
+                    return kontoDat.KontoTyp == mibelixKontoTyp.offLine || kontoDat.KontoTyp == mibelixKontoTyp.offlineBPD;
                 }
             }
             return false;
@@ -1021,7 +1021,7 @@ namespace Mibelix.Banco.Grids {
             mPayPalShort = !Serialiser.CurUser.Option.Flag.UmsPayPalShowAll;
             foreach (KontoDaten kontoDat in mKontoliste) {
                 if (kontoDat.KontoID == KontoID) {
-                    return kontoDat.KontoTyp == MibelixProcs.mibelixKontoTyp.paypal;
+                    return kontoDat.KontoTyp == mibelixKontoTyp.paypal;
                 }
             }
             return false;
@@ -1031,8 +1031,8 @@ namespace Mibelix.Banco.Grids {
             foreach (KontoDaten kontoDat in mKontoliste) {
                 if (kontoDat.KontoID == KontoID) {
                     // Account types for which the empty-list text names the account.
-                    return (kontoDat.KontoTyp == MibelixProcs.mibelixKontoTyp.mari || kontoDat.KontoTyp == MibelixProcs.mibelixKontoTyp.offlineBPD) ||
-                            kontoDat.KontoTyp == MibelixProcs.mibelixKontoTyp.wertpapier;
+                    return (kontoDat.KontoTyp == mibelixKontoTyp.mari || kontoDat.KontoTyp == mibelixKontoTyp.offlineBPD) ||
+                            kontoDat.KontoTyp == mibelixKontoTyp.wertpapier;
                 }
             }
             return false;
@@ -3161,7 +3161,7 @@ namespace Mibelix.Banco.Grids {
                         foreach (KontoDaten dat in mKontoliste) {
                             // Counter-bookings can go to any offline account except the booking's
                             // own account.
-                            if (dat.KontoTyp == MibelixProcs.mibelixKontoTyp.offLine && dat.KontoID != umsatz.KontoID) {
+                            if (dat.KontoTyp == mibelixKontoTyp.offLine && dat.KontoID != umsatz.KontoID) {
                                 fnd = true;
                                 cxm.AddMenu(umb, dat.KontoName, "umb:" + dat.KontoID.ToString());
                             }

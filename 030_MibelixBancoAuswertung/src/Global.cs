@@ -85,7 +85,7 @@ namespace Mibelix.Banco.Auswertung
 #region var auswertung
 
         public enum eVariante { EinAus, Kontostand, KategorieVergleich, KategorieUmsätze, EmpfängerVergleich, 
-          EmpfängerUmsätze, Suche, Umsätze, KategorieEmpfänger, EmpfängerKategorie, Ein, Aus };
+          EmpfängerUmsätze, Suche, Umsätze, KategorieEmpfänger, EmpfängerKategorie, Ein, Aus, Auswahl, UmsatzkategorieVergleich };
 
         #endregion var auswertung
 

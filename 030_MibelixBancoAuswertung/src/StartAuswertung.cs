@@ -1,6 +1,5 @@
 using Mibelix.Banco.Charts;
 using Mibelix.Banco.Option;
-using MibelixNetDB.Types;
 using System;
 using System.Linq;
 using System.Windows.Forms;

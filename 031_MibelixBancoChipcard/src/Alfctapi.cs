@@ -43,10 +43,13 @@ namespace Mibelix.Banco.Chipcard
                 Global.WriteLog("LoadCTAPITreiber", "Load", sDriver, true);
                 // LoadLibrary returns 0 on failure; the handle is kept so FreeCTAPITreiber can
                 // release the same library.
-                hDLL = LoadLibrary(sDriver); //Loads the DLL file
+                // A driver that no native load serves here (no kernel32, no vendor DLL) may be the managed
+                // stand-in of stubs/CardReader: it hands over its functions itself (hDLL -1).
+                hDLL = CTAPITreiber.Laden(sDriver) ? -1 : LoadLibrary(sDriver); //Loads the DLL file
                 if (hDLL != 0)
                 {
                     sWhere = "pCT_Init";
+                    if (hDLL != -1) {
                     var IpFuncInit = GetProcAddress(hDLL, "CT_init");
                     // GetDelegateForFunctionPointer throws on a zero pointer rather than returning
                     // null, so a missing export lands in the catch, where sWhere names the step
@@ -69,6 +72,7 @@ namespace Mibelix.Banco.Chipcard
                     if (pCT_Data == null)
                     {
                         Global.WriteLog("LoadCTAPITreiber", "pCT_Data", "Not Found", true); return false;
+                    }
                     }
                     sWhere = "Session";
                     if (Global.gSession == null)
@@ -99,7 +103,7 @@ namespace Mibelix.Banco.Chipcard
             // The terminal is closed before the library is freed, because pCT_Close points into
             // the library and cannot be called once it is unloaded.
             Close_CT();
-            FreeLibrary(hDLL);
+            if (hDLL != -1) FreeLibrary(hDLL);
             LormeZo.ResetGlobals();
         }
 

@@ -17,6 +17,11 @@ namespace Mibelix.Banco.Import
 {
     public partial class ElleRa : Window
     {
+        /// <summary>
+        /// Seitennummern: nach Info (= Vorschau der Zahlungen, Seite 4) folgen Optionen und Info
+        /// </summary>
+        public enum Pages { Start, Format, Konto, Datei, Info }
+
         #region Variablen
         public Start s = new Start();
         public Konto k = new Konto();

@@ -1,7 +1,6 @@
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.WpfControls;
-using Mibelix.Banco.Util;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Option;
 

@@ -114,6 +114,9 @@ namespace Mibelix.Banco.Db
 
         public bool IsSQLite() { return DBType == eDBType.SQLite; }
 
+        /// <summary>Name der Datenbank auf dem SQL-Server (Datensicherung)</summary>
+        public string SQLDBName() { return mConn == null ? "" : mConn.Database; }
+
         public void Close()
         {
             if (mConn == null) return;

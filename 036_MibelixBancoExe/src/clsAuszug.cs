@@ -9,6 +9,8 @@ namespace Mibelix.Banco.Exe
 {
     static class clsAuszug
     {
+        /// <summary>Auszüge.Flags: 1 = von der Bank geholt und noch nicht angesehen.</summary>
+        public enum eFlag { FromBank = 1 }
         private const string TEMP_DIR  = "AuszugTemp";
         private const string TEMP_FILE = "temp_";
 

@@ -9,6 +9,8 @@ using Mibelix.Banco.Procs;
 namespace Mibelix.Banco.Exe {
 
   public static class clsDb {
+    /// <summary>Bits in Konten.Abruf: was beim automatischen Abruf geholt wird (wie KontoEditAbfrage sie setzt).</summary>
+    public enum kontoAbrufMask { Umsatz = 1, Saldo = 2, DAUSO = 4, TANTU = 8, Wertpapiere = 16, Kontoauszug = 32, DKBUMMonat = 64, DKBUMQuartal = 128 }
 
     static MibelixProgress progress;
 

@@ -17,6 +17,8 @@ namespace Mibelix.Banco.Exe
     /// </summary>
     public static class clsHbSubs
     {
+        /// <summary>Zahlungen.Typ einer Rechnung.</summary>
+        public enum TransTyp { Ra = 10 }
         /// <summary>
         /// Builds a one-line readable text for a pending order row; on any exception it shows the
         /// message and returns "".

@@ -21,10 +21,10 @@ namespace Mibelix.Banco.Exe
     /// <summary>Eine Gruppe (Tabelle Gruppen) mit ihrer Ebene im Baum.</summary>
     public class clsGruppe
     {
-        public int ID;
-        public int Parent;
-        public string Text;
-        public int Level;
+        public int ID { get; set; }
+        public int Parent { get; set; }
+        public string Text { get; set; }
+        public int Level { get; set; }
 
         public clsGruppe(int id, int parent, string text)
         {

@@ -16,6 +16,8 @@ namespace Mibelix.Banco.Exe
     /// </summary>
     internal static class clsRegeln
     {
+        /// <summary>Regeln.Typ (wie Parser.MibelixRegelTyp).</summary>
+        public enum eRegelTyp { rtKategorie = 0 }
         /// <summary>
         /// Set from !bSilent at each import; DoRegelLog writes nothing while it is false, so silent
         /// imports leave no log file.

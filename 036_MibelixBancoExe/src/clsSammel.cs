@@ -30,6 +30,8 @@ namespace Mibelix.Banco.Exe
     /// </summary>
     public static class clsSammel
     {
+        /// <summary>Status, mit dem AuftragEinfügen einen Sammelauftrag in die Aufträge stellt (5 = noch nicht gesendet).</summary>
+        public static class AuftragsModus { public const int Sammel1 = 5; }
         /// <summary>
         /// SQL fragment that matches the credit-transfer job codes. It is also used with IndexOf to
         /// classify a Kennung, so an empty Kennung (IndexOf returns 0) counts as a transfer.

@@ -4,7 +4,7 @@ namespace Mibelix.Banco.Parser
 {
     /// <summary>
     /// Daten eines Auslandsauftrags (DTAZV / pain.001.001.09 über HKAUP).
-    /// Entgelt: "00" Auftraggeber trägt alle, "01" Empfänger alle, "02" geteilt; Zahlungsart unter 20 = Überweisung.
+    /// Entgelt: "00" geteilt (SHAR), "01" Auftraggeber trägt alle (DEBT), "02" Empfänger (CRED); Zahlungsart unter 20 = Überweisung.
     /// </summary>
     public class MibelixDTAZVDaten
     {

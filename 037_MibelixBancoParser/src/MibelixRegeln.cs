@@ -12,9 +12,9 @@ namespace Mibelix.Banco.Parser
     /// T = Buchungstext, K = Konto/IBAN, C = BLZ/BIC, A = irgendwo, B = Betrag; Bedingung '=' enthält,
     /// 'N' enthält nicht; beim Betrag 'G' genau, '&lt;' kleiner, '&gt;' größer. Alle Bedingungen müssen
     /// zutreffen. Typ 0 setzt die Kategorie KatID, Typ 2 nimmt die Verwendungszweck-Zeile KatID als Namen,
-    /// Typ 3 setzt die Farbmarkierung KatID (Flags). Eine Regel mit KontoID gilt nur für Umsätze dieses
-    /// Kontos; die erste zutreffende Regel je Typ gewinnt. Gegenbuchungen (Typ 1) und Splitbuchungen
-    /// (Typ 4) legt dieser Lauf nicht an.
+    /// Typ 3 setzt die Farbmarkierung KatID (Flags), Typ 4 teilt einen neuen Umsatz nach einer
+    /// Splitbuchungsvorlage. Eine Regel mit KontoID gilt nur für Umsätze dieses Kontos; die erste
+    /// zutreffende Regel je Typ gewinnt. Gegenbuchungen (Typ 1) legt dieser Lauf nicht an.
     /// </summary>
     public class MibelixRegeln
     {
@@ -56,7 +56,7 @@ namespace Mibelix.Banco.Parser
         /// </summary>
         public bool RegelnAnwenden(int KontoID, MibelixUmsatz ums, Connection db)
         {
-            return Anwenden(mRegeln, KontoID, ums);
+            return Anwenden(mRegeln, KontoID, ums, db);
         }
 
         /// <summary>
@@ -67,12 +67,11 @@ namespace Mibelix.Banco.Parser
         {
             List<MibelixRegel> regeln = mRegeln.Where(r => RegIDs.Contains((int)r.ID)).ToList();
             int count = 0;
-            string sql = "SELECT * FROM Umsätze" + (bAlleUmsaetze || KontoID <= 0 ? "" : " WHERE KontoID = " + KontoID.ToString());
-            using (RecordSet rs = new RecordSet(sql, mDB))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze", mDB))
             {
-                rs.MoveFirst();
-                while (!rs.EOF)
+                for (rs.MoveFirst(); !rs.EOF; rs.MoveNext())
                 {
+                    if (!bAlleUmsaetze && KontoID > 0 && rs.GetLong("KontoID") != KontoID) continue;
                     MibelixUmsatz ums = new MibelixUmsatz();
                     ums.Name = new MibelixHbciText(rs.GetValue("Name"));
                     ums.VWZ = new MibelixHbciText(rs.GetValue("VWZ"));
@@ -91,13 +90,12 @@ namespace Mibelix.Banco.Parser
                         rs.Update();
                         count++;
                     }
-                    rs.MoveNext();
                 }
             }
             return count;
         }
 
-        private bool Anwenden(List<MibelixRegel> regeln, int KontoID, MibelixUmsatz ums)
+        private bool Anwenden(List<MibelixRegel> regeln, int KontoID, MibelixUmsatz ums, Connection db = null)
         {
             List<long> erledigt = new List<long>();
             foreach (MibelixRegel r in regeln)
@@ -117,6 +115,9 @@ namespace Mibelix.Banco.Parser
                     case MibelixRegelTyp.entFarb:
                         ums.Flags = r.KatID;
                         break;
+                    case MibelixRegelTyp.entSplt:
+                        if (db == null || ums.Count() > 0 || !SplitVorlage(r.Daten, ums, db)) continue;
+                        break;
                     default:
                         continue;
                 }
@@ -128,6 +129,41 @@ namespace Mibelix.Banco.Parser
                 if (mLog) Logger.WriteLog(sLog);
             }
             return erledigt.Count > 0;
+        }
+
+        /// <summary>
+        /// Übernimmt die Splitbuchungen der Vorlage (Daten = KontoID Tab BuchungsID, UmsZusatz Typ 1) in
+        /// den Umsatz, im Verhältnis zum Betrag der Vorlage; die letzte nimmt den Rundungsrest auf.
+        /// </summary>
+        private static bool SplitVorlage(string sDaten, MibelixUmsatz ums, Connection db)
+        {
+            string[] d = (sDaten ?? "").Split('\t');
+            if (d.Length < 2) return false;
+            List<MibelixUmsatzSplit> vorlage = new List<MibelixUmsatzSplit>();
+            using (RecordSet rs = new RecordSet("SELECT * FROM UmsZusatz WHERE Typ = " + ((int)mibelixUmsatz.eTyp.Splittbuchung).ToString() + " ORDER BY ID", db))
+            {
+                for (rs.MoveFirst(); !rs.EOF; rs.MoveNext())
+                {
+                    if (rs.GetLong("KontoID") != MibelixProcs.StringToInt(d[0]) || rs.GetValue("BuchungsID") != d[1]) continue;
+                    MibelixUmsatzSplit split = new MibelixUmsatzSplit();
+                    split.Betrag.Wert = rs.GetValue("Betrag");
+                    split.Name = new MibelixHbciText(rs.GetValue("Name"));
+                    split.VWZ = new MibelixHbciText(rs.GetValue("VWZ"));
+                    split.KatID = rs.GetLong("Kategorie");
+                    vorlage.Add(split);
+                }
+            }
+            double dVorlage = vorlage.Sum(v => MibelixProcs.BetragWert(v.Betrag.Wert));
+            if (dVorlage == 0) return false;
+            double dBetrag = MibelixProcs.BetragWert(ums.Betrag.Wert), dRest = dBetrag;
+            for (int i = 0; i < vorlage.Count; i++)
+            {
+                double dTeil = i == vorlage.Count - 1 ? dRest : Math.Round(dBetrag * MibelixProcs.BetragWert(vorlage[i].Betrag.Wert) / dVorlage, 2);
+                dRest -= dTeil;
+                vorlage[i].Betrag.Wert = MibelixProcs.Betrag2String(Math.Round(dTeil, 2));
+                ums.Add(vorlage[i]);
+            }
+            return true;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Sepa;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Option;
+using static Mibelix.Banco.Grids.Global;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -13,6 +13,7 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Sepa;
+using static Mibelix.Banco.Grids.Global;
 
 namespace Mibelix.Banco.WpfControls
 {
@@ -38,7 +39,19 @@ namespace Mibelix.Banco.WpfControls
             Sammel = 55,     // Zahlung per Sammler senden
             SAMassen = 60,   // Massenzahlung erstellen
             Rechnung = 70,
-            Freischalt = 99
+            Freischalt = 99,
+            // Namen der Aufrufer für dieselben Modi
+            Ueberweisung = Ueberw, ueberweisung = Ueberw, ZAHLUNG_ERFASSEN = Ueberw, neu = Ueberw,
+            IPZ = Echtzeit,
+            DAuftrag = Dauer, dauer = Dauer, Terminueberweisung = Dauer,
+            TUeberweisung = Termin, termin = Termin, Termingeldanlage = Termin,
+            Lastschrift = Last, last = Last,
+            Umbuchung = Umbuch, umbuchen = Umbuch, UMBUCHUNG_ERFASSEN = Umbuch,
+            AuslandsUeberweisung = Ausland, Auslandsueberw = Ausland, sepa = Ausland,
+            buchung = Offline, lladen = Offline,
+            ManuelleTermingeldanlage = Wiederk,
+            all = Sammel,
+            Rech = Rechnung
         }
 
         public enum MibelixZahlTyp
@@ -48,7 +61,14 @@ namespace Mibelix.Banco.WpfControls
             Umb = 2,
             LastBasis = 3,
             LastCor1 = 4,
-            LastFirmen = 5
+            LastFirmen = 5,
+            // Namen der Aufrufer für dieselben Typen
+            Ueb = Gut, Gutschrift = Gut, Einzahlung = Gut, Income = Gut,
+            Lastschrift = Last, Abbuchung = Last, Auszahlung = Last, Expense = Last,
+            Umbuchung = Umb,
+            SEPA = LastBasis, sepalastschrift = LastBasis,
+            SEPAKopf = LastCor1, HKDSC = LastCor1,
+            SEPAB2B = LastFirmen, sepabankeinzug = LastFirmen
         }
 
         private Connection mDbConn;
@@ -413,6 +433,18 @@ namespace Mibelix.Banco.WpfControls
             get { return txtIBAN.Text; }
             set { txtIBAN.Text = value; }
         }
+
+        /// <summary>Vorgaben aus dem XAML (Kaufseite): Empfänger-BIC/BLZ, -Name, -IBAN/Konto.</summary>
+        public string GesetzBlz { get { return EmpfBLZ; } set { EmpfBLZ = value; } }
+        public string GesetzName { get { return EmpfName; } set { EmpfName = value; } }
+        public string GesetzKontoNr { get { return EmpfKontoNr; } set { EmpfKontoNr = value; } }
+
+        /// <summary>Höchstlänge des Verwendungszwecks.</summary>
+        public int VerwendungMaxLen { get { return txtVwz.MaxLength; } set { txtVwz.MaxLength = value; } }
+
+        /// <summary>Im XAML der Kaufseite gesetzt; das Formular wertet beide nicht aus.</summary>
+        public int Zahlungsart { get; set; }
+        public int EckPunkt { get; set; }
 
         public string EmpfName
         {

@@ -8,6 +8,13 @@ namespace Mibelix.Banco.Procs
         public const int All24Bit = 0xFFFFFF;
     }
 
+    /// <summary>Values of Aufträge.Typ: an order still to send, and one that was sent.</summary>
+    public static class Auftr
+    {
+        public const int ciAuftrag = 0;
+        public const int ciAltAuftrag = 1;
+    }
+
     /// <summary>
     /// Account type as stored in Konten.KontoTyp. The types are bit flags, so a filter of several
     /// types is tested with a bitwise AND; the first ten values are those of the NetApi (008).
@@ -59,10 +66,10 @@ namespace Mibelix.Banco.Procs
     public enum HbSecModus
     {
         NotSet = -1,
-        RDH = 0, HB_RDH = 0, Rdh1 = 0, RdhRdh1 = 0, HB_MODUS_RDH = 0, hbSecRdhMedium = 0,
+        RDH = 0, HB_RDH = 0, Rdh1 = 0, RdhRdh1 = 0, HB_MODUS_RDH = 0,
         DDV = 1, Ddv = 1, HBCIChip = 1, HB_MODUS_RBA = 1,
         PinTan = 2, HB_HBCI_PIN_TAN = 2, HttpsPinTan = 2, HBCIPinTan = 2, PINTAN = 2, HB_MODUS_PINTAN = 2,
-        mode_PINTAN = 2, mode_PIN = 2, mode_300 = 2, HHD = 2, HKTAN = 2, chipGenTAN = 2,
+        mode_PINTAN = 2, mode_PIN = 2, HHD = 2, HKTAN = 2, chipGenTAN = 2,
         HB_FINTS_PIN_TAN = 3,
         HB_BTX_PIN_TAN = 4,
         Rdh3 = 5, HB_RDH_3 = 5, RdhRdh3 = 5,
@@ -70,7 +77,7 @@ namespace Mibelix.Banco.Procs
         Rdh2 = 7, HB_RDH_2 = 7, RdhRdh2 = 7, HB_MODUS_RDH_2_2 = 7,
         Rdh7 = 8, HB_RDH_7 = 8, RdhRdh7 = 8,
         Rdh9 = 9, HB_RDH_9 = 9, RdhRdh9 = 9,
-        SEC_NONE = 10, HB_OFFLINE = 10,
+        SEC_NONE = 10, HB_OFFLINE = 10, mode_300 = 10,
         Rdh10 = 11, HB_RDH_10 = 11, RdhRdh10 = 11, HB_MODUS_RDH_10 = 11, HB_MODUS_RDH_10_2 = 11,
         Rah7 = 20, HB_RAH_7 = 20, RdhRah7 = 20, HB_MODUS_RAH_7 = 20, HB_MODUS_RAH = 20, HB_MODUS_RAH_6 = 20,
         Rah9 = 21, HB_RAH_9 = 21, RdhRah9 = 21,
@@ -78,7 +85,7 @@ namespace Mibelix.Banco.Procs
         EBICS = 30, Ebics = 30, SEC_EBICS = 30, EbicsModus = 30, EbicsT = 30, mode_EBICS = 30, EBICS_27 = 30,
         EBICS_PPUPC = 30,
         PayPal = 40, SEC_PAYPAL = 40,
-        SEC_SSCDKB = 100, SSC_DKB = 100, SCREENSCRAPEINCL_KK = 100,
+        SEC_SSCDKB = 100, SSC_DKB = 100, SCREENSCRAPEINCL_KK = 100, hbSecRdhMedium = 100,
         SEC_SSC = 101, SSC = 101, SSCSec = 101, SCREENSCRAPEPIN_TAN = 101
     }
 

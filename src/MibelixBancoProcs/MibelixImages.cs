@@ -16,12 +16,11 @@ namespace Mibelix.Banco.Procs
 
     /// <summary>
     /// Die Bilder des Skin-Ordners (Einstellung ePathMibelixADD): Unterordner Toolbar, Icons und
-    /// Konten mit *.png. Die Bilder gelten für alle Instanzen; ein unbekannter Name liefert ein
-    /// leeres Bild.
+    /// Konten mit *.png. Ein unbekannter Name liefert ein leeres Bild.
     /// </summary>
     public class MibelixImages
     {
-        private static readonly Dictionary<string, List<ImageItem>> mBilder = new Dictionary<string, List<ImageItem>>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, List<ImageItem>> mBilder = new Dictionary<string, List<ImageItem>>(StringComparer.OrdinalIgnoreCase);
 
         public void Fill(string path)
         {
@@ -49,7 +48,7 @@ namespace Mibelix.Banco.Procs
             }
         }
 
-        private static ImageItem ByName(string ordner, string name)
+        private ImageItem ByName(string ordner, string name)
         {
             List<ImageItem> list;
             ImageItem item = null;

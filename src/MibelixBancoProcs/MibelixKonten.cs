@@ -154,7 +154,7 @@ namespace Mibelix.Banco.Procs
 
         /// <summary>
         /// Reloads the list with the accounts whose type has a bit of typ. With a user name only the
-        /// accounts that user may read (right ReadAccount) are loaded.
+        /// accounts the logged-in user may see (right ReadAccount) are loaded.
         /// </summary>
         public void Fill(Connection conn, mibelixKontoTyp typ = mibelixKontoTyp.Alle, string user = "")
         {
@@ -168,7 +168,9 @@ namespace Mibelix.Banco.Procs
                     k.Nr = rs.GetLong("Nr");
                     k.KontoID = rs.GetLong("ID");
                     k.KontoTyp = (mibelixKontoTyp)rs.GetLong("KontoTyp");
-                    if (k.Nr > 0 && (typ == mibelixKontoTyp.Alle || (k.KontoTyp & typ) != 0)
+                    // The user's rights name the account by BLZ and number: they learn its ID here.
+                    MibelixOption.Rechte.SetKontoID(k.KontoID, rs.GetValue("BLZ_Konto"), rs.GetValue("KontoNummer"), rs.GetValue("UnterKonto"), false);
+                    if (k.Nr > 0 && Passt(k, typ)
                         && (string.IsNullOrEmpty(user) || MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.ReadAccount, k.KontoID)))
                     {
                         Lese(k, rs, rsBank);
@@ -178,6 +180,12 @@ namespace Mibelix.Banco.Procs
                 }
             }
             if (ItemByID(AktivKontoID) == null) AktivKontoID = Count > 0 ? Items[0].KontoID : 0;
+        }
+
+        /// <summary>True when the account type has a bit of typ (Alle: every account, also type 0).</summary>
+        static bool Passt(KontoDaten k, mibelixKontoTyp typ)
+        {
+            return typ == mibelixKontoTyp.Alle || (k.KontoTyp & typ) != 0;
         }
 
         static void Lese(KontoDaten k, RecordSet rs, RecordSet rsBank)
@@ -245,7 +253,7 @@ namespace Mibelix.Banco.Procs
                 cbo.Items.Add(new KontoDaten("", "Alle Konten", 0) { KontoTyp = mibelixKontoTyp.SammelAlle });
             foreach (KontoDaten k in Items)
             {
-                if (typ != mibelixKontoTyp.Alle && (k.KontoTyp & typ) == 0) continue;
+                if (!Passt(k, typ)) continue;
                 if (Recht != 0 && !MibelixOption.Rechte.HasRight(Recht, k.KontoID)) continue;
                 cbo.Items.Add(k);
                 if (k.KontoID == AktivKontoID) cbo.SelectedItem = k;

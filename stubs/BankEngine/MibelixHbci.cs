@@ -34,7 +34,7 @@ namespace EvviDex
         public HbZahlVerkehr ZahlVerkehr;
         public HbAuszug Auszug;
         public HbCard Card = new HbCard();
-        public HbParser Parser = new HbParser();
+        public MibelixHbParse Parser = new MibelixHbParse();
         public List<string> Meldungen = new List<string>();
         public HbRequests Request;
         internal readonly List<DrateNia.clsRequestDaten> Reqs = new List<DrateNia.clsRequestDaten>();
@@ -153,9 +153,15 @@ namespace EvviDex
                     return true;
                 case HbSendeModus.HbSMSync:
                     return Sync(0);
+                case HbSendeModus.HbSMAnonym:   // anonymous dialog: the bank sends only its parameters
+                    return Init(false);
                 case HbSendeModus.HbSMTAB:
                     if (!Init(true)) return false;
-                    if (Daten != null) Daten.TANMediumBez = "Stand-in TAN-Generator";
+                    int n = AddRequest(0, "HKTAB", Daten, eAuftragTyp.aufAdmin);
+                    Reqs[n - 1].Status = HbStatus.HbSuccess;
+                    Reqs[n - 1].Antworten.Add(new DrateNia.clsSegment { Kennung = "HITAB" }
+                        .Set("TANMediumListe", "TANMediumKlasse:1", "G").Set("TANMediumListe", "Status:1", "1")
+                        .Set("TANMediumListe", "Kartennummer:1", User.Benutzer).Set("TANMediumListe", "TANMediumBez:1", "Stand-in TAN-Generator"));
                     return true;
                 case HbSendeModus.HbSMChangePIN:
                     if (!Init(true)) return false;
@@ -315,6 +321,7 @@ namespace EvviDex
         public void Clear() { Posten.Clear(); Auftrag = new RenneDor.clsAuftragsDaten(); }
         public void Add(ref string Kennung) { Auftrag.Kennung = Kennung; Posten.Add(Auftrag); Auftrag = new RenneDor.clsAuftragsDaten(); }
         public int SetIt(int ID, ref string Kennung) => NichtAngeboten(Kennung);
+        public int SendDirekt(int ID, ref string Kennung, ref string PainDescriptor, ref string Xml) => NichtAngeboten(Kennung);
     }
 
     public class HbDepot : HbTeil
@@ -387,12 +394,13 @@ namespace EvviDex
         public int ValidateBankKey(string Benutzer, string KeyNr, string KeyVer, string Hash) => 0;
     }
 
-    public class HbParser
+    public class MibelixHbParse
     {
         public ParserDepot Depot = new ParserDepot();
         public RenneDor.clsUmsatzDaten Umsatz = new RenneDor.clsUmsatzDaten();
         /// <summary>Purpose text as it goes to the bank: line breaks become blanks.</summary>
         public string AutoText(string s) => (s ?? "").Replace("\r", "").Replace('\n', ' ');
+        public string AutoText(ref string s) => AutoText(s);
         public string GetLog() => "";
     }
 
@@ -436,6 +444,9 @@ namespace DrateNia
         public string Kennung = "";
         internal Dictionary<string, string> Werte = new Dictionary<string, string>();
         internal clsSegment Set(string el, string sub, string wert) { Werte[el + ":" + sub] = wert ?? ""; return this; }
+        /// <summary>Value of a repeated element (ElementNr, 1-based) and sub-element.</summary>
+        public string get_ValueMulti(string ElementName, string SubElementName, int ElementNr, int SubElementNr)
+            => Werte.TryGetValue(ElementName + ":" + SubElementName + ":" + ElementNr, out var v) ? v : "";
         public string get_ValueBinary(string ElementName, string SubElementName = "") => get_Value(ElementName, SubElementName);
         public string get_Value(string ElementName, string SubElementName = "")
             => Werte.TryGetValue(ElementName + ":" + (SubElementName ?? ""), out var v) ? v : "";
@@ -481,6 +492,7 @@ namespace RenneDor
         public void set_Wert(string w) => Wert = w ?? "";
         public void set_Währung(string w) => Währung = string.IsNullOrEmpty(w) ? "EUR" : w;
         public string get_Wert() => Wert;
+        public string get_Währung() => Währung;
         public string get_Datum() => Datum;
     }
 

@@ -166,7 +166,7 @@ namespace EvviDex.Bank
             decimal saldo = SaldoBis(konto, von.AddDays(-1));
             var sb = new StringBuilder();
             sb.Append(":20:STARTUMS\r\n:25:" + BLZ + "/" + (string)konto.Attribute("Nummer") + "\r\n:28C:1/1\r\n");
-            if (vorgemerkt) sb.Append(":34F:" + w + "0,\r\n:13:" + DateTime.Now.ToString("yyMMddHHmm") + "\r\n");
+            if (vorgemerkt) sb.Append(":34F:" + w + "0,\r\n:13D:" + DateTime.Now.ToString("yyMMddHHmm") + "+0100\r\n");
             else sb.Append(":60F:" + (saldo < 0 ? "D" : "C") + von.AddDays(-1).ToString("yyMMdd") + w + Fmt(saldo) + "\r\n");
             foreach (var b in liste)
             {

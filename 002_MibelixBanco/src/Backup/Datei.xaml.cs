@@ -10,7 +10,6 @@ using Mibelix.Banco.Procs;
 using System.IO;
 using System.Windows.Controls.Primitives;
 using Microsoft.Win32;
-using Mibelix.Banco.Crypt;
 
 namespace Mibelix.Banco.Backup
 {

@@ -1,5 +1,4 @@
 using Mibelix.Banco;
-using Mibelix.Banco.DbAccess;
 using Mibelix.Banco.Wizard;
 
 using System.IO.Compression;
@@ -14,5 +13,8 @@ namespace Mibelix.Banco.Backup
                         /// <summary>
                         /// Restore_Start is pinned at 8, so these three are 9, 10 and 11.
                         /// </summary>
-                        Backup_Decrypt, Restore_Decrypt }
+                        Backup_Decrypt, Restore_Decrypt,
+                        // Namen der Aufrufer (Hauptprogramm, Login-Assistent)
+                        backup = Backup, restore = Restore, umzug = Umzug_Backup, Manual = Manuell, Auto = Backup_Auto,
+                        BegrTools = Umzug_Restore, SQLConvert = Backup_Auto }
 }

@@ -1049,7 +1049,7 @@ namespace Mibelix.Banco.Exe.Pages
                     if (sX != "")
                     {
                         if (sY == "")
-                            sY = clsAnzeige.Betrag2String(sX.BetragWert() + umsatz.Betrag.Wert.BetragWert());
+                            sY = MibelixProcs.Betrag2String(sX.BetragWert() + umsatz.Betrag.Wert.BetragWert());
                     }
                 }
 

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Shapes;
 
 using Mibelix.Banco.Db;
-using Mibelix.Banco.UI;
 using System.Diagnostics;
 
 namespace Mibelix.Banco.SQLConvert

@@ -17,9 +17,18 @@ public enum EbicsAdm
     Sync,
     PrintIni,
     UpgradeKeys,
-    SigFile,
-    ModifyAuth,
-    // Names the main program (036 clsEbics, clsHbSubs) uses for the actions above.
+    // The names the main program (036) uses for the actions above.
+    InitEbics = Einrichtung,
+    einFirstInit = Einrichtung,
+    ebInis = Einrichtung,
+    Keys = BankKeys,
+    Query_Bankkeys = BankKeys,
+    KeyResync = GetKeyAndSync,
+    Query_Bankkeys_Sync = GetKeyAndSync,
+    Query_Bankkeys_Sync4 = GetKeyAndSync,
     GetProtokoll = Protokoll,
-    InitEbics = Einrichtung
+    GetProtokol = Protokoll,
+    DLProt = Protokoll,
+    SigFile = PrintIni,
+    ModifyAuth = UpgradeKeys
 }

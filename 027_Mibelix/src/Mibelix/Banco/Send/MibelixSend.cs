@@ -138,7 +138,8 @@ namespace Mibelix.Banco.Send
             clsBank bank = Global.BankSend.Add();
             bank.BankID = BankID;
             FalschElement = 0;
-            if (!clsDb.HbSetUserByID(bank)) return false;
+            clsFirstInit.IsInit = true;     // a new key file need not exist yet
+            if (!clsDb.HbSetUserByID(bank)) { clsFirstInit.IsInit = false; return false; }
             bool ok = clsFirstInit.DoHbciFirstInit(bNewKeys, bKeysFree, out FalschElement);
             clsFirstInit.IsInit = false;
             return ok;

@@ -412,7 +412,7 @@ namespace Mibelix.Banco.Send
                     rsAusf = new RecordSet("SELECT * FROM Bestand WHERE ID = 0", Global.Db);
 
                     // Aufträgen und Kategorien hier einspeichern
-                    for (var j = 1, loopTo = Global.Hb.Bestand.Count; j <= loopTo; j++)
+                    for (int j = 1, loopTo = Global.Hb.Bestand.Count; j <= loopTo; j++)
                     {
                         rsAusf.AddNew();
                         i += 1;
@@ -584,7 +584,7 @@ namespace Mibelix.Banco.Send
                 var rsAusf = new RecordSet("SELECT * FROM Sammelaufträge WHERE ID = 0", Global.Db);
 
                 // Aufträgen und Kategorien hier einspeichern
-                for (var j = 1, loopTo = Global.Hb.Bestand.Count; j <= loopTo; j++)
+                for (int j = 1, loopTo = Global.Hb.Bestand.Count; j <= loopTo; j++)
                 {
                     rsAusf.AddNew();
                     rsAusf.SetValue("Kennung", Kennung);

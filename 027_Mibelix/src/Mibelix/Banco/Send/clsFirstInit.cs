@@ -7,6 +7,8 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Db;
 using RenneDor;
 using EvviDex;
+using HbSecModus = EvviDex.HbSecModus;
+using HbMedium = EvviDex.HbMedium;
 namespace Mibelix.Banco.Send
 {
     static partial class clsFirstInit

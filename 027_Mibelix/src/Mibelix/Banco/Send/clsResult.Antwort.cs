@@ -76,6 +76,31 @@ namespace Mibelix.Banco.Send {
             return true;
         }
 
+        /// <summary>
+        /// Writes the transactions the engine read from the last answer (Hb.Umsatz, e.g. credit-card statements)
+        /// through the parser's writer; Saldo, when given, is the closing balance the balances are derived from.
+        /// </summary>
+        private static void pWriteUmsToDb(int KontoID, string Saldo) {
+            var liste = new System.Collections.Generic.List<Parser.MibelixUmsatz>();
+            for (int i = 1; i <= Global.Hb.Umsatz.Count; i++) {
+                RenneDor.clsUmsatzDaten d = Global.Hb.Umsatz[i];
+                var u = new Parser.MibelixUmsatz();
+                u.Buchungsdatum = d.BuchungsDatum;
+                u.Wertstellungsdatum = d.AusfDatum == "" ? d.BuchungsDatum : d.AusfDatum;
+                u.Betrag.Wert = d.Betrag.Wert;
+                u.Betrag.Waehrung = d.Betrag.Währung;
+                u.GegenKonto.Nummer = d.GegenKonto.Nummer;
+                u.GegenKonto.BLZ = d.GegenKonto.BLZ;
+                u.GegenKonto.IBAN = d.GegenKonto.IBAN;
+                u.GegenKonto.BIC = d.GegenKonto.BIC;
+                u.Name.SetAll(d.GegenName.GetAll('\t'));
+                u.VWZ.SetAll(d.Vwz.GetAll('\t'));
+                u.SchlussSaldo.Wert = d.SchlussSaldo.Wert;
+                liste.Add(u);
+            }
+            if (liste.Count > 0) Parser.MibelixWriteToDB.WriteToDatabase(KontoID, liste, Global.Db, ParserCallback, Saldo);
+        }
+
         /// <summary>Logs the bank's messages to the dialog start of the bank with this number in the send list.</summary>
         private static void CheckDlgInitRueckmeldungen(int BankNr) {
             foreach (string meldung in Global.Hb.Meldungen) Log.Out(meldung);

@@ -6,6 +6,7 @@ using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using mibelixRights = Mibelix.Banco.Option.MibelixOption.mibelixRights;
+using HbInstFlags = Mibelix.Banco.Send.eBankflags;
 
 namespace Mibelix.Banco.Send
 {

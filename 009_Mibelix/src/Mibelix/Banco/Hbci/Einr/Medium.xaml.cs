@@ -388,7 +388,7 @@ namespace Mibelix.Banco.Hbci.Einr
                 cmd = "SetDaten";
                 Hb.User.PIN = "";
                 Hb.User.Medium = EvviDex.HbMedium.HB_CHIP;
-                Hb.User.SecModus = Global.Modus;
+                Hb.User.SecModus = (EvviDex.HbSecModus)Global.Modus;
                 // Flags and medium must be set before SetDaten, which applies them to the card
                 // session before the entries are counted.
                 Hb.User.Flags = 1;

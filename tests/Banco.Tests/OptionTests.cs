@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Login;
+using Mibelix.Banco.Option;
+using Xunit;
+
+public class OptionTests
+{
+    // Alle Pfade (Programm, Einstellungen, Benutzer) in ein leeres Verzeichnis; FixData aus der Ausgabe.
+    private static string TempPfade()
+    {
+        string d = Path.Combine(Path.GetTempPath(), "opttest_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(d);
+        var p = new MibelixPaths { Root = d, AllUser = d, CurUser = d, Layouts = d, Skin = d,
+            FixData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData") + Path.DirectorySeparatorChar };
+        typeof(MibelixOption).GetField("mPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, p);
+        typeof(MibelixOption).GetField("mSerializer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        return d;
+    }
+
+    [Fact]
+    public void Einstellung_und_Flag_geschrieben_und_gelesen()
+    {
+        string d = TempPfade();
+        // Unter Mono kein WPF: RalleTor liest/schreibt die Datei nicht (MessageBox, DataGridLengthUnitType);
+        // die Einstellungen des Benutzers (CurrentUser) sind dieselben, die Serializer.Write speichert.
+        var ser = new Mibelix.Banco.Serialize.RalleTor();
+        MibelixOption.Serializer = ser;
+        MibelixOption.SetSetting(MibelixOption.mibelixSettings.PdfPath, d + "Auszuege");       // Feld der Settings
+        MibelixOption.SetSetting(MibelixOption.mibelixSettings.AutoAbrufModus, "2");           // ohne eigenes Feld
+        MibelixOption.SetSetting(MibelixOption.mibelixSettings.eStartExitPage, "Umsätze");     // Settings.LetzteSeite
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.BackupAsk, true);                     // Flags.BackupAutoAsk
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.CheckedAskAutoabruf, true);           // ohne eigenes Feld
+
+        Assert.Equal(d + "Auszuege", ser.CurUser.Option.Setting.PdfPath);
+        Assert.True(ser.CurUser.Option.Flag.BackupAutoAsk);
+        Assert.Equal("2", MibelixOption.GetSetting(MibelixOption.mibelixSettings.AutoAbrufModus));
+        Assert.Equal("Umsätze", MibelixOption.GetSetting(MibelixOption.mibelixSettings.LastPage));
+        Assert.True(MibelixOption.GetFlag(MibelixOption.mibelixFlags.CheckedAskAutoabruf));
+        Assert.False(MibelixOption.GetFlag(MibelixOption.mibelixFlags.AutoBackup));
+        Assert.Equal("", MibelixOption.GetSetting(MibelixOption.mibelixSettings.ImXMLCopy));   // Flag gleichen Namens bleibt getrennt
+        Assert.Equal(d, MibelixOption.GetSetting(MibelixOption.mibelixSettings.DbPfad));       // Pfade aus Paths
+    }
+
+    [Fact]
+    public void Recht_erteilt_und_verweigert()
+    {
+        var r = new colRechte();
+        Assert.True(r.HasRight(MibelixOption.mibelixRights.Ueberweisung, 5));                 // Administrator
+        // eingeschränkt: Konto 5 sichtbar, Umsätze, Abruf - keine Überweisung; neue Konten nichts
+        Assert.True(r.ParseRights("0;0\n0;;;;000000\n5;12345678;4711;;110001"));
+        Assert.True(r.HasRight(MibelixOption.mibelixRights.UmsatzAnzeigen, 5));
+        Assert.True(r.HasRight(MibelixOption.mibelixRights.Abruf, 5));
+        Assert.False(r.HasRight(MibelixOption.mibelixRights.Ueberweisung, 5));
+        Assert.False(r.HasRight(MibelixOption.mibelixRights.Saldo, 9));
+        Assert.False(r.HasRightKonten());
+        Assert.False(r.ParseRights("kein Rechte-Text"));
+    }
+
+    [Fact]
+    public void Benutzer_angelegt_gefunden_und_Passwort_geprueft()
+    {
+        string d = TempPfade();
+        string db = d + "HbDat001.alfdb8";
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), db);
+        // wie UserDat.NeueDatenbank
+        Assert.True(Procs.ChangePassword(db, "geheim", false, "Erika"));
+        Procs.AddUser(1, "Erika", db, d + "BanCo001.aop8");
+
+        UserList.FillWechselList();
+        Assert.True(UserList.Exists("erika"));
+        UserData usr = UserList.ItemByID(1);
+        Assert.Equal(db, usr.DbPath);
+        Assert.True(usr.Aktiv);
+        Connection cnn = null;
+        RecordSet rs = Procs.FindUser(ref cnn, 1);
+        Assert.Equal("HbDat001.alfdb8", rs.GetValue("Pfad"));                                  // relativ zum Programm
+        rs.Close();
+        cnn.Close();
+
+        Assert.True(Procs.PasswordExists(usr));
+        Assert.True(Procs.CheckPassword(ref usr, "geheim"));
+        Assert.False(Procs.CheckPassword(ref usr, "Geheim"));
+    }
+}
