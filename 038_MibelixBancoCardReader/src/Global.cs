@@ -12,7 +12,9 @@ namespace Mibelix.Banco.CardReader
     {
         public enum eProtokoll { pcsc, ctapi }
 
-        public static MibelixCTInstall gfrm;
+        // held as object, so this class also loads where WPF cannot (the tests under Mono)
+        private static object mfrm;
+        public static MibelixCTInstall gfrm { get { return (MibelixCTInstall)mfrm; } set { mfrm = value; } }
         public static RalleTor mSerializer;
         public static eProtokoll gProtokoll = eProtokoll.pcsc;
         public static List<PeldaVio> glReader = new List<PeldaVio>();
