@@ -107,10 +107,21 @@ namespace Mibelix.Banco.DockControls
             try
             {
                 if (DoNotSave || !LoadFinished || mPageKey == null) return;
+                CurrentUser user = MibelixOption.Serializer.CurUser;
+                DockPage dp = user.GetDockPage(mPageKey);
+                if (dp == null)
+                {
+                    dp = new DockPage { Key = mPageKey };
+                    user.DockBars.Add(dp);
+                }
                 foreach (MibelixDockItem item in Items)
                 {
-                    DockBar bar = MibelixOption.Serializer.DockBar(mPageKey, item.Key);
-                    if (bar == null) continue;
+                    DockBar bar = dp.GetDockBar(mPageKey, item.Key);
+                    if (bar == null)
+                    {
+                        bar = new DockBar { Key = item.Key };
+                        dp.PageDockBars.Add(bar);
+                    }
                     bar.State = (int)item.State;
                     bar.Pos = item.Pos;
                     bar.Align = (int)item.Align;

@@ -2,12 +2,9 @@ using System;
 using System.Windows.Forms;
 using Mibelix.Banco.Secure;
 using Mibelix.Banco.Db;
-using Mibelix.Banco.Systemvars;
-using Mibelix.Banco.Chip;
 using Mibelix.Banco.Send;
 using Mibelix.Banco.Parser;
 using Mibelix.Banco.Procs;
-using Mibelix.Banco.File;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Login;
 

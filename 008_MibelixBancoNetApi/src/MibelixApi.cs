@@ -8,7 +8,6 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Send;
 using Mibelix.Banco.Secure;
-using Mibelix.Banco.Send.HBCI;
 using Mibelix.Banco.Procs;
 using System.IO;
 using System.Windows;

@@ -1,7 +1,6 @@
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Send;
-using Mibelix.Banco.Send.HBCI;
 using Mibelix.Banco.Procs;
 using System;
 using System.Collections.Generic;

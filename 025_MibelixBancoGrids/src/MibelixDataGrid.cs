@@ -1,4 +1,3 @@
-using BraneRel;
 using Mibelix.Banco.Controls;
 using static Mibelix.Banco.Grids.Global;
 using Mibelix.Banco.Procs;

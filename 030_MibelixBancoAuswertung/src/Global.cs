@@ -80,6 +80,9 @@ namespace Mibelix.Banco.Auswertung
 
         public enum eModus { Normal, Zeitraum, Auswahl, Change, Start, ChangeStart, Load, SaveSitzung };
 
+        /// <summary>Typ of the saved evaluations in table Daten (SaveAuswertung: 1 evaluation, 2 start chart).</summary>
+        public enum eTyp { Auswertung = 1, AuswStart = 2 };
+
         #endregion modus auswertung
 
 #region var auswertung

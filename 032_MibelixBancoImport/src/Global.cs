@@ -111,7 +111,10 @@ namespace Mibelix.Banco.Import
 
 
         //***** Utilities *******
-        public static ElleRa gfrmImport;
+        // Fenster (WPF) in einer eigenen Klasse: so lädt Global auch ohne WPF (Tests unter Mono)
+        private static class Fenster { public static object frm, prg; }
+        public static ElleRa gfrmImport { get { return (ElleRa)Fenster.frm; } set { Fenster.frm = value; } }
+        public static bool FensterOffen() { return Fenster.frm != null; }
 
 
         //***** Importvariablen *****
@@ -442,7 +445,7 @@ namespace Mibelix.Banco.Import
             gbCancel = prg.Canceled;
             prg.Show();
         }
-        public static MibelixProgress prg;
+        public static MibelixProgress prg { get { return (MibelixProgress)Fenster.prg; } set { Fenster.prg = value; } }
 
         /// <summary>
         /// Safe to call repeatedly, because prg is cleared after closing.

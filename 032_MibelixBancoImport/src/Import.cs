@@ -300,17 +300,18 @@ namespace Mibelix.Banco.Import
         }
 
         /// <summary>
-        /// TAN-Liste "&lt;FixData&gt;..\&lt;BankID&gt;.tan" (eine TAN je Zeile) in BankDaten.TAN der Bank gBankID
+        /// TAN-Liste (Textdatei, eine TAN je Zeile) der Bank gBankID: wird in BankDaten.TAN übernommen
         /// </summary>
         public static void ImportTAN()
         {
-            string sFile = Path.Combine(Global.gsPathAppData ?? "", Global.gBankID + ".tan");
-            if (!File.Exists(sFile)) { Meldung("Die TAN-Datei " + sFile + " existiert nicht."); return; }
-            string sTAN = string.Join(",", File.ReadAllLines(sFile).Select(z => z.Trim()).Where(z => z != ""));
+            var dlg = new Microsoft.Win32.OpenFileDialog { Title = "TAN-Liste importieren", Filter = "TAN-Listen (*.txt;*.tan)|*.txt;*.tan|Alle Dateien (*.*)|*.*", InitialDirectory = Global.gsPathAppData };
+            if (dlg.ShowDialog() != true) return;
+            string sTAN = string.Join(",", File.ReadAllLines(dlg.FileName).Select(z => z.Trim()).Where(z => z != ""));
             var rs = new Db.RecordSet("SELECT * FROM BankDaten WHERE ID = " + MibelixProcs.StringToInt(Global.gBankID), Global.gDB);
             if (rs.EOF) { Meldung("Die Bank " + Global.gBankID + " ist nicht vorhanden."); return; }
             rs.SetValue("TAN", sTAN);
             rs.Update();
+            Global.gsInfo = "TAN-Liste übernommen.";
             Global.gResult = 1;
         }
         #endregion
@@ -445,15 +446,20 @@ namespace Mibelix.Banco.Import
         /// </summary>
         private static bool ZuordnungNoetig()
         {
-            if (Global.gfrmImport == null)
+            if (!Global.FensterOffen())
             {
                 Meldung("Die Spalten der Datei konnten nicht zugeordnet werden.");
                 return false;
             }
             Zuordnung = true;
+            FelderZeigen();
+            return true;
+        }
+
+        private static void FelderZeigen()
+        {
             Global.gfrmImport.InsertField(true);
             Global.gfrmImport.fe.ShowFields();
-            return true;
         }
 
         private static void Abgelehnt(int iZeile, string sText)
@@ -464,7 +470,12 @@ namespace Mibelix.Banco.Import
         private static void Meldung(string sText)
         {
             Global.gsLog += sText + Environment.NewLine;
-            if (Global.gfrmImport != null) System.Windows.MessageBox.Show(sText, Global.gName);
+            if (Global.FensterOffen()) Zeigen(sText);
+        }
+
+        private static void Zeigen(string sText)
+        {
+            System.Windows.MessageBox.Show(sText, Global.gName);
         }
         #endregion
     }

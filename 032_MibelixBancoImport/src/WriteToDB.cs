@@ -38,7 +38,12 @@ namespace Mibelix.Banco.Import
 
         private static void Callback(int Status, double pcnt, string Text)
         {
-            if (Global.gfrmImport != null) Global.gfrmImport.SetProgress(pcnt, Text);
+            if (Global.FensterOffen()) Anzeigen(pcnt, Text);
+        }
+
+        private static void Anzeigen(double pcnt, string Text)
+        {
+            Global.gfrmImport.SetProgress(pcnt, Text);
         }
 
         #region Zahlungen

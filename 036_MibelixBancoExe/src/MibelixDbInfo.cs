@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Exe
         public enum eDtType { Gutschrift = 1, Lastschrift = 2 }
 
         /// <summary>Zahlungen.Flags (wie clsSammel.FLAG_MP_OLD/FLAG_MP_DEL).</summary>
-        public enum MultiPayFlags { Historie = clsSammel.FLAG_MP_OLD, Gelöscht = clsSammel.FLAG_MP_DEL }
+        public enum MultiPayFlags { Historie = 2, Gelöscht = 3 }
 
         /// <summary>Art des Sammelauftrags für den Sammellauf (ZendeTia).</summary>
         public enum Sammeltyp { Gutschrift = 1, Lastschrift = 2 }

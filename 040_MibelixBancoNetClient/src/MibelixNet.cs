@@ -12,7 +12,6 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 using Mibelix.Banco.Paypal;
 using System.Data;
-using System.Data.SQLite;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;

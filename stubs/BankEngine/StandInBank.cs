@@ -11,7 +11,7 @@ using System.Xml.Linq;
 
 namespace EvviDex.Bank
 {
-    internal class StandInBank
+    internal partial class StandInBank
     {
         /// <summary>Business transactions the bank offers (BPD).</summary>
         internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE";
@@ -19,7 +19,7 @@ namespace EvviDex.Bank
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         readonly string path;
         readonly XDocument doc;
-        XElement Root => doc.Root;
+        internal XElement Root => doc.Root;
         internal string BLZ => (string)Root.Attribute("BLZ");
         internal string BIC => (string)Root.Attribute("BIC") ?? "";
         internal string Name => (string)Root.Attribute("Name") ?? "";

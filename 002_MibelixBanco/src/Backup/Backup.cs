@@ -900,8 +900,8 @@ namespace Mibelix.Banco.Backup
             try
             {
                 if (bStream && sw != null) sw.WriteLine(stext);
-                Global.gfrmBackup.f.ShowProgress(stext);
-                if (bPrg && Global.gProgress != null) Global.SetProgress((mAKt++ * 100) / mGanz, "Fortschritt: ");
+                Global.ShowProgress(stext);
+                if (bPrg && Global.IsProgress()) Global.SetProgress((mAKt++ * 100) / mGanz, "Fortschritt: ");
             }
             catch { }
         }

@@ -12,8 +12,10 @@ namespace Mibelix.Banco.Backup
     public static class Global
     {
         public static eModus gModus = eModus.None;
-        public static MibelixBackup gfrmBackup;
-        public static MibelixProgress gProgress;
+        // Fenster (WPF) in einer eigenen Klasse: so lädt Global auch ohne WPF (Tests unter Mono)
+        private static class Fenster { public static object frm, prg; }
+        public static MibelixBackup gfrmBackup { get { return (MibelixBackup)Fenster.frm; } set { Fenster.frm = value; } }
+        public static MibelixProgress gProgress { get { return (MibelixProgress)Fenster.prg; } set { Fenster.prg = value; } }
 
         public static Connection gDB;            // Datenbank des Benutzers
         public static Connection gUserDB;        // Userdat8.udb
@@ -99,6 +101,14 @@ namespace Mibelix.Banco.Backup
             if (!rs.EOF) gPassword = rs.GetValue("Passwort");
             rs.Close();
         }
+
+        // Die Fenster werden nur in diesen Funktionen berührt, so läuft die Sicherung auch dort, wo WPF fehlt (Tests unter Mono)
+        public static void ShowProgress(string sText)
+        {
+            if (Fenster.frm != null) gfrmBackup.f.ShowProgress(sText);
+        }
+
+        public static bool IsProgress() { return Fenster.prg != null; }
 
         public static void SetProgress(int iPcnt, string sText)
         {

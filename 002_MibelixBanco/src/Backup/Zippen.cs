@@ -44,10 +44,11 @@ namespace Mibelix.Banco.Backup
         {
             try
             {
-                using (ZipArchive zip = ZipFile.Open(sZipFile, File.Exists(sZipFile) ? ZipArchiveMode.Update : ZipArchiveMode.Create))
+                bool bNeu = !File.Exists(sZipFile);
+                using (ZipArchive zip = ZipFile.Open(sZipFile, bNeu ? ZipArchiveMode.Create : ZipArchiveMode.Update))
                 {
                     string sName = Path.GetFileName(sFile);
-                    ZipArchiveEntry alt = zip.GetEntry(sName);
+                    ZipArchiveEntry alt = bNeu ? null : zip.GetEntry(sName);
                     if (alt != null) alt.Delete();
                     zip.CreateEntryFromFile(sFile, sName, CompressionLevel.Optimal);
                 }

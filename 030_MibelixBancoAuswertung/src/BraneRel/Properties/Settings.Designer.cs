@@ -1,4 +1,4 @@
-namespace BraneRel.Properties {
+namespace Mibelix.Banco.Auswertung.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
