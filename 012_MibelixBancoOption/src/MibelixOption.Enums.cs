@@ -121,12 +121,12 @@ namespace Mibelix.Banco.Option
 
         public enum MibelixDaten
         {
-            cDatenFreistellAuftrag
+            cDatenFreistellAuftrag = 13
         }
 
         public enum mibelixDatenTyp
         {
-            KIM
+            KIM = 4
         }
 
         public enum elleRa

@@ -21,6 +21,17 @@ namespace Mibelix.Banco.Option
         public bool Abrufen { get; set; }
 
         public bool HasAll { get { return Sichtbar && Umsatz && Saldo && Buchen && Senden && Abrufen; } }
+        // wirksame Rechte: nur bei sichtbarem Konto (Rechte-Tabelle)
+        public bool IsUmsatz { get { return Sichtbar && Umsatz; } }
+        public bool IsSaldo { get { return Sichtbar && Saldo; } }
+        public bool IsBuchen { get { return Sichtbar && Buchen; } }
+        public bool IsSenden { get { return Sichtbar && Senden; } }
+        public bool IsAbrufen { get { return Sichtbar && Abrufen; } }
+
+        public void SetAll(bool Wert)
+        {
+            for (int i = 0; i < 6; i++) Set(i, Wert);
+        }
 
         public bool Get(int Art)
         {

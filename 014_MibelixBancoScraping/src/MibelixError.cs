@@ -37,7 +37,7 @@ namespace Mibelix.Banco.Scraping
 
         public string GetLog()
         {
-            return Log.GetLog;
+            return Log.GetLog();
         }
 
         public string GetLastError()

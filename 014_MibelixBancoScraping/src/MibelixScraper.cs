@@ -1181,7 +1181,7 @@ namespace Mibelix.Banco.Scraping
 
         public string GetLog()
         {
-            return Log.GetLog;
+            return Log.GetLog();
         }
 
         /// <summary>

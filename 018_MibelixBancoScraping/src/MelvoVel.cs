@@ -545,6 +545,25 @@ namespace Mibelix.Banco.Scraping
             mOut.Append("_______________Sendemeldungen_____________________" + Environment.NewLine + Environment.NewLine);
         }
 
+        // The members of 014's Log, joined here (one Log in this namespace).
+        public static void NewLine() { mLog.Append(Environment.NewLine); }
+        public static void Separator() { mLog.Append("________________________________________________" + Environment.NewLine); }
+        public static void Write(string message) { mLog.Append(DateTime.Now.ToString() + ": " + message + Environment.NewLine); }
+        public static void Error(string message)
+        {
+            mLog.Append("_____ " + DateTime.Now.ToString() + " ERROR _______" + Environment.NewLine);
+            mLog.Append(message + Environment.NewLine);
+        }
+        public static void WriteValue(string message, string Value) { mLog.Append(message.PadRight(20) + Value + Environment.NewLine); }
+        public static void WriteLog(string header, string message)
+        {
+            mLog.Append("_____ " + DateTime.Now.ToString() + "  " + header + "_______" + Environment.NewLine);
+            mLog.Append(message + Environment.NewLine);
+            Separator();
+            Separator();
+        }
+        public static void WriteLog(string message) { mLog.Append(DateTime.Now.ToString() + "  " + message + Environment.NewLine); }
+
         public static string GetLog()
         {
             // mOut only ever holds its header, since only Clear writes to it.

@@ -92,11 +92,14 @@ namespace Mibelix.Banco.Serialize
     {
         public List<GridTable> Tables = new List<GridTable>();
 
+        /// <summary>Index der zuletzt mit Table gefundenen Tabelle (-1: keine)</summary>
+        public int TableIndex { get; private set; }
+        public int Count { get { return Tables.Count; } }
+
         public GridTable Table(string sGrid)
         {
-            foreach (GridTable t in Tables)
-                if (t.Name == sGrid) return t;
-            return null;
+            TableIndex = Tables.FindIndex(t => t.Name == sGrid);
+            return TableIndex < 0 ? null : Tables[TableIndex];
         }
     }
 

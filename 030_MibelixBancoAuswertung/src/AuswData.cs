@@ -10,6 +10,9 @@ namespace Mibelix.Banco.Auswertung
     /// </summary>
     public class AuswData
     {
+        /// <summary>RowKey of the rows that are no data rows (Global.ROWKEY_*), as the grids colour them.</summary>
+        public enum eRowTypes { Ueberschrift = -1, Leerzeile = Global.ROWKEY_EMPTY, Gesamtsumme = Global.ROWKEY_SUMME, Zwischensumme = Global.ROWKEY_ZWISCH_SALDO }
+
         public int AuswID { get; set; } //LastAuswahl/Spalte "ID" 
         public Global.eVariante Variante { get; set; }
         public int KontoID { get; set; }

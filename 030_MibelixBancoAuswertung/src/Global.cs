@@ -87,8 +87,12 @@ namespace Mibelix.Banco.Auswertung
 
 #region var auswertung
 
+        // The names from Auswahl on are those that BraneRel, the main program, the controls and the grids
+        // test for; Berechnung computes none of them.
         public enum eVariante { EinAus, Kontostand, KategorieVergleich, KategorieUmsätze, EmpfängerVergleich, 
-          EmpfängerUmsätze, Suche, Umsätze, KategorieEmpfänger, EmpfängerKategorie, Ein, Aus, Auswahl, UmsatzkategorieVergleich };
+          EmpfängerUmsätze, Suche, Umsätze, KategorieEmpfänger, EmpfängerKategorie, Ein, Aus, Auswahl, UmsatzkategorieVergleich,
+          Bilanz, Budget, Konten, Konten2, EinAusgaben, EinAusMehrKonten, eEntwicklung, eKabSummen, eKabUmsaetze,
+          eKatSubSummen, eKatSubUmsaetze, eKatUmsaetze, eKontenSummen, eKontenUmsaetze };
 
         #endregion var auswertung
 

@@ -40,6 +40,11 @@ namespace Mibelix.Banco.Import
             if (!LeseCSV(sFile)) return false;
             var f = Global.gCSVFields;
             if (f.BuchDat < 0 || (f.Betrag < 0 && f.Soll < 0 && f.Haben < 0)) return ZuordnungNoetig();
+            if (f.Kat > -1)
+            {
+                if (Global.gKatParser == null) Global.gKatParser = new MibelixKategorie();
+                Global.grsKat = new Db.RecordSet("Select * from Kategorien", Global.gDB);
+            }
             for (int z = 0; z < gZeilen.Count; z++)
             {
                 string[] s = gZeilen[z];

@@ -153,9 +153,12 @@ namespace Mibelix.Banco.Db
             using (DbCommand cmd = Command(sql)) return cmd.ExecuteNonQuery();
         }
 
-        public void BeginTrans()
+        public bool BeginTrans()
         {
-            if (mTransTiefe++ == 0) mTrans = mConn.BeginTransaction();
+            try { if (mTransTiefe == 0) mTrans = mConn.BeginTransaction(); }
+            catch (Exception ex) { LastError = ex.Message; return false; }
+            mTransTiefe++;
+            return true;
         }
 
         public void CommitTrans()

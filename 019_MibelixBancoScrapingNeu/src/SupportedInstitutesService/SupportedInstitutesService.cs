@@ -18,7 +18,7 @@ namespace Mibelix.Banco.ScrapingNeu.SupportedInstitutesService {
         private bool useDefaultCredentialsSetExplicitly;
         
         public SupportedScrapingInstitutes() {
-            this.Url = "https://services.vendor.example/banco_scraping_institutes/SupportedScrapingInstitutes.asmx";
+            this.Url = ScrapingService.ScrapingControlFile.ServiceUrl("SupportedScrapingInstitutes.asmx", "https://services.vendor.example/banco_scraping_institutes/SupportedScrapingInstitutes.asmx");
             if ((this.IsLocalFileSystemWebService(this.Url) == true)) {
                 this.UseDefaultCredentials = true;
                 this.useDefaultCredentialsSetExplicitly = false;
