@@ -110,7 +110,7 @@ namespace Mibelix.Banco.Comm
         {
             // Only the first element of the segment is used, and it needs more than 2
             // sub-elements.
-            MibelixSegment seg = new MibelixSegment(data, true);
+            PeldaLia seg = new PeldaLia(data, true);
             if (seg.Elemente.Count > 0)
             {
                 if (seg.Elemente[0].SubElemente.Count > 2)

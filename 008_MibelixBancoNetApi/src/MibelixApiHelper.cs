@@ -171,6 +171,7 @@ namespace Mibelix.Banco.NetApi
         Rechnung = 32,
         PayPal = 64,
         Bauspar = 128,
+        eBicsKey = 2048,
         Alle = 16777215
     }
     #endregion

@@ -104,9 +104,10 @@ namespace Mibelix.Banco.Option
             Zugänge, Zusatz, Übersicht
         }
 
+        /// <summary>Aufträge.Status: die Antwort-Werte der Bank-Engine (HbStatus: 0 ungesendet, 3 Fehler, 4 erfolgreich), neue Aufträge 5</summary>
         public enum mibelixStatus
         {
-            NewAuftrag, NewOpen, OK, TestError
+            NewAuftrag = 0, TestError = 3, OK = 4, NewOpen = 5
         }
 
         public enum mibelixJobsTyp

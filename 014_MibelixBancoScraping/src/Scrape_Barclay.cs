@@ -6,6 +6,8 @@ using System.Windows.Forms;
 using Mibelix.Banco.Procs;
 using Mibelix.WebScraping;
 using Mibelix.WebScraping.Web;
+using ControlFile = Mibelix.WebScraping.ControlFile;
+using ConnWin = Mibelix.Banco.ScrapingNeu.ConnWin;
 using Newtonsoft.Json;
 
 

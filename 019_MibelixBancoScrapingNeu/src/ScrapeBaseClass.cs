@@ -511,7 +511,7 @@ namespace Mibelix.Banco.ScrapingNeu
             try
             {
                 Log.Add("ImportCSV");
-                ElleRa import = new ElleRa(importFile, "");
+                Import.ElleRa import = new Import.ElleRa(importFile, "");
 
                 if (!string.IsNullOrEmpty(import.SSCSaldo))
                 {

@@ -78,12 +78,14 @@ namespace Mibelix.Banco.Auswertung
 
         void Speichern()
         {
+            RecordSet rs = new RecordSet("SELECT * FROM Farben", Global.gDB);
             foreach (Eintrag e in mListe)
             {
                 if (!e.Neu) continue;
-                RecordSet rs = new RecordSet("SELECT * FROM Farben WHERE Typ = " + e.Typ + " AND Ref = " + e.Ref, Global.gDB);
+                rs.Filter("Typ = " + e.Typ + " AND Ref = " + e.Ref);
                 if (rs.EOF)
                 {
+                    rs.Filter("");
                     rs.AddNew();
                     rs.SetLong("ID", rs.GetMax("ID", "Farben", Global.gDB) + 1);
                 }
@@ -92,8 +94,8 @@ namespace Mibelix.Banco.Auswertung
                 rs.SetValue("Name", e.Name);
                 rs.SetLong("Farbe", System.Drawing.Color.FromArgb(e.Brush.Color.A, e.Brush.Color.R, e.Brush.Color.G, e.Brush.Color.B).ToArgb());
                 rs.Update();
-                rs.Close();
             }
+            rs.Close();
         }
     }
 }

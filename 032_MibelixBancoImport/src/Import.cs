@@ -312,7 +312,7 @@ namespace Mibelix.Banco.Import
             var dlg = new Microsoft.Win32.OpenFileDialog { Title = "TAN-Liste importieren", Filter = "TAN-Listen (*.txt;*.tan)|*.txt;*.tan|Alle Dateien (*.*)|*.*", InitialDirectory = Global.gsPathAppData };
             if (dlg.ShowDialog() != true) return;
             string sTAN = string.Join(",", File.ReadAllLines(dlg.FileName).Select(z => z.Trim()).Where(z => z != ""));
-            var rs = new Db.RecordSet("SELECT * FROM BankDaten WHERE ID = " + MibelixProcs.StringToInt(Global.gBankID), Global.gDB);
+            var rs = new Db.RecordSet("SELECT * FROM BankDaten WHERE ID = @p0", Global.gDB, MibelixProcs.StringToInt(Global.gBankID));
             if (rs.EOF) { Meldung("Die Bank " + Global.gBankID + " ist nicht vorhanden."); return; }
             rs.SetValue("TAN", sTAN);
             rs.Update();

@@ -18,6 +18,16 @@ namespace Mibelix.Banco.Import
         public static bool WriteUmsToDB()
         {
             if (Global.gUms == null || Global.gUms.Count == 0) return false;
+            // Konto automatisch: das Konto mit der Kontonummer bzw. IBAN der Datei (MT940, CAMT)
+            if (Global.gbAutoKonto)
+            {
+                var k = Global.gUms[0].Konto;
+                string sNr = (string.IsNullOrEmpty(k.IBAN) ? k.Nummer : k.IBAN) ?? "";
+                var rs = new RecordSet("SELECT ID, KontoNummer, IBAN FROM Konten", Global.gDB);
+                for (; !rs.EOF; rs.MoveNext())
+                    if (sNr != "" && (rs.GetValue("IBAN") == sNr || rs.GetValue("KontoNummer").TrimStart('0') == sNr.TrimStart('0'))) Global.gKontoID = rs.GetLong("ID");
+                rs.Close();
+            }
             bool bRet = MibelixWriteToDB.WriteToDatabase(Global.gKontoID, Global.gUms, Global.gDB, Callback, Global.gbRegelAbgleich, true);
             Global.gsLog += Global.gUms.Count + " Umsätze in Konto " + Global.gKontoID + (bRet ? " übernommen" : " nicht übernommen") + Environment.NewLine;
             return bRet;
@@ -178,7 +188,7 @@ namespace Mibelix.Banco.Import
             foreach (Empfaenger e in l.Where(e => e.bAdd))
             {
                 int id = EmpfID(e.Name1, e.IBAN, e.BIC);
-                var rs = new RecordSet("SELECT * FROM Empfänger WHERE ID = " + id, Global.gDB);
+                var rs = new RecordSet("SELECT * FROM Empfänger WHERE ID = @p0", Global.gDB, id);
                 rs.SetValue("BankName", e.Bankname);
                 rs.SetValue("BankOrt", e.Bankort);
                 rs.SetValue("Strasse", e.Strasse);

@@ -53,6 +53,8 @@ namespace Mibelix.Banco.Import
         {
             // Option setzen
             Global.gbAutoKonto = rbAutoKonto.IsChecked.Value;
+            // das gewählte Konto ist das Konto des Imports
+            if (cboKonto.SelectedItem != null) Global.gKontoID = ((KontoDaten)cboKonto.SelectedItem).KontoID;
             return true;
         }
 

@@ -71,6 +71,13 @@ namespace Mibelix.Banco.Login
             return Anmelden(usr, ref UserID, ref UserName, ref DbPath) ? LoginXResult.OK : LoginXResult.UserAbort;
         }
 
+        /// <summary>Abmelden des angemeldeten Benutzers</summary>
+        public void Disconnect()
+        {
+            mUser = null;
+            mLocalID = 0;
+        }
+
         // Übernimmt den gewählten Benutzer: Einstellungsdatei, Rechte, aktiver Eintrag
         bool Anmelden(UserData usr, ref int UserID, ref string UserName, ref string DbPath)
         {

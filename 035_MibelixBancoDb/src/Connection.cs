@@ -148,9 +148,10 @@ namespace Mibelix.Banco.Db
             using (DbCommand cmd = Command(sql)) return cmd.ExecuteScalar();
         }
 
-        public int Execute(string sql)
+        /// <summary>Führt die Anweisung aus; Werte gehen als Parameter @p0, @p1 … mit.</summary>
+        public int Execute(string sql, params object[] werte)
         {
-            using (DbCommand cmd = Command(sql)) return cmd.ExecuteNonQuery();
+            using (DbCommand cmd = Command(sql, werte)) return cmd.ExecuteNonQuery();
         }
 
         public bool BeginTrans()

@@ -27,13 +27,13 @@ namespace Mibelix.Banco.Db
 
         public RecordSet() { }
 
-        public RecordSet(string sql, Connection db)
+        public RecordSet(string sql, Connection db, params object[] parameter)
         {
-            Open(sql, db);
+            Open(sql, db, parameter);
         }
 
-        /// <summary>Liest das Ergebnis ein; bei einem Fehler bleibt der RecordSet geschlossen (State() = 0).</summary>
-        public bool Open(string sql, Connection db)
+        /// <summary>Liest das Ergebnis ein (Werte als Parameter @p0, @p1 …); bei einem Fehler bleibt der RecordSet geschlossen (State() = 0).</summary>
+        public bool Open(string sql, Connection db, params object[] parameter)
         {
             Close();
             mDb = db;
@@ -44,7 +44,7 @@ namespace Mibelix.Banco.Db
                 var werte = new List<object[]>();
                 Type[] typen;
                 string[] namen;
-                using (DbCommand cmd = db.Command(sql))
+                using (DbCommand cmd = db.Command(sql, parameter))
                 using (DbDataReader rd = cmd.ExecuteReader())
                 {
                     typen = new Type[rd.FieldCount];

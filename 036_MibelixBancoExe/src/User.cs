@@ -942,9 +942,7 @@ namespace Mibelix.Banco.Exe
                 case MibelixOption.mibelixPages.AusgUeberw:
                 case MibelixOption.mibelixPages.AusgLast:
                 case MibelixOption.mibelixPages.AusgDauer:
-                    // These are flag values; + equals | here only as long as the three values
-                    // share no bits.
-                    IsFilter = mibelixKontoTyp.Zahl + mibelixKontoTyp.DC + mibelixKontoTyp.Zahlkarte;
+                    IsFilter = mibelixKontoTyp.Zahl | mibelixKontoTyp.DC | mibelixKontoTyp.Zahlkarte;
                     rs = new RecordSet("SELECT Lesestatus, KontoID FROM Umsätze where LeseStatus <> " + 0, Db);
                     if (rs.RecordCount > 0) IsCountEnabled = true;
                     break;

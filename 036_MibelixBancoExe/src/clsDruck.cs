@@ -161,7 +161,7 @@ namespace Mibelix.Banco.Exe
             if (k == null) return;
             if (string.IsNullOrEmpty(Von)) Von = MibelixProcs.TodayHbci();
             string saldo = k.Saldo;
-            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = " + KontoID + " ORDER BY Buchungsdatum, ID", User.Db))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = @p0 ORDER BY Buchungsdatum, ID", User.Db, KontoID))
             {
                 rs.MoveFirst();
                 bool gefunden = false;
@@ -232,7 +232,7 @@ namespace Mibelix.Banco.Exe
             PrintFooter(pd, "", "");
             int n = 0;
             foreach (int id in Zeilen(grd, opt))
-                using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = " + id, User.Db))
+                using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = @p0", User.Db, id))
                     if (!rs.EOF) UmsDetails(pd, rs, ++n);
             pr.ShowPreview(pd);
         }
@@ -251,7 +251,7 @@ namespace Mibelix.Banco.Exe
             tb.Columns.Add("Betrag", "Betrag", 300, eHorizontalAlignment.Right);
             if (bAuszug) tb.Columns.Add("Saldo", "Saldo", 300, eHorizontalAlignment.Right);
             foreach (int id in Zeilen(grd, opt))
-                using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = " + id, User.Db))
+                using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = @p0", User.Db, id))
                 {
                     if (rs.EOF) continue;
                     TableRow row = tb.Rows.Add();
@@ -310,7 +310,7 @@ namespace Mibelix.Banco.Exe
             PrintFooter(pd, "", "");
             int n = 0;
             foreach (int id in IDs)
-                using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = " + id, User.Db))
+                using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = @p0", User.Db, id))
                     if (!rs.EOF) Auftrag(pd, rs, ++n, bBeleg);
             if (n > 0) pr.ShowPreview(pd);
         }

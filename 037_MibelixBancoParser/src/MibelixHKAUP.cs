@@ -693,6 +693,11 @@ namespace Mibelix.Banco.Parser
     /// </summary>
     public class MibelixKonto
     {
+        /// <summary>Konten.Flags: EBICS-Aufträge nur mit Transportunterschrift (Kontoeinstellung, Bit 2048)</summary>
+        public enum KtoFlag { UploadOnly = 2048 }
+        /// <summary>Aufträge.Flags: die Bank hat den Auftrag abgelehnt (Bit 1)</summary>
+        public enum AuftrFlag { Fehler = 1 }
+
         /// <summary>
         /// All strings start as "" so callers can test Length or compare without null checks.
         /// </summary>

@@ -30,7 +30,7 @@ namespace Mibelix.Banco.WpfControls
         public void Load(Connection db)
         {
             Items.Clear();
-            using (RecordSet rs = new RecordSet("SELECT * FROM Daten WHERE Typ = " + DATEN_TYP + " ORDER BY ID", db))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Daten WHERE Typ = @p0 ORDER BY ID", db, DATEN_TYP))
             {
                 rs.MoveFirst();
                 while (!rs.EOF)
@@ -67,8 +67,8 @@ namespace Mibelix.Banco.WpfControls
 
         public void Save(Connection db)
         {
-            db.Execute("DELETE FROM Daten WHERE Typ = " + DATEN_TYP);
-            using (RecordSet rs = new RecordSet("SELECT * FROM Daten WHERE Typ = " + DATEN_TYP, db))
+            db.Execute("DELETE FROM Daten WHERE Typ = @p0", DATEN_TYP);
+            using (RecordSet rs = new RecordSet("SELECT * FROM Daten WHERE Typ = @p0", db, DATEN_TYP))
             {
                 int id = rs.GetMax("ID", "Daten", db);
                 foreach (clsGlaeubigerDaten g in Items)

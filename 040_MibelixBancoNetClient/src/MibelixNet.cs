@@ -1649,7 +1649,6 @@ namespace Mibelix.Banco.NetClient
                     rs.AddNew();
                     BankID = Database.GetNextId("BankDaten", Global.DbConn);
                     rs.SetLong("ID", BankID);
-                    rs.SetLong("Nr", BankID);
                     rs.SetLong("Flags", 0);
                 }
 
@@ -2364,7 +2363,7 @@ namespace Mibelix.Banco.NetClient
                 int nCount = Bank.AnzAuftr;
 				ShowStatus(s1 + nCount.ToString() + " Aufträge senden");
 
-                MibelixProcs.clsCounter.AddFuncCount("PAY");
+                Mibelix.Banco.Exe.clsCounter.AddFuncCount("PAY");
 
                 ShowAktion("Aufträge an " + Bank.BankName + " senden");
 
@@ -2926,7 +2925,7 @@ namespace Mibelix.Banco.NetClient
 				
 				Log.Add("  Abruf Umsätze pro Zugang = " + bAbrufZugang.ToString());
 
-                MibelixProcs.clsCounter.AddFuncCount("EBI");
+                Mibelix.Banco.Exe.clsCounter.AddFuncCount("EBI");
 
 				EbicsContact contact = EbicsLeseKontakt(Bank);
 				

@@ -230,9 +230,9 @@ namespace Mibelix.Banco.Procs
         public static string GetLastUmsDatum(long KontoID, Connection Db, bool IsSqlServer)
         {
             string sql = IsSqlServer
-                ? "SELECT TOP 1 Buchungsdatum FROM Umsätze WHERE KontoID = " + KontoID.ToString() + " ORDER BY Buchungsdatum DESC"
-                : "SELECT Buchungsdatum FROM Umsätze WHERE KontoID = " + KontoID.ToString() + " ORDER BY Buchungsdatum DESC LIMIT 1";
-            using (RecordSet rs = new RecordSet(sql, Db))
+                ? "SELECT TOP 1 Buchungsdatum FROM Umsätze WHERE KontoID = @p0 ORDER BY Buchungsdatum DESC"
+                : "SELECT Buchungsdatum FROM Umsätze WHERE KontoID = @p0 ORDER BY Buchungsdatum DESC LIMIT 1";
+            using (RecordSet rs = new RecordSet(sql, Db, KontoID))
             {
                 if (rs.EOF) return "";
                 return rs.GetValue("Buchungsdatum");
@@ -268,7 +268,7 @@ namespace Mibelix.Banco.Procs
             bool begonnen = false;
             Datum = ConvDateString2Hbci(Datum);
             string vorher = "";
-            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = " + KontoID.ToString() + " ORDER BY BuchungsID", Db))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = @p0 ORDER BY BuchungsID", Db, KontoID))
             {
                 while (!rs.EOF)
                 {
@@ -289,7 +289,7 @@ namespace Mibelix.Banco.Procs
                 }
             }
             if (!begonnen) return;
-            using (RecordSet rsKto = new RecordSet("SELECT * FROM Konten WHERE ID = " + KontoID.ToString(), Db))
+            using (RecordSet rsKto = new RecordSet("SELECT * FROM Konten WHERE ID = @p0", Db, KontoID))
             {
                 if (!rsKto.EOF && rsKto.GetLong("OnlineKonto") == 0)
                 {

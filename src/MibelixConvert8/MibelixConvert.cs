@@ -89,7 +89,7 @@ namespace MibelixConvert8
         public bool SaveSaldo(int KontoID, ref string DbPath, ref string Saldo, ref string SaldoDatum)
         {
             Connection db = clsSecure.OpenConnection(DbPath);
-            var rs = new RecordSet("SELECT * FROM Konten WHERE ID = " + KontoID, db);
+            var rs = new RecordSet("SELECT * FROM Konten WHERE ID = @p0", db, KontoID);
             bool bRet = !rs.EOF;
             if (bRet)
             {
@@ -104,7 +104,7 @@ namespace MibelixConvert8
         public bool SetAuftragStatus(int ID, ref string DbPath, int status, ref string ErrText)
         {
             Connection db = clsSecure.OpenConnection(DbPath);
-            var rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = " + ID, db);
+            var rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = @p0", db, ID);
             bool bRet = !rs.EOF;
             if (bRet)
             {

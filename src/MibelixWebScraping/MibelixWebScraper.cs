@@ -127,22 +127,22 @@ namespace Mibelix.WebScraping
                         if (!_webView.Navigate(action.Value)) return ProcessError.NavigationFailed;
                         break;
                     case ActionType.Input:
-                        _webView.ExecuteScript(ScriptManager.GetScript_SetInputValue(xpath, action.PropertyName, action.Value));
+                        Execute(ScriptManager.GetScript_SetInputValue(xpath, action.PropertyName, action.Value));
                         break;
                     case ActionType.Checkbox:
-                        _webView.ExecuteScript(ScriptManager.GetScript_SetCheckBoxValue(xpath, action.PropertyName, action.ValueAsBoolean));
+                        Execute(ScriptManager.GetScript_SetCheckBoxValue(xpath, action.PropertyName, action.ValueAsBoolean));
                         break;
                     case ActionType.Select:
-                        _webView.ExecuteScript(ScriptManager.GetScript_SetSelectValue(xpath, action.PropertyName, action.Value, action.Pattern));
+                        Execute(ScriptManager.GetScript_SetSelectValue(xpath, action.PropertyName, action.Value, action.Pattern));
                         break;
                     case ActionType.Click:
-                        _webView.ExecuteScript(ScriptManager.GetScript_SetClick(xpath));
+                        Execute(ScriptManager.GetScript_SetClick(xpath));
                         break;
                     case ActionType.Link:
-                        _webView.ExecuteScript(ScriptManager.GetScript_NavigateFromLinkUrl(xpath));
+                        Execute(ScriptManager.GetScript_NavigateFromLinkUrl(xpath));
                         break;
                     case ActionType.Empty:
-                        _webView.ExecuteScript(ScriptManager.GetScript_SetEmptyAction());
+                        Execute(ScriptManager.GetScript_SetEmptyAction());
                         break;
                     case ActionType.Result:
                         ParseResult(action.DataType, xpath == "" ? _webView.Html : _webView.GetOuterHtml(xpath));
@@ -160,6 +160,12 @@ namespace Mibelix.WebScraping
                 }
             }
             return ProcessError.None;
+        }
+
+        void Execute(string script)
+        {
+            if (_mode != ExecutionMode.Normal) WriteLog("    " + script);
+            _webView.ExecuteScript(script);
         }
 
         /// <summary>A balance is handed on as its amount text, booking rows as a JSON array of rows.</summary>

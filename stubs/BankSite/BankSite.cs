@@ -112,7 +112,7 @@ namespace Mibelix.Banco.Stubs
                 html += "<table id=\"umsatzTabelle\" class=\"creditcardtransactionsTable\"><thead><tr><th>Datum</th><th>Beschreibung</th><th>Betrag</th><th>Währung</th></tr></thead><tbody>";
                 foreach (var b in Buchungen.Where(x => Datum(x[1]) >= Datum(von) && Datum(x[1]) <= Datum(bis)))
                 {
-                    html += "<tr><td class=\"transactionDate\">" + b[1] + "<span>" + b[0] + "</span></td><td class=\"transactionText\">" + SecurityElement.Escape(b[2]) +
+                    html += "<tr><td class=\"transactionDate\"><span>" + b[0] + "</span><span>" + b[1] + "</span></td><td class=\"transactionText\">" + SecurityElement.Escape(b[2]) +
                         "</td><td headers=\"amount\"><span>" + b[3] + "</span></td><td headers=\"currency\">EUR</td><td><a href=\"#\">Details</a></td></tr>";
                 }
                 html += "</tbody></table><a id=\"logout\" href=\"/banking/logout\">Abmelden</a>";
@@ -124,7 +124,7 @@ namespace Mibelix.Banco.Stubs
 
         /// <summary>The control file for the 019 DKB scraper, pointing at this site.</summary>
         public string Steuerdatei() =>
-            "<controlfile version=\"" + CONTROLFILE_VERSION + "\" mindllversion=\"1.0\">" +
+            "<controlfile version=\"" + CONTROLFILE_VERSION + "\" mindllversion=\"0.0.0\">" +
             "<route name=\"default\"><page id=\"login\"/><page id=\"finanzstatus\"/><page id=\"umsatzsuche\"/><page id=\"umsaetze\"/></route>" +
             "<page id=\"login\" url=\"" + Url + "banking\" identifier=\"//form[@id='loginForm']\">" +
             Control("username", "<action type=\"input\" value=\"datasource:Username\"/>") + Control("pin", "<action type=\"input\" value=\"datasource:Password\"/>") +
@@ -132,7 +132,7 @@ namespace Mibelix.Banco.Stubs
             "<page id=\"finanzstatus\" identifier=\"//div[@id='saldo']\">" + Control("saldo", "<action type=\"result\" datatype=\"AccountBalance\"/>") +
             Control("umsatzLink", "<action type=\"link\"/>") + "</page>" +
             "<page id=\"umsatzsuche\" identifier=\"//form[@id='umsatzForm']\">" +
-            Control("konto", "<action type=\"select\" value=\"datasource:AccountNumber\" pattern=\"(?&lt;=^\\d{4})\\d(?=\\d{4}$)\"/>") +
+            Control("konto", "<action type=\"select\" value=\"datasource:AccountNumber\" pattern=\"(?&lt;=^\\d{4}\\d*)\\d(?=\\d*\\d{4}$)\"/>") +
             Control("von", "<action type=\"input\" value=\"datasource:Date1\"/>") + Control("bis", "<action type=\"input\" value=\"datasource:Date2\"/>") +
             Control("anzeigen", "<action type=\"click\"/>") + "</page>" +
             "<page id=\"umsaetze\" identifier=\"//table[@id='umsatzTabelle']\">" + Control("umsatzTabelle", "<action type=\"result\" datatype=\"SingleResultRow\"/>") +

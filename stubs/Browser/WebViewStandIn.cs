@@ -70,7 +70,7 @@ namespace Mibelix.WebScraping.Web
                         {
                             option.Attributes.Remove("selected");
                         }
-                        var hit = node.Descendants("option").FirstOrDefault(o => Regex.IsMatch(HtmlEntity.DeEntitize(o.InnerText), pattern));
+                        var hit = node.Descendants("option").FirstOrDefault(o => Regex.IsMatch(OptionText(o), pattern));
                         hit?.SetAttributeValue("selected", "selected");
                         break;
                     case "setClick":
@@ -102,7 +102,7 @@ namespace Mibelix.WebScraping.Web
                 if (f.Name == "select")
                 {
                     var opt = f.Descendants("option").FirstOrDefault(o => o.Attributes.Contains("selected")) ?? f.Descendants("option").FirstOrDefault();
-                    value = opt == null ? "" : opt.GetAttributeValue("value", HtmlEntity.DeEntitize(opt.InnerText));
+                    value = opt == null ? "" : opt.GetAttributeValue("value", OptionText(opt));
                 }
                 else if (f.Name == "textarea") value = f.InnerText;
                 fields.Add(Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(HtmlEntity.DeEntitize(value)));
@@ -112,6 +112,10 @@ namespace Mibelix.WebScraping.Web
             if (form.GetAttributeValue("method", "get").ToLower() == "post") Load(action, query);
             else Load(action.Split('?')[0] + "?" + query, null);
         }
+
+        /// <summary>HtmlAgilityPack leaves an option's text beside it, not in it.</summary>
+        static string OptionText(HtmlNode option) =>
+            HtmlEntity.DeEntitize(option.InnerText != "" ? option.InnerText : option.NextSibling?.NodeType == HtmlNodeType.Text ? option.NextSibling.InnerText : "");
 
         bool Load(string url, string post)
         {

@@ -24,6 +24,7 @@ namespace Subsembly.EBICS
     public static class EbicsVersionConverter
     {
         public static string ToString(EbicsVersion v) => v == EbicsVersion.V23 ? "H002" : v == EbicsVersion.V24 ? "H003" : v == EbicsVersion.V25 ? "H004" : "H005";
+        public static string GetEbicsNamespace(EbicsVersion v) => v >= EbicsVersion.V30 ? "urn:org:ebics:H005" : "urn:org:ebics:" + ToString(v);
     }
 
     public class EbicsTrace { }
@@ -38,6 +39,7 @@ namespace Subsembly.EBICS
         public int Length => Bytes.Length;
         public byte this[int i] => Bytes[i];
         public string ToBase64() => Convert.ToBase64String(Bytes);
+        public Stream OpenRead() => new MemoryStream(Bytes, false);
         public string ToHex() => BitConverter.ToString(Bytes).Replace("-", "");
         public override string ToString() => Encoding.UTF8.GetString(Bytes);
     }
@@ -100,7 +102,7 @@ namespace Subsembly.EBICS
         public void FromBuffer(EbicsDataBuffer b, EbicsVersion v) => FromXml(XElement.Parse(b.ToString()));
 
         public IEbicsSecurityMedium CreateSecurityMedium() =>
-            SecurityMediumType == EbicsSecurityMediumType.File ? (SecurityMediumClassName.EndsWith("SMB") ? new EbicsSecurityMediumFileSMB() : new EbicsSecurityMediumFile()) : (IEbicsSecurityMedium)new EbicsSecurityMediumCard();
+            SecurityMediumType == EbicsSecurityMediumType.File ? (SecurityMediumClassName.EndsWith("SMB") ? new EbicsSecurityMediumFileSMB() : new EbicsSecurityMediumFile()) : (IEbicsSecurityMedium)new Win32.EbicsSecurityMediumCard();
         internal IEbicsSecurityMedium Adopted { get; private set; }
         public void AdoptSecurityMedium(IEbicsSecurityMedium m) { Adopted = m; UserSignaturePubKey = (m as EbicsSecurityMediumFile)?.PubKey; }
 
@@ -168,15 +170,6 @@ namespace Subsembly.EBICS
     /// <summary>Key file of the other (.key) format.</summary>
     public class EbicsSecurityMediumFileSMB : EbicsSecurityMediumFile { protected override string Element => "EbicsSchluesselSMB"; }
 
-    /// <summary>Chip card: there is no card reader here, so no card can be selected.</summary>
-    public class EbicsSecurityMediumCard : IEbicsSecurityMedium
-    {
-        public int LastError => 3;
-        public bool Select(string id) => false;
-        public bool Authenticate(string pin) => false;
-        public void Release() { }
-        public IEbicsSecurityOperations GetSecurityOperations(EbicsContact contact) => throw new InvalidOperationException("Keine Chipkarte");
-    }
 
     public static class EbicsSecurityMediumError
     {
@@ -254,7 +247,8 @@ namespace Subsembly.EBICS
         public bool Success => TechnicalReturnCode != null && TechnicalReturnCode.Success && (BusinessReturnCode == null || BusinessReturnCode.Success);
         protected EbicsOrder(string typ, bool upload) { OrderType = typ; Upload = upload; }
         public EbicsOrder() { }
-        internal virtual void Download(string data) => OrderData = EbicsDataBuffer.Text(data);
+        internal void Download(string data) => OrderData = EbicsDataBuffer.Text(data);
+        public void SetOrderParams(EbicsContact c, EbicsOrderDetails d) => OrderParams = new EbicsHVPickOrderParams(OrderType + "OrderParams") { OrderID = d.OrderID, OrderType = d.OrderType };
     }
     public class EbicsOrderSTA : EbicsOrder { public EbicsOrderSTA() : base("STA", false) { } }
     public class EbicsOrderVMK : EbicsOrder { public EbicsOrderVMK() : base("VMK", false) { } }
@@ -281,11 +275,13 @@ namespace Subsembly.EBICS
     {
         public EbicsOrderHVU() : base("HVU", false) { }
         public EbicsOrderDetails[] ResponseOrderDetails { get; internal set; } = new EbicsOrderDetails[0];
+        public void ProcessResponseOrderData(EbicsVersion v) => ResponseOrderDetails = EbicsBank.OrderDetails(OrderData);
     }
     public class EbicsOrderHVZ : EbicsOrder
     {
         public EbicsOrderHVZ() : base("HVZ", false) { }
         public EbicsOrderDetails[] ResponseOrderDetails { get; internal set; } = new EbicsOrderDetails[0];
+        public void ProcessResponseOrderData(EbicsVersion v) => ResponseOrderDetails = EbicsBank.OrderDetails(OrderData);
     }
 
     /// <summary>Transport to the host at the contact's HostURL (here: the stand-in bank).</summary>
@@ -308,8 +304,8 @@ namespace Subsembly.EBICS
             string tech = "000000", bus = "000000";
             var bank = StandInBank.Open(mContact.HostURL);
             if (bank == null || bank.BLZ != mContact.HostID) tech = "061002";
-            else if (mOps == null || mContact.UserSignaturePubKey == null && mOrder.OrderType != "HPB" || bank.FindUser(mContact.UserID) == null) tech = "091002";
-            else bus = EbicsBank.Execute(bank, mContact.UserID, mOrder);
+            else if (mOps == null || bank.FindUser(mContact.UserID) == null) tech = "091002";
+            else bus = EbicsBank.Execute(bank, mContact, mOrder);
             mOrder.TechnicalReturnCode = new EbicsReturnCode(tech);
             mOrder.BusinessReturnCode = tech == "000000" ? new EbicsReturnCode(bus) : null;
             TraceText = mOrder.TransactionTraceText = mOrder.OrderType + " " + mContact.HostURL + " " + tech + "/" + bus;
@@ -322,8 +318,14 @@ namespace Subsembly.EBICS
     {
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
-        internal static string Execute(StandInBank bank, string user, EbicsOrder o)
+        /// <summary>HVU/HVZ answer: one OrderDetails element per order waiting for signatures.</summary>
+        internal static EbicsOrderDetails[] OrderDetails(EbicsDataBuffer d) => d.Length == 0 ? new EbicsOrderDetails[0] :
+            XElement.Parse(d.ToString()).Descendants().Where(x => x.Name.LocalName == "OrderDetails").Select(x => new EbicsOrderDetails {
+                OrderID = (string)x.Attribute("OrderID"), OrderType = (string)x.Attribute("OrderType"), OriginatorInfo = (string)x.Attribute("Originator") ?? "" }).ToArray();
+
+        internal static string Execute(StandInBank bank, EbicsContact contact, EbicsOrder o)
         {
+            string user = contact.UserID;
             var range = (o.OrderParams as EbicsStandardOrderParams)?.DateRange;
             DateTime von = range?.DateRangeStart ?? DateTime.Today.AddDays(-30), bis = range?.DateRangeEnd ?? DateTime.Today;
             var konten = bank.KontenVon(user).ToList();
@@ -337,7 +339,7 @@ namespace Subsembly.EBICS
                     o.Download(mt);
                     return "000000";
                 case "HKD":
-                    XNamespace ns = "urn:org:ebics:H004";
+                    XNamespace ns = EbicsVersionConverter.GetEbicsNamespace(contact.Version);
                     o.Download(new XElement(ns + "HKDResponseOrderData", new XElement(ns + "PartnerInfo",
                         new XElement(ns + "AddressInfo", new XElement(ns + "Name", (string)konten.FirstOrDefault()?.Attribute("Inhaber") ?? "")),
                         konten.Select(k => new XElement(ns + "AccountInfo", new XAttribute("ID", (string)k.Attribute("Nummer")), new XAttribute("Currency", (string)k.Attribute("Waehrung") ?? "EUR"),
@@ -406,8 +408,21 @@ namespace Subsembly.EBICS
     }
 }
 
-namespace Subsembly.EBICS.Win32
+namespace Subsembly.EBICS
 {
     /// <summary>HTTPS transport of the library; here the same as the stand-in transport.</summary>
     public class EbicsTransportWin32 : EbicsTransport { }
+}
+
+namespace Subsembly.EBICS.Win32
+{
+    /// <summary>Chip card: there is no card reader here, so no card can be selected.</summary>
+    public class EbicsSecurityMediumCard : IEbicsSecurityMedium
+    {
+        public int LastError => 3;
+        public bool Select(string id) => false;
+        public bool Authenticate(string pin) => false;
+        public void Release() { }
+        public IEbicsSecurityOperations GetSecurityOperations(EbicsContact contact) => throw new InvalidOperationException("Keine Chipkarte");
+    }
 }

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using Subsembly.EBICS.Win32;
+
 
 namespace Subsembly.EBICS.Admin
 {

@@ -104,4 +104,18 @@ public class DbTests
         Assert.Equal(Connection.States.DbError, new Connection(path).State());
         File.Delete(path);
     }
+
+    [Fact]
+    public void Werte_mit_Hochkomma_als_Parameter()
+    {
+        string path = NeueDb();
+        Connection db = OpenConnection(path);
+        Assert.Equal(1, db.Execute("INSERT INTO Empfänger (ID, Name) VALUES (@p0, @p1)", 7, "O'Neill"));
+        RecordSet rs = new RecordSet("SELECT * FROM Empfänger WHERE Name = @p0", db, "O'Neill");
+        Assert.Equal(1, rs.RecordCount);
+        Assert.Equal(7, rs.GetLong("ID"));
+        Assert.Equal("O'Neill", rs.GetValue("Name"));
+        db.Close();
+        File.Delete(path);
+    }
 }

@@ -16,6 +16,7 @@ namespace Mibelix.Banco.Backup
         /// </summary>
         public static bool RestoreSingleDB()
         {
+            if (!Global.gbIsSQLite) return RestoreSQLServer();
             string sQuelle = Global.gDateiname;
             string sTemp = null;
             try
@@ -56,6 +57,32 @@ namespace Mibelix.Banco.Backup
             finally
             {
                 if (sTemp != null && Directory.Exists(sTemp)) Directory.Delete(sTemp, true);
+            }
+        }
+
+        /// <summary>
+        /// SQL-Server: Sicherungsmedium (bzw. .bak-Datei) gDateiname in die Datenbank der Verbindung zurückspielen
+        /// (über master, die Datenbank dafür kurz im Einzelbenutzermodus)
+        /// </summary>
+        private static bool RestoreSQLServer()
+        {
+            try
+            {
+                string sDB = Global.gDB.SQLDBName().Replace("]", "]]");
+                string sVon = Global.gDateiname.EndsWith(".bak", StringComparison.OrdinalIgnoreCase) ? "DISK = @p0" : "@p0";
+                // USE ohne Parameter (eigener Stapel), damit die Verbindung danach wirklich auf master steht
+                Global.gDB.Execute("USE master");
+                Global.gDB.Execute("ALTER DATABASE [" + sDB + "] SET SINGLE_USER WITH ROLLBACK IMMEDIATE; RESTORE DATABASE [" + sDB + "] FROM " + sVon + " WITH REPLACE; ALTER DATABASE [" + sDB + "] SET MULTI_USER;", Global.gDateiname);
+                Global.gDB.Close();
+                Global.gDB = new Connection(Global.gDBName, "");
+                if (Global.gDB.State() != 1) { Global.gsInfo = Global.gDB.LastError; return false; }
+                Global.gResult = 1;
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Global.gsInfo = ex.Message;
+                return false;
             }
         }
 

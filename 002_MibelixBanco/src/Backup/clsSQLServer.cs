@@ -8,9 +8,6 @@ namespace Mibelix.Banco.Backup
     /// </summary>
     public static class clsSQLServer
     {
-        // Die Db-Schicht kennt keine Parameter: Namen werden wie im übrigen Code als Literal mit verdoppelten Hochkommas übergeben.
-        private static string Lit(string s) { return "'" + (s ?? "").Replace("'", "''") + "'"; }
-
         /// <summary>
         /// Weitere Verbindungen (außer der eigenen) zur Datenbank offen?
         /// </summary>
@@ -46,7 +43,7 @@ namespace Mibelix.Banco.Backup
         public static List<string> GetSQLServerBackups(string sPrefix)
         {
             List<string> l = new List<string>();
-            RecordSet rs = new RecordSet("SELECT name FROM sys.backup_devices WHERE name LIKE " + Lit(sPrefix.Replace("[", "[[]").Replace("_", "[_]").Replace("%", "[%]") + "%") + " ORDER BY name DESC", Global.gDBSQLServer);
+            RecordSet rs = new RecordSet("SELECT name FROM sys.backup_devices WHERE name LIKE @p0 ORDER BY name DESC", Global.gDBSQLServer, sPrefix.Replace("[", "[[]").Replace("_", "[_]").Replace("%", "[%]") + "%");
             while (!rs.EOF)
             {
                 l.Add(rs.GetValue("name"));
@@ -58,12 +55,12 @@ namespace Mibelix.Banco.Backup
 
         public static void DeleteSQLServerBackup(string sName)
         {
-            Global.gDBSQLServer.Execute("EXEC sp_dropdevice " + Lit(sName) + ", 'delfile'");
+            Global.gDBSQLServer.Execute("EXEC sp_dropdevice @p0, 'delfile'", sName);
         }
 
         public static bool BackupAlreadyExists(string sName)
         {
-            RecordSet rs = new RecordSet("SELECT name FROM sys.backup_devices WHERE name = " + Lit(sName), Global.gDBSQLServer);
+            RecordSet rs = new RecordSet("SELECT name FROM sys.backup_devices WHERE name = @p0", Global.gDBSQLServer, sName);
             bool bRet = !rs.EOF;
             rs.Close();
             return bRet;

@@ -15,7 +15,7 @@ namespace Mibelix.Banco.Scraping.scraping.mibelix_banco.de
         public Service1()
         {
             string url = MibelixOption.ReadIni("Scraping", "URL");
-            Url = string.IsNullOrEmpty(url) ? "" : url.TrimEnd('/') + "/Service1.asmx";
+            if (!string.IsNullOrEmpty(url)) Url = url.TrimEnd('/') + "/Service1.asmx";
         }
 
         object Call(string methode, params object[] args) => Invoke(methode, args)[0];

@@ -23,7 +23,8 @@ namespace Mibelix.Banco.ScrapingNeu.ScrapingService
 
         public ScrapingControlFile()
         {
-            Url = ServiceUrl("ScrapingControlFile.asmx", "");
+            string url = ServiceUrl("ScrapingControlFile.asmx", "");
+            if (url != "") Url = url;
         }
 
         /// <summary>Address of a scraping service: the [Scraping] URL setting plus its name, else the given default.</summary>

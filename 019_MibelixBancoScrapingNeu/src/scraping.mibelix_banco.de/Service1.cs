@@ -14,7 +14,8 @@ namespace Mibelix.Banco.ScrapingNeu.scraping.mibelix_banco.de
 
         public Service1()
         {
-            Url = ScrapingControlFile.ServiceUrl("Service1.asmx", "");
+            string url = ScrapingControlFile.ServiceUrl("Service1.asmx", "");
+            if (url != "") Url = url;
         }
 
         [SoapDocumentMethod(NS + "GetUnterstuetzteScrapingBanken", RequestNamespace = NS, ResponseNamespace = NS, Use = SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]

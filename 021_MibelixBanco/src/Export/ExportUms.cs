@@ -34,7 +34,7 @@ namespace Mibelix.Banco.Export
             var l = new List<string>();
             l.Add(string.Join(sTrenn, new[] { "Buchungstag", "Valuta", "Konto", "Name", "Verwendungszweck", "Betrag", "Währung" }
                 .Concat(bKatSplit ? new[] { "Kategorie", "Unterkategorie" } : new[] { "Kategorie" }).Concat(new[] { "Notiz" })));
-            var rs = new RecordSet("SELECT * FROM Umsätze" + (KontoID > 0 ? " WHERE KontoID = " + KontoID : "") + " ORDER BY Buchungsdatum, ID", db);
+            var rs = new RecordSet("SELECT * FROM Umsätze" + (KontoID > 0 ? " WHERE KontoID = @p0" : "") + " ORDER BY Buchungsdatum, ID", db, KontoID);
             for (; !rs.EOF; rs.MoveNext())
             {
                 if (ids.Count > 0 && !ids.Contains(rs.GetLong("ID"))) continue;

@@ -84,7 +84,7 @@ namespace Mibelix.Banco.WpfControls
             var em = grdEmpf.SelectedItem as Empf;
             var l = new List<Zahl>();
             if (em != null)
-                using (RecordSet rs = new RecordSet("SELECT * FROM Zahlungen WHERE EmpfID = " + em.ID + " ORDER BY ID DESC", mDb))
+                using (RecordSet rs = new RecordSet("SELECT * FROM Zahlungen WHERE EmpfID = @p0 ORDER BY ID DESC", mDb, em.ID))
                 {
                     rs.MoveFirst();
                     while (!rs.EOF)
@@ -118,7 +118,7 @@ namespace Mibelix.Banco.WpfControls
                 case "delete":
                     if (em != null && MibelixOption.MsgBox("Soll der Empfänger \"" + em.Name + "\" gelöscht werden?", "Empfänger", System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
                     {
-                        mDb.Execute("DELETE FROM Empfänger WHERE ID = " + em.ID);
+                        mDb.Execute("DELETE FROM Empfänger WHERE ID = @p0", em.ID);
                         Lesen();
                     }
                     break;

@@ -29,7 +29,7 @@ namespace Mibelix.Banco.Exe.Forms
             string[] kennungen = !bGutschrift ? new[] { "HKDSE", "HKDSC", "HKBSE" }
                 : Modus == clsSammel.eSammelSentModus.Termin ? new[] { "HKCSE" } : new[] { "HKCCS" };
             var liste = new List<Eintrag>();
-            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE KontoID = " + KontoID + " AND Typ = 0 AND (Status = 0 OR Status = 5) ORDER BY ID", User.Db))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE KontoID = @p0 AND Typ = 0 AND (Status = 0 OR Status = 5) ORDER BY ID", User.Db, KontoID))
             {
                 rs.MoveFirst();
                 while (!rs.EOF)

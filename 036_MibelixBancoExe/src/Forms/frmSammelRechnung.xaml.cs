@@ -91,7 +91,7 @@ namespace Mibelix.Banco.Exe.Forms
                     rs.Update();
                 }
                 foreach (Eintrag r in sel)
-                    if (!clsRechnung.UpdateRechnung(r.ID)) User.Db.Execute("UPDATE Rechnungen SET Status = 1 WHERE ID = " + r.ID);
+                    if (!clsRechnung.UpdateRechnung(r.ID)) User.Db.Execute("UPDATE Rechnungen SET Status = 1 WHERE ID = @p0", r.ID);
                 clsSammel.UpdateSammelDetails(mSammelID);
                 DialogResult = true;
             }

@@ -19,7 +19,7 @@ namespace Mibelix.Banco.Exe.Forms
                 string[] f = r.Split(':');
                 if (f.Length < 4) continue;
                 string text = "Regel " + f[1];
-                using (RecordSet rs = new RecordSet("SELECT * FROM Regeln WHERE ID = " + MibelixProcs.StringToInt(f[1]), User.Db))
+                using (RecordSet rs = new RecordSet("SELECT * FROM Regeln WHERE ID = @p0", User.Db, MibelixProcs.StringToInt(f[1])))
                     if (!rs.EOF) text += ": " + rs.GetValue("Regel").Replace('\t', ' ');
                 lstRegeln.Items.Add(text + "  →  Kategorie " + User.Kategorien.NameByID(MibelixProcs.StringToInt(f[3])));
             }

@@ -81,7 +81,7 @@ namespace Mibelix.Banco.Exe.Pages
                 case "delete":
                     if (e != null && MibelixOption.MsgBox("Soll der Budget-Eintrag \"" + e.Kategorie + "\" gelöscht werden?", "Budget", System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
                     {
-                        User.Db.Execute("DELETE FROM Planung WHERE ID = " + e.ID);
+                        User.Db.Execute("DELETE FROM Planung WHERE ID = @p0", e.ID);
                         clsBudget.RemoveParentIfNotNeeded();
                         Aktualisiere();
                     }

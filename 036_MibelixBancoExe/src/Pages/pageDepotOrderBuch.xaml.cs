@@ -46,7 +46,7 @@ namespace Mibelix.Banco.Exe.Pages
             var liste = new List<Order>();
             var k = User.Konten.ItemByID(User.AktivKontoId);
             lblKonto.Text = k == null ? "" : "Depot: " + k.KontoName;
-            using (RecordSet rs = new RecordSet("SELECT * FROM DepotOrder WHERE KontoID = " + User.AktivKontoId + " ORDER BY Datum DESC, ID DESC", User.Db))
+            using (RecordSet rs = new RecordSet("SELECT * FROM DepotOrder WHERE KontoID = @p0 ORDER BY Datum DESC, ID DESC", User.Db, User.AktivKontoId))
             {
                 rs.MoveFirst();
                 while (!rs.EOF)

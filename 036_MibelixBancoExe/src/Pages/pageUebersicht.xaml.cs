@@ -551,7 +551,7 @@ namespace Mibelix.Banco.Exe.Pages
                     else if (Key.StartsWith("Ausz")) clsPages.NavigateToPage(MibelixOption.mibelixPages.pageNeueZahlungNeu);
                     else if (Key.StartsWith("Kurs-"))
                     {
-                        if (frmUmrechnungsKurs.GetKurs(MibelixProcs.StringToInt(Key.Substring(5))) == true)
+                        if (frmUmrechnung.GetKurs(MibelixProcs.StringToInt(Key.Substring(5)), User.Konten) == true)
                         {
                             zeigeKonten();
                         }
