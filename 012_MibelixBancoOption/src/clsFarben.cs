@@ -13,6 +13,12 @@ namespace Mibelix.Banco.Option
         public string Name { get; set; }
     }
 
+    /// <summary>Farben.Typ der Farbarten</summary>
+    public static class MibelixFarbTyp
+    {
+        public const int umsGen = 1;        // Umsatz-Markierung
+    }
+
     /// <summary>Alle Farben eines Typs, nach Ref geordnet</summary>
     public class clsFarbTyp
     {

@@ -87,7 +87,7 @@ namespace Mibelix.Banco.Exe
             Grids.Global.Owner = MainWin;
             Wizard.Global.Owner = MainWin;
             MibelixOption.Owner = MainWin;
-            Login.Global.Owner = MainWin;
+            Banco.Global.Owner = MainWin;     // 034 Login
             // Comm is dereferenced here, so it has to be created before Init.
             Comm.Owner = MainWin;
             WpfControls.Global.Owner = MainWin;

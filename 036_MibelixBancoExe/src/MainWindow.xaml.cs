@@ -34,6 +34,7 @@ namespace Mibelix.Banco.Exe
 	using System.Windows.Navigation;
 	using System.Windows.Threading;
 	using mibelixOption = Mibelix.Banco.Option.MibelixOption;
+	using pageZahlung = Mibelix.Banco.Exe.Pages.pageZahlung;
 	#endregion
 	public partial class MainWindow : Window
 	{

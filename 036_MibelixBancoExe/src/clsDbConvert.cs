@@ -15,6 +15,8 @@ namespace Mibelix.Banco.Exe
     /// </summary>
     internal static class clsDbConvert
     {
+        /// <summary>Auszüge.Format: 1 MT940, 3 PDF</summary>
+        enum Auszug { enMT940 = 1, enPdf = 3 }
         /// <summary>
         /// Value of the Typ column in UmsZusatz that marks a stored text edit.
         /// </summary>

@@ -2192,7 +2192,7 @@ namespace Mibelix.Banco.Exe
 		/// UmsVorSent, UmsVor942 und Offene Aufträge füllen
 		/// Gesamtsaldo zurückgeben + Einnahmen + Ausgaben
 		/// </summary>
-		public static bool GridFillUmsVor(MibelixDataGrid grd, ref double Saldo, out double Einnahmen, out double Ausgaben, bool startSeite)
+		public static bool GridFillUmsVor(MibelixDataGrid grd, ref double Saldo, out double Einnahmen, out double Ausgaben, bool startSeite = false)
         {
 
             int EndRow942 = -1;

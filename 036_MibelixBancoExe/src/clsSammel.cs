@@ -853,7 +853,7 @@ namespace Mibelix.Banco.Exe
         /// <param name="Anz">Anzahl</param>
         /// <param name="Betrag">Betrag</param>
         /// <returns>true ob ok</returns>
-        public static bool CheckSammel(int ID, int Anz, string Betrag)
+        public static bool CheckSammel(int ID, int Anz = 0, string Betrag = "")
         {
             int iAnz = 0;
             int iAnzEinzel = 0;
@@ -933,7 +933,7 @@ namespace Mibelix.Banco.Exe
         /// <param name="grd">MibelixDataGrid mit Einzelaufträgen</param>
         /// <param name="ID">Sammelauftrag ID</param>
         /// <param name="col">betreffende Spalte</param>
-        public static int CheckMandatDate(MibelixDataGrid grd, int ID, int col)
+        public static int CheckMandatDate(MibelixDataGrid grd, int ID, int col = 0)
         {
             RecordSet rs = new RecordSet("select * from SammelEinzel where SammelID = " + ID, User.Db);
             rs.MoveFirst();

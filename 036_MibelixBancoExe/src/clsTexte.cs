@@ -18,7 +18,8 @@ namespace Mibelix.Banco.Exe
     {
         public enum DatenTyp
         {
-            DepotSaldo = 21
+            DepotSaldo = 21,
+            ArchivText = 99     // Inhaltsangabe eines Archivs (001 Archives)
         }
     }
 

@@ -25,7 +25,8 @@ namespace Mibelix.Banco.Print.Objects
     {
         TableCell = 0,
         TableHeaderCell = 1,
-        FooterAndHeader = 2
+        FooterAndHeader = 2,
+        Bold = 3
     }
 
     /// <summary>Spalte einer Drucktabelle; Width in 1/10 mm (wird auf die Seitenbreite verteilt).</summary>
@@ -63,14 +64,22 @@ namespace Mibelix.Banco.Print.Objects
     }
 
     /// <summary>Zeile einer Drucktabelle mit einer Zelle je Spalte; Height (1/10 mm) 0 = nach Inhalt.</summary>
+    /// <summary>Zellen einer Zeile, auch über den Spaltennamen erreichbar.</summary>
+    public class TableCellCollection : List<TableCell>
+    {
+        internal TableColumnCollection Columns;
+        public TableCell this[string name] { get { return this[Columns.FindIndex(c => c.Name == name)]; } }
+    }
+
     public class TableRow
     {
-        public List<TableCell> Cells { get; private set; }
+        public TableCellCollection Cells { get; private set; }
         public int Height { get; set; }
 
-        public TableRow(int columns)
+        public TableRow(TableColumnCollection columns)
         {
-            Cells = Enumerable.Range(0, columns).Select(i => new TableCell()).ToList();
+            Cells = new TableCellCollection { Columns = columns };
+            Cells.AddRange(columns.Select(c => new TableCell()));
         }
 
         public TableCell this[int index] { get { return Cells[index]; } }
@@ -83,7 +92,7 @@ namespace Mibelix.Banco.Print.Objects
 
         public TableRow Add()
         {
-            var r = new TableRow(mTable.Columns.Count);
+            var r = new TableRow(mTable.Columns);
             Add(r);
             return r;
         }

@@ -131,7 +131,7 @@ namespace Mibelix.Banco.Print
                 if (i > 0) p.Inlines.Add(new LineBreak());
                 p.Inlines.Add(new Run(lines[i]));
             }
-            if (font == eFont.TableHeaderCell) p.FontWeight = FontWeights.Bold;
+            if (font == eFont.TableHeaderCell || font == eFont.Bold) p.FontWeight = FontWeights.Bold;
             p.Foreground = new SolidColorBrush(Color.FromArgb(color.A, color.R, color.G, color.B));
             p.TextAlignment = col.HorizontalAlignment == eHorizontalAlignment.Right ? TextAlignment.Right : col.HorizontalAlignment == eHorizontalAlignment.Center ? TextAlignment.Center : TextAlignment.Left;
             if (height > 0) p.LineHeight = Math.Max(height / 10.0 * MM / lines.Length, 1);

@@ -216,12 +216,19 @@ namespace Subsembly.EBICS
     {
         public string OrderID { get; set; } = "";
         public string OrderType { get; set; } = "";
-        public string OriginatorInfo { get; set; } = "";
+        public EbicsOriginatorInfo OriginatorInfo { get; set; } = new EbicsOriginatorInfo();
         public DateTime ScheduledDate { get; set; }
         public string SigningInfo { get; set; } = "";
         public decimal TotalAmount { get; set; }
         public int TotalOrders { get; set; }
         public override string ToString() => OrderType + " " + OrderID;
+    }
+
+    /// <summary>Who submitted an order waiting for signatures, and when.</summary>
+    public class EbicsOriginatorInfo
+    {
+        public string Name { get; set; } = "";
+        public DateTime Timestamp { get; set; }
     }
 
     public class EbicsOrderCamtDocument { public string FileName { get; set; } public byte[] FileData { get; set; } }
@@ -321,7 +328,7 @@ namespace Subsembly.EBICS
         /// <summary>HVU/HVZ answer: one OrderDetails element per order waiting for signatures.</summary>
         internal static EbicsOrderDetails[] OrderDetails(EbicsDataBuffer d) => d.Length == 0 ? new EbicsOrderDetails[0] :
             XElement.Parse(d.ToString()).Descendants().Where(x => x.Name.LocalName == "OrderDetails").Select(x => new EbicsOrderDetails {
-                OrderID = (string)x.Attribute("OrderID"), OrderType = (string)x.Attribute("OrderType"), OriginatorInfo = (string)x.Attribute("Originator") ?? "" }).ToArray();
+                OrderID = (string)x.Attribute("OrderID"), OrderType = (string)x.Attribute("OrderType"), OriginatorInfo = new EbicsOriginatorInfo { Name = (string)x.Attribute("Originator") ?? "", Timestamp = (DateTime?)x.Attribute("Timestamp") ?? DateTime.MinValue } }).ToArray();
 
         internal static string Execute(StandInBank bank, EbicsContact contact, EbicsOrder o)
         {

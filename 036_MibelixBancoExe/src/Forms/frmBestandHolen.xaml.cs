@@ -321,13 +321,13 @@ namespace Mibelix.Banco.Exe.Forms
                     // Es gibt bei der Umsatzabfrage verschiedene Geschäftsvorfälle. Alle 
                     // dürfen nicht geprüft werden, da häufig nur eine Erlaubnis vorliegt.
                     // Es muss eine der drei Möglichkeiten erlaubt sein.
-                    if (!clsGVs.HbGVErlaubt(GV, ID: kto.KontoID))
+                    if (!clsGVs.HbGVErlaubt(GV, false, kto.KontoID))
                     {
-                        if (!clsGVs.HbGVErlaubt("HKCAZ", ID: kto.KontoID))
+                        if (!clsGVs.HbGVErlaubt("HKCAZ", false, kto.KontoID))
                         {
-                            if (!clsGVs.HbGVErlaubt("DKKKU", ID: kto.KontoID))
+                            if (!clsGVs.HbGVErlaubt("DKKKU", false, kto.KontoID))
                             {
-                                if (!clsGVs.HbGVErlaubt(GV, ID:kto.KontoID, Fehlerausgabe: true))
+                                if (!clsGVs.HbGVErlaubt(GV, true, kto.KontoID))
                                 {
                                     return;
                                 }
@@ -337,7 +337,7 @@ namespace Mibelix.Banco.Exe.Forms
                 }
                 else
                 {
-                    if (!clsGVs.HbGVErlaubt(GV, ID: kto.KontoID, Fehlerausgabe: true))
+                    if (!clsGVs.HbGVErlaubt(GV, true, kto.KontoID))
                         return;
                 }
             }

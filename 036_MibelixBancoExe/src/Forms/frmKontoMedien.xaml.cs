@@ -252,7 +252,7 @@ namespace Mibelix.Banco.Exe.Forms
         {
             if (MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.efEbicsNew, true))
             {
-                if (Forms.clsEbics.EbicsAdmin(EbicsAdm.ebInis, Zugang.BankID))
+                if (clsEbics.EbicsAdmin(EbicsAdm.ebInis, Zugang.BankID))
                 {
                     User.FillKonten();
                 }

@@ -900,7 +900,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void lblNewRegel_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            MibelixRegel r = new MibelixRegel();
+            Controls.MibelixRegel r = new Controls.MibelixRegel();
             manzZusatzRegeln += 1;
             mregelLfdNr += 1;
             r.LfdNr = mregelLfdNr;

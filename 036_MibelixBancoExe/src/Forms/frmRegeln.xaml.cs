@@ -7,6 +7,7 @@ using Mibelix.Banco.Db;
 using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
+using MibelixUmsatz = Mibelix.Banco.Parser.MibelixUmsatz;
 
 
 namespace Mibelix.Banco.Exe.Forms

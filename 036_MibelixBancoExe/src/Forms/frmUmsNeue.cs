@@ -19,6 +19,7 @@ namespace Mibelix.Banco.Exe.Forms
         public bool SendOk = false;
         private int mAnzLas;
         private bool mbLasGrid;
+        private string Form;                // Schlüssel der gespeicherten Fensterposition
 
 
         /// <summary>

@@ -336,12 +336,11 @@ namespace Mibelix.Banco.Exe.Forms
                     
                     if (clsSammel.gbChangeAll)
                     {
-                        // Change-all skips rows whose Flags equal SammelMaster or SammelEinzel
-                        // exactly. This is an equality test, not a bit test, so a row with further
-                        // flags set alongside is still included.
+                        // Change-all skips the payments in history and the deleted ones (the only
+                        // Zahlungen.Flags values besides 0), as pageWiederkehrend does.
                         var rs = new RecordSet("Select * from Zahlungen where Flags <> " +
-                            (int)Zahlung.ZahläFlags.SammelMaster + " and Flags <> " +
-                            (int)Zahlung.ZahläFlags.SammelEinzel, User.Db);
+                            (int)MibelixDbInfo.MultiPayFlags.Historie + " and Flags <> " +
+                            (int)MibelixDbInfo.MultiPayFlags.Gelöscht, User.Db);
                         rs.MoveFirst();
                         while (!rs.EOF)
                         {

@@ -13,6 +13,7 @@ namespace Mibelix.Banco.Exe.Forms
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
+    using Global = Mibelix.Banco.Exe.Global;
 
     /// <summary>
     /// Interaktionslogik für frmSammelSent.xaml

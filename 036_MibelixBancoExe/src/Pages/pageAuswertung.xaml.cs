@@ -20,6 +20,8 @@ namespace Mibelix.Banco.Exe.Pages
     /// </summary>
     public partial class pageAuswertung : MibelixPageBase
     {
+        /// <summary>Daten.Typ der Auswertungen (wie 030 Global.eTyp)</summary>
+        enum DataArt { GespAuswertung = 1, StartAuswertung = 2 }
         private UCBanco7Chart mChart = null;
         private Brush brushSB;
         private AuswData mAktAuswData = null;

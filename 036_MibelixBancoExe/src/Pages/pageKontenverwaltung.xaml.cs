@@ -26,6 +26,7 @@ using Mibelix.Banco.Hbci;
 using Mibelix.Banco.Import;
 using Mibelix.Banco.Print;
 using Path = System.IO.Path;
+using Elements = Mibelix.Banco.Hbci.Elements;
 
 namespace Mibelix.Banco.Exe.Pages
 {

@@ -880,7 +880,7 @@ namespace Mibelix.Banco.Exe.Pages
 
             // Every ArchivText row is appended as its own line. When the query fails or returns
             // nothing, the previous text is kept.
-            RecordSet rd = new RecordSet("select * from Daten where Typ = " + (int)DatenTyp.ArchivText, User.Db);
+            RecordSet rd = new RecordSet("select * from Daten where Typ = " + (int)clsDaten.DatenTyp.ArchivText, User.Db);
             if ((rd.State() == 1) && !(rd.EOF))
             {
                 rd.MoveFirst();

@@ -966,7 +966,7 @@ namespace Mibelix.Banco.Exe.Pages
         
         private void Import()
         {
-            ElleRa i = new ElleRa(User.Db, "multipay");
+            Import.ElleRa i = new Import.ElleRa(User.Db, "multipay");
             if (i.Result == 1)
                 ZeigeDaten();
         }

@@ -603,7 +603,7 @@ namespace Mibelix.Banco.Exe.Pages
         if (abweichung)
           this.mChart.AxisYFormat = EnumAxisYFormat.Percent;
         else
-          this.mChart.AxisYFormat = EnumAxisYFormat.Banco;
+          this.mChart.AxisYFormat = EnumAxisYFormat.Currency;
         this.mChart.Currency = "€";
         // This keeps about 30 X-axis labels at most. For example, 95 rows gives an interval of 3,
         // and 20 rows gives an interval of 20.

@@ -11,6 +11,7 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.DockControls;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Parser;
+using MibelixUmsatz = Mibelix.Banco.Parser.MibelixUmsatz;
 using MessageBox = System.Windows.MessageBox;
 using Mibelix.Banco.Exe.Forms;
 using Mibelix.Banco.Hbci;

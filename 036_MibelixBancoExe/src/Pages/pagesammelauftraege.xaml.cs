@@ -246,7 +246,7 @@ namespace Mibelix.Banco.Exe.Pages
 		{
 			zeigeDaten(bSelect: false);
 			// Always passes bGut true, whatever the batch type.
-			clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, bGut: true);
+			clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, true);
 		}
 
 		/// <summary>
@@ -318,7 +318,7 @@ namespace Mibelix.Banco.Exe.Pages
 		{
 			zeigeDaten(bSelect: false);
 			SelectSammelAuftrag(clsSammel.gAktSammelID);
-			clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, bGut: true);
+			clsSammel.ZeigeEinzelDaten(grdDetails, clsSammel.gAktSammelID, true);
 		}
 
 		private void zeigeDaten(bool bSelect = true)
@@ -493,7 +493,7 @@ namespace Mibelix.Banco.Exe.Pages
 				// RefreshKonten may move the account selection; clearing mbloaded stops that from
 				// reloading and losing the new selection.
 				mbloaded = false;
-				Global.MainWin.RefreshKonten(bShow: false);
+				Global.MainWin.RefreshKonten(false);
 				mbloaded = true;
             }
 		}
@@ -508,7 +508,7 @@ namespace Mibelix.Banco.Exe.Pages
 					return;
 				}
 			}
-			frmSammelNeu frmSammelNeu = new frmSammelNeu(IsGutschrift(clsSammel.gAktSammelID), bNeu: true, clsSammel.gAktSammelID);
+			frmSammelNeu frmSammelNeu = new frmSammelNeu(IsGutschrift(clsSammel.gAktSammelID), true, clsSammel.gAktSammelID);
 			frmSammelNeu.ShowDialog();
 			// Saved after the dialog, because zeigeDaten resets the selection to row 0 and would
 			// otherwise lose the edited batch.
@@ -518,7 +518,7 @@ namespace Mibelix.Banco.Exe.Pages
 				zeigeDaten();
 				SelectSammelAuftrag(gAktSammelID);
 				clsAnzeige.ZeigeAnzahlSammelAuftr();
-				Global.MainWin.RefreshKonten(bShow: false);
+				Global.MainWin.RefreshKonten(false);
 			}
 		}
 
@@ -573,7 +573,7 @@ namespace Mibelix.Banco.Exe.Pages
 			zeigeDaten();
 			clsAnzeige.ZeigeAnzahlAufträge();
 			clsAnzeige.ZeigeAnzahlSammelAuftr();
-			Global.MainWin.RefreshKonten(bShow: false);
+			Global.MainWin.RefreshKonten(false);
 		}
 
 		/// <summary>
@@ -606,7 +606,7 @@ namespace Mibelix.Banco.Exe.Pages
 					{
 						neueKennung = "HKDME";
 					}
-					einzelKennung = clsSammel.GetSammelKennung(bSammel: false, bLastschrift: false);
+					einzelKennung = clsSammel.GetSammelKennung(false, false);
 				}
                 // Any answer but No goes ahead, which includes closing the box.
                 if (MessageBox.Show("Möchten Sie die markierte " + altTyp + " wirklich in eine " + neuTyp + " umwandeln?", "Sammelauftrag konvertieren", MessageBoxButton.YesNo) != MessageBoxResult.No)
@@ -864,7 +864,7 @@ namespace Mibelix.Banco.Exe.Pages
 			zeigeDaten();
 			clsAnzeige.ZeigeAnzahlAufträge();
 			clsAnzeige.ZeigeAnzahlSammelAuftr();
-			Global.MainWin.RefreshKonten(bShow: false);
+			Global.MainWin.RefreshKonten(false);
 		}
 
 		/// <summary>
@@ -887,7 +887,7 @@ namespace Mibelix.Banco.Exe.Pages
 			{
 				kontoID = User.AktivKonto.KontoID;
 			}
-			mibelixBPD.Load(User.Konten.ItemByID(kontoID).BLZ_Bank, User.Konten.ItemByID(kontoID).HBCIVersion, Global.PathAppData);
+			mibelixBPD.Load(User.Konten.ItemByID(kontoID).BLZ_Bank, User.Konten.ItemByID(kontoID).HBCIVersion, Global.PathAppData, false, false);
 			maxEinzel = Procs.MibelixProcs.StringToInt(mibelixBPD.GetValue("HICCMS", Elements.GVs, SubElements.Max_Einzelauftr_alt));
 			// A limit of 0 means the bank gives none and the check is skipped.
 			if (maxEinzel > 0)
@@ -1184,7 +1184,7 @@ namespace Mibelix.Banco.Exe.Pages
 		private bool ZahlungErfassen(bool bGutschrift)
 		{
 			int bModus = bGutschrift ? 1 : 2;
-			frmSammelZahlForm frmSammelZahlForm = new frmSammelZahlForm(bModus, clsSammel.gAktSammelID, 0, bChange: false);
+			frmSammelZahlForm frmSammelZahlForm = new frmSammelZahlForm(bModus, clsSammel.gAktSammelID, 0, false);
 			frmSammelZahlForm.ShowDialog();
 			return frmSammelZahlForm.Changed;
 		}
@@ -1234,7 +1234,7 @@ namespace Mibelix.Banco.Exe.Pages
 			{
 				bSammelTable = false;
 				int bModus = IsGutschrift(clsSammel.gAktSammelID) ? 1 : 2;
-				frmSammelZahlForm frmSammelZahlForm = new frmSammelZahlForm(bModus, clsSammel.gAktSammelID, ID, bChange: true);
+				frmSammelZahlForm frmSammelZahlForm = new frmSammelZahlForm(bModus, clsSammel.gAktSammelID, ID, true);
 				frmSammelZahlForm.EinzelIDs = clsSammel.EinzelIDs;
 				frmSammelZahlForm.ShowDialog();
 			}
@@ -1336,7 +1336,7 @@ namespace Mibelix.Banco.Exe.Pages
 				}
 				clsAnzeige.ZeigeAnzahlAufträge();
 				clsAnzeige.ZeigeAnzahlSammelAuftr();
-				Global.MainWin.RefreshKonten(bShow: false);
+				Global.MainWin.RefreshKonten(false);
 			}
 			catch (Exception ex)
 			{
@@ -1647,9 +1647,7 @@ namespace Mibelix.Banco.Exe.Pages
 							}
 							return true;
 						case 1:
-							// The name reads the other way round: bLastschrift true creates the
-							// transfer, which is why bGutschrift is set to true below.
-							if (!clsSammel.SaveNewSammel(bLastschrift: true))
+							if (!clsSammel.SaveNewSammel(true))
 							{
 								return false;
 							}
@@ -1661,7 +1659,7 @@ namespace Mibelix.Banco.Exe.Pages
 							bGutschrift = true;
 							return true;
 						case 2:
-							if (!clsSammel.SaveNewSammel(bLastschrift: false))
+							if (!clsSammel.SaveNewSammel(false))
 							{
 								return false;
 							}

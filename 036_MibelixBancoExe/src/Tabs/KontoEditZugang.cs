@@ -27,6 +27,8 @@ namespace Mibelix.Banco.Exe.Tabs
     /// </summary>
     public partial class KontoEditZugang : EvriVanPage
     {
+        /// <summary>Bits von BankDaten.Flags (wie frmKontoEdit sie speichert)</summary>
+        enum Flags { txtKontenAuto = 8, OpticChipTANUSB = 32, BenutzerKIDBankWert = 64 }
         const int COL_MED_AKT = 0;
         const int COL_MED_NAM = 1;
         const int COL_MED_TYP = 2;

@@ -305,7 +305,7 @@ namespace Mibelix.Banco.Hbci
         // names the callers of MibelixBPD.GetValue use (036, 009)
         , Einschritt, Hashalgorithmus, Zeitraum, HIPINSv1KBN, HIPINSv1RBKBez, Param, EinreichungDatenformate
         , DatumSignierteAuftragsdatenZulaessig, Max_Einzelauftr_alt, MinimaleVorlaufzeitOhneListeRCUR
-        , MaximaleVorlaufzeitOhneListeRCUR, MinimaleVorlaufzeitOhneListeFRST, Handelspl, Limittypen, Sonderbedingungen
+        , MaximaleVorlaufzeitOhneListeRCUR, MinimaleVorlaufzeitOhneListeFRST, Handelsplätze, Limittypen, Sonderbedingungen
     }
     /// <summary>
     /// Enum.ToString and Enum.Parse use the member name, so each name here is the code text itself.

@@ -1,0 +1,143 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
+using System.Xml.Linq;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Option;
+using Mibelix.Banco.Procs;
+using Mibelix.Banco.Serialize;
+using Xunit;
+
+namespace Banco.Tests
+{
+    /// <summary>
+    /// EBICS (040 MibelixNet) against the EBICS stand-in and its bank (stubs/Ebics, stubs/BankEngine/Bank.xml):
+    /// the orders of one EBICS access go out as frmConnection's worker sends them (SendAsync "send"); the
+    /// download is written by 037 into the user database, the transfer is booked at the bank.
+    /// 008's API (NetApi) refuses a bad licence key and then lists no accounts.
+    /// 040/008 are reached by name: they are only in the build once the parts they use compile.
+    /// </summary>
+    public class EbicsTests
+    {
+        const int Status = 256;
+        static readonly Assembly Lib = typeof(Connection).Assembly;
+
+        public EbicsTests()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            // Paths as OptionTests set them under Mono (no WPF for reading the settings files).
+            string ordner = Path.Combine(Path.GetTempPath(), "ebicstest_" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(ordner);
+            typeof(MibelixOption).GetField("mPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
+                new MibelixPaths { Root = ordner, AllUser = ordner, CurUser = ordner, FixData = ordner });
+            MibelixOption.Serializer = new RalleTor();
+            MibelixOption.Serializer.CurUser = new CurrentUser();
+        }
+
+        static Type T(string name) => Lib.GetType(name) ?? throw new Xunit.Sdk.XunitException(name + " ist nicht im Build");
+
+        /// <summary>User database with one EBICS access (key file with PIN) at a copy of the stand-in bank, its Girokonto and one order.</summary>
+        static Connection NeueDb(string bank, string kennung, Action<RecordSet> auftrag)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "ebicstest_" + Guid.NewGuid().ToString("N") + ".alfdb8");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), path);
+            var db = (Connection)Lib.GetType("Mibelix.Banco.Secure.clsSecure").GetMethod("OpenConnection", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });
+
+            string datei = "ebics_" + Guid.NewGuid().ToString("N") + ".ses";
+            string root = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathBanCoRoot);
+            T("Subsembly.EBICS.EbicsSecurityMediumFile").GetMethod("Create").Invoke(null, new object[] { Path.GetFullPath(root + datei), "geheim", 2048 });
+
+            var rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = 0", db);
+            rs.AddNew();
+            rs.SetLong("ID", 1);
+            rs.SetValue("BankName", "Stand-in Bank"); rs.SetValue("Benutzerkennung", "muster"); rs.SetValue("KundenID", "muster");
+            rs.SetValue("Bankleitzahl", "10020030"); rs.SetValue("Kommunikationsadresse", bank);
+            rs.SetLong("Sicherheitsmodus", (int)HbSecModus.EBICS); rs.SetLong("Sicherheitsmedium", 1); rs.SetValue("SicherheitsDatei", datei);
+            rs.SetLong("HBCIVersion", 5); rs.SetLong("Port", 512); rs.SetLong("KeyLen", 131072); rs.SetLong("BankLand", 2); rs.SetValue("PIN", "geheim");
+            rs.Update();
+            rs = new RecordSet("SELECT * FROM Konten WHERE ID = 0", db);
+            rs.AddNew();
+            rs.SetLong("ID", 1); rs.SetLong("Nr", 1); rs.SetLong("BankID", 1); rs.SetLong("KontoTyp", 1);
+            rs.SetValue("Kontonummer", "1234567890"); rs.SetValue("BLZ_Konto", "10020030"); rs.SetValue("IBAN", "DE54100200301234567890");
+            rs.SetValue("BIC", "STDIDEB1XXX"); rs.SetValue("Name", "Max Muster"); rs.SetValue("Kontowährung", "EUR"); rs.SetValue("KontoName", "Girokonto");
+            rs.Update();
+            rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 0", db);
+            rs.AddNew();
+            rs.SetLong("ID", 1); rs.SetLong("KontoID", 1); rs.SetLong("Typ", Auftr.ciAuftrag); rs.SetLong("Status", Status); rs.SetValue("Kennung", kennung);
+            auftrag(rs);
+            rs.Update();
+            return db;
+        }
+
+        static string NeueBank()
+        {
+            string datei = Path.GetTempFileName();
+            File.Copy(Path.Combine(Path.GetDirectoryName(Lib.Location), "BankEngine", "Bank.xml"), datei, true);
+            return datei;
+        }
+
+        /// <summary>Sends the open orders of the EBICS access as MibelixNet.Send groups them and frmConnection runs them.</summary>
+        static bool Sende(Connection db)
+        {
+            dynamic net = Activator.CreateInstance(T("Mibelix.Banco.NetClient.MibelixNet"), db);
+            dynamic banken = Activator.CreateInstance(T("Mibelix.Banco.NetClient.clsBanken"));
+            dynamic bank = Activator.CreateInstance(T("Mibelix.Banco.NetClient.clsBankDaten"));
+            bank.BankID = 1; bank.AnzAuftr = 1; bank.Modus = HbSecModus.EBICS;
+            foreach (dynamic k in (System.Collections.IEnumerable)Activator.CreateInstance(T("Mibelix.Banco.NetClient.clsKonten"), db, true, false)) bank.Konten.Add(k);
+            banken.Add(bank);
+            banken.Requests = 1;
+            return net.SendAsync("send", banken, Status, 0);
+        }
+
+        [Fact]
+        public void UmsatzabrufPerEbicsSchreibtDieBuchungenDerBankInDieDatenbank()
+        {
+            var db = NeueDb(NeueBank(), "HKKAZ", rs => { rs.SetValue("DatumVon", "20250101"); rs.SetValue("DatumBis", ""); });
+            Assert.True(Sende(db));
+            var ums = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY Buchungsdatum", db);
+            var betraege = new System.Collections.Generic.List<string>();
+            for (; !ums.EOF; ums.MoveNext()) betraege.Add(ums.GetValue("Betrag"));
+            Assert.Equal(new[] { "2450,00", "-850,00", "-64,37" }, betraege.Select(b => decimal.Parse(b).ToString("0.00")));
+            var auftrag = new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db);
+            Assert.Equal(4, auftrag.GetLong("Status"));
+            Assert.Equal(Auftr.ciAltAuftrag, auftrag.GetLong("Typ"));
+        }
+
+        [Fact]
+        public void UeberweisungPerEbicsWirdBeiDerBankGebucht()
+        {
+            string bank = NeueBank();
+            var db = NeueDb(bank, "HKCSE", rs =>
+            {
+                rs.SetValue("EmpfKonto", "DE27100200301234567891"); rs.SetValue("EmpfBLZ", "STDIDEB1XXX"); rs.SetValue("Name", "Max Muster");
+                rs.SetValue("Betrag", "12,50"); rs.SetValue("Währung", "EUR"); rs.SetValue("Vwz", "Sparen"); rs.SetValue("AusfDatum", DateTime.Today.ToString("yyyyMMdd"));
+            });
+            Assert.True(Sende(db));
+            var konten = XDocument.Load(bank).Root.Elements("Konto").ToList();
+            Assert.Contains(konten[0].Elements("Buchung"), b => (string)b.Attribute("Betrag") == "-12.50" && (string)b.Attribute("IBAN") == "DE27100200301234567891" && (string)b.Attribute("VWZ") == "Sparen");
+            Assert.Contains(konten[1].Elements("Buchung"), b => (string)b.Attribute("Betrag") == "12.50" && (string)b.Attribute("IBAN") == "DE54100200301234567890");
+            Assert.Equal(4, new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db).GetLong("Status"));
+        }
+
+        [Fact]
+        public void NetApiLehntFalschenSchluesselAbUndListetDannKeineKonten()
+        {
+            var api = FormatterServices.GetUninitializedObject(T("Mibelix.Banco.NetApi.MibelixApi"));
+            var global = T("Mibelix.Banco.NetApi.Global");
+            foreach (var f in new[] { "Error", "Konten", "Online", "Umsatz", "User" })
+            {
+                var feld = global.GetField(f);
+                feld.SetValue(null, Activator.CreateInstance(feld.FieldType));
+            }
+            dynamic d = api;
+            Assert.False(d.SetLicenseKey("8-0800-FFFF-Muster-000000000000"));
+            Assert.Equal("KeyInvalid", d.Error.Code.ToString());
+            Assert.False(d.Konten.Read());
+            Assert.Equal(0, d.Konten.Count);
+        }
+    }
+}
