@@ -10,7 +10,9 @@ namespace Mibelix.Banco.DockControls
         Normal = Open,
         Default = Open,
         Expanded = Open,
-        Collapsed = Closed
+        Collapsed = Closed,
+        // Zustände der alten Startseite (ConvertTo8): Füllen, Normal und Maximal sind offen, ab eMin wird nichts übernommen
+        eFuelle = Open, eNorm = Open, eMax = Open, eMin = 3
     }
 
     /// <summary>Bereich eines Dock-Elements; die Elemente werden nach Align, dann Pos angeordnet.</summary>
@@ -19,6 +21,7 @@ namespace Mibelix.Banco.DockControls
         Top = 0,
         Left = 1,
         Right = 2,
-        Bottom = 3
+        Bottom = 3,
+        eBot = Bottom
     }
 }

@@ -28,7 +28,7 @@ namespace Mibelix.Banco.DockControls
             new[] { "Auswertung", "Auswertung", "Budgetplanung", "Chart", "Kategorien", "Regeln", "Kostenstellen", "Export", "Sofort-Export", "Import" },
             new[] { "Anlagen", "Depot", "Kauf und Verkauf", "Orderbuch", "Festgeld", "Tagesgeld", "Baufi", "Freistellungsaufträge" },
             new[] { "Verwaltung", "KontoNeu", "Konten verwalten", "Zugänge/Medien", "Kartenleser", "Chipkarten", "Benutzer wechseln", "BenutzerNeu", "BenutzerEdit", "BenutzerLoeschen", "Rechte", "Optionen", "Layout" },
-            new[] { "Extras", "Daten sichern", "Daten wiederherstellen", "Archivierung", "Umzug", "Demo-Daten", "Update", "Freischaltung", "Support", "Fernwartung", "Handbuch", "Internet", "Produktinfo", "SQLServer", "Datei", "Beenden" }
+            new[] { "Extras", "Daten sichern", "Daten wiederherstellen", "Archivierung", "Umzug", "Demo-Daten", "Update", "Freischaltung", "Support", "Fernwartung", "Handbuch", "Internet", "Produktinfo", "SQLServer", "Beenden" }
         };
 
         private readonly TabControl tabs = new TabControl();

@@ -78,14 +78,11 @@ namespace Mibelix.Banco.Option
 
         public enum mibelixPages
         {
-            _31_pageKonten, _38_pageBestandOffline, aABGL, aBDA, aDepot_Deposit, aDepot_DepotChange,
-            aDepot_Depotposition, aDepot_Information, aDok_Dokuments, aDok_Meldungen, AenderBudget, AenderSammel,
-            Aenderung, AktuellVormerkungen, aMain_Addon, aMain_Auswertung, aMain_Banners, aMain_Buchungen,
-            aMain_Depot, aMain_Deskboard, aMain_Dokumente, aMain_Export, aMain_Order, aMain_Planung,
-            aMain_Sammel, aMain_Zahlung, aMain_ZahlungsverkehrAusgang, aMain_ZahlungsverkehrBack, aMain_ZahlungsverkehrDetails, aMain_ZahlungsverkehrEingang,
-            aMain_Zusatzdaten, aMut_Container, aMut_LeAK, aMut_Querverweis, aOrder_AddOrder, aOrder_Order,
-            aPlan_Abgleich, aPlan_Plan, aPlan_Prozent, Archiv, Auftraege, AuftrBudget,
-            Aufträge, aUms_Kontobeweg2, aUms_Kontobewegung, AusgDauer, AusgLast, AusgUeberw,
+            _31_pageKonten, _38_pageBestandOffline, aABGL, aBDA,
+            AenderBudget, AenderSammel,
+            Aenderung, AktuellVormerkungen,
+            Archiv, Auftraege, AuftrBudget,
+            Aufträge, AusgDauer, AusgLast, AusgUeberw,
             Auswertung, Auswertungen, Auszug, BankIndex, BankTransfer, Budgetplanung,
             Datei, Depot, DepotChart, DepotKauf, DepotListe, DepotOrderbuch,
             Eingang, FreistellungKF, Fremd, GeldKarte, grdSammel, HandyLaden,
@@ -101,7 +98,17 @@ namespace Mibelix.Banco.Option
             Start, Suche, TaskSend, Termine, Ums, Umsaetze,
             UmsatzUms, Umsatzvorschau, umsRechnungen, Umsätze, UnDefined, Vergleich,
             Verrechnung, Verwalten, Wiederkehrend, Zahlung, Zahlung2, Zahlungsverkehr,
-            Zugänge, Zusatz, Übersicht
+            Zugänge, Zusatz, Übersicht,
+            // Seiten des Hauptmenüs (007 MibelixMainMenu): Zweitnamen der Seiten, die MainWindow.NavigateToPage öffnet
+            aMain_Deskboard = Übersicht, aMain_Buchungen = Umsätze, aUms_Kontobewegung = Umsatzvorschau, aUms_Kontobeweg2 = Suche,
+            aMain_Export = Kontoauszüge, aMain_Auswertung = Auswertung, aMain_Zahlung = Zahlung, aMain_Sammel = Sammelaufträge,
+            aMain_ZahlungsverkehrDetails = Zahlungsverkehr, aMain_ZahlungsverkehrEingang = Zahlungsverkehr, aMain_ZahlungsverkehrAusgang = Zahlungsverkehr, aMain_ZahlungsverkehrBack = Zahlungsverkehr,
+            aMain_Order = Aufträge, aOrder_Order = OffeneAufträge, aOrder_AddOrder = Zahlung, aMain_Planung = LastschriftGeplant,
+            aPlan_Prozent = Budgetplanung, aPlan_Plan = Wiederkehrend, aPlan_Abgleich = LastschAbbuchungen, aMain_Depot = Depot,
+            aDepot_Deposit = DepotListe, aDepot_Depotposition = DepotOrderbuch, aDepot_DepotChange = DepotKauf, aDepot_Information = DepotChart,
+            aMain_Zusatzdaten = Zusatz, aMut_Container = Konten, aMain_Addon = HandyLaden, aMut_LeAK = Zugänge,
+            aMut_Querverweis = FreistellungKF, aMain_Dokumente = Kundenmeldung, aDok_Meldungen = KIM, aDok_Dokuments = Kontoauszüge,
+            aMain_Banners = Info
         }
 
         /// <summary>Aufträge.Status: die Antwort-Werte der Bank-Engine (HbStatus: 0 ungesendet, 3 Fehler, 4 erfolgreich), neue Aufträge 5</summary>
@@ -187,10 +194,10 @@ namespace Mibelix.Banco.Option
             Abbuchungsauftrag = Lastschrift, AccEinrichten_EBICS = EBICS, AccEinrichten_OfflineDepot = DepotFull, AccEinrichten_PayPal = PayPal,
             AccEinrichten_RechnungsKonto = rechnungErfassenEditor, AccEinrichten_Ssc = Ssc, alffuncTextbausteine = Textbausteine, AllDepOrders = DepotFull,
             AllLSAuf = Lastschrift, AllMSEPAU = Sammel, AllowMultimedia = KontoMedien, AllTerminU = TerminManuel,
-            AllTransA = Online, aoDoDrucken = Online, ARCHIV = Archiv, As_CheckLas = LastCheck,
+            AllTransA = Ausland, aoDoDrucken = Online, ARCHIV = Archiv, As_CheckLas = LastCheck,
             AUSLAND = Ausland, AUSWERTUNG = Auswertung, BankFaelligeRechnung = rechnungErfassenEditor, BankLastschrift = Lastschrift,
             BankMultipay = Sammel, BankTransferUmbuchung = Umbuchung, BUDGET = Budget, cardAbfr = Online,
-            Change = Online, CommZugang = Online, creditAbfr = Online, DauerPlanen = TerminManuel,
+            Change = Online, CommZugang = Online, creditAbfr = PayPal, DauerPlanen = TerminManuel,
             DauerTerminEchtzeit = ZahlEchtzeit, DEPOT = DepotShow, DEPOTHANDEL = DepotFull, DruckAuftrag = Online,
             Drucken = Online, drucken_Kontenübersicht = Online, DruckZusatzinfos = Online, EbicsUse = EBICS,
             eBT_Layout = Layout, Echtzeitueberweisung = ZahlEchtzeit, eExportDaten = ExportAll, eFarben = Farben,
@@ -207,7 +214,7 @@ namespace Mibelix.Banco.Option
             pgeSammelauftraege_Wiederkehrend = Sammel, PlanKosten = Planung, Planung_bearbeiten = Planung, RECHNUNG = rechnungErfassenEditor,
             RegelmäßigeÜberweisung = TerminManuel, RegularTransfer = TerminManuel, SAMMEL = Sammel, Sammelauftrag = Sammel,
             SammelAuftrag = Sammel, Sammler = Sammel, Seitenbetreiber_Farben = Farben, SEPA = Online,
-            SEPAForeignTrans = Ausland, SEPAMulti = Sammel, SEPASingleDebit = Online, SimpleMask300_Markierungen = Farben,
+            SEPAForeignTrans = Ausland, SEPAMulti = Sammel, SEPASingleDebit = Lastschrift, SimpleMask300_Markierungen = Farben,
             SortKontenGruppe = kontenGruppierungInUebersicht, SpalteAuswerten = Auswertung, SplitBuch = ZahlOffSplit, SplitBuchung = ZahlOffSplit,
             SQLSERVER = sqlServerDbNutzung, SSCDkbKK = Ssc_DKB, SSCUse = Ssc, StatistikAuswertung = Auswertung,
             SUCHE = search, UMBUCHEN = Umbuchung, Umsatz_Recherchieren = search, Umsatzvorschau = UmsVorschau,

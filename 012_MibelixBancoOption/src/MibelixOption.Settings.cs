@@ -74,6 +74,8 @@ namespace Mibelix.Banco.Option
                     return a.GetName().Version.ToString();
                 case mibelixSettings.Rechner:
                     return Environment.MachineName;
+                case mibelixSettings.Programmdatum:     // Datum der Programmdatei, wie Date= der update.ini
+                    return File.GetLastWriteTime((Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).Location).ToString("yyyyMMdd");
             }
             return LeseWert(Serializer.CurUser.Option.Setting, Setting.ToString());
         }

@@ -18,9 +18,10 @@ namespace Mibelix.Banco.Option
         public bool IsUSBVersion = false;
 
         const string REG_KEY = @"HKEY_LOCAL_MACHINE\SOFTWARE\MIBELIX AG\MIBELIX-BanCo8\Path";
-        const string FIX_DATA = @"FixData\";
-        const string SKIN_PATH = @"Skins\";
-        const string LAYOUT_PATH = @"Layouts\";
+        static readonly string S = Path.DirectorySeparatorChar.ToString();
+        static readonly string FIX_DATA = "FixData" + S;
+        static readonly string SKIN_PATH = "Skins" + S;
+        static readonly string LAYOUT_PATH = "Layouts" + S;
 
         //---------------------------------------------------------------------------
         public void ReadPaths()
@@ -38,7 +39,7 @@ namespace Mibelix.Banco.Option
             if (Directory.Exists(Root))
             {
                 //Unterverzeichnisse festlegen
-                if (! (Root.EndsWith(@"\"))) { Root = Root + @"\"; }
+                if (! (Root.EndsWith(S))) { Root = Root + S; }
                 this.Root = Root;
                 FixData = Root + FIX_DATA;
                 Skin = Root + SKIN_PATH;
@@ -57,7 +58,7 @@ namespace Mibelix.Banco.Option
                 // --- Einstellungs-Pfade: bei der USB-Version auf dem Stick, sonst wie mit SetSettingPaths gesetzt oder Standard
                 if (IsUSBVersion)
                 {
-                    AllUser = Root + @"Daten\";
+                    AllUser = Root + "Daten" + S;
                     CurUser = AllUser;
                 }
                 else
@@ -65,9 +66,9 @@ namespace Mibelix.Banco.Option
                     AllUser = MibelixOption.ReadUserPath("AllUser");
                     CurUser = MibelixOption.ReadUserPath("CurUser");
                     if (string.IsNullOrEmpty(AllUser))
-                        AllUser = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\MIBELIX\BanCo8\";
+                        AllUser = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MIBELIX", "BanCo8") + S;
                     if (string.IsNullOrEmpty(CurUser))
-                        CurUser = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\MIBELIX\BanCo8\";
+                        CurUser = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MIBELIX", "BanCo8") + S;
                 }
                 Directory.CreateDirectory(AllUser);
                 Directory.CreateDirectory(CurUser);
@@ -75,8 +76,14 @@ namespace Mibelix.Banco.Option
             else {
                 // When this runs, none of the path fields are set, so they keep their previous
                 // values.
-                MessageBox.Show("Verzeichnis existiert nicht:" + Environment.NewLine + Root, "MibelixOption.Paths.ReadPaths");
+                ZeigeFehler(Root);
             }
+        }
+
+        // eigene Methode: ReadPaths lädt so auch ohne WPF (FirstInit unter Mono)
+        static void ZeigeFehler(string Root)
+        {
+            MessageBox.Show("Verzeichnis existiert nicht:" + Environment.NewLine + Root, "MibelixOption.Paths.ReadPaths");
         }
     }
 }

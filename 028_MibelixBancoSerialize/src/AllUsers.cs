@@ -86,6 +86,9 @@ namespace Mibelix.Banco.Serialize
         public int State { get; set; }
     }
 
+    /// <summary>Grenzen (ausschließlich) für DockBar.Pos der sechs Elemente der Startseite</summary>
+    public enum ePos { xUeber = 0, xPers = 7 }
+
     //---------------------------------------------------------------------------
     /// <summary>Gespeicherte Tabellen (Spalten, Sortierung)</summary>
     public class MibelixGrid

@@ -294,4 +294,7 @@ namespace Mibelix.Banco.Serialize
         private int _GridPadding = 5;
         #endregion
     }
+
+    /// <summary>Inhalt der Grids der Startseite (Settings.StartGrid1/StartGrid2)</summary>
+    public enum eStartGrid { Ums, UmsNeu, UmsVor, Auftr, Last, UmsMon }
 }

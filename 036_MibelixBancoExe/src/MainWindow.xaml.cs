@@ -220,6 +220,8 @@ namespace Mibelix.Banco.Exe
 			{
 				case mibelixOption.mibelixPages.Aufträge:
 				case mibelixOption.mibelixPages.OffeneAufträge:
+				case mibelixOption.mibelixPages.Auftraege:
+				case mibelixOption.mibelixPages.TaskSend:
 					fraMain.Navigate(new Mibelix.Banco.Exe.Pages.pageAuftraege(false));
 					break;
 				case mibelixOption.mibelixPages.PDFAufträge:
@@ -254,6 +256,7 @@ namespace Mibelix.Banco.Exe
 					break;
 				case mibelixOption.mibelixPages.Depot:
 				case mibelixOption.mibelixPages.DepotListe:
+				case mibelixOption.mibelixPages.pgUmsWertpapier:
 					if (FunctionAllowed(mibelixOption.mibelixFunctions.DEPOT))
 					{
 						if (Mibelix.Banco.Option.MibelixOption.Rechte.HasRightKonten(true))
@@ -317,6 +320,8 @@ namespace Mibelix.Banco.Exe
 					break;
 				case mibelixOption.mibelixPages.Konten:
 				case mibelixOption.mibelixPages.Zusatz:
+				case mibelixOption.mibelixPages.Kontenverwaltung:
+				case mibelixOption.mibelixPages.NeueVerwaltungKonten:
 					if (Mibelix.Banco.Option.MibelixOption.Rechte.HasRightKonten(true))
 					{
 						fraMain.Navigate(new pageKontenverwaltung());
@@ -381,6 +386,11 @@ namespace Mibelix.Banco.Exe
 					break;
 				case mibelixOption.mibelixPages.Umsätze:
 				case mibelixOption.mibelixPages.UmsatzUms:
+				case mibelixOption.mibelixPages.pageUmsatz:
+				case mibelixOption.mibelixPages.pageUmsatzakt:
+				case mibelixOption.mibelixPages.pageUmsatzkredit:
+				case mibelixOption.mibelixPages.pgUmsätze:
+				case mibelixOption.mibelixPages.pgSparbrief:
 					if (Mibelix.Banco.Option.MibelixOption.Rechte.HasRightOne(mibelixOption.mibelixRights.Auswertung, true))
 					{
 						fraMain.Navigate(new pageUmsaetze());
@@ -414,6 +424,7 @@ namespace Mibelix.Banco.Exe
 					}
 					break;
 				case mibelixOption.mibelixPages.Zahlung:
+				case mibelixOption.mibelixPages.pageNeueZahlungNeu:
 					if (Mibelix.Banco.Option.MibelixOption.Rechte.HasRightOne(mibelixOption.mibelixRights.Ueberweisung, true))
 						fraMain.Navigate(new pageZahlung());
 					break;
@@ -427,6 +438,7 @@ namespace Mibelix.Banco.Exe
 					}
 					break;
 				case mibelixOption.mibelixPages.Zugänge:
+				case mibelixOption.mibelixPages.NeuerBankKontakt:
 					if (Mibelix.Banco.Option.MibelixOption.Rechte.HasRightKonten(true))
 					{
 						fraMain.Navigate(new Mibelix.Banco.Exe.Pages.pageZugaenge());

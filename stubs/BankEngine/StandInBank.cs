@@ -1,6 +1,7 @@
 // Stand-in for the bank behind the banking engine EvviDex.MibelixHbci (see MibelixHbci.cs): its users, accounts,
 // balances and bookings live in an XML file (Bank.xml). It answers balance and statement fetches from the file
-// (MT940/MT942 text for the project's parser) and books transfers into it after checking the TAN.
+// (MT940/MT942 text for the project's parser) and books transfers into it after checking the TAN. The EBICS and PayPal
+// stand-ins (stubs/Ebics, stubs/PayPal) use the same bank.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +12,7 @@ using System.Xml.Linq;
 
 namespace EvviDex.Bank
 {
-    internal partial class StandInBank
+    internal class StandInBank
     {
         /// <summary>Business transactions the bank offers (BPD).</summary>
         internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE";
@@ -64,8 +65,8 @@ namespace EvviDex.Bank
 
         static IEnumerable<XElement> Buchungen(XElement konto) => konto.Elements("Buchung").OrderBy(b => (string)b.Attribute("Datum"));
         static DateTime BDatum(XElement b) => Datum((string)b.Attribute("Datum"), DateTime.MinValue);
-        static decimal BBetrag(XElement b) => Betrag((string)b.Attribute("Betrag"));
-        static decimal SaldoBis(XElement konto, DateTime bis) =>
+        internal static decimal BBetrag(XElement b) => Betrag((string)b.Attribute("Betrag"));
+        internal static decimal SaldoBis(XElement konto, DateTime bis) =>
             Betrag((string)konto.Attribute("Anfangssaldo")) + Buchungen(konto).Where(b => BDatum(b) <= bis).Sum(BBetrag);
 
         /// <summary>The bank parameters (BPD) as segments, one a line, as the program keeps them in &lt;BLZ&gt;_&lt;version&gt;.bpd.</summary>
@@ -147,18 +148,26 @@ namespace EvviDex.Bank
             if (r.TAN.Trim() != soll) { code = "9941"; text = "TAN ungültig - Auftrag nicht ausgeführt"; return HbStatus.HbError; }
 
             string name = d.GegenName.GetAll(), vwz = d.Vwz.GetAll();
-            konto.Add(new XElement("Buchung", new XAttribute("Datum", ausf.ToString("yyyyMMdd")), new XAttribute("Betrag", (-betrag).ToString("0.00", Inv)),
-                new XAttribute("Name", name), new XAttribute("IBAN", empf), new XAttribute("BIC", d.GegenKonto.BLZ), new XAttribute("VWZ", vwz)));
-            var ziel = Root.Elements("Konto").FirstOrDefault(k => (string)k.Attribute("IBAN") == empf || (string)k.Attribute("Nummer") == empf);
-            if (ziel != null)
-                ziel.Add(new XElement("Buchung", new XAttribute("Datum", ausf.ToString("yyyyMMdd")), new XAttribute("Betrag", betrag.ToString("0.00", Inv)),
-                    new XAttribute("Name", d.Name.GetAll()), new XAttribute("IBAN", (string)konto.Attribute("IBAN") ?? ""), new XAttribute("BIC", BIC), new XAttribute("VWZ", vwz)));
+            Buche(konto, new XElement("Buchung", new XAttribute("Datum", ausf.ToString("yyyyMMdd")), new XAttribute("Betrag", (-betrag).ToString("0.00", Inv)),
+                new XAttribute("Name", name), new XAttribute("IBAN", empf), new XAttribute("BIC", d.GegenKonto.BLZ), new XAttribute("VWZ", vwz)), d.Name.GetAll());
             code = "0010"; text = "Auftrag entgegengenommen";
             return HbStatus.HbSuccess;
         }
 
+        /// <summary>Books onto the account and, when the other account (IBAN or number) is one of this bank's, the counter-booking
+        /// there, in the name given (else the account holder's).</summary>
+        internal void Buche(XElement konto, XElement buchung, string name = null)
+        {
+            konto.Add(buchung);
+            string gegen = (string)buchung.Attribute("IBAN");
+            var ziel = Root.Elements("Konto").FirstOrDefault(k => (string)k.Attribute("IBAN") == gegen || (string)k.Attribute("Nummer") == gegen);
+            if (ziel != null)
+                ziel.Add(new XElement(buchung.Name, buchung.Attribute("Datum"), new XAttribute("Betrag", (-BBetrag(buchung)).ToString("0.00", Inv)),
+                    new XAttribute("Name", name ?? (string)konto.Attribute("Inhaber") ?? ""), new XAttribute("IBAN", (string)konto.Attribute("IBAN") ?? ""), new XAttribute("BIC", BIC), buchung.Attribute("VWZ")));
+        }
+
         /// <summary>MT940 (booked) or MT942 (pending) statement of the account's bookings from von to bis.</summary>
-        string MT940(XElement konto, DateTime von, DateTime bis, bool vorgemerkt)
+        internal string MT940(XElement konto, DateTime von, DateTime bis, bool vorgemerkt)
         {
             var liste = Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis).ToList();
             if (liste.Count == 0) return "";

@@ -341,7 +341,7 @@ namespace Subsembly.EBICS
                 case "STA":
                 case "VMK":
                     bool vmk = o.OrderType == "VMK";
-                    string mt = string.Concat(konten.Select(k => bank.Statement(k, vmk ? DateTime.Today.AddDays(1) : von, vmk ? DateTime.MaxValue : (bis > DateTime.Today ? DateTime.Today : bis), vmk)));
+                    string mt = string.Concat(konten.Select(k => bank.MT940(k, vmk ? DateTime.Today.AddDays(1) : von, vmk ? DateTime.MaxValue : (bis > DateTime.Today ? DateTime.Today : bis), vmk)));
                     if (mt == "") return "090005";
                     o.Download(mt);
                     return "000000";

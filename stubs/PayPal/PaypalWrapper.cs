@@ -74,7 +74,6 @@ namespace Mibelix.Banco.Paypal
             return null;
         }
 
-        static decimal Wert(XElement x, string a) => decimal.Parse((string)x.Attribute(a) ?? "0", Inv);
         static string Fmt(decimal d) => d.ToString("0.00", Inv).Replace('.', ',');
 
         public PaypalResult HoleSaldo()
@@ -82,7 +81,7 @@ namespace Mibelix.Banco.Paypal
             var r = new PaypalResult();
             var k = Konto(r);
             if (k == null) return r;
-            decimal s = Wert(k, "Anfangssaldo") + k.Elements("Buchung").Where(b => string.CompareOrdinal((string)b.Attribute("Datum"), DateTime.Today.ToString("yyyyMMdd")) <= 0).Sum(b => Wert(b, "Betrag"));
+            decimal s = StandInBank.SaldoBis(k, DateTime.Today);
             r.Items.Add(new PaypalResultItem { Betrag = Fmt(s), Waehrung = (string)k.Attribute("Waehrung") ?? "EUR", BuchungsDatum = DateTime.Today.ToString("yyyyMMdd") });
             mLog.Add("Saldo " + Fmt(s));
             return r;
@@ -98,8 +97,8 @@ namespace Mibelix.Banco.Paypal
             foreach (var b in k.Elements("Buchung").Where(b => string.CompareOrdinal((string)b.Attribute("Datum"), von ?? "") >= 0 && (string.IsNullOrEmpty(bis) || string.CompareOrdinal((string)b.Attribute("Datum"), bis) <= 0)))
             {
                 string datum = (string)b.Attribute("Datum");
-                r.Items.Add(new PaypalResultItem { Betrag = Fmt(Wert(b, "Betrag")), NettoBetrag = Fmt(Wert(b, "Betrag")), Gebuehr = "0,00", Waehrung = (string)k.Attribute("Waehrung") ?? "EUR",
-                    BuchungsDatum = datum, BuchungsId = datum + "-" + (++n), Typ = Wert(b, "Betrag") < 0 ? "Payment" : "Transfer", Status = "Completed", Name = (string)b.Attribute("Name") ?? "",
+                r.Items.Add(new PaypalResultItem { Betrag = Fmt(StandInBank.BBetrag(b)), NettoBetrag = Fmt(StandInBank.BBetrag(b)), Gebuehr = "0,00", Waehrung = (string)k.Attribute("Waehrung") ?? "EUR",
+                    BuchungsDatum = datum, BuchungsId = datum + "-" + (++n), Typ = StandInBank.BBetrag(b) < 0 ? "Payment" : "Transfer", Status = "Completed", Name = (string)b.Attribute("Name") ?? "",
                     PaypalTimestamp = datum + "T00:00:00Z" + n, Details = new PaypalDetails { Subject = Details ? (string)b.Attribute("VWZ") ?? "" : "" } });
                 var e = new ProgressEventArgs { Records = n };
                 OnProgress?.Invoke(this, e);

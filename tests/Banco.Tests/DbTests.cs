@@ -7,15 +7,15 @@ using Xunit;
 
 public class DbTests
 {
-    // Eine neue Benutzer-Datenbank entsteht wie im Programm: Kopie von HbLeer.new, geöffnet über clsSecure.
-    private static string NeueDb()
+    // Eine neue Benutzer-Datenbank entsteht wie im Programm: Kopie von HbLeer.new, geöffnet über clsSecure (auch für die anderen Tests).
+    internal static string NeueDb()
     {
         string path = Path.Combine(Path.GetTempPath(), "dbtest_" + Guid.NewGuid().ToString("N") + ".alfdb8");
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), path);
         return path;
     }
 
-    private static Connection OpenConnection(string path)
+    internal static Connection OpenConnection(string path)
     {
         Type t = typeof(Connection).Assembly.GetType("Mibelix.Banco.Secure.clsSecure");
         return (Connection)t.GetMethod("OpenConnection", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });

@@ -43,9 +43,7 @@ namespace Banco.Tests
         /// <summary>User database with one EBICS access (key file with PIN) at a copy of the stand-in bank, its Girokonto and one order.</summary>
         static Connection NeueDb(string bank, string kennung, Action<RecordSet> auftrag)
         {
-            string path = Path.Combine(Path.GetTempPath(), "ebicstest_" + Guid.NewGuid().ToString("N") + ".alfdb8");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), path);
-            var db = (Connection)Lib.GetType("Mibelix.Banco.Secure.clsSecure").GetMethod("OpenConnection", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });
+            var db = DbTests.OpenConnection(DbTests.NeueDb());
 
             string datei = "ebics_" + Guid.NewGuid().ToString("N") + ".ses";
             string root = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathBanCoRoot);
@@ -73,13 +71,6 @@ namespace Banco.Tests
             return db;
         }
 
-        static string NeueBank()
-        {
-            string datei = Path.GetTempFileName();
-            File.Copy(Path.Combine(Path.GetDirectoryName(Lib.Location), "BankEngine", "Bank.xml"), datei, true);
-            return datei;
-        }
-
         /// <summary>Sends the open orders of the EBICS access as MibelixNet.Send groups them and frmConnection runs them.</summary>
         static bool Sende(Connection db)
         {
@@ -96,7 +87,7 @@ namespace Banco.Tests
         [Fact]
         public void UmsatzabrufPerEbicsSchreibtDieBuchungenDerBankInDieDatenbank()
         {
-            var db = NeueDb(NeueBank(), "HKKAZ", rs => { rs.SetValue("DatumVon", "20250101"); rs.SetValue("DatumBis", ""); });
+            var db = NeueDb(SendTests.NeueBank(), "HKKAZ", rs => { rs.SetValue("DatumVon", "20250101"); rs.SetValue("DatumBis", ""); });
             Assert.True(Sende(db));
             var ums = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY Buchungsdatum", db);
             var betraege = new System.Collections.Generic.List<string>();
@@ -110,7 +101,7 @@ namespace Banco.Tests
         [Fact]
         public void UeberweisungPerEbicsWirdBeiDerBankGebucht()
         {
-            string bank = NeueBank();
+            string bank = SendTests.NeueBank();
             var db = NeueDb(bank, "HKCSE", rs =>
             {
                 rs.SetValue("EmpfKonto", "DE27100200301234567891"); rs.SetValue("EmpfBLZ", "STDIDEB1XXX"); rs.SetValue("Name", "Max Muster");

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
@@ -31,18 +30,11 @@ public class ImportTests
 
     static string Fix(string datei) { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", datei); }
 
-    static Connection Open(string path)
-    {
-        Type t = typeof(Connection).Assembly.GetType("Mibelix.Banco.Secure.clsSecure");
-        return (Connection)t.GetMethod("OpenConnection", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });
-    }
-
     // Neue Benutzer-Datenbank wie im Programm (Kopie von HbLeer.new) mit einem Konto
     static string NeueDb(out Connection db)
     {
-        string path = Path.Combine(Path.GetTempPath(), "importtest_" + Guid.NewGuid().ToString("N") + ".alfdb8");
-        File.Copy(Fix("HbLeer.new"), path);
-        db = Open(path);
+        string path = DbTests.NeueDb();
+        db = DbTests.OpenConnection(path);
         RecordSet rs = new RecordSet("SELECT * FROM Konten WHERE ID = 0", db);
         rs.AddNew();
         rs.SetLong("ID", 1);
@@ -141,7 +133,7 @@ public class ImportTests
         Assert.True(File.Exists(sich + ".zip"));
         Assert.False(File.Exists(sich));
 
-        db = Open(path);
+        db = DbTests.OpenConnection(path);
         db.Execute("DELETE FROM Umsätze");
         BackupGlobal.gDB = db;
         BackupGlobal.gDateiname = sich + ".zip";
@@ -177,7 +169,7 @@ public class ImportTests
         db.Close();
         string neu = Path.ChangeExtension(alt, ".neu.alfdb8"), leer = Fix("HbLeer.new"), log = alt + ".log", fix = Fix(""), user = "Erika";
         Assert.True(new MibelixConvert8.MibelixConvert().ConvertDb(ref alt, ref neu, ref leer, ref log, ref fix, ref user));
-        db = Open(neu);
+        db = DbTests.OpenConnection(neu);
         RecordSet rs = new RecordSet("SELECT * FROM Optionen", db);
         Assert.Equal(800, rs.GetLong("Version"));
         Assert.Equal("Erika", rs.GetValue("Benutzer"));

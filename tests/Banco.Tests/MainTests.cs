@@ -39,4 +39,24 @@ public class MainTests
         db.Close();
         File.Delete(path);
     }
+
+    // Demo-Daten (User.StartDemoDaten → DemoDaten.ErzeugeDemoDaten in einer Kopie von HbLeer.new): der Schritt
+    // Bauspar-Konto legt das Konto und seine vier Buchungen an (zwei mit BankLand 1, zwei mit 2).
+    [Fact]
+    public void DemoDaten_BausparKonto_MitBuchungen()
+    {
+        Connection db = NeueDb(out string path);
+        var rsKonten = new RecordSet("SELECT * FROM Konten", db);
+        var rsUms = new RecordSet("SELECT * FROM Umsätze", db);
+        object[] args = { 5, 1, 0, rsKonten, rsUms };
+        typeof(clsGlaeubigerID).Assembly.GetType("Mibelix.Banco.Exe.DemoDaten.DemoDaten")
+            .GetMethod("BausparKonto", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+        rsKonten.Update(); rsUms.Update();
+        Assert.Equal(6, (int)args[0]);
+        Assert.Equal(4, (int)args[2]);
+        Assert.Equal(1, new RecordSet("SELECT * FROM Konten WHERE ID = 5 AND KontoTyp = 128", db).RecordCount);
+        Assert.Equal(2, new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 5 AND BankLand = 2", db).RecordCount);
+        db.Close();
+        File.Delete(path);
+    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
@@ -52,10 +51,7 @@ namespace Banco.Tests
         // Neue Benutzer-Datenbank wie im Programm (Kopie von HbLeer.new, geöffnet über clsSecure) mit einem Konto.
         private static Connection NeueDb()
         {
-            string path = Path.Combine(Path.GetTempPath(), "parsertest_" + Guid.NewGuid().ToString("N") + ".alfdb8");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), path);
-            Type t = typeof(Connection).Assembly.GetType("Mibelix.Banco.Secure.clsSecure");
-            Connection db = (Connection)t.GetMethod("OpenConnection", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });
+            Connection db = DbTests.OpenConnection(DbTests.NeueDb());
             RecordSet rs = new RecordSet("SELECT * FROM Konten WHERE ID = 0", db);
             rs.AddNew();
             rs.SetLong("ID", 1);

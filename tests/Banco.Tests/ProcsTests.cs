@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
@@ -11,13 +10,7 @@ namespace Banco.Tests
     public class ProcsTests
     {
         // A user database as the program makes it: a copy of HbLeer.new opened through clsSecure.
-        static Connection NeueDb()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "procs_" + Guid.NewGuid().ToString("N") + ".alfdb8");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), path);
-            Type t = typeof(Connection).Assembly.GetType("Mibelix.Banco.Secure.clsSecure");
-            return (Connection)t.GetMethod("OpenConnection", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { path });
-        }
+        static Connection NeueDb() => DbTests.OpenConnection(DbTests.NeueDb());
 
         static void Buchung(Connection db, string id, string betrag, string saldoVor)
         {

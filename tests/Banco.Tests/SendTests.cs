@@ -32,7 +32,7 @@ namespace Banco.Tests
             return hb;
         }
 
-        static string NeueBank()
+        internal static string NeueBank()
         {
             string datei = Path.GetTempFileName();
             File.Copy(Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "BankEngine", "Bank.xml"), datei, true);

@@ -18,6 +18,8 @@ using Path = System.IO.Path;
 using System.Windows.Forms;
 using DialogResult = System.Windows.Forms.DialogResult;
 using MessageBox = System.Windows.MessageBox;
+using eAlign = Mibelix.Banco.DockControls.DockAlign;
+using eState = Mibelix.Banco.DockControls.DockState;
 
 
 namespace ConvertTo8

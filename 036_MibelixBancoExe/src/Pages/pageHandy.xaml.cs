@@ -70,20 +70,29 @@ namespace Mibelix.Banco.Exe.Pages
                 return;
             }
             if (!clsGVs.HbGVErlaubt("HKPPD", true, mKontoID)) return;
+            SpeichereAuftrag(ref mAuftragID, "HKPPD", mKontoID, rs =>
+            {
+                rs.SetValue("EmpfKonto", nummer);
+                rs.SetValue("EmpfBLZ", (cboAnbieter.SelectedIndex + 1).ToString());
+                rs.SetValue("Name", txtName.Text.Trim());
+                rs.SetValue("Betrag", MibelixProcs.Betrag2String(betrag));
+                rs.SetValue("Währung", "EUR");
+            });
+        }
+
+        /// <summary>Speichert den Auftrag (neu, wenn AuftragID keinen findet) mit den Werten und zeigt die Aufträge.</summary>
+        internal static void SpeichereAuftrag(ref int AuftragID, string GV, int KontoID, System.Action<RecordSet> Werte)
+        {
             RecordSet rs = new RecordSet();
-            if (mAuftragID == 0 || !clsDb.sucheAuftrag(mAuftragID, rs))
+            if (AuftragID == 0 || !clsDb.sucheAuftrag(AuftragID, rs))
             {
                 rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 0", User.Db);
                 rs.AddNew();
-                mAuftragID = clsDb.FindLastID("Aufträge") + 1;
-                rs.SetLong("ID", mAuftragID);
+                AuftragID = clsDb.FindLastID("Aufträge") + 1;
+                rs.SetLong("ID", AuftragID);
             }
-            clsGVs.SetAuftrBaseData(rs, "HKPPD", mKontoID);
-            rs.SetValue("EmpfKonto", nummer);
-            rs.SetValue("EmpfBLZ", (cboAnbieter.SelectedIndex + 1).ToString());
-            rs.SetValue("Name", txtName.Text.Trim());
-            rs.SetValue("Betrag", MibelixProcs.Betrag2String(betrag));
-            rs.SetValue("Währung", "EUR");
+            clsGVs.SetAuftrBaseData(rs, GV, KontoID);
+            Werte(rs);
             rs.Update();
             rs.Close();
             clsPages.NavigateToPage(MibelixOption.mibelixPages.Aufträge);

@@ -63,20 +63,11 @@ namespace Mibelix.Banco.Exe.Pages
                 return;
             }
             if (!clsGVs.HbGVErlaubt("HKKDM", true, mKontoID)) return;
-            RecordSet rs = new RecordSet();
-            if (mAuftragID == 0 || !clsDb.sucheAuftrag(mAuftragID, rs))
+            pageHandy.SpeichereAuftrag(ref mAuftragID, "HKKDM", mKontoID, rs =>
             {
-                rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 0", User.Db);
-                rs.AddNew();
-                mAuftragID = clsDb.FindLastID("Aufträge") + 1;
-                rs.SetLong("ID", mAuftragID);
-            }
-            clsGVs.SetAuftrBaseData(rs, "HKKDM", mKontoID);
-            rs.SetValue("Name", txtBetreff.Text.Trim());
-            rs.SetValue("Memo", txtText.Text.Trim());
-            rs.Update();
-            rs.Close();
-            clsPages.NavigateToPage(MibelixOption.mibelixPages.Aufträge);
+                rs.SetValue("Name", txtBetreff.Text.Trim());
+                rs.SetValue("Memo", txtText.Text.Trim());
+            });
         }
     }
 }

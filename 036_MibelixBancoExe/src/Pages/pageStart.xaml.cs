@@ -16,6 +16,7 @@ namespace Mibelix.Banco.Exe.Pages
         public pageStart()
         {
             InitializeComponent();
+            Page = MibelixOption.mibelixPages.Start;
             try
             {
                 // A missing, empty or malformed logo path makes the Uri or BitmapImage constructor
