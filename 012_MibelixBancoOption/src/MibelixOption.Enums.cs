@@ -205,7 +205,7 @@ namespace Mibelix.Banco.Option
             eRegelListe = RegelEdit, Export = ExportAll, FarbmarkerAnpassen = Farben, FillByUser = Online,
             Fkt_FarbenBearbeiten = Farben, flgAllowAuslandsZahlung = Ausland, flgAllowDauerauftrag = TerminManuel, flgAllowEPay = epay,
             FREIGABE = TerminManuel, FREISTELL = Freistell, FutureTransfer = TerminManuel, HANDY = Handy,
-            HbDepot = DepotShow, HbDepotAufstellung = DepotShow, HbKontoAuszug = Online, HbKontoBestand = Online,
+            HbDepot = DepotShow, HbDepotAufstellung = DepotShow, HbKontoAuszug = Kontoauszug, HbKontoBestand = Online,
             KeineAnzahlKontenBegrenzung = KontenFull, KontenGruppieren = kontenGruppierungInUebersicht, Kostenstelle = kostenstellenEditor, Kostenstellen = kostenstellenEditor,
             KTOAUSZ = Kontoauszug, KUNDENMELDUNG = Kundenmeldung, LASTAKT = LastCheck, LASTNEU = Lastschrift,
             LASTPLAN = PlanZahl, Lastschrift_Widerspruch = Lastschrift, lliPlanzahlDrucken = PlanZahl, Markierung_bearbeiten = Farben,

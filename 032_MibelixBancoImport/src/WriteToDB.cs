@@ -224,17 +224,29 @@ namespace Mibelix.Banco.Import
         /// </summary>
         public static int WriteOPOSToDB()
         {
+            // Betrag und Verwendungszweck stehen, wie bei frmRechnungNeu, in der Zahlung (Typ 10), auf die ZahlID zeigt.
+            var rsZ = new RecordSet("SELECT * FROM Zahlungen WHERE ID = 0", Global.gDB);
             var rs = new RecordSet("SELECT * FROM Rechnungen WHERE ID = 0", Global.gDB);
             foreach (OPOS o in Global.gOPOS)
             {
+                long empfID = EmpfID(o.Name, "", "");
+                long zahlID = Global.GetMax("ID", "Zahlungen", true);
+                rsZ.AddNew();
+                rsZ.SetLong("ID", zahlID);
+                rsZ.SetLong("KontoID", Global.gKontoID);
+                rsZ.SetLong("EmpfID", empfID);
+                rsZ.SetLong("Typ", 10);
+                rsZ.SetValue("Betrag", o.Betrag);
+                rsZ.SetValue("Vwz", o.VWZ.GetAll());
+                rsZ.SetValue("NextTermin", o.Faellig);
+                rsZ.Update();
                 rs.AddNew();
                 rs.SetLong("ID", Global.GetMax("ID", "Rechnungen", true));
                 rs.SetLong("KontoID", Global.gKontoID);
-                rs.SetLong("EmpfID", EmpfID(o.Name, "", ""));
+                rs.SetLong("EmpfID", empfID);
+                rs.SetLong("ZahlID", zahlID);
                 rs.SetValue("Faellig", o.Faellig);
                 rs.SetValue("AuftragDatum", o.Datum);
-                rs.SetValue("Betrag", o.Betrag);
-                rs.SetValue("Vwz", o.VWZ.GetAll());
                 rs.SetValue("Notiz", o.BelegNr);
                 rs.Update();
             }

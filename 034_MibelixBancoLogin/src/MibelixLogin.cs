@@ -144,9 +144,10 @@ namespace Mibelix.Banco.Login
             return true;
         }
 
-        /// <summary>Neuer Benutzer über den Assistenten; er wird angemeldet.</summary>
+        /// <summary>Neuer Benutzer über den Assistenten; er wird angemeldet. Mehr als ein Benutzer: Freischaltung UserFull.</summary>
         public bool AddUser(ref int UserID, ref string UserName, ref string DbPath)
         {
+            if (!MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.UserFull, true)) return false;
             Global.Owner = MibelixOption.Owner;
             UserList.Fill();
             int max = UserList.MaxID;

@@ -69,7 +69,7 @@ namespace Mibelix.Banco.Db
                     try { foreach (object[] v in werte) Wert(v[i], typen[i]); }
                     catch (Exception) { typen[i] = typeof(string); }
                     string n = namen[i];
-                    while (mTab.Columns.Contains(n)) n += "_";
+                    for (int k = 1; mTab.Columns.Contains(n); k++) n = namen[i] + k;    // doppelte Namen (Join): Name1, Name2 …
                     mTab.Columns.Add(n, typen[i]);
                 }
                 foreach (object[] v in werte)

@@ -1155,7 +1155,7 @@ namespace Mibelix.Banco.Exe
             RecordSet rs = null;
 
             rs = new RecordSet("select * from Umsätze where Kategorie = " + KatID + " and Buchungsdatum >= '" + MibelixProcs.ConvDate2Hbci(dVon) + "' order by BuchungsDatum", User.Db);
-            if (rs.State() == 2 & !rs.EOF)
+            if (rs.State() == eStates.OPEN & !rs.EOF)
             {
                 rs.MoveFirst();
                 return MibelixProcs.ConvHbci2Date(rs.GetValue("Buchungsdatum"));
@@ -1164,7 +1164,7 @@ namespace Mibelix.Banco.Exe
             {
                 rs.Close();
                 rs = new RecordSet("select * from UmsZusatz where Kategorie = " + KatID + " and Buchungsdatum >= '" + MibelixProcs.ConvDate2Hbci(dVon) + "' order by BuchungsDatum", User.Db);
-                if (rs.State() == 2 & !rs.EOF)
+                if (rs.State() == eStates.OPEN & !rs.EOF)
                 {
                     rs.MoveFirst();
                     return MibelixProcs.ConvHbci2Date(rs.GetValue("Buchungsdatum"));
@@ -1270,7 +1270,7 @@ namespace Mibelix.Banco.Exe
 
             using (RecordSet rs = new RecordSet("select * from Planung where Typ = 0", User.Db))
             {
-                if (rs.State() == 2 && !rs.EOF)
+                if (rs.State() == eStates.OPEN && !rs.EOF)
                 {
                     rs.MoveFirst();
                     while (!rs.EOF)
@@ -1298,7 +1298,7 @@ namespace Mibelix.Banco.Exe
 
             using (RecordSet rs = new RecordSet("select * from Planung where Typ = 0 and status = " + STAT_AUTOLAUF, User.Db))
             {
-                if (rs.State() == 2 && !rs.EOF)
+                if (rs.State() == eStates.OPEN && !rs.EOF)
                 {
                     rs.MoveFirst();
                     while (!rs.EOF)
@@ -1329,7 +1329,7 @@ namespace Mibelix.Banco.Exe
             using (RecordSet rs = new RecordSet("select * from Planung where Typ = 0 and status = " + STAT_AUTOLAUF + " and KatID = " + KatID, User.Db))
             {
 
-                if (rs.State() == 2 && !rs.EOF)
+                if (rs.State() == eStates.OPEN && !rs.EOF)
                 {
                     rs.MoveFirst();
                     return rs.GetLong("ID");

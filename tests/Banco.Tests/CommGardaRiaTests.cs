@@ -65,5 +65,18 @@ namespace Banco.Tests
             MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.DoRefresh);
             Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Auswertung));
         }
+
+        [Fact]
+        public void TheBasicVersionSendsTransfersButNoDirectDebitsForeignTransfersOrStatements()
+        {
+            string alle = CommTests.NeuesVerzeichnis();
+            MibelixOption.Paths.AllUser = alle;
+            CommTests.Speichere(alle + "Banco8.dat", u => u.State = gardaRiaState.RegBasis);
+            MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.DoRefresh);
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.PermitSend));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.SEPASingleDebit));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.AllTransA));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.HbKontoAuszug));
+        }
     }
 }

@@ -59,4 +59,119 @@ public class MainTests
         db.Close();
         File.Delete(path);
     }
+
+    private static readonly Assembly Exe = typeof(clsGlaeubigerID).Assembly;
+
+    private static object Rufe(string typ, string methode, params object[] args)
+    {
+        return Exe.GetType("Mibelix.Banco.Exe." + typ).GetMethod(methode, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
+    }
+
+    private static object DemoEmpf()
+    {
+        object l = Activator.CreateInstance(Exe.GetType("Mibelix.Banco.Exe.DemoDaten.clsDemoEmpf"), true);
+        l.GetType().GetMethod("Parse").Invoke(l, null);
+        return l;
+    }
+
+    private static void SetzeUserDb(Connection db)
+    {
+        Exe.GetType("Mibelix.Banco.Exe.User").GetField("Db").SetValue(null, db);
+    }
+
+    // Demo-Daten, Schritt Umsätze (Girokonto): jede geteilte Buchung (EditStatus 2) hat drei UmsZusatz-Teile
+    // mit ihrer BuchungsID, deren Beträge zusammen den Buchungsbetrag ergeben.
+    [Fact]
+    public void DemoDaten_Umsaetze_Splitbuchungen()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        var rsUms = new RecordSet("SELECT * FROM Umsätze", db);
+        object[] args = { 1, 0, 0, rsUms, DemoEmpf(), 0.0 };
+        Rufe("DemoDaten.DemoDaten", "Umsätze", args);
+        rsUms.Update();
+        var rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 AND EditStatus = 2", db);
+        Assert.True(rs.RecordCount >= 24);
+        Assert.Equal((int)args[1], new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1", db).RecordCount);
+        Assert.Equal(3 * rs.RecordCount, (int)args[2]);
+        var rsZus = new RecordSet("SELECT * FROM UmsZusatz WHERE BuchungsID = '" + rs.GetValue("BuchungsID") + "'", db);
+        Assert.Equal(3, rsZus.RecordCount);
+        double summe = 0;
+        for (rsZus.MoveFirst(); !rsZus.EOF; rsZus.MoveNext()) summe += Mibelix.Banco.Procs.MibelixProcs.BetragWert(rsZus.GetValue("Betrag"));
+        Assert.Equal(Mibelix.Banco.Procs.MibelixProcs.BetragWert(rs.GetValue("Betrag")), summe, 2);
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
+    // Rechnungen: das Demo-Rechnungskonto (KontoTyp 32) zählt als Verrechnungskonto der pageRechnung, und die
+    // Abfrage, mit der frmRechnungSend fällige Rechnungen sendet, liefert je Rechnung Empfänger und Zahlung.
+    [Fact]
+    public void Rechnung_Faellig_VerrechnungskontoUndSendeAbfrage()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        object[] zahl = { 0, DemoEmpf() };
+        Rufe("DemoDaten.DemoDaten", "Empfänger", zahl);
+        var rsKonten = new RecordSet("SELECT * FROM Konten", db);
+        Rufe("DemoDaten.DemoDaten", "RechnungsKonto", 6, rsKonten);
+        rsKonten.Update();
+        Rufe("DemoDaten.DemoDaten", "FaelligeRechnung", 6, zahl[0]);
+
+        Assert.Equal(new[] { 6 }, (System.Collections.Generic.List<int>)Rufe("clsRechnung", "AnzahlVerechnungsKonten"));
+        var rs = new RecordSet((string)Rufe("clsRechnung", "GetSQL", new System.Collections.Generic.List<int> { 2 }), db);
+        Assert.Equal(1, rs.RecordCount);
+        Assert.Equal("Stadtwerke Musterstadt", rs.GetValue("Name"));
+        Assert.Equal("3,00", rs.GetValue("Skonto"));
+        Assert.Equal((int)zahl[0] + 2, rs.GetLong("ZahlID"));
+        Assert.Equal(1, rs.GetLong("ID1"));                 // doppelte Spalten wie frmRechnungSend sie liest: Name1, Name2 …
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
+    // Regeln (frmRegelEdit/pageKategorien): der Text einer Regel aus mehreren Bedingungen, mit "nicht" und Betragsvergleich.
+    [Fact]
+    public void Regeln_RegelText()
+    {
+        Assert.Equal("nicht in Verwendungszweck ist enthalten \"Miete\" UND Betrag ist kleiner \"100\" UND irgendwo ist enthalten \"Wohnbau\"",
+            (string)Rufe("clsRegeln", "RegelText", "VN*Miete~B<*100~A=*Wohnbau"));
+    }
+
+    // Lastschrift aus dem Bestand (clsManuell): das Memo trägt Gläubiger-ID, Mandatsreferenz, Datum und Sequenz;
+    // ohne Gläubiger-ID vor dem Tabulator gibt es keine Mandatsreferenz.
+    [Fact]
+    public void Manuell_MandatUndSequenzAusBestandMemo()
+    {
+        object[] args = { "DE98ZZZ09999999999\tMANDAT-7\t01.02.2020\tRCUR", null };
+        Assert.Equal("MANDAT-7\t01.02.2020\tRCUR", Rufe("clsManuell", "GetMandatFromBestandMemo", args));
+        Assert.Equal("DE98ZZZ09999999999", args[1]);
+        Assert.Equal("RCUR", Rufe("clsManuell", "pGetSequenzFromBestandMemo", args[0]));
+        args = new object[] { "\tMANDAT-7", null };
+        Assert.Equal("", Rufe("clsManuell", "GetMandatFromBestandMemo", args));
+        Assert.Equal("", args[1]);
+    }
+
+    // Vorschau der Termine (clsGrid): ein monatlicher Dauerauftrag, erstmals am 31., fällt im Februar auf den 28.,
+    // im März wieder auf den 31. und ab dann als Monatsende (Ultimo) auf den letzten Tag; wöchentlich mit Turnus 3 = 21 Tage.
+    [Fact]
+    public void Termine_NaechsterTermin_Monatsende()
+    {
+        Connection db = NeueDb(out string path);
+        var rs = new RecordSet("SELECT * FROM Bestand WHERE ID = 0", db);
+        rs.AddNew();
+        rs.SetLong("Typ", 8); rs.SetLong("Turnus", 1); rs.SetValue("ZeitEinheit", "M"); rs.SetValue("Erstmals", "20250131");
+        MethodInfo next = Exe.GetType("Mibelix.Banco.Exe.clsGrid").GetMethod("pNextTermin", BindingFlags.Static | BindingFlags.NonPublic);
+        object[] args = { rs, new DateTime(2025, 1, 31), false };
+        foreach (var soll in new[] { new DateTime(2025, 2, 28), new DateTime(2025, 3, 31), new DateTime(2025, 4, 30) })
+        {
+            args[1] = next.Invoke(null, args);
+            Assert.Equal(soll, args[1]);
+        }
+        Assert.True((bool)args[2]);
+        rs.SetValue("ZeitEinheit", "W"); rs.SetLong("Turnus", 3);
+        Assert.Equal(new DateTime(2025, 5, 21), next.Invoke(null, new object[] { rs, new DateTime(2025, 4, 30), false }));
+        db.Close();
+        File.Delete(path);
+    }
 }

@@ -1,23 +1,40 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using EvviDex;
+using Mibelix.Banco.Db;
 using Mibelix.Banco.Hbci;
+using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
+using Mibelix.Banco.Serialize;
 using Xunit;
 
 namespace Banco.Tests
 {
     /// <summary>
-    /// The send path below 027 (whose classes need WPF and cannot load under Mono): the banking engine with its
-    /// bank (stand-in, stubs/BankEngine) as 027 drives it, its statements read by the project's MT940 parser
-    /// (037), its parameters read by 016 MibelixBPD. The TAN is entered as 027 clsTAN does it: on callback 5
-    /// into the request being sent, here computed from the start code like a TAN generator.
+    /// The send path against the banking engine with its bank (stand-in, stubs/BankEngine), down to the user's database.
+    /// 027's Global loads under Mono, but most of its writers cannot be compiled there: Log.Out/Status/SetTextLastRow use
+    /// Global.frmConn (a WPF window); HbAntwortAuswerten, ResultKAZ, ResultSAL, clsSendHbci.HbGVAuftrag and
+    /// clsDb.SetAuftragAsSent name MessageBox or MibelixOption.MsgBox (returns MessageBoxResult). So the tests drive the
+    /// engine as clsSendHbci does, hand the fetched statement to 037 MibelixWriteToDB exactly as clsResult.ResultKAZ does,
+    /// and a refused order is marked by 027's own clsResult.RequestAntwortAuswerten.
+    /// The TAN is entered as 027 clsTAN does it: on callback 5 into the request being sent, computed from the start code.
     /// </summary>
     public class SendTests
     {
         const string Blz = "10020030", Konto = "1234567890", Empf = "DE27100200301234567891";
+        static readonly Type GlobalT = typeof(Connection).Assembly.GetType("Mibelix.Banco.Send.Global");
+
+        public SendTests()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            MibelixOption.Serializer = new RalleTor();
+            MibelixOption.Serializer.CurUser = new CurrentUser();
+        }
 
         static MibelixHbci Engine(string bank, int tanDazu)
         {
@@ -39,19 +56,35 @@ namespace Banco.Tests
             return datei;
         }
 
-        static MibelixMT940 Abruf(string bank, out string saldo)
+        /// <summary>The user's database (HbLeer.new) with the bank's account as Konto 1.</summary>
+        static Connection NeueDb()
+        {
+            Connection db = DbTests.OpenConnection(DbTests.NeueDb());
+            RecordSet rs = new RecordSet("SELECT * FROM Konten WHERE ID = 0", db);
+            rs.AddNew();
+            rs.SetLong("ID", 1);
+            rs.SetValue("Kontonummer", Konto);
+            rs.SetValue("BLZ_Konto", Blz);
+            rs.Update();
+            return db;
+        }
+
+        /// <summary>"Konten abrufen" for Konto 1 (HKSAL + HKKAZ); the statement goes into the database as ResultKAZ writes it.
+        /// Returns the balance the bank answered.</summary>
+        static string Abruf(string bank, Connection db)
         {
             var hb = Engine(bank, 0);
             int s = hb.Saldo.SetItSEPA(-1, Konto, Blz, "EUR", "", "", "");
             int u = hb.Umsatz.SetItSEPA(-1, Konto, Blz, "EUR", "", "", "", false, "20250101", "");
             Assert.True(hb.Send(), hb.Fehler.Text);
-            saldo = hb.Request[s].get_Antwort(1).get_Value("Saldo", "Wert");
             hb.Umsatz.Result(u);
-            return new MibelixMT940(hb.Umsatz.MT940());
+            Assert.True(MibelixWriteToDB.WriteToDatabase(1, hb.Umsatz.MT940(), false, db, (st, p, t) => { }));
+            return hb.Request[s].get_Antwort(1).get_Value("Saldo", "Wert");
         }
 
-        /// <summary>Sends one SEPA transfer as clsSendHbci fills it; returns the bank's answer (code and text).</summary>
-        static string Ueberweise(string bank, int tanDazu)
+        /// <summary>Sends the SEPA transfer queued as Aufträge ID 1 (as clsZahlung writes it) the way HbGVAuftrag fills it;
+        /// n is its request number.</summary>
+        static MibelixHbci Ueberweise(string bank, int tanDazu, out int n)
         {
             var hb = Engine(bank, tanDazu);
             Assert.True(hb.Init(true), hb.Fehler.Text);
@@ -60,40 +93,68 @@ namespace Banco.Tests
             d.GegenKonto.Nummer = Empf; d.GegenKonto.BLZ = "STDIDEB1XXX";
             d.Betrag.set_Wert("12,50"); d.Betrag.set_Währung("EUR");
             d.GegenName.set_Item(0, "Erika Muster"); d.Vwz.set_Item(0, "Geschenk");
-            int n = hb.Auftrag.SetIt(7, "HKCCS");
+            n = hb.Auftrag.SetIt(1, "HKCCS");
             Assert.True(n > 0, hb.Fehler.Text);
             hb.Send();
-            return hb.Request[n].Rueckmeldung;
+            return hb;
         }
 
+        static RecordSet Umsaetze(Connection db) => new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY BuchungsID", db);
+        static string Saldo(Connection db) => new RecordSet("SELECT * FROM Konten WHERE ID = 1", db).GetValue("Saldo");
+
         [Fact]
-        public void FetchAnswersTheBanksBookingsAndBalanceAsMT940()
+        public void FetchWritesTheBanksBookingsAndBalanceIntoTheDatabase()
         {
-            MibelixMT940 mt = Abruf(NeueBank(), out string saldo);
-            Assert.Equal(3, mt.Count);
-            Assert.Equal("3035,63", saldo);
-            Assert.Equal("3035,63", mt.SchlussSaldo.Wert);
-            Assert.Contains(mt.Umsaetze, u => u.Betrag.Wert == "-850,00" && u.Name.GetAll('\t').Contains("Wohnbau"));
+            Connection db = NeueDb();
+            Assert.Equal("3035,63", Abruf(NeueBank(), db));
+            RecordSet rs = Umsaetze(db);
+            Assert.Equal(3, rs.RecordCount);
+            Assert.True(rs.Find("Betrag", "-850,00"));
+            Assert.Contains("Wohnbau", rs.GetValue("Name"));
+            Assert.Equal("3035,63", Saldo(db));
         }
 
         [Fact]
         public void TransferWithTheRightTanIsBookedAndShowsInTheNextFetch()
         {
             string bank = NeueBank();
-            Assert.StartsWith("0010", Ueberweise(bank, 271828));
-            MibelixMT940 mt = Abruf(bank, out string saldo);
-            Assert.Equal(4, mt.Count);
-            Assert.Equal("3023,13", saldo);
-            Assert.Contains(mt.Umsaetze, u => u.Betrag.Wert == "-12,50" && u.Name.GetAll('\t').Contains("Erika"));
+            Connection db = NeueDb();
+            Abruf(bank, db);
+            Assert.StartsWith("0010", Ueberweise(bank, 271828, out int n).Request[n].Rueckmeldung);
+            Assert.Equal("3023,13", Abruf(bank, db));
+            RecordSet rs = Umsaetze(db);
+            Assert.Equal(4, rs.RecordCount);
+            Assert.True(rs.Find("Betrag", "-12,50"));
+            Assert.Equal("Erika Muster", rs.GetValue("Name"));
+            Assert.Equal("3023,13", Saldo(db));
         }
 
         [Fact]
-        public void TransferWithAWrongTanIsRefusedAndNotBooked()
+        public void QueuedTransferWithAWrongTanIsRefusedStaysQueuedAndIsNotBooked()
         {
             string bank = NeueBank();
-            Assert.StartsWith("9941", Ueberweise(bank, 1));
-            Assert.Equal(3, Abruf(bank, out string saldo).Count);
-            Assert.Equal("3035,63", saldo);
+            Connection db = NeueDb();
+            RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE ID = 0", db);
+            rs.AddNew();
+            rs.SetLong("ID", 1); rs.SetLong("KontoID", 1); rs.SetLong("Typ", 0); rs.SetValue("Kennung", "HKCCS");
+            rs.SetValue("EmpfKonto", Empf); rs.SetValue("EmpfBLZ", "STDIDEB1XXX"); rs.SetValue("Name", "Erika Muster");
+            rs.SetValue("Betrag", "12,50"); rs.SetValue("Währung", "EUR"); rs.SetValue("Vwz", "Geschenk");
+            rs.Update();
+
+            GlobalT.GetField("Hb").SetValue(null, Ueberweise(bank, 1, out int n));
+            GlobalT.GetField("Db").SetValue(null, db);
+            rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0", db);
+            typeof(Connection).Assembly.GetType("Mibelix.Banco.Send.clsResult").GetMethod("RequestAntwortAuswerten", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { n, rs });
+            rs.Update();                                       // as HbAntwortAuswerten saves the rows after the loop
+            RecordSet auftrag = new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db);
+            Assert.Equal(0, auftrag.GetLong("Typ"));
+            Assert.Equal(1, auftrag.GetLong("Flags") & 1);
+            Assert.StartsWith("9941", auftrag.GetValue("ErrText"));
+
+            Abruf(bank, db);
+            Assert.Equal(3, Umsaetze(db).RecordCount);
+            Assert.Equal("3035,63", Saldo(db));
         }
 
         [Fact]

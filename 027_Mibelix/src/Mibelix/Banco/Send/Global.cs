@@ -12,7 +12,8 @@ namespace Mibelix.Banco.Send
     {
         #region declarations
 
-        public static Window Owner { get; set; }
+        static object mOwner, mFrmConn;       // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
+        public static Window Owner { get { return (Window)mOwner; } set { mOwner = value; } }
 
         // some flags showing the different send modes
         private const int CB_TYP_TEXT = 1;
@@ -33,7 +34,7 @@ namespace Mibelix.Banco.Send
         // ERR_NEW_URL = wird beim chiptan-Verfahren durch den SmartCardDispatcher generiert, wenn eine neue Internet-Adresse für die Anmeldung übergeben wurde
         public const int ERR_NEW_URL = 20912;
         public const int ERR_CONNECT = 900;
-        public static ConnWin frmConn;          // eigenständiges Send-Fenster (Fortschrittsanzeige des Sendevorgangs)
+        public static ConnWin frmConn { get { return (ConnWin)mFrmConn; } set { mFrmConn = value; } } // eigenständiges Send-Fenster (Fortschrittsanzeige des Sendevorgangs)
         public static EvviDex.MibelixHbci Hb;        // used when Send will be called from DLL
         public static Mibelix.Banco.Procs.MibelixKonten Konten;
         public static Mibelix.Banco.Comm.GardaRia Comm; // needed for ActiveX-Version, do not delete
