@@ -89,7 +89,8 @@ namespace Mibelix.Banco.ScrapingNeu
             }
 
         }
-        ConnWin mfrm;
+        object mFrm;   // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
+        ConnWin mfrm { get { return (ConnWin)mFrm; } set { mFrm = value; } }
 
 
         /// <summary>

@@ -26,7 +26,8 @@ namespace Mibelix.Banco.Auswertung {
 		/// Stays null for budget runs or when progress display is off. SetProgress then does
 		/// nothing.
 		/// </summary>
-		static MibelixProgress prg;
+		static object mPrg;                 // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
+		static MibelixProgress prg { get { return (MibelixProgress)mPrg; } set { mPrg = value; } }
 
 		#region methoden
 		// Auswertung durchfuehren

@@ -41,7 +41,8 @@ namespace Mibelix.Banco.Auswertung
         public const string COL_SALDO = "Saldo";
         public const string COL_MEAN = "Durchschnitt";
 
-        public static BraneRel gfrmAusw = null;
+        static object mfrmAusw;             // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
+        public static BraneRel gfrmAusw { get { return (BraneRel)mfrmAusw; } set { mfrmAusw = value; } }
         public static AuswData gAusw = null;
 
         public static  eVariante gVariante = eVariante.EinAus;

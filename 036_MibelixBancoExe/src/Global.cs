@@ -24,7 +24,8 @@ namespace Mibelix.Banco.Exe
         /// <summary>
         /// Referenz auf das Hauptwindow der Anwendung
         /// </summary>
-        public static MainWindow MainWin = null;
+        private static object mMainWin;
+        public static MainWindow MainWin { get { return (MainWindow)mMainWin; } set { mMainWin = value; } }
         /// <summary>
         /// Vollständiger Verzeichnisname der festen Programmdaten (Handbuch, BLZ-Datenbank)
         /// </summary>
@@ -60,11 +61,12 @@ namespace Mibelix.Banco.Exe
         /// <summary>
         /// Referenz auf das aktuell angezeigte Fenster
         /// </summary>
-        public static MibelixPageBase CurrentPage = null;
+        private static object mCurrentPage, mPageAusw;
+        public static MibelixPageBase CurrentPage { get { return (MibelixPageBase)mCurrentPage; } set { mCurrentPage = value; } }
         /// <summary>
         /// Referenz auf die Hauptauswertungsseite des aktuell angezeigten Fensters
         /// </summary>
-        public static pageAuswertung pageAusw = null;
+        public static pageAuswertung pageAusw { get { return (pageAuswertung)mPageAusw; } set { mPageAusw = value; } }
         /// <summary>
         /// Referenz auf die Communikationsbibliothek
         /// </summary>

@@ -12,7 +12,8 @@ namespace Mibelix.Banco.Exe {
     /// <summary>Bits in Konten.Abruf: was beim automatischen Abruf geholt wird (wie KontoEditAbfrage sie setzt).</summary>
     public enum kontoAbrufMask { Umsatz = 1, Saldo = 2, DAUSO = 4, TANTU = 8, Wertpapiere = 16, Kontoauszug = 32, DKBUMMonat = 64, DKBUMQuartal = 128 }
 
-    static MibelixProgress progress;
+    static object mProgress;
+    static MibelixProgress progress { get { return (MibelixProgress)mProgress; } set { mProgress = value; } }
 
     /// <summary>
     /// Such Bank nach Id

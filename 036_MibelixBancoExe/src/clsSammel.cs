@@ -96,7 +96,8 @@ namespace Mibelix.Banco.Exe
         public const string COL_VWZ = "Verwendungszweck";
         public const string COL_MDT = "Mandatsreferenz";
 
-        private static MibelixDataGrid mGrid;
+        private static object mGridObj;
+        private static MibelixDataGrid mGrid { get { return (MibelixDataGrid)mGridObj; } set { mGridObj = value; } }
 
         public enum eSammelChangeModus
         {

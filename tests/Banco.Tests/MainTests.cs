@@ -174,4 +174,67 @@ public class MainTests
         db.Close();
         File.Delete(path);
     }
+    // Sammelauftrag auflösen (pageSammelauftraege, Option 1): ein Einzelauftrag der Demo-Sammelüberweisung wird
+    // mit clsSammel.Einzel2Auftrag eine offene Einzelüberweisung (HKCCS) in Aufträge, in der Währung des Kontos.
+    [Fact]
+    public void Sammel_Einzel2Auftrag_UeberweisungInAuftraege()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        Mibelix.Banco.Exe.Global.Comm = new Mibelix.Banco.Comm.GardaRia(true);
+        object[] args = { 1, 0, DemoEmpf() };
+        Rufe("DemoDaten.DemoDaten", "Sammel", args);
+        var rsKonten = new RecordSet("SELECT * FROM Konten", db);
+        Rufe("DemoDaten.DemoDaten", "GiroKonto", 1, 1, 0.0, rsKonten);
+        rsKonten.Update();
+        ((Mibelix.Banco.Procs.MibelixKonten)Exe.GetType("Mibelix.Banco.Exe.User").GetField("Konten").GetValue(null)).Fill(db);
+        var rsEinzel = new RecordSet("SELECT * FROM SammelEinzel WHERE SammelID = 2", db);
+        Assert.True((bool)Rufe("clsSammel", "Einzel2Auftrag", rsEinzel, 1, "20250301"));
+        var rs = new RecordSet("SELECT * FROM Aufträge", db);
+        Assert.Equal(1, rs.RecordCount);
+        Assert.Equal("HKCCS", rs.GetValue("Kennung"));
+        Assert.Equal(0, rs.GetLong("Status"));
+        Assert.Equal(rsEinzel.GetValue("Name"), rs.GetValue("Name"));
+        Assert.Equal("120,00", rs.GetValue("Betrag"));
+        Assert.Equal("EUR", rs.GetValue("Währung"));
+        Assert.Equal("20250301", rs.GetValue("AusfDatum"));
+        Mibelix.Banco.Exe.Global.Comm = null;
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
+    // Wiederkehrender Sammelauftrag (pageWiederkehrend): der nächste Termin nach dem Stichtag rückt im Turnus
+    // (Monate) vom Ausführungstag weiter; liegt er schon danach, bleibt er.
+    [Fact]
+    public void Sammel_NaechsterTermin_Quartal()
+    {
+        Assert.Equal(new DateTime(2025, 7, 15), Rufe("clsSammel", "GetNextTermin", new DateTime(2025, 1, 15), 3, new DateTime(2025, 6, 1)));
+        Assert.Equal(new DateTime(2025, 6, 8), Rufe("clsSammel", "GetNextTermin", new DateTime(2025, 5, 18), 52, new DateTime(2025, 6, 1)));
+        Assert.Equal(new DateTime(2025, 9, 1), Rufe("clsSammel", "GetNextTermin", new DateTime(2025, 9, 1), 1, new DateTime(2025, 6, 1)));
+    }
+
+    // Leere Sammelauftrags-Entwürfe (clsSammel.DeleteSammelWithoutName): gelöscht wird nur, was ohne Namen UND ohne
+    // Einzelaufträge und Betrag ist.
+    [Fact]
+    public void Sammel_OhneNamenUndBetrag_WirdGeloescht()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        var rs = new RecordSet("SELECT * FROM Sammelaufträge", db);
+        foreach (var (id, name, betrag) in new[] { (1, "", "0,00"), (2, "", "10,00"), (3, "Miete", "0,00") })
+        {
+            rs.AddNew();
+            rs.SetLong("ID", id); rs.SetLong("Status", 0); rs.SetLong("Anzahl", 0);
+            rs.SetValue("Name", name); rs.SetValue("Betrag", betrag);
+        }
+        rs.Update();
+        Rufe("clsSammel", "DeleteSammelWithoutName");
+        rs = new RecordSet("SELECT * FROM Sammelaufträge ORDER BY ID", db);
+        Assert.Equal(2, rs.RecordCount);
+        Assert.Equal(2, rs.GetLong("ID"));
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
 }

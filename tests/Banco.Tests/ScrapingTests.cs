@@ -1,35 +1,44 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Parser;
+using MibelixSaldo = Mibelix.Banco.ScrapingNeu.MibelixSaldo;
 using Mibelix.Banco.ScrapingNeu;
 using Mibelix.Banco.ScrapingNeu.ScrapingService;
 using Mibelix.Banco.Stubs;
 using Mibelix.WebScraping;
 using Mibelix.WebScraping.ControlFile;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Banco.Tests
 {
     /// <summary>
-    /// The 019 DKB job against the stand-in bank site and control-file service (stubs/BankSite): control file from the
-    /// service through 019's proxy, run by the Mibelix.WebScraping library with the data source values 019 sets.
-    /// Scrape_DKB itself cannot be created under Mono (ScrapeBaseClass holds its WPF window ConnWin), nor can 027's
-    /// writer run, so the test checks the scraper's result rows as the library hands them to Scrape_DKB
-    /// (ResultDataParsed) and the balance through 019's Procs into Global.Saldo (MelvoVel.Saldo).
+    /// The 019 DKB job against the stand-in bank site and control-file service (stubs/BankSite), down to the user's database.
+    /// Under Mono the path 027 clsSsc.SSCSendNeu → MelvoVel.Send → Scrape_DKB.DoUmsaetze → SSCResultNeu cannot be compiled:
+    /// SSCSendNeu and MelvoVel.pDoUmsaetze name MessageBox, MelvoVel.Send/Init and SSCResultNeu MibelixOption.MsgBox
+    /// (MessageBoxResult), ScrapeBaseClass.DoUmsaetze/StartScrapingByForm/LoadControlFile and the page/download/completed
+    /// handlers its window ConnWin. So the test sets 019's Global as MelvoVel.InitScraping and clsSsc do, runs Scrape_DKB through
+    /// StartScrapingByForm's steps (its own scraper wiring, settings, data source values, result handler → ReadUmsFromJson) and
+    /// hands Global.Umsaetze and the balance to 037 MibelixWriteToDB as SSCResultNeu does.
     /// </summary>
     public class ScrapingTests
     {
         const string Karte = "4748123412345678";
+        const BindingFlags Alle = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        static readonly Assembly Banco = typeof(MibelixSaldo).Assembly;
+        static readonly Type Global = Banco.GetType("Mibelix.Banco.ScrapingNeu.Global");
 
         class Lauf
         {
             public ProcessCompletedEventArgs Ende;
             public string Version, Log;
-            public readonly List<ResultDataParsedEventArgs> Ergebnisse = new List<ResultDataParsedEventArgs>();
+            public List<MibelixUmsatz> Umsaetze;
+            public MibelixSaldo Saldo;
         }
 
         static Lauf Abruf(BankSite site, string pin)
@@ -42,24 +51,40 @@ namespace Banco.Tests
             MibelixOption.Serializer = new Mibelix.Banco.Serialize.RalleTor();
             MibelixOption.WriteIni("Scraping", "URL", site.Url);
 
+            // clsSsc.SSCSendNeu (Zugang), MelvoVel.InitScraping (dates, balance) and ScrapeBaseClass.DoUmsaetze (paths, list)
+            Global.GetField("Zugang").SetValue(null, new MibelixZugang { Username = "mustermann", Password = pin, BLZ = "12030000", AccountNr = Karte, Iban = "" });
+            Global.GetField("VonDatum").SetValue(null, "01.11.2026");
+            Global.GetField("BisDatum").SetValue(null, "30.11.2026");
+            var lauf = new Lauf { Saldo = new MibelixSaldo { Wert = "0,00" }, Umsaetze = new List<MibelixUmsatz>() };
+            Global.GetField("Saldo").SetValue(null, lauf.Saldo);
+            Global.GetProperty("Umsaetze").SetValue(null, lauf.Umsaetze);
+            object dkb = Activator.CreateInstance(Banco.GetType("Mibelix.Banco.ScrapingNeu.Scrape_DKB"), true);
+            Type basis = dkb.GetType().BaseType;
+            basis.GetField("controlPath", Alle).SetValue(dkb, ordner);
+            basis.GetField("exportPath", Alle).SetValue(dkb, ordner + "export");
+            basis.GetField("xmlFile", Alle).SetValue(dkb, "wv_12030000.xml");
+            Action<string> schritt = name => basis.GetMethod(name, Alle).Invoke(dkb, null);
 
-            // ScrapeBaseClass: LoadControlFile (download), SetDataSourceValues, DoScraping
-            string steuerdatei = ordner + "wv_12030000.xml";
-            File.WriteAllText(steuerdatei, new ScrapingControlFile().getActualControlFile("", ProgramType.eBanco, "12030000").ControlFileContent);
-            var lauf = new Lauf();
+            // StartScrapingByForm
+            schritt("SetWebViewEnvironment");
+            schritt("InitMibelixWebView");
+            var scraper = (MibelixWebScraper)basis.GetField("mibelixWebScraper", Alle).GetValue(dkb);
+            foreach (var ev in new[] { "NextControlPageLoaded", "DownloadCompleted", "ProcessCompleted" })     // they name ConnWin
+            {
+                EventInfo e = typeof(MibelixWebScraper).GetEvent(ev);
+                e.RemoveEventHandler(scraper, Delegate.CreateDelegate(e.EventHandlerType, dkb, basis.GetMethod("MibelixWebScraper_" + ev, Alle)));
+            }
             var fertig = new ManualResetEventSlim();
-            var scraper = new MibelixWebScraper(null);
-            scraper.SetExecutionMode(ExecutionMode.Debug);
             scraper.ControlFileLoaded += (s, e) => lauf.Version = e.Version;
-            scraper.ResultDataParsed += (s, e) => lauf.Ergebnisse.Add(e);
             scraper.ProcessCompleted += (s, e) => { lauf.Ende = e; fertig.Set(); };
-            scraper.LoadControlFile(steuerdatei);
-            scraper.SetDataSourceValue(DataSourceKey.Username.ToString(), "mustermann");
-            scraper.SetDataSourceValue(DataSourceKey.Password.ToString(), pin);
-            scraper.SetDataSourceValue(DataSourceKey.Date1.ToString(), "01.11.2026");
-            scraper.SetDataSourceValue(DataSourceKey.Date2.ToString(), "30.11.2026");
-            scraper.SetDataSourceValue(DataSourceKey.AccountNumber.ToString(), Karte);
-            scraper.DoScraping();
+            schritt("SetFileNames");
+            schritt("SetSettings");
+            scraper.Settings.ExecutionDelay = 0;        // the wait is for a real browser's page
+            // LoadControlFile: download through 019's proxy when missing, then load
+            File.WriteAllText(scraper.Settings.ControlFilePath, new ScrapingControlFile().getActualControlFile("", ProgramType.eBanco, "12030000").ControlFileContent);
+            scraper.LoadControlFile(scraper.Settings.ControlFilePath);
+            schritt("SetDataSourceValues");
+            schritt("StartScraping");
             Assert.True(fertig.Wait(30000), scraper.GetLog());
             lauf.Log = scraper.GetLog();
             return lauf;
@@ -75,29 +100,37 @@ namespace Banco.Tests
         }
 
         [Fact]
-        public void TheDkbJobReadsBalanceAndTheBookingsOfTheDateRangeFromTheBankSite()
+        public void TheDkbJobWritesBalanceAndTheBookingsOfTheDateRangeIntoUmsaetze()
         {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             using (var site = Bank())
             {
                 var lauf = Abruf(site, "12345");
                 Assert.True(lauf.Ende.IsSuccess, lauf.Log);
                 Assert.Equal(BankSite.CONTROLFILE_VERSION.ToString(), lauf.Version);
-
-                Assert.Equal(ResultDataType.AccountBalance, lauf.Ergebnisse[0].ResultDataType);
-                // Scrape_DKB's handler: Procs.GetSaldoFromNode into Global.Saldo (MelvoVel.Saldo)
-                Type global = typeof(MibelixSaldo).Assembly.GetType("Mibelix.Banco.ScrapingNeu.Global");
-                var saldo = new MibelixSaldo();
-                global.GetField("Saldo").SetValue(null, saldo);
-                global.Assembly.GetType("Mibelix.Banco.ScrapingNeu.Procs").GetMethod("GetSaldoFromNode").Invoke(null, new object[] { lauf.Ergebnisse[0].Data });
-                Assert.Equal("1234,56", saldo.Wert);
-
-                // Scrape_DKB's row: 0 = Valuta, 1 = Buchungsdatum, 2 = Verwendungszweck, 3 = Betrag, 4 = Waehrung
-                Assert.Equal(ResultDataType.SingleResultRow, lauf.Ergebnisse[1].ResultDataType);
-                var rows = JsonConvert.DeserializeObject<List<List<string>>>(lauf.Ergebnisse[1].Data);
-                Assert.Equal(new[] { "02.11.2026", "03.11.2026", "REWE Markt Berlin", "-45,20", "EUR" }, rows[0]);
-                Assert.Equal(new[] { "14.11.2026", "15.11.2026", "Gutschrift Ausgleich", "500,00", "EUR" }, rows[1]);
-                Assert.Equal(2, rows.Count);
                 Assert.Contains("GET /banking/logout", site.Anfragen);
+                Assert.Equal("1234,56", lauf.Saldo.Wert);
+                Assert.Equal(2, lauf.Umsaetze.Count);
+
+                // SSCResultNeu: MibelixWriteToDB.WriteSSCToDatabase(KontoID, ssc.Umsaetze, Global.Db, …, Saldo)
+                Connection db = DbTests.OpenConnection(DbTests.NeueDb());
+                RecordSet rs = new RecordSet("SELECT * FROM Konten WHERE ID = 0", db);
+                rs.AddNew();
+                rs.SetLong("ID", 1);
+                rs.SetValue("Kontonummer", Karte);
+                rs.SetValue("BLZ_Konto", "12030000");
+                rs.Update();
+                Assert.True(MibelixWriteToDB.WriteSSCToDatabase(1, lauf.Umsaetze, db, (st, p, t) => { }, lauf.Saldo.Wert));
+
+                rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY Buchungsdatum", db);
+                Assert.Equal(2, rs.RecordCount);
+                Assert.Equal("-45,20", rs.GetValue("Betrag"));
+                Assert.Contains("REWE Markt Berlin", rs.GetValue("Vwz"));
+                Assert.Equal("20261103", rs.GetValue("Buchungsdatum"));
+                Assert.Equal("20261102", rs.GetValue("Wertstellungsdatum"));
+                Assert.True(rs.Find("Betrag", "500,00"));
+                Assert.Equal("1234,56", rs.GetValue("SaldoNach"));
+                db.Close();
             }
         }
 
@@ -109,7 +142,7 @@ namespace Banco.Tests
                 var lauf = Abruf(site, "99999");
                 Assert.False(lauf.Ende.IsSuccess);
                 Assert.Equal(ProcessError.PageNotRecognized, lauf.Ende.Error);
-                Assert.Empty(lauf.Ergebnisse);
+                Assert.Empty(lauf.Umsaetze);
                 Assert.DoesNotContain("GET /banking/umsaetze", site.Anfragen);
             }
         }
