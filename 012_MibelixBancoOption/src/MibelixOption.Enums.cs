@@ -176,8 +176,8 @@ namespace Mibelix.Banco.Option
             KontoEdit_UnterkontoAendern = 168, KontoKesPublish = 169, Kredikarte = 170, lliDtaSpeichern = 171, MaskenBelegZuordnen = 172,
             mibelixMoney5 = 173, NetApi = 174, NetApiAuftrVerw = 175, OPOS = 176, Prozesse_Ändern = 177,
             SCCardOrders = 178, Schreiben = 179, sClientsRTF = 180, Scripting = 181, sDepot_ChangeFields = 182,
-            sDepot_Details = 183, SEPA_GLG_ALLE_VERW = 184, sLeAK_Structure = 185, sMisc_CollectiveBook = 186, sMisc_PaymentTransactions = 187,
-            sPortfolio = 188, sPortfolio_Cross = 189, sPortfolio_Structure = 190, sTransactions_Changing = 191, UEBANZ = 192,
+            sDepot_Details = DEPOT, SEPA_GLG_ALLE_VERW = 184, sLeAK_Structure = 185, sMisc_CollectiveBook = SAMMEL, sMisc_PaymentTransactions = UEBANZ,
+            sPortfolio = LASTPLAN, sPortfolio_Cross = 189, sPortfolio_Structure = 190, sTransactions_Changing = 191, UEBANZ = 192,
             Umsatz___Offene_umsätze_anzeigen = 193, zMibelixFinanzen = 194, zOPOS = 195,
 
             archivierung = Archiv, auslandsueberweisung = Ausland, auswertung = Auswertung, baufirechner = Baufi,
