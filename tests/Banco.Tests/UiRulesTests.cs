@@ -1,0 +1,60 @@
+using System.Globalization;
+using System.Threading;
+using Mibelix.Banco.Db;
+using Mibelix.Banco.Export;
+using Mibelix.Banco.WpfControls;
+using Xunit;
+using static Mibelix.Banco.Grids.Global;
+
+namespace Banco.Tests
+{
+    // Non-UI rules of the UI parts (006, 007, 039, 021, 025) that run without WPF.
+    public class UiRulesTests
+    {
+        public UiRulesTests() { Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE"); }
+
+        static Connection NeueDb()
+        {
+            Connection db = DbTests.OpenConnection(DbTests.NeueDb());
+            db.Execute("INSERT INTO Konten (ID, KontoName, KontoNummer, IBAN) VALUES (1, 'Giro', '202051', ''), (2, 'Spar', '', 'DE02120300000000202052')");
+            db.Execute("INSERT INTO Kategorien (ID, Parent, Kategorie) VALUES (1, 0, 'Haushalt'), (2, 1, 'Strom')");
+            return db;
+        }
+
+        // 021 MibelixExport "Markierte in die Zwischenablage": only the marked bookings of the account,
+        // tab separated, the category in one column with its parent.
+        [Fact]
+        public void ExportDerMarkiertenUmsaetzeEinesKontos()
+        {
+            Connection db = NeueDb();
+            db.Execute("INSERT INTO Umsätze (ID, KontoID, Buchungsdatum, Wertstellungsdatum, Betrag, Währung, Name, Vwz, Kategorie, Notiz) VALUES " +
+                       "(1, 1, '20240301', '20240301', '-45,5', 'EUR', 'Stadtwerke', 'Abschlag\tMärz', 2, 'a\"b'), (2, 1, '20240302', '20240302', '5', 'EUR', 'X', 'Y', 0, ''), " +
+                       "(3, 2, '20240303', '20240303', '7', 'EUR', 'Z', 'W', 0, '')");
+            var l = ExportUms.Zeilen(db, 1, "1:3:", false, "\t");
+            Assert.Equal(2, l.Count);
+            Assert.Equal("Buchungstag\tValuta\tKonto\tName\tVerwendungszweck\tBetrag\tWährung\tKategorie\tNotiz", l[0]);
+            Assert.Equal("01.03.2024\t01.03.2024\t202051\tStadtwerke\tAbschlag März\t-45,50\tEUR\tHaushalt:Strom\t\"a\"\"b\"", l[1]);
+            db.Close();
+        }
+
+        // 039 MibelixText: with exactly one payee found, each earlier payment to him is offered with
+        // amount and purpose; choosing it fills the payee's account data and the payment's own text.
+        [Fact]
+        public void AutoVervollstaendigungBietetFruehereZahlungenDesEmpfaengers()
+        {
+            Connection db = NeueDb();
+            db.Execute("INSERT INTO Empfänger (ID, Name, KontoNummer, Bankleitzahl, BankName, Vwz, Kategorie) VALUES (5, 'Stadtwerke', 'DE02120300000000202051', 'BYLADEM1001', 'DKB', 'alt', 1)");
+            db.Execute("INSERT INTO Zahlungen (ID, EmpfID, Typ, Betrag, Vwz, Kategorie) VALUES (9, 5, 0, '45,50', 'Abschlag März', 2)");
+            var rs = new RecordSet("SELECT * FROM Empfänger WHERE Name Like 'Stadt%'", db);
+            var rs2 = new RecordSet("SELECT * FROM Zahlungen WHERE EmpfId = 5 AND Typ = 0", db);
+            var e = new Entry(eAutoCompleteModus.Name, rs, rs2);
+            Assert.Equal("Stadtwerke  45,50  Abschlag März", e.ToString());
+            Assert.Equal("DE02120300000000202051", e.IBAN);
+            Assert.Equal("BYLADEM1001", e.BIC);
+            Assert.Equal(9, e.ZahlId);
+            Assert.Equal(2, e.KatId);
+            Assert.Equal("Abschlag März", e.Vwz);
+            db.Close();
+        }
+    }
+}
