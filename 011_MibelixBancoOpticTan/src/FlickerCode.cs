@@ -36,9 +36,6 @@ namespace Mibelix.Banco.OpticTan
             timer.Tick += (s, e) => { if (!bTakt) iPos = (iPos + 1) % lHalbBytes.Count; bTakt = !bTakt; Invalidate(); };
         }
 
-        /// <summary>Der zuletzt gestartete Flickercode (hex)</summary>
-        public string Code { get; private set; } = "";
-
         public int Interval { get { return timer.Interval; } set { timer.Interval = Math.Max(1, value); } }
 
         public Orientation Orientation { get { return mOrientation; } set { mOrientation = value; SetSize(); } }
@@ -56,9 +53,8 @@ namespace Mibelix.Banco.OpticTan
         /// <summary>Startet das Flackern für die Challenge in Global.</summary>
         public void Start()
         {
-            Code = Berechne(Global.Version, Global.StartCode, Global.Bde1, Global.Bde2, Global.Bde3);
             // Synchronisation 0FFF, dann jedes Byte niederwertiges Halbbyte zuerst
-            string s = "0FFF" + Code;
+            string s = "0FFF" + Berechne(Global.Version, Global.StartCode, Global.Bde1, Global.Bde2, Global.Bde3);
             lHalbBytes = new List<int>();
             for (int i = 0; i + 1 < s.Length; i += 2)
             {

@@ -72,10 +72,10 @@ namespace Mibelix.Banco
             if (UpgradeExists) mUpdate.Upgrade.StartWizard();
         }
 
-        /// <summary>Bankleitzahl der Lizenz (für die Upgrade-Regeln der update.ini)</summary>
+        /// <summary>Bankleitzahl der beim Start geladenen Lizenz (für die Upgrade-Regeln der update.ini)</summary>
         private static string Blz
         {
-            get { return new Comm.LicFile(new Comm.UserDaten()).User.BLZ; }
+            get { return Exe.Global.Comm.User.BLZ; }
         }
     }
 }

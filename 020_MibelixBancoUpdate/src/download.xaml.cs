@@ -82,8 +82,9 @@ namespace Mibelix.Banco.Update
             mSock.OnError += mSock_OnError;
             mSock.OnInformation += mSock_OnInformation;
             AddText("Download starten");
-            AddText(clsUpdate.UpdateUrl + mUpdate.FileName);
-            mSock.Download(clsUpdate.UpdateUrl + mUpdate.FileName, mUpdate.UpdatePath + mUpdate.FileName);
+            string url = clsUpdate.UpdateUrl + mUpdate.FileName;
+            AddText(url);
+            mSock.Download(url, mUpdate.UpdatePath + mUpdate.FileName);
             AddText("Download gestartet");
             return true;
 

@@ -38,13 +38,6 @@ namespace Mibelix.Banco.Auswertung
             SQL = sSQL ?? "";
             RowData = iRowData;
         }
-
-        internal void SetBetrag(double d)
-        {
-            Betrag = Math.Round(d, 2);
-            IsBetrag = true;
-            Data = MibelixProcs.Betrag2String(Betrag);
-        }
     }
 
     /// <summary>

@@ -76,7 +76,6 @@ namespace Mibelix.Banco.Import
                 if (f.Kat > -1 && Feld(s, f.Kat) != "") ums.Kategorie = Global.GetKatID(Feld(s, f.Kat) + (Feld(s, f.UnterKat) != "" ? ":" + Feld(s, f.UnterKat) : ""), ums.Betrag.Wert);
                 if (f.Kostenstelle > -1) ums.Kostenstelle = Global.GetKostenstelleID(Feld(s, f.Kostenstelle));
                 if (f.SSCKonto > -1 && Global.gsSSCKonto != "" && Feld(s, f.SSCKonto) != Global.gsSSCKonto) continue;
-                ums.Konto.ID = Global.gKontoID;
                 Global.gUms.Add(ums);
             }
             return Fertig(Global.gUms);
@@ -111,7 +110,6 @@ namespace Mibelix.Banco.Import
                         {
                             ums.Wertstellungsdatum = ums.Buchungsdatum;
                             ums.Betrag.Waehrung = "EUR";
-                            ums.Konto.ID = Global.gKontoID;
                             Global.gUms.Add(ums);
                         }
                         ums = new MibelixUmsatz();
@@ -242,17 +240,12 @@ namespace Mibelix.Banco.Import
             return Global.gOPOS.Count > 0;
         }
 
-        public static bool ParseDepot(string sFile)
-        {
-            return LeseDepot(sFile, Global.gCSVFields.WKN < 0 && Global.gCSVFields.ISIN < 0);
-        }
-
         public static bool ParseDepotUms(string sFile)
         {
-            return LeseDepot(sFile, Global.gCSVFields.OrderNr < 0 && Global.gCSVFields.WKN < 0 && Global.gCSVFields.ISIN < 0);
+            return ParseDepot(sFile);
         }
 
-        private static bool LeseDepot(string sFile, bool bUnvollstaendig)
+        public static bool ParseDepot(string sFile)
         {
             Global.gDepot = new List<Depot>();
             if (!LeseCSV(sFile)) return false;

@@ -213,7 +213,6 @@ namespace Mibelix.Banco.Import
         public static int WriteKategorienToDB()
         {
             if (Global.gKatParser == null) Global.gKatParser = new MibelixKategorie();
-            Global.grsKat = new RecordSet("Select * from Kategorien", Global.gDB);
             foreach (MibelixKategorieDaten k in Global.gKategorie) k.ID = Global.GetKatID(k.Name, k.Einnahme);
             Global.gsInfo = "Es wurden " + Global.gKategorie.Count + " Kategorien übernommen.";
             return Global.gKategorie.Count;

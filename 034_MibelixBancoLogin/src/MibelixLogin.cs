@@ -111,15 +111,7 @@ namespace Mibelix.Banco.Login
                 Connection db = clsSecure.OpenConnection(usr.DbPath);
                 if (db != null)
                 {
-                    RecordSet rb = new RecordSet("SELECT * FROM Benutzer", db);
-                    if (rb.Find("Name", usr.UserName))
-                    {
-                        string s = rb.GetValue("Rechte");
-                        int i = s.IndexOf('\0');
-                        rechte = i < 0 ? "" : s.Substring(i + 1);
-                        mLocalID = rb.GetLong("ID");
-                    }
-                    rb.Close();
+                    if (Procs.LesePasswort(usr, db) != null) { rechte = usr.Rechte; mLocalID = usr.EingeschrBenutzerId; }
                     db.Close();
                 }
             }

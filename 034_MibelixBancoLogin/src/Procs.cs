@@ -37,7 +37,7 @@ namespace Mibelix.Banco.Login
 
         //---------------------------------------------------------------------------
         // Gespeichertes Passwort dieses Benutzers (eingeschränkt: aus Benutzer.Rechte, sonst Optionen.Passwort)
-        static string LesePasswort(UserData usr, Connection db)
+        internal static string LesePasswort(UserData usr, Connection db)
         {
             if (usr.Eingeschr)
             {

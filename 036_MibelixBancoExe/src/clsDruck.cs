@@ -336,13 +336,12 @@ namespace Mibelix.Banco.Exe
         public static void DruckAnfrageBeleg(bool bNachSenden)
         {
             var ids = new List<int>();
-            string heute = MibelixProcs.TodayHbci();
-            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 1 ORDER BY ID", User.Db))
+            using (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 1 AND Datum = @p0 ORDER BY ID", User.Db, MibelixProcs.TodayHbci()))
             {
                 rs.MoveFirst();
                 while (!rs.EOF)
                 {
-                    if (rs.GetValue("Datum") == heute && rs.GetValue("Betrag") != "") ids.Add(rs.GetLong("ID"));
+                    if (rs.GetValue("Betrag") != "") ids.Add(rs.GetLong("ID"));
                     rs.MoveNext();
                 }
             }

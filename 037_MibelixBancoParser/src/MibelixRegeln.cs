@@ -172,6 +172,10 @@ namespace Mibelix.Banco.Parser
         private static bool Trifft(string sRegel, MibelixUmsatz ums)
         {
             if (string.IsNullOrEmpty(sRegel)) return false;
+            string sName = ums.Name.GetAll(' ') + "\t" + ums.Name.GetAll("");
+            string sVWZ = ums.VWZ.GetAll(' ') + "\t" + ums.VWZ.GetAll("");
+            string sKonto = ums.GegenKonto.IBAN + "\t" + ums.GegenKonto.Nummer;
+            string sBLZ = ums.GegenKonto.BIC + "\t" + ums.GegenKonto.BLZ;
             foreach (string sPhrase in sRegel.Split('~'))
             {
                 int iPos = sPhrase.IndexOf('*');
@@ -186,10 +190,6 @@ namespace Mibelix.Banco.Parser
                 }
                 else
                 {
-                    string sName = ums.Name.GetAll(' ') + "\t" + ums.Name.GetAll("");
-                    string sVWZ = ums.VWZ.GetAll(' ') + "\t" + ums.VWZ.GetAll("");
-                    string sKonto = ums.GegenKonto.IBAN + "\t" + ums.GegenKonto.Nummer;
-                    string sBLZ = ums.GegenKonto.BIC + "\t" + ums.GegenKonto.BLZ;
                     switch (sOrt)
                     {
                         case "E": bTrifft = sName.ToUpper().Contains(sText); break;

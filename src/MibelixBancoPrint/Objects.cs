@@ -63,7 +63,6 @@ namespace Mibelix.Banco.Print.Objects
         }
     }
 
-    /// <summary>Zeile einer Drucktabelle mit einer Zelle je Spalte; Height (1/10 mm) 0 = nach Inhalt.</summary>
     /// <summary>Zellen einer Zeile, auch über den Spaltennamen erreichbar.</summary>
     public class TableCellCollection : List<TableCell>
     {
@@ -71,6 +70,7 @@ namespace Mibelix.Banco.Print.Objects
         public TableCell this[string name] { get { return this[Columns.FindIndex(c => c.Name == name)]; } }
     }
 
+    /// <summary>Zeile einer Drucktabelle mit einer Zelle je Spalte; Height (1/10 mm) 0 = nach Inhalt.</summary>
     public class TableRow
     {
         public TableCellCollection Cells { get; private set; }

@@ -59,8 +59,9 @@ namespace MibelixConvert8
                     var rsAlt = new RecordSet("SELECT * FROM [" + sTab + "]", dbAlt);
                     if (rsAlt.State() != 1) { Log(LogFile, "Tabelle " + sTab + " fehlt in der alten Datenbank"); continue; }
                     var rsNeu = new RecordSet("SELECT * FROM [" + sTab + "]", dbNeu);
+                    List<string> neu = dbNeu.Columns(sTab);
                     var spalten = rsAlt.DataSource().Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName)
-                        .Where(c => dbNeu.Columns(sTab).Contains(c, StringComparer.OrdinalIgnoreCase) && !(sTab == "Optionen" && c == "Version")).ToList();
+                        .Where(c => neu.Contains(c, StringComparer.OrdinalIgnoreCase) && !(sTab == "Optionen" && c == "Version")).ToList();
                     int n = 0;
                     for (; !rsAlt.EOF; rsAlt.MoveNext(), n++)
                     {

@@ -87,8 +87,7 @@ namespace EvviDex.Bank
         internal HbStatus Execute(MibelixHbci hb, DrateNia.clsRequestDaten r, out string code, out string text)
         {
             var d = r.Daten;
-            var konto = FindKonto(hb.User.Benutzer, d.Konto.Nummer != "" ? d.Konto.Nummer : d.Konto.IBAN);
-            if (konto == null) konto = FindKonto(hb.User.Benutzer, d.Konto.IBAN);
+            var konto = FindKonto(hb.User.Benutzer, d.Konto.Nummer) ?? FindKonto(hb.User.Benutzer, d.Konto.IBAN);
             code = "9010"; text = "Geschäftsvorfall " + r.Kennung + " wird von der Bank nicht angeboten";
             if (!GVs.Split(';').Contains(r.Kennung)) return HbStatus.HbError;
             if (konto == null) { code = "9210"; text = "Konto " + d.Konto.Nummer + " ist dem Benutzer nicht zugeordnet"; return HbStatus.HbError; }

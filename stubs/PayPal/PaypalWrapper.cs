@@ -97,8 +97,9 @@ namespace Mibelix.Banco.Paypal
             foreach (var b in k.Elements("Buchung").Where(b => string.CompareOrdinal((string)b.Attribute("Datum"), von ?? "") >= 0 && (string.IsNullOrEmpty(bis) || string.CompareOrdinal((string)b.Attribute("Datum"), bis) <= 0)))
             {
                 string datum = (string)b.Attribute("Datum");
-                r.Items.Add(new PaypalResultItem { Betrag = Fmt(StandInBank.BBetrag(b)), NettoBetrag = Fmt(StandInBank.BBetrag(b)), Gebuehr = "0,00", Waehrung = (string)k.Attribute("Waehrung") ?? "EUR",
-                    BuchungsDatum = datum, BuchungsId = datum + "-" + (++n), Typ = StandInBank.BBetrag(b) < 0 ? "Payment" : "Transfer", Status = "Completed", Name = (string)b.Attribute("Name") ?? "",
+                decimal betrag = StandInBank.BBetrag(b);
+                r.Items.Add(new PaypalResultItem { Betrag = Fmt(betrag), NettoBetrag = Fmt(betrag), Gebuehr = "0,00", Waehrung = (string)k.Attribute("Waehrung") ?? "EUR",
+                    BuchungsDatum = datum, BuchungsId = datum + "-" + (++n), Typ = betrag < 0 ? "Payment" : "Transfer", Status = "Completed", Name = (string)b.Attribute("Name") ?? "",
                     PaypalTimestamp = datum + "T00:00:00Z" + n, Details = new PaypalDetails { Subject = Details ? (string)b.Attribute("VWZ") ?? "" : "" } });
                 var e = new ProgressEventArgs { Records = n };
                 OnProgress?.Invoke(this, e);

@@ -3,7 +3,7 @@
 using System.Web.Services;
 using System.Web.Services.Description;
 using System.Web.Services.Protocols;
-using Mibelix.Banco.Option;
+using Mibelix.Banco.ScrapingNeu.ScrapingService;
 
 namespace Mibelix.Banco.Scraping.scraping.mibelix_banco.de
 {
@@ -14,8 +14,8 @@ namespace Mibelix.Banco.Scraping.scraping.mibelix_banco.de
 
         public Service1()
         {
-            string url = MibelixOption.ReadIni("Scraping", "URL");
-            if (!string.IsNullOrEmpty(url)) Url = url.TrimEnd('/') + "/Service1.asmx";
+            string url = ScrapingControlFile.ServiceUrl("Service1.asmx", "");
+            if (url != "") Url = url;
         }
 
         object Call(string methode, params object[] args) => Invoke(methode, args)[0];

@@ -28,9 +28,6 @@ namespace Mibelix.Banco.Exe.Forms
     /// <summary>Seite "Datum/Turnus" der Massenänderung wiederkehrender Zahlungen.</summary>
     public partial class wizSAVMassDatum : EvriVanPage
     {
-        private static readonly string[] Turnusse = { "einmalig", "jeden Monat", "jeden 2. Monat", "jedes Quartal", "jeden 4. Monat",
-            "jeden 5. Monat", "jedes Halbjahr", "jeden 9. Monat", "jedes Jahr", "jede Woche", "alle 2 Wochen", "alle 4 Wochen" };
-
         public wizSAVMassDatum() { InitializeComponent(); }
 
         /// <summary>Der gewählte Turnus als Zahl (wie clsSammel.GetTurnusAsLong mit allen Einträgen).</summary>
@@ -38,8 +35,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         public void FillTurnus()
         {
-            cboTurnus.Items.Clear();
-            foreach (string t in Turnusse) cboTurnus.Items.Add(t);
+            clsSammel.FillTurnusCombo(cboTurnus);
             cboTurnus.SelectedIndex = 1;
         }
 

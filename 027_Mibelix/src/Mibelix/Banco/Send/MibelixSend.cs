@@ -37,6 +37,15 @@ namespace Mibelix.Banco.Send
 
         void OnProgress(int prozent) => Progress?.Invoke(prozent);
 
+        /// <summary>A fresh HBCI object with the user data of the bank access, which becomes the send list's one bank.</summary>
+        static bool HbUserByID(int BankID)
+        {
+            Global.InitHb();
+            clsBank bank = Global.BankSend.Add();
+            bank.BankID = BankID;
+            return clsDb.HbSetUserByID(bank);
+        }
+
         /// <summary>
         /// Sends the queued orders (NurNeue: only the new ones, status NewOpen) and fetches the accounts.
         /// bHbciMsg: a bank dialog took place; bGvBeleg: nothing was sent that needs a receipt.
@@ -94,10 +103,7 @@ namespace Mibelix.Banco.Send
         public bool HbciAdmin(string Kennung, int BankID, Connection Db, MibelixKonten Konten, GardaRia Comm, Window Owner)
         {
             Start(Db, Konten, Comm, Owner);
-            Global.InitHb();
-            clsBank bank = Global.BankSend.Add();
-            bank.BankID = BankID;
-            if (!clsDb.HbSetUserByID(bank)) return false;
+            if (!HbUserByID(BankID)) return false;
             clsHbciAdmin.AdminGV = Kennung;
             Global.ShowNewConnWin(Global.eSendModus.HbciAdmin);
             clsHbciAdmin.IsAdmin = false;
@@ -119,10 +125,7 @@ namespace Mibelix.Banco.Send
         public void HbciZeigeIniBrief(int BankID, Connection Db)
         {
             Start(Db);
-            Global.InitHb();
-            clsBank bank = Global.BankSend.Add();
-            bank.BankID = BankID;
-            if (clsDb.HbSetUserByID(bank) && Global.Hb.Init(false))
+            if (HbUserByID(BankID) && Global.Hb.Init(false))
             {
                 if (!Global.Hb.PrintIniBrief(true)) Global.Hb.Fehler.Show("INI-Brief");
             }
@@ -133,13 +136,10 @@ namespace Mibelix.Banco.Send
         public bool HbciFirstInit(int BankID, Connection Db, Window Owner, bool bNewKeys, bool bKeysFree, out int FalschElement)
         {
             Start(Db, null, null, Owner);
-            Global.InitHb();
             Global.BankId = BankID;
-            clsBank bank = Global.BankSend.Add();
-            bank.BankID = BankID;
             FalschElement = 0;
             clsFirstInit.IsInit = true;     // a new key file need not exist yet
-            if (!clsDb.HbSetUserByID(bank)) { clsFirstInit.IsInit = false; return false; }
+            if (!HbUserByID(BankID)) { clsFirstInit.IsInit = false; return false; }
             bool ok = clsFirstInit.DoHbciFirstInit(bNewKeys, bKeysFree, out FalschElement);
             clsFirstInit.IsInit = false;
             return ok;
@@ -183,10 +183,7 @@ namespace Mibelix.Banco.Send
         public bool SetUser(Connection Db, int BankID, string Pin)
         {
             Start(Db);
-            InitHb();
-            clsBank bank = Global.BankSend.Add();
-            bank.BankID = BankID;
-            if (!clsDb.HbSetUserByID(bank)) return false;
+            if (!HbUserByID(BankID)) return false;
             if (!string.IsNullOrEmpty(Pin)) Global.Hb.User.PIN = Pin;
             return true;
         }
