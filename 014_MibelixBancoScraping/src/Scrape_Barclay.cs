@@ -16,7 +16,8 @@ namespace Mibelix.Banco.Scraping
     class Scrape_Barclay
     {
         private MibelixWebScraper mibelixWebScraper = null;
-        private ConnWin mfrm;
+        private object mFrm;   // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
+        private ConnWin mfrm { get { return (ConnWin)mFrm; } set { mFrm = value; } }
         string logPath = "";
         string userDataPath = "";
         string exportPath = "";

@@ -16,7 +16,7 @@ namespace Mibelix.Banco.Scraping
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.web = new System.Windows.Forms.WebBrowser();
+            this.web = new WebBrowser();
             this.panDebug = new System.Windows.Forms.Panel();
             this.cmdBack = new System.Windows.Forms.Button();
             this.lblSchritt = new System.Windows.Forms.Label();
@@ -122,7 +122,7 @@ namespace Mibelix.Banco.Scraping
             this.ResumeLayout(false);
         }
 
-        private System.Windows.Forms.WebBrowser web;
+        private WebBrowser web;
         private System.Windows.Forms.Panel panDebug;
         private System.Windows.Forms.Button cmdNext;
         private System.Windows.Forms.Label lblDebug;

@@ -1,5 +1,5 @@
 // Stand-in for the vendor's scraping services (SOAP: ScrapingControlFile.asmx, SupportedScrapingInstitutes.asmx,
-// Service1.asmx) and for a bank's web site (DKB credit-card online banking), made for the 019 DKB scraper.
+// Service1.asmx) and for a bank's web site (DKB credit-card online banking), made for the 019 DKB scraper and 014's older one.
 // Listens on 127.0.0.1 only; the program is pointed at it by BanCo.ini [Scraping] URL=http://127.0.0.1:<Port>/
 // (tests start it; it does not run inside the program). The site: /banking (login form), POST /banking/login
 // (user/PIN as given to the constructor; wrong ones give the login page with an error), /banking/umsaetze
@@ -115,7 +115,8 @@ namespace Mibelix.Banco.Stubs
                     html += "<tr><td class=\"transactionDate\"><span>" + b[0] + "</span><span>" + b[1] + "</span></td><td class=\"transactionText\">" + SecurityElement.Escape(b[2]) +
                         "</td><td headers=\"amount\"><span>" + b[3] + "</span></td><td headers=\"currency\">EUR</td><td><a href=\"#\">Details</a></td></tr>";
                 }
-                html += "</tbody></table><a id=\"logout\" href=\"/banking/logout\">Abmelden</a>";
+                html += "</tbody></table><div class=\"clearfix module accountBalance\">Saldo: <span class=\"floatRight\">" + Saldo + "</span></div>" +
+                    "<a id=\"logout\" href=\"/banking/logout\">Abmelden</a>";
             }
             return Seite(html);
         }
@@ -138,6 +139,15 @@ namespace Mibelix.Banco.Stubs
             "<page id=\"umsaetze\" identifier=\"//table[@id='umsatzTabelle']\">" + Control("umsatzTabelle", "<action type=\"result\" datatype=\"SingleResultRow\"/>") +
             Control("logout", "<action type=\"click\"/>") + "</page></controlfile>";
 
+        /// <summary>The step script (htmlnodes) for 014's DKB scraper, pointing at this site.</summary>
+        public string Skript() =>
+            "<htmlnodes url=\"" + Url + "banking\" version=\"" + CONTROLFILE_VERSION + "\">" +
+            "<htmlnode type=\"input\" id=\"username\" value=\"username\"/><htmlnode type=\"input\" id=\"pin\" value=\"password\"/>" +
+            "<htmlnode type=\"button\" id=\"anmelden\"/><htmlnode type=\"a\" value=\"" + Url + "banking/umsaetze\"/>" +
+            "<htmlnode type=\"select\" id=\"konto\" name=\"konto\"/><htmlnode type=\"input\" id=\"von\" value=\"vonDatum\"/>" +
+            "<htmlnode type=\"input\" id=\"bis\" value=\"bisDatum\"/><htmlnode type=\"button\" id=\"anzeigen\"/><htmlnode type=\"span\"/>" +
+            "<htmlnode type=\"a\" value=\"" + Url + "banking/logout\"/></htmlnodes>";
+
         static string Control(string id, string actions) => "<control><attributes><id>" + id + "</id></attributes>" + actions + "</control>";
 
         string Soap(string anfrage)
@@ -150,6 +160,10 @@ namespace Mibelix.Banco.Stubs
             else if (methode == "getSupportedScrapingInstituts")
                 ergebnis = "<ScrapingInstitut><BLZ>12030000</BLZ><Bankname>Deutsche Kreditbank (DKB)</Bankname><GVs>HKKAZ,HKSAL</GVs><Kommentar /><BankIcon>dkb</BankIcon>" +
                     "<BezeichnungBenutzername>Anmeldename</BezeichnungBenutzername><BezeichnungKonto>Kartennummer</BezeichnungKonto></ScrapingInstitut>";
+            else if (methode == "GetScrapingScript2") ergebnis = SecurityElement.Escape(Skript());
+            else if (methode == "GetScriptVersion2") ergebnis = CONTROLFILE_VERSION.ToString();
+            else if (methode == "GetScriptInfo") ergebnis = "_STATUS_OK_";
+            else if (methode == "GetMinDLLVersion") ergebnis = "0";
             else if (methode == "GetUnterstuetzteScrapingBanken") ergebnis = "<string>12030000+Deutsche Kreditbank (DKB)+HKKAZ,HKSAL</string>";
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><" + methode +
                 "Response xmlns=\"" + NS + "\"><" + methode + "Result>" + ergebnis + "</" + methode + "Result></" + methode + "Response></soap:Body></soap:Envelope>";

@@ -23,6 +23,7 @@ namespace Mibelix.WebScraping.Web
         public Uri Source { get; private set; }
         public string LastError { get; private set; } = "";
         public string Html => _doc.DocumentNode.OuterHtml;
+        public HtmlDocument Document => _doc;
 
         public bool Navigate(string url) => Load(url, null);
 
@@ -83,15 +84,15 @@ namespace Mibelix.WebScraping.Web
             }
         }
 
-        void Click(HtmlNode node)
+        /// <summary>Follows a link or sends the form around the node; false when nothing was loaded.</summary>
+        public bool Click(HtmlNode node)
         {
             if (node.Name == "a")
             {
-                Load(new Uri(Source, HtmlEntity.DeEntitize(node.GetAttributeValue("href", ""))).ToString(), null);
-                return;
+                return Load(new Uri(Source, HtmlEntity.DeEntitize(node.GetAttributeValue("href", ""))).ToString(), null);
             }
             var form = node.Ancestors("form").FirstOrDefault();
-            if (form == null) return;
+            if (form == null) return false;
             var fields = new List<string>();
             foreach (var f in form.Descendants().Where(d => d.Name == "input" || d.Name == "select" || d.Name == "textarea"))
             {
@@ -109,12 +110,12 @@ namespace Mibelix.WebScraping.Web
             }
             string query = string.Join("&", fields);
             string action = new Uri(Source, HtmlEntity.DeEntitize(form.GetAttributeValue("action", Source.ToString()))).ToString();
-            if (form.GetAttributeValue("method", "get").ToLower() == "post") Load(action, query);
-            else Load(action.Split('?')[0] + "?" + query, null);
+            if (form.GetAttributeValue("method", "get").ToLower() == "post") return Load(action, query);
+            return Load(action.Split('?')[0] + "?" + query, null);
         }
 
         /// <summary>HtmlAgilityPack leaves an option's text beside it, not in it.</summary>
-        static string OptionText(HtmlNode option) =>
+        internal static string OptionText(HtmlNode option) =>
             HtmlEntity.DeEntitize(option.InnerText != "" ? option.InnerText : option.NextSibling?.NodeType == HtmlNodeType.Text ? option.NextSibling.InnerText : "");
 
         bool Load(string url, string post)

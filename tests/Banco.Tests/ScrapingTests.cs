@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
@@ -41,7 +43,7 @@ namespace Banco.Tests
             public MibelixSaldo Saldo;
         }
 
-        static Lauf Abruf(BankSite site, string pin)
+        static string Einrichten(BankSite site)
         {
             string ordner = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(ordner);
@@ -50,6 +52,12 @@ namespace Banco.Tests
                 new MibelixPaths { Root = ordner, AllUser = ordner, CurUser = ordner, FixData = ordner });
             MibelixOption.Serializer = new Mibelix.Banco.Serialize.RalleTor();
             MibelixOption.WriteIni("Scraping", "URL", site.Url);
+            return ordner;
+        }
+
+        static Lauf Abruf(BankSite site, string pin)
+        {
+            string ordner = Einrichten(site);
 
             // clsSsc.SSCSendNeu (Zugang), MelvoVel.InitScraping (dates, balance) and ScrapeBaseClass.DoUmsaetze (paths, list)
             Global.GetField("Zugang").SetValue(null, new MibelixZugang { Username = "mustermann", Password = pin, BLZ = "12030000", AccountNr = Karte, Iban = "" });
@@ -131,6 +139,48 @@ namespace Banco.Tests
                 Assert.True(rs.Find("Betrag", "500,00"));
                 Assert.Equal("1234,56", rs.GetValue("SaldoNach"));
                 db.Close();
+            }
+        }
+
+        /// <summary>
+        /// 014's older DKB path (027 clsSsc.SendDKB → MelvoVel.SendDkb → MibelixScraper.DoUmsaetze). DoUmsaetze and LoadXml
+        /// name the WPF MessageBox, so the steps are read from the stand-in's htmlnodes script as LoadXml reads them and the
+        /// script counts as loaded; pDoUmsaetzeBrowser then drives frmBrowser and 014's Scrape_DKB over the WebBrowser
+        /// stand-in (WinForms: needs an X display, Xvfb in CI).
+        /// </summary>
+        [Fact]
+        public void TheOlderDkbPathReadsBalanceAndBookingsOfTheDateRangeIntoTheAccount()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            using (var site = Bank())
+            {
+                Einrichten(site);
+                var scraper = new Mibelix.Banco.Scraping.MibelixScraper();
+                scraper.Zugang = new Mibelix.Banco.Scraping.MibelixZugang { Username = "mustermann", Password = "12345", BLZ = "12030000", AccountNr = Karte };
+                scraper.Zugang.AddAccount(Karte, 1, 7, "20261101", "20261130");
+
+                var skript = new XmlDocument();
+                skript.LoadXml(site.Skript());
+                var schritte = (List<object>)Banco.GetType("Mibelix.Banco.Scraping.Global").GetField("formElements").GetValue(null);
+                schritte.Clear();
+                foreach (XmlNode knoten in skript.DocumentElement.ChildNodes)
+                {
+                    schritte.Add(knoten.Attributes.Cast<XmlAttribute>().ToDictionary(a => a.Name, a => a.Value));
+                }
+                scraper._RootUrl = skript.DocumentElement.GetAttribute("url");
+                typeof(Mibelix.Banco.Scraping.MibelixScraper).GetProperty("_reloadedFromCloud", Alle).SetValue(scraper, true);
+
+                bool ok = false;
+                Exception fehler = null;
+                var lauf = new Thread(() => { try { ok = scraper.pDoUmsaetzeBrowser("20261101", "20261130"); } catch (Exception e) { fehler = e; } }) { IsBackground = true };
+                lauf.Start();
+                Assert.True(lauf.Join(30000), "frmBrowser still open: " + string.Join(", ", site.Anfragen));
+                Assert.True(ok, fehler + scraper.Error.Text + scraper.GetLog());
+                Assert.Contains("GET /banking/logout", site.Anfragen);
+                var konto = scraper.Zugang.AccountList[0];
+                Assert.Equal("1234,56", konto.Saldo.Wert);
+                Assert.Equal(new[] { "20261103 -45,20 REWE Markt Berlin", "20261115 500,00 Gutschrift Ausgleich" },
+                    konto.Umsaetze.Select(u => u.Buchungsdatum + " " + u.Betrag + " " + u.VWZ));
             }
         }
 
