@@ -291,7 +291,7 @@ namespace Mibelix.Banco.ScrapingNeu
             string supported = "";
             try
             {
-                scraping.mibelix_banco.de.Service1 mibelix = new scraping.mibelix_banco.de.Service1();
+                Mibelix.Banco.Scraping.scraping.mibelix_banco.de.Service1 mibelix = new Mibelix.Banco.Scraping.scraping.mibelix_banco.de.Service1();
                 string[] strArray = mibelix.GetUnterstuetzteScrapingBanken();
 
                 bool bFirst = true;

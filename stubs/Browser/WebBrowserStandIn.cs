@@ -54,7 +54,7 @@ namespace Mibelix.Banco.Scraping
         public HtmlElement Body => HtmlElement.Of(mBrowser, mDoc.DocumentNode.SelectSingleNode("//body") ?? mDoc.DocumentNode);
 
         public HtmlElement GetElementById(string id) =>
-            HtmlElement.Of(mBrowser, mDoc.DocumentNode.Descendants().FirstOrDefault(n => n.Id == id));
+            HtmlElement.Of(mBrowser, mDoc.GetElementbyId(id));
 
         public HtmlElementCollection GetElementsByTagName(string tag) => Body.GetElementsByTagName(tag);
     }
