@@ -18,7 +18,6 @@ namespace Mibelix.Banco.Login
         const int USERID_DEMO = 999;
         static UserData mUser;              // angemeldeter Benutzer
         static int mLocalID;                // Benutzer.ID des eingeschränkten Benutzers (Rechte-Test: der geprüfte)
-        static string mSqlServer, mSqlDatabase;
 
         public int UserLocalID
         {
@@ -200,14 +199,6 @@ namespace Mibelix.Banco.Login
         /// <summary>Neuer Datenbank-Pfad eines Benutzers (z. B. nach dem Umzug auf den SQL-Server)</summary>
         public bool ChangePath(int UserID, string NewDbPath)
         {
-            if (NewDbPath.EndsWith(".alfsql8", StringComparison.OrdinalIgnoreCase) && !File.Exists(NewDbPath) && mSqlServer != null)
-            {
-                var x = new System.Xml.Linq.XElement("dbserverproperties",
-                    new System.Xml.Linq.XElement("Server", mSqlServer),
-                    new System.Xml.Linq.XElement("Database", mSqlDatabase),
-                    new System.Xml.Linq.XElement("IntegratedSecurity", "true"));
-                x.Save(NewDbPath);
-            }
             Connection cnn = null;
             RecordSet rs = Procs.FindUser(ref cnn, UserID);
             if (rs == null) return false;
@@ -218,16 +209,21 @@ namespace Mibelix.Banco.Login
             return true;
         }
 
-        /// <summary>Fragt Server und Datenbank ab und gibt die Verbindung dorthin zurück (leer: abgebrochen).</summary>
+        /// <summary>
+        /// Fragt Server und Datenbank ab, legt den Verweis darauf (*.alfsql8 neben der Datenbank des Benutzers, den der
+        /// SQL-Konverter und 017 Vorschau lesen) an und gibt die Verbindung dorthin zurück (leer: abgebrochen).
+        /// </summary>
         public string ConvertToSQLServer()
         {
             string server = MibelixOption.InputBox("SQL-Server-Umzug", "Name des SQL-Servers (z. B. PC\\SQLEXPRESS):", "");
             if (string.IsNullOrWhiteSpace(server)) return "";
             string db = MibelixOption.InputBox("SQL-Server-Umzug", "Name der Datenbank auf dem Server:", "BanCo8");
             if (string.IsNullOrWhiteSpace(db)) return "";
-            mSqlServer = server.Trim();
-            mSqlDatabase = db.Trim();
-            var sb = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = mSqlServer, InitialCatalog = mSqlDatabase, IntegratedSecurity = true };
+            new System.Xml.Linq.XElement("dbserverproperties",
+                new System.Xml.Linq.XElement("Server", server.Trim()),
+                new System.Xml.Linq.XElement("Database", db.Trim()),
+                new System.Xml.Linq.XElement("IntegratedSecurity", "true")).Save(Path.ChangeExtension(mUser.DbPath, ".alfsql8"));
+            var sb = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = server.Trim(), InitialCatalog = db.Trim(), IntegratedSecurity = true };
             return sb.ToString();
         }
 

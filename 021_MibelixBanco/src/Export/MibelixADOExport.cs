@@ -14,10 +14,22 @@ namespace Mibelix.Banco.Export
     /// Kopiert alle Tabellen der Datenbank in eine neue Access-Datenbank (.mdb, Jet 4.0; angelegt über ADOX).
     /// Grundlage der Übertragung auf den SQL-Server (017) und des automatischen ADO-Exports beim Beenden.
     /// Das Fenster zeigt den Fortschritt; ResultString ist leer, wenn alles übertragen wurde.
+    /// Die Datei hat kein Kennwort: der SQL-Konverter (017) bekommt keins (sPwd, bei 017 die Server-Verbindung, bleibt ungenutzt).
     /// </summary>
     public class MibelixADOExport : Window
     {
         public string ResultString { get; private set; } = "";
+        // Spalten, die in Access anders heißen; 017 Vorschau benennt sie auf dem SQL-Server zurück.
+        static readonly Dictionary<string, string> mAccessNamen = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "Aufträge.Memo", "MibelixMemo" }, { "Aufträge.TAN", "TANNummer" }, { "BankDaten.TAN", "TANNummer" },
+            { "Bestand.Memo", "MibelixMemo" }, { "Daten.SQL", "SQLBefehl" }, { "Daten.Key", "Schluessel" },
+            { "Empfänger.Memo", "MibelixMemo" }, { "Kategorien.Count", "Anzahl" }, { "Optionen.Convert", "Konvert" },
+        };
+        // Textspalten, in denen Tab und NUL als § und # stehen (017 Vorschau macht es rückgängig): Daten nur bei diesen Typen
+        static readonly string[] mKodiert = { "Daten.Daten", "Daten.SQL", "Daten.Key", "Benutzer.Rechte" };
+        static readonly int[] mDatenTypen = { 1, 2, 6, 9, 109 };
+
         private readonly TextBlock mText = new TextBlock { Margin = new Thickness(10), TextWrapping = TextWrapping.Wrap };
 
         public MibelixADOExport(Connection db, string sMdb, string sPwd)
@@ -35,7 +47,7 @@ namespace Mibelix.Banco.Export
             try
             {
                 if (File.Exists(sMdb)) File.Delete(sMdb);
-                string sConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sMdb + (sPwd != "" ? ";Jet OLEDB:Database Password=" + sPwd : "");
+                string sConn = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + sMdb;
                 Type tCat = Type.GetTypeFromProgID("ADOX.Catalog");
                 if (tCat == null) return "Access-Datenbanken können auf diesem Rechner nicht angelegt werden (ADOX fehlt).";
                 object cat = Activator.CreateInstance(tCat);
@@ -54,13 +66,19 @@ namespace Mibelix.Banco.Export
                         Fortschritt("Tabelle " + sTab);
                         var rs = new RecordSet("SELECT * FROM [" + sTab + "]", db);
                         DataTable t = rs.DataSource();
-                        string[] sp = t.Columns.Cast<DataColumn>().Select(c => "[" + c.ColumnName + "]").ToArray();
+                        string[] sp = t.Columns.Cast<DataColumn>().Select(c => "[" + (mAccessNamen.TryGetValue(sTab + "." + c.ColumnName, out string sA) ? sA : c.ColumnName) + "]").ToArray();
                         new OleDbCommand("CREATE TABLE [" + sTab + "] (" + string.Join(", ", t.Columns.Cast<DataColumn>().Select(c =>
-                            "[" + c.ColumnName + "] " + (c.DataType == typeof(long) || c.DataType == typeof(int) ? "INTEGER" : c.DataType == typeof(double) ? "DOUBLE" : "MEMO"))) + ")", mdb).ExecuteNonQuery();
+                            sp[c.Ordinal] + " " + (c.DataType == typeof(long) || c.DataType == typeof(int) ? "INTEGER" : c.DataType == typeof(double) ? "DOUBLE" : "MEMO"))) + ")", mdb).ExecuteNonQuery();
                         foreach (DataRow r in t.Rows)
                         {
                             var cmd = new OleDbCommand("INSERT INTO [" + sTab + "] (" + string.Join(", ", sp) + ") VALUES (" + string.Join(", ", sp.Select(s => "?")) + ")", mdb);
-                            foreach (DataColumn c in t.Columns) cmd.Parameters.AddWithValue("p" + c.Ordinal, r[c] ?? DBNull.Value);
+                            foreach (DataColumn c in t.Columns)
+                            {
+                                object v = r[c];
+                                if (v is string && mKodiert.Contains(sTab + "." + c.ColumnName) && (sTab != "Daten" || !(r["Typ"] is DBNull) && mDatenTypen.Contains(Convert.ToInt32(r["Typ"]))))
+                                    v = ((string)v).Replace('\t', '§').Replace('\0', '#');
+                                cmd.Parameters.AddWithValue("p" + c.Ordinal, v);
+                            }
                             cmd.ExecuteNonQuery();
                         }
                         rs.Close();
