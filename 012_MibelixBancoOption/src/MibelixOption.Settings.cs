@@ -72,6 +72,10 @@ namespace Mibelix.Banco.Option
                 case mibelixSettings.Key20:
                     Assembly a = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
                     return a.GetName().Version.ToString();
+                case mibelixSettings.iniBackgroundSendImageFile: case mibelixSettings.mibelixFrmConnect: case mibelixSettings.SndBackImage:
+                case mibelixSettings.ImageFrmSende: case mibelixSettings.picAbout: case mibelixSettings.IconBackmain:
+                    // Hintergrundbild der Fenster (Senden, TAN, Info, ConvertTo8), liegt in der Bibliothek
+                    return "pack://application:,,,/Mibelix.Banco;component/012_MibelixBancoOption/src/Resources/Hintergrund.png";
                 case mibelixSettings.Rechner:
                     return Environment.MachineName;
                 case mibelixSettings.Programmdatum:     // Datum der Programmdatei, wie Date= der update.ini

@@ -143,6 +143,17 @@ namespace Banco.Tests
                 Mibelix.Banco.Update.clsUpdate andereBank = new Mibelix.Banco.Update.clsUpdate { CommBlz = "50010517" };
                 andereBank.ReadUpdateIni();
                 Assert.False(andereBank.UpgradeExists);
+
+                // the program's own version (the build's) is not below MinVersion: the newer 8.9.0 is offered
+                Assert.StartsWith("8.", MibelixOption.GetSetting(MibelixOption.mibelixSettings.Programmversion));
+                Assert.True(upd.CheckUpdate());
+                Assert.False(upd.IsVersionToOld);
+                // an older release (dated before the program) is not offered, nor one that needs a later version
+                File.WriteAllText(upd.UpdatePath + "update.ini", "[Update]\r\nDate=20000101\r\nMinVersion=7.0.0\r\nalle=7.9.0*BanCo7Update.exe*1000*20000101\r\n");
+                Assert.False(upd.CheckUpdate());
+                File.WriteAllText(upd.UpdatePath + "update.ini", "[Update]\r\nDate=20991231\r\nMinVersion=8.5.0\r\nalle=8.9.0*BanCo8Update.exe*1000*20991231\r\n");
+                Assert.False(upd.CheckUpdate());
+                Assert.True(upd.IsVersionToOld);
             }
         }
     }

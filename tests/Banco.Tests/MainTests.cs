@@ -41,7 +41,7 @@ public class MainTests
     }
 
     // Demo-Daten (User.StartDemoDaten → DemoDaten.ErzeugeDemoDaten in einer Kopie von HbLeer.new): der Schritt
-    // Bauspar-Konto legt das Konto und seine vier Buchungen an (zwei mit BankLand 1, zwei mit 2).
+    // Bauspar-Konto legt das Konto, seinen Vertrag (KontoInfos) und seine vier Buchungen an (zwei mit BankLand 1, zwei mit 2).
     [Fact]
     public void DemoDaten_BausparKonto_MitBuchungen()
     {
@@ -56,6 +56,11 @@ public class MainTests
         Assert.Equal(4, (int)args[2]);
         Assert.Equal(1, new RecordSet("SELECT * FROM Konten WHERE ID = 5 AND KontoTyp = 128", db).RecordCount);
         Assert.Equal(2, new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 5 AND BankLand = 2", db).RecordCount);
+        // sein Vertrag, wie frmKontoBauspar ihn als Seite zeigt (BausparSpar)
+        var vertrag = Mibelix.Banco.Exe.clsBausparDaten.Lese(new RecordSet("SELECT KontoInfos FROM Konten WHERE ID = @p0", db, 5).GetValue("KontoInfos"));
+        Assert.Equal(Mibelix.Banco.Exe.clsBausparDaten.eArt.Spar, Assert.Single(vertrag).Art);
+        Assert.Equal(new[] { "NameVertragsinhaber_1", "Tarifname_1", "Kontostand_1" }, new[] { vertrag[0].Vertragsinhaber, vertrag[0].Tarifname, vertrag[0].Kontostand });
+        Assert.True(vertrag[0].HasUmsaetze);
         db.Close();
         File.Delete(path);
     }

@@ -84,4 +84,18 @@ public class OptionTests
         Assert.True(Procs.CheckPassword(ref usr, "geheim"));
         Assert.False(Procs.CheckPassword(ref usr, "Geheim"));
     }
+
+    [Fact]
+    public void Hintergrundbild_der_Sendefenster_liegt_in_der_Bibliothek()
+    {
+        // frmTAN, ConnWin, frmSendeListe … laden new Uri(GetSetting(…)): ein Bild unter den WPF-Ressourcen der Bibliothek
+        string uri = MibelixOption.GetSetting(MibelixOption.mibelixSettings.iniBackgroundSendImageFile);
+        Assert.StartsWith("pack://application:,,,/Mibelix.Banco;component/", uri);
+        Assert.Equal(uri, MibelixOption.GetSetting(MibelixOption.mibelixSettings.mibelixFrmConnect));
+        string name = uri.Substring(uri.IndexOf("component/") + 10).ToLowerInvariant();
+        var res = new System.Collections.Generic.List<string>();
+        using (var r = new System.Resources.ResourceReader(typeof(MibelixOption).Assembly.GetManifestResourceStream("Mibelix.Banco.g.resources")))
+            foreach (System.Collections.DictionaryEntry e in r) res.Add((string)e.Key);
+        Assert.Contains(name, res);
+    }
 }

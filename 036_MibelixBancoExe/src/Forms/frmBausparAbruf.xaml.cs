@@ -22,7 +22,9 @@ namespace Mibelix.Banco.Exe.Forms
             {
                 Close();
                 if (optUebersicht.IsChecked == true)
-                    clsGVs.BausparHoleUebersicht(User.AktivKontoId, User.AktivKonto.BankID);
+                {
+                    if (clsGVs.BausparHoleUebersicht(User.AktivKontoId, User.AktivKonto.BankID)) new frmKontoBauspar().ShowDialog();
+                }
                 else
                     frmBestandHolen.HoleUmsätze(false, 0);
                 return;

@@ -20,6 +20,14 @@ namespace Mibelix.Banco.Exe.Forms
             mUebersicht = new Tabs.BausparUebersicht { BausparForm = this };
             mUebersicht.OnLoad();
             tabs.Items.Add(new System.Windows.Controls.TabItem { Header = "Übersicht", Content = mUebersicht.GetGridChild() });
+            // je Vertrag des Kontos (Konten.KontoInfos) seine Seite
+            using (RecordSet rs = new RecordSet("SELECT KontoInfos FROM Konten WHERE ID = @p0", User.Db, User.AktivKontoId))
+                foreach (clsBausparDaten d in clsBausparDaten.Lese(rs.EOF ? "" : rs.GetValue("KontoInfos")))
+                {
+                    Wizard.EvriVanPage seite = d.Art == clsBausparDaten.eArt.Kredit ? new Tabs.BausparKredit(d)
+                        : d.Art == clsBausparDaten.eArt.Darlehen ? new Tabs.BausparDarlehen(d) : (Wizard.EvriVanPage)new Tabs.BausparSpar(d);
+                    tabs.Items.Add(new System.Windows.Controls.TabItem { Header = d.Tarifname, Content = seite.GetGridChild() });
+                }
         }
 
         public void Refresh()

@@ -38,8 +38,7 @@ public partial class ConnWin
         // Hintergrundbild
         BitmapImage bmpImg = new BitmapImage();
         bmpImg.BeginInit();
-        // The background image path comes from the settings, and new Uri throws if that value is
-        // empty or not a valid URI.
+        // The background image comes from the settings (an image in the library).
         bmpImg.UriSource = new Uri(MibelixOption.GetSetting(MibelixOption.mibelixSettings.mibelixFrmConnect));
         bmpImg.EndInit();
         imgBack.Source = bmpImg;
