@@ -21,7 +21,7 @@ namespace Mibelix.Banco.Option
         };
         static readonly Dictionary<string, string> mFlagNamen = new Dictionary<string, string>
         {
-            { "AutoBackup", "BackupAuto" }, { "Backup", "BackupAuto" }, { "BackupAsk", "BackupAutoAsk" },
+            { "AutoBackup", "BackupAutoAsk" }, { "Backup", "BackupWarn" }, { "BackupAsk", "BackupAuto" },
             { "UmsZahlVWZHinzufuegen", "UmsZahlVWZHinzu" }, { "mibelixOptSammelEinzelbuchung", "SammelEinzelbuchung" },
             { "AbrufAlleKonten", "OnlAbrufAlleKonten" }, { "CheckCapsLock", "OnlWarnCapsLock" },
             { "ShowBrowser", "SSCShowBrowser" }, { "ScrapingShowBrowser", "SSCShowBrowser" }, { "ExtendedLog", "SSCExtendedLog" },

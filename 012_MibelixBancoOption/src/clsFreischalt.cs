@@ -1,5 +1,6 @@
 using Mibelix.Banco.Comm;
 using System;
+using System.Collections.Generic;
 
 namespace Mibelix.Banco.Option
 {
@@ -12,6 +13,30 @@ namespace Mibelix.Banco.Option
         public static gardaRiaState RegState = gardaRiaState.NichtRegistriert;
         public static bool RegModulEbics = false;
         public static bool RegTest = false;
+
+        // die Funktionen, die IsFunctionAllowed selbst einer Version zuordnet
+        static readonly HashSet<mibelixFunctions> Gelistet = new HashSet<mibelixFunctions>
+        {
+            mibelixFunctions.DoRefresh, mibelixFunctions.KontenEasy, mibelixFunctions.Online, mibelixFunctions.DBPath,
+            mibelixFunctions.DruckMonat, mibelixFunctions.DruckQuartal, mibelixFunctions.DruckHalb, mibelixFunctions.DruckJahr,
+            mibelixFunctions.DruckVorjahr, mibelixFunctions.VormerkSetzen, mibelixFunctions.VormerkView,
+            mibelixFunctions.ExportAll, mibelixFunctions.KatEdit, mibelixFunctions.Ausland, mibelixFunctions.Auswertung,
+            mibelixFunctions.AutoAbruf, mibelixFunctions.DepotShow, mibelixFunctions.ExpSpezial, mibelixFunctions.Handy,
+            mibelixFunctions.KontenFull, mibelixFunctions.Kontoauszug, mibelixFunctions.Kundenmeldung, mibelixFunctions.LastCheck,
+            mibelixFunctions.Layout, mibelixFunctions.Planung, mibelixFunctions.RegelEdit, mibelixFunctions.TerminManuel,
+            mibelixFunctions.Umbuchung, mibelixFunctions.UmsVorschau, mibelixFunctions.UmsEdit, mibelixFunctions.ZahlPlatzhalter,
+            mibelixFunctions.ZahlVorlagen, mibelixFunctions.LBSBauspar,
+            mibelixFunctions.Archiv, mibelixFunctions.Baufi, mibelixFunctions.Budget, mibelixFunctions.DepotFull,
+            mibelixFunctions.DruckAuszug, mibelixFunctions.EmpfSkonto, mibelixFunctions.ExpAuswCSV, mibelixFunctions.ExpAZV,
+            mibelixFunctions.ExpTANListe, mibelixFunctions.ExpQIF_OFX, mibelixFunctions.Farben, mibelixFunctions.Festgeld,
+            mibelixFunctions.Freistell, mibelixFunctions.KontoMedien, mibelixFunctions.Lastschrift, mibelixFunctions.LastTermin,
+            mibelixFunctions.PayPal, mibelixFunctions.PicIt, mibelixFunctions.PlanZahl, mibelixFunctions.Sammel,
+            mibelixFunctions.ShowMT942, mibelixFunctions.Ssc, mibelixFunctions.Ssc_DKB, mibelixFunctions.Tagesgeld,
+            mibelixFunctions.Textbausteine, mibelixFunctions.UmsDateiZuor, mibelixFunctions.ZahlOffSplit, mibelixFunctions.ZahlEchtzeit,
+            mibelixFunctions.USBVersion, mibelixFunctions.ExpAutoADO, mibelixFunctions.AdrExportCSV, mibelixFunctions.AdrExportXML,
+            mibelixFunctions.AdrShowAll, mibelixFunctions.PrintAll, mibelixFunctions.UserViews, mibelixFunctions.UserExport,
+            mibelixFunctions.EBICS, mibelixFunctions.UserFull
+        };
 
         //---------------------------------------------------------------------------
         static public bool IsFunctionAllowed(mibelixFunctions Funct, bool ShowMsg = false)
@@ -176,6 +201,12 @@ namespace Mibelix.Banco.Option
                 if (Funct == mibelixFunctions.KontenFull || Funct == mibelixFunctions.UserFull)
                     return true;
             }
+
+            // --- Funktionen, die diese Liste nicht nennt: ab der Version, die Global.FunctionText (pageNotAvail) nennt
+            gardaRiaState abVer;
+            Comm.Global.FunctionText(Funct, out abVer);
+            if (!Gelistet.Contains(Funct) && RegState >= abVer)
+                return true;
 
             if (ShowMsg)
             {

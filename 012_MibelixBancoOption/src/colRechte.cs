@@ -193,7 +193,7 @@ namespace Mibelix.Banco.Option
             return sb.ToString();
         }
 
-        /// <summary>Liest einen Rechte-Text (MakeRightString); false, wenn er keiner ist. Ein leerer Text gibt alle Rechte.</summary>
+        /// <summary>Liest einen Rechte-Text (MakeRightString); false und keine Rechte, wenn er keiner ist. Ein leerer Text gibt alle Rechte.</summary>
         public bool ParseRights(string Rechte)
         {
             mAdmin = true;
@@ -206,19 +206,30 @@ namespace Mibelix.Banco.Option
             }
             string[] zeilen = Rechte.Replace("\r", "").Split('\n');
             string[] k = zeilen[0].Split(';');
-            if (k.Length != 2) return false;
+            if (k.Length != 2) return KeineRechte();
             mAdmin = k[0] == "1";
             mKonten = k[1] == "1";
             for (int z = 1; z < zeilen.Length; z++)
             {
                 string[] f = zeilen[z].Split(';');
-                if (f.Length != 5 || f[4].Length != 6) return false;
-                clsRechte r = new clsRechte { KontoID = Int32.Parse(f[0]), BLZ = f[1], Konto = f[2], UKonto = f[3] };
+                int id;
+                if (f.Length != 5 || f[4].Length != 6 || !Int32.TryParse(f[0], out id)) return KeineRechte();
+                clsRechte r = new clsRechte { KontoID = id, BLZ = f[1], Konto = f[2], UKonto = f[3] };
                 for (int i = 0; i < 6; i++) r.Set(i, f[4][i] == '1');
                 ItemList.Add(r);
             }
             if (ItemByKontoID(0) == null) ItemList.Insert(0, new colRechte().ItemList[0]);
             return true;
+        }
+
+        /// <summary>Keine Rechte, auch nicht für neue Konten (Rechte-Text fehlt oder ist kaputt); gibt false zurück.</summary>
+        public bool KeineRechte()
+        {
+            mAdmin = false;
+            mKonten = false;
+            ItemList.Clear();
+            ItemList.Add(new clsRechte { KontoID = 0, Konto = "Neue Konten" });
+            return false;
         }
 
         void Warnung()

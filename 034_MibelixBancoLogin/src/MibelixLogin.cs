@@ -89,9 +89,8 @@ namespace Mibelix.Banco.Login
                 UserList.Fill();
                 usr = UserList.ItemByID(usr.UserID);
             }
-            if (usr == null) return false;
+            if (usr == null || !SetzeRechte(usr)) return false;
             if (!usr.Aktiv) UserList.SetAktiv(usr);
-            SetzeRechte(usr);
             mUser = usr;
             UserID = usr.UserID;
             UserName = usr.UserName;
@@ -102,7 +101,8 @@ namespace Mibelix.Banco.Login
         }
 
         // Eingeschränkte Benutzer bekommen ihre Rechte aus der Tabelle Benutzer, alle anderen alle Rechte.
-        static void SetzeRechte(UserData usr)
+        // Ohne lesbare Zeile mit Rechten (fehlt, umbenannt, leer oder kaputt) hat ein eingeschränkter Benutzer keine Rechte: false.
+        static bool SetzeRechte(UserData usr)
         {
             mLocalID = 0;
             string rechte = "";
@@ -114,8 +114,9 @@ namespace Mibelix.Banco.Login
                     if (Procs.LesePasswort(usr, db) != null) { rechte = usr.Rechte; mLocalID = usr.EingeschrBenutzerId; }
                     db.Close();
                 }
+                if (string.IsNullOrEmpty(rechte)) return MibelixOption.Rechte.KeineRechte();
             }
-            MibelixOption.Rechte.ParseRights(rechte);
+            return MibelixOption.Rechte.ParseRights(rechte);
         }
 
         //---------------------------------------------------------------------------
@@ -125,9 +126,8 @@ namespace Mibelix.Banco.Login
             UserChange frm = new UserChange(FromDemo);
             frm.ShowDialog();
             UserData usr = frm.User;
-            if (usr == null || !File.Exists(usr.DbPath)) return false;
+            if (usr == null || !File.Exists(usr.DbPath) || !SetzeRechte(usr)) return false;
             if (!usr.Aktiv) UserList.SetAktiv(usr);
-            SetzeRechte(usr);
             mUser = usr;
             UserID = usr.UserID;
             UserName = usr.UserName;

@@ -12,6 +12,13 @@ namespace Banco.Tests
     [Collection("Comm")]
     public class CommGardaRiaTests
     {
+        // the licence file as the vendor's answer leaves it; the gate reads it again
+        static void Lizenz(string alle, System.Action<UserDaten> aendern)
+        {
+            CommTests.Speichere(alle + "Banco8.dat", aendern);
+            MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.DoRefresh);
+        }
+
         [Fact]
         public void FirstInitWritesTheBankFileThatTheFirstStartTakesOverAsATrial()
         {
@@ -60,23 +67,47 @@ namespace Banco.Tests
             MibelixOption.Paths.AllUser = alle;
             MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.DoRefresh);
             Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Auswertung));
+            // a trial without its own version tests the Profi version: the search, but no invoices
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.SUCHE));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.RECHNUNG));
 
-            CommTests.Speichere(alle + "Banco8.dat", u => u.StartDatum = CommTests.Tag(-31));
-            MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.DoRefresh);
+            Lizenz(alle, u => u.TestVer = gardaRiaState.RegBusiness);
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.RECHNUNG));
+
+            Lizenz(alle, u => u.StartDatum = CommTests.Tag(-31));
             Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Auswertung));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.SUCHE));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.RECHNUNG));
         }
 
         [Fact]
-        public void TheBasicVersionSendsTransfersButNoDirectDebitsForeignTransfersOrStatements()
+        public void EachEditionOpensItsFunctionsAndNoHigherOnes()
         {
             string alle = CommTests.NeuesVerzeichnis();
             MibelixOption.Paths.AllUser = alle;
-            CommTests.Speichere(alle + "Banco8.dat", u => u.State = gardaRiaState.RegBasis);
-            MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.DoRefresh);
+            // the basic version sends transfers, but no direct debits, foreign transfers or statements
+            Lizenz(alle, u => u.State = gardaRiaState.RegBasis);
             Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.PermitSend));
             Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.SEPASingleDebit));
             Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.AllTransA));
             Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.HbKontoAuszug));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.SUCHE));
+
+            // the higher editions open what pageNotAvail places in them (functions the older list does not name) and no more
+            Lizenz(alle, u => u.State = gardaRiaState.RegSpezial);
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.SUCHE));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.RECHNUNG));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Modules_BenutzerRechte));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.LastTermin));     // the list's own edition stays
+            gardaRiaState abVer;
+            Assert.Equal("Rechnungen erfassen", new GardaRia().FunctionText(MibelixOption.mibelixFunctions.RECHNUNG, out abVer));
+            Assert.Equal(gardaRiaState.RegBusiness, abVer);
+
+            Lizenz(alle, u => u.State = gardaRiaState.RegBusiness);
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.RECHNUNG));
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.UEBANZ));
+            Assert.True(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.Modules_BenutzerRechte));
+            Assert.False(MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.EBICS));          // a module of its own
         }
     }
 }

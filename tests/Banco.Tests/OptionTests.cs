@@ -20,6 +20,16 @@ public class OptionTests
         return d;
     }
 
+    // Datenbank des Benutzers Erika (ID 1, Passwort "geheim") wie UserDat.NeueDatenbank
+    private static string NeueBenutzerDb(string d)
+    {
+        string db = d + "HbDat001.alfdb8";
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), db);
+        Assert.True(Procs.ChangePassword(db, "geheim", false, "Erika"));
+        Procs.AddUser(1, "Erika", db, d + "BanCo001.aop8");
+        return db;
+    }
+
     [Fact]
     public void Einstellung_und_Flag_geschrieben_und_gelesen()
     {
@@ -31,11 +41,11 @@ public class OptionTests
         MibelixOption.SetSetting(MibelixOption.mibelixSettings.PdfPath, d + "Auszuege");       // Feld der Settings
         MibelixOption.SetSetting(MibelixOption.mibelixSettings.AutoAbrufModus, "2");           // ohne eigenes Feld
         MibelixOption.SetSetting(MibelixOption.mibelixSettings.eStartExitPage, "Umsätze");     // Settings.LetzteSeite
-        MibelixOption.SetFlag(MibelixOption.mibelixFlags.BackupAsk, true);                     // Flags.BackupAutoAsk
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.BackupAsk, true);                     // Flags.BackupAuto
         MibelixOption.SetFlag(MibelixOption.mibelixFlags.CheckedAskAutoabruf, true);           // ohne eigenes Feld
 
         Assert.Equal(d + "Auszuege", ser.CurUser.Option.Setting.PdfPath);
-        Assert.True(ser.CurUser.Option.Flag.BackupAutoAsk);
+        Assert.True(ser.CurUser.Option.Flag.BackupAuto);
         Assert.Equal("2", MibelixOption.GetSetting(MibelixOption.mibelixSettings.AutoAbrufModus));
         Assert.Equal("Umsätze", MibelixOption.GetSetting(MibelixOption.mibelixSettings.LastPage));
         Assert.True(MibelixOption.GetFlag(MibelixOption.mibelixFlags.CheckedAskAutoabruf));
@@ -57,17 +67,39 @@ public class OptionTests
         Assert.False(r.HasRight(MibelixOption.mibelixRights.Saldo, 9));
         Assert.False(r.HasRightKonten());
         Assert.False(r.ParseRights("kein Rechte-Text"));
+        // ein kaputter Rechte-Text gibt keine Rechte, auch nicht die des Administrators
+        Assert.False(r.IsAdmin);
+        Assert.False(r.HasRight(MibelixOption.mibelixRights.Ueberweisung, 5));
+        Assert.False(r.HasRightKonten());
+        Assert.False(r.ParseRights("1;1\nx;12345678;4711;;111111"));
+        Assert.False(r.IsAdmin);
+    }
+
+    [Fact]
+    public void Automatische_Datensicherung_angehakt_laeuft_beim_Abmelden()
+    {
+        TempPfade();
+        var ser = new Mibelix.Banco.Serialize.RalleTor();
+        MibelixOption.Serializer = ser;
+        ser.CurUser.Option.Flag.BackupAutoAsk = true;                                           // Frage noch nicht gestellt
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.BackupAuto, true);                     // Seite Datensicherung: angehakt
+        // User.Logout: keine Frage mehr, nur das Frage-Flag wird gelöscht; Sicherung, weil BackupAsk gesetzt ist
+        Assert.False(!MibelixOption.GetFlag(MibelixOption.mibelixFlags.BackupAsk) && MibelixOption.GetFlag(MibelixOption.mibelixFlags.AutoBackup));
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.AutoBackup, false);
+        Assert.True(MibelixOption.GetFlag(MibelixOption.mibelixFlags.BackupAsk));
+        Assert.True(ser.CurUser.Option.Flag.BackupAuto);
+        Assert.False(ser.CurUser.Option.Flag.BackupAutoAsk);
+        // User.CheckManualBackup: "Diese Meldung nicht mehr anzeigen" löscht nur die Warnung
+        MibelixOption.SetFlag(MibelixOption.mibelixFlags.Backup, false);
+        Assert.False(ser.CurUser.Option.Flag.BackupWarn);
+        Assert.True(ser.CurUser.Option.Flag.BackupAuto);
     }
 
     [Fact]
     public void Benutzer_angelegt_gefunden_und_Passwort_geprueft()
     {
         string d = TempPfade();
-        string db = d + "HbDat001.alfdb8";
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbLeer.new"), db);
-        // wie UserDat.NeueDatenbank
-        Assert.True(Procs.ChangePassword(db, "geheim", false, "Erika"));
-        Procs.AddUser(1, "Erika", db, d + "BanCo001.aop8");
+        string db = NeueBenutzerDb(d);
 
         UserList.FillWechselList();
         Assert.True(UserList.Exists("erika"));
@@ -83,5 +115,38 @@ public class OptionTests
         Assert.True(Procs.PasswordExists(usr));
         Assert.True(Procs.CheckPassword(ref usr, "geheim"));
         Assert.False(Procs.CheckPassword(ref usr, "Geheim"));
+    }
+
+    [Fact]
+    public void Eingeschraenkter_Benutzer_ohne_Rechte_Zeile_wird_nicht_Administrator()
+    {
+        string d = TempPfade();
+        string db = NeueBenutzerDb(d);
+        UserList.Add(2, "Azubi", db, d + "BanCo001.aop8", true);                                 // eingeschränkt, ohne Zeile in Benutzer
+
+        // LoginX/Anmelden nennen ein WPF-Fenster (DbNotFound): hier die Rechte, die Anmelden setzt, bevor es annimmt
+        UserList.Fill();
+        UserData azubi = UserList.ItemByID(2);
+        MethodInfo setzeRechte = typeof(MibelixLogin).GetMethod("SetzeRechte", BindingFlags.Static | BindingFlags.NonPublic);
+        Assert.False(Procs.PasswordExists(azubi));                                              // ohne Zeile kein Passwort ...
+        Assert.False((bool)setzeRechte.Invoke(null, new object[] { azubi }));                    // ... und keine Anmeldung
+        Assert.False(MibelixOption.Rechte.IsAdmin);
+        Assert.False(MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.Umsatz, 3));
+
+        // wie frmRechte: Zeile mit Passwort + "\0" + Rechte-Text
+        Connection cnn = DbTests.OpenConnection(db);
+        RecordSet rs = new RecordSet("SELECT * FROM Benutzer", cnn);
+        rs.AddNew();
+        rs.SetLong("ID", 1);
+        rs.SetValue("Name", "Azubi");
+        rs.SetValue("Rechte", "lehrling\0" + "0;0\n0;;;;110001");
+        rs.Update();
+        rs.Close();
+        cnn.Close();
+        Assert.True(Procs.CheckPassword(ref azubi, "lehrling"));
+        Assert.True((bool)setzeRechte.Invoke(null, new object[] { azubi }));
+        Assert.False(MibelixOption.Rechte.IsAdmin);
+        Assert.True(MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.Umsatz, 3));
+        MibelixOption.Rechte.ParseRights("");                                                   // für die übrigen Tests wieder Administrator
     }
 }
