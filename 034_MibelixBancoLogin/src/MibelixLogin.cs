@@ -88,9 +88,8 @@ namespace Mibelix.Banco.Login
                 UserList.Fill();
                 usr = UserList.ItemByID(usr.UserID);
             }
-            if (usr == null) return false;
+            if (usr == null || !SetzeRechte(usr)) return false;
             if (!usr.Aktiv) UserList.SetAktiv(usr);
-            SetzeRechte(usr);
             mUser = usr;
             UserID = usr.UserID;
             UserName = usr.UserName;
@@ -101,7 +100,8 @@ namespace Mibelix.Banco.Login
         }
 
         // Eingeschränkte Benutzer bekommen ihre Rechte aus der Tabelle Benutzer, alle anderen alle Rechte.
-        static void SetzeRechte(UserData usr)
+        // Ohne lesbare Zeile mit Rechten (fehlt, umbenannt, leer oder kaputt) hat ein eingeschränkter Benutzer keine Rechte: false.
+        static bool SetzeRechte(UserData usr)
         {
             mLocalID = 0;
             string rechte = "";
@@ -113,8 +113,9 @@ namespace Mibelix.Banco.Login
                     if (Procs.LesePasswort(usr, db) != null) { rechte = usr.Rechte; mLocalID = usr.EingeschrBenutzerId; }
                     db.Close();
                 }
+                if (string.IsNullOrEmpty(rechte)) return MibelixOption.Rechte.KeineRechte();
             }
-            MibelixOption.Rechte.ParseRights(rechte);
+            return MibelixOption.Rechte.ParseRights(rechte);
         }
 
         //---------------------------------------------------------------------------
@@ -124,9 +125,8 @@ namespace Mibelix.Banco.Login
             UserChange frm = new UserChange(FromDemo);
             frm.ShowDialog();
             UserData usr = frm.User;
-            if (usr == null || !File.Exists(usr.DbPath)) return false;
+            if (usr == null || !File.Exists(usr.DbPath) || !SetzeRechte(usr)) return false;
             if (!usr.Aktiv) UserList.SetAktiv(usr);
-            SetzeRechte(usr);
             mUser = usr;
             UserID = usr.UserID;
             UserName = usr.UserName;
