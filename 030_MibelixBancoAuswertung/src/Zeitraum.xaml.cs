@@ -31,12 +31,15 @@ namespace Mibelix.Banco.Auswertung
                 Global.gAusw.dVon = dtVon.SelectedDate.Value;
                 Global.gAusw.dBis = dtBis.SelectedDate.Value;
                 Global.gAusw.Bereich = Global.gAusw.dVon.ToString("dd.MM.yyyy") + " - " + Global.gAusw.dBis.ToString("dd.MM.yyyy");
+                // "1": fester Zeitraum, beim Laden bleiben dVon und dBis (clsLoad)
+                Global.gAusw.BisString = "1";
             }
             else
             {
                 Global.gAusw.dVon = ctlBereich.DatumVonAsDate;
                 Global.gAusw.dBis = ctlBereich.DatumBisAsDate;
                 Global.gAusw.Bereich = ctlBereich.Bereich;
+                Global.gAusw.BisString = "";
             }
             Global.gAusw.Darstellung = rbQuartal.IsChecked == true ? 3 : rbYear.IsChecked == true ? 12 :
                 rbWeek.IsChecked == true ? 52 : rbDay.IsChecked == true ? 365 : 1;

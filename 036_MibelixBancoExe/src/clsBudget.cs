@@ -633,27 +633,26 @@ namespace Mibelix.Banco.Exe
                         dBetrag = 0;
                     else if (yea2 == colLast.Year)
                     {
-                        // Values are read from index 1 to 12, because index 0 of a block is not a
-                        // month here.
+                        // Month k (1 to 12) is at index k - 1 of a block; the year is last.
                         for (k = 1; k <= colLast.Month; k++)
-                            dBetrag += arrData[k];
+                            dBetrag += arrData[k - 1];
                     }
                     else
                     {
                         for (k = 1; k < 13; k++)
-                            dBetrag += arrData[k];
+                            dBetrag += arrData[k - 1];
                     }
                 }
                 else
                 {
                     for (k = 1; k < 13; k++)
-                        dBetrag += arrData[k];
+                        dBetrag += arrData[k - 1];
                 }
             }
             else
             {
                 k = colDate.Month;
-                dBetrag = arrData[k];
+                dBetrag = arrData[k - 1];
             }
 
             // The adjustment is only applied to yearly totals, and it is skipped for the first
@@ -1646,6 +1645,93 @@ namespace Mibelix.Banco.Exe
             {
                 return new DateTime((COL - 1) + DateTime.Now.Year, 12, 31);
             }
+        }
+
+        /// <summary>
+        /// Soll der Budget-Einträge (Planung, Typ 0) je Kategorie für iMonate Monate ab von: Spalte COL gilt dem Datum
+        /// GetDateForAuswertung, ein Eintrag bringt GetAngepassteMonthlyAmount, bei individuellem Turnus
+        /// GetIndividuelMonthlyAmount mit dem Vorzeichen aus Betrag ("+"/"-"). Einträge einer Kategorie werden addiert.
+        /// </summary>
+        public static Dictionary<int, double[]> GetSollWerte(DateTime von, int iMonate)
+        {
+            var werte = new Dictionary<int, double[]>();
+            using (RecordSet rs = new RecordSet("select * from Planung where Typ = 0", User.Db))
+            {
+                rs.MoveFirst();
+                while (!rs.EOF)
+                {
+                    int kat = rs.GetLong("KatID"), turnus = rs.GetLong("Turnus");
+                    string betrag = rs.GetValue("Betrag");
+                    DateTime letzt = MibelixProcs.ConvHbci2Date(rs.GetValue("Letztmals"));
+                    if (!werte.ContainsKey(kat)) werte[kat] = new double[iMonate];
+                    for (int col = 0; col < iMonate; col++)
+                    {
+                        DateTime d = GetDateForAuswertung(von, von, true, col);
+                        werte[kat][col] += turnus == TURNUS_INDIVIDUELL_NUM
+                            ? (betrag == "-" ? -1 : 1) * GetIndividuelMonthlyAmount(rs.GetValue("Individuell"), MibelixProcs.ConvHbci2Date(rs.GetValue("Erstmals")), d, letzt, true, rs.GetValue("Anpassung"), col == 0)
+                            : GetAngepassteMonthlyAmount(MibelixProcs.BetragWert(betrag), rs.GetValue("Anpassung"), turnus, rs.GetValue("Erstmals"), letzt, d, true);
+                    }
+                    rs.MoveNext();
+                }
+            }
+            return werte;
+        }
+
+        /// <summary>
+        /// Daten des Budget-Grids (MibelixHierarchieGrid.Init): Kopf "Kategorie", die Monate ab von, "Summe"; je Kategorie
+        /// eine Zeile in der Ordnung der Kategorien (RowData = KatID, eine Ebene unter der nächsten Budget-Oberkategorie)
+        /// mit wert(KatID, Monat) (null bleibt leer), darunter die drei Zeilen, die doBudgetSumsVertical füllt.
+        /// </summary>
+        public static AuswData GetBudgetTabelle(ICollection<int> kats, DateTime von, int iMonate, Func<int, int, double?> wert)
+        {
+            var zeilen = new List<int[]>();
+            BudgetZeilen(User.Kategorien.Items, 0, kats, zeilen);
+            foreach (int k in kats)
+                if (!zeilen.Exists(z => z[0] == k)) zeilen.Add(new[] { k, 0 });
+            var t = new AuswDataTable();
+            var kopf = new AuswDataRow();
+            kopf.Add(new AuswDataCell(0, "Kategorie", 0, false, true));
+            for (int col = 0; col < iMonate; col++)
+                kopf.Add(new AuswDataCell(col + 1, Mibelix.Banco.Auswertung.Global.Zeitabschnitt(von.AddMonths(col), 1), 0, false, true));
+            kopf.Add(new AuswDataCell(iMonate + 1, Mibelix.Banco.Auswertung.Global.COL_SUMME, 0, false, true));
+            t.Add(kopf);
+            foreach (int[] z in zeilen)
+            {
+                var r = new AuswDataRow { RowData = z[0], Outlinelevel = z[1] };
+                r.Add(new AuswDataCell(0, GetKategorieName(z[0]), 0, false, false));
+                for (int col = 0; col < iMonate; col++)
+                {
+                    double? w = wert(z[0], col);
+                    r.Add(new AuswDataCell(col + 1, "", w ?? 0, w.HasValue, false));
+                }
+                r.Add(new AuswDataCell(iMonate + 1, "", 0, false, false));
+                t.Add(r);
+            }
+            foreach (string sSumme in new[] { "Einnahmen", "Ausgaben", Mibelix.Banco.Auswertung.Global.COL_SALDO })
+            {
+                var r = new AuswDataRow();
+                r.Add(new AuswDataCell(0, sSumme, 0, false, true));
+                for (int col = 1; col <= iMonate + 1; col++) r.Add(new AuswDataCell(col, "", 0, false, false));
+                t.Add(r);
+            }
+            return new AuswData { cData = t };
+        }
+
+        private static void BudgetZeilen(List<KategorieDaten> liste, int ebene, ICollection<int> kats, List<int[]> zeilen)
+        {
+            foreach (KategorieDaten k in liste)
+            {
+                bool bBudget = kats.Contains(k.ID);
+                if (bBudget) zeilen.Add(new[] { k.ID, ebene });
+                BudgetZeilen(k.Childs, bBudget ? ebene + 1 : ebene, kats, zeilen);
+            }
+        }
+
+        /// <summary>Ist einer Kategorie im Monat aus der Kategorien-Auswertung (Spalte Monat + 1); null ohne Buchung.</summary>
+        public static double? GetIstWert(AuswDataTable ist, int KatID, int Monat)
+        {
+            AuswDataRow r = ist == null ? null : ist.Rows.Skip(1).FirstOrDefault(z => z.RowKey >= 0 && z.RowData == KatID);
+            return r != null && r.Count > Monat + 1 && r.Cells[Monat + 1].IsBetrag ? r.Cells[Monat + 1].Betrag : (double?)null;
         }
 
         /// <summary>

@@ -595,7 +595,7 @@ namespace Mibelix.Banco.Exe
                     if (System.Windows.MessageBox.Show("Der Sammelauftrag '" + Name + "' enthält keine EInzelaufträge. Möchten Sie dies löschen?", "Sammelauftrag aktualisieren", System.Windows.MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         User.Db.Execute("Delete from Sammelaufträge where ID = " + ID.ToString());
-                        User.Db.Execute("Delete from Aufträge where where Typ = " + (int)MibelixOption.mibelixJobsTyp.Sammelauftrag + " and SammelID = " + ID.ToString());
+                        User.Db.Execute("Delete from Aufträge where Typ = " + (int)MibelixOption.mibelixJobsTyp.Sammelauftrag + " and SammelID = " + ID.ToString());
                         mSammelDeleted = true;
                     }
                 }

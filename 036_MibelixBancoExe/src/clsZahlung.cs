@@ -225,10 +225,10 @@ namespace Mibelix.Banco.Exe
             }
         }
 
-        public static void ZahlEmpfDel(int ID)
+        public static void ZahlEmpfDel(int ID, Connection Db = null)
         {
             if (MibelixOption.MsgBox("Möchten Sie diesen Empfänger löschen?", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
-                User.Db.Execute("DELETE FROM Empfänger WHERE ID = " + ID.ToString());
+                (Db ?? User.Db).Execute("DELETE FROM Empfänger WHERE ID = " + ID.ToString());
         }
         #endregion
 

@@ -258,9 +258,8 @@ namespace Mibelix.Banco.Procs
         /// <summary>
         /// Recomputes the running balance (SaldoVor/SaldoNach) of the account's bookings in BuchungsID
         /// order, from the first booking on or after Datum ("" = all). It starts from the SaldoNach of
-        /// the booking before, else from the SaldoVor of the first booking (0 if empty). An account
-        /// without online access (OnlineKonto = 0) keeps its balance locally: it gets the last
-        /// SaldoNach as its Saldo.
+        /// the booking before, else from the SaldoVor of the first booking (0 if empty). An offline
+        /// account (KontoTyp Offline) keeps its balance locally: it gets the last SaldoNach as its Saldo.
         /// </summary>
         public static void UmsBerechneSaldoAb(long KontoID, Connection Db, string Datum)
         {
@@ -291,7 +290,7 @@ namespace Mibelix.Banco.Procs
             if (!begonnen) return;
             using (RecordSet rsKto = new RecordSet("SELECT * FROM Konten WHERE ID = @p0", Db, KontoID))
             {
-                if (!rsKto.EOF && rsKto.GetLong("OnlineKonto") == 0)
+                if (!rsKto.EOF && rsKto.GetLong("KontoTyp") == (int)mibelixKontoTyp.Offline)
                 {
                     rsKto.SetValue("Saldo", Betrag2String(saldo));
                     rsKto.SetValue("SaldoDatum", TodayHbci());

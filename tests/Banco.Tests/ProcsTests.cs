@@ -22,7 +22,8 @@ namespace Banco.Tests
         public void OfflineBookingsGetRunningBalanceAndTheAccountItsEnd()
         {
             Connection db = NeueDb();
-            db.Execute("INSERT INTO Konten (ID, Nr, KontoTyp, OnlineKonto, Saldo) VALUES (1, 1, 2, 0, '0')");
+            // Offline by its type, as the demo's offline account (OnlineKonto 1); the giro account's balance comes from the bank.
+            db.Execute("INSERT INTO Konten (ID, Nr, KontoTyp, OnlineKonto, Saldo) VALUES (1, 1, 2, 1, '0')");
             Buchung(db, "202401100000", "-20,00", "100,00");
             Buchung(db, "202401200000", "5,50", "");
             Buchung(db, "202401200001", "-1000,00", "");
@@ -40,6 +41,10 @@ namespace Banco.Tests
             Assert.Equal("-993,50", rs.GetValue("SaldoNach"));
             Assert.Equal("20240120", MibelixProcs.GetLastUmsDatum(1, db, false));
             Assert.Equal("20240110", MibelixProcs.GetUmsAbfrageAbDatum(1, "", db, false));
+            db.Execute("INSERT INTO Konten (ID, Nr, KontoTyp, OnlineKonto, Saldo) VALUES (2, 2, 1, 0, '50,00')");
+            db.Execute("INSERT INTO Umsätze (KontoID, BuchungsID, Buchungsdatum, Betrag, SaldoVor) VALUES (2, '202401100000', '20240110', '-20,00', '70,00')");
+            MibelixProcs.UmsBerechneSaldoAb(2, db, "");
+            Assert.Equal("50,00", new RecordSet("SELECT * FROM Konten WHERE ID = 2", db).GetValue("Saldo"));
             db.Close();
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Forms;
-using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.WpfControls
@@ -116,9 +115,9 @@ namespace Mibelix.Banco.WpfControls
                     Close();
                     break;
                 case "delete":
-                    if (em != null && MibelixOption.MsgBox("Soll der Empfänger \"" + em.Name + "\" gelöscht werden?", "Empfänger", System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
+                    if (em != null)
                     {
-                        mDb.Execute("DELETE FROM Empfänger WHERE ID = @p0", em.ID);
+                        Mibelix.Banco.Exe.clsZahlung.ZahlEmpfDel(em.ID, mDb);
                         Lesen();
                     }
                     break;

@@ -1,13 +1,17 @@
+using System;
 using System.Collections.Generic;
+using Mibelix.Banco.Auswertung;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Exe.Forms;
+using Mibelix.Banco.Grids;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Exe.Pages
 {
     /// <summary>
-    /// Budgetplanung: die Budget-Einträge (Tabelle Planung) je Kategorie; Neu/Ändern über frmBudgetNeu.
+    /// Budgetplanung: die Budget-Einträge (Tabelle Planung) je Kategorie; Neu/Ändern über frmBudgetNeu. Darunter Soll
+    /// und Ist je Budget-Kategorie und Monat des laufenden Jahres.
     /// </summary>
     public partial class pageBudget : MibelixPageBase
     {
@@ -58,6 +62,38 @@ namespace Mibelix.Banco.Exe.Pages
             grdDaten.ItemsSource = liste;
             tbUnten.EnableButton("edit", liste.Count > 0);
             tbUnten.EnableButton("delete", liste.Count > 0);
+            ZeigeBudget();
+        }
+
+        /// <summary>
+        /// Das Soll aus Planung (clsBudget.GetSollWerte), das Ist aus der Kategorien-Auswertung im Budget-Modus
+        /// (BraneRel → clsLoad.LoadAuswertung); Summe je Zeile und Einnahmen/Ausgaben/Saldo je Monat rechnet clsBudget im Grid.
+        /// </summary>
+        private void ZeigeBudget()
+        {
+            DateTime von = new DateTime(DateTime.Today.Year, 1, 1);
+            Dictionary<int, double[]> soll = clsBudget.GetSollWerte(von, 12);
+            AuswDataTable ist = null;
+            if (soll.Count > 0)
+            {
+                Mibelix.Banco.Auswertung.Global.gAusw = new AuswData { Variante = Mibelix.Banco.Auswertung.Global.eVariante.KategorieVergleich,
+                    KontoID = -1, Darstellung = 1, dVon = von, dBis = von.AddYears(1).AddDays(-1), AuswahlIDs = new List<int>(soll.Keys) };
+                BraneRel ausw = new BraneRel(Mibelix.Banco.Auswertung.Global.GetDataFromParameters(false), true, User.Db, User.Konten);
+                if (ausw.Result == "1") ist = ausw.DataTbl;
+                ausw.Budget = false;
+            }
+            Fuelle(grdSoll, clsBudget.GetBudgetTabelle(soll.Keys, von, 12, (k, m) => soll[k][m]));
+            Fuelle(grdIst, clsBudget.GetBudgetTabelle(soll.Keys, von, 12, (k, m) => clsBudget.GetIstWert(ist, k, m)));
+        }
+
+        private static void Fuelle(MibelixHierarchieGrid grd, AuswData daten)
+        {
+            grd.AuswertungData = daten;
+            grd.Budget = true;
+            grd.Init(daten.cData.GetData(1));
+            clsBudget.doBudgetSumsHorizontal(grd, 1);
+            clsBudget.doBudgetSumsVertical(grd, true);
+            grd.SetItemSource();
         }
 
         private void Bearbeiten(clsBudgetData d)
