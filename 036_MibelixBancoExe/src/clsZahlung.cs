@@ -228,7 +228,10 @@ namespace Mibelix.Banco.Exe
         public static void ZahlEmpfDel(int ID, Connection Db = null)
         {
             if (MibelixOption.MsgBox("Möchten Sie diesen Empfänger löschen?", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
                 (Db ?? User.Db).Execute("DELETE FROM Empfänger WHERE ID = " + ID.ToString());
+                (Db ?? User.Db).Execute("DELETE FROM Zahlungen WHERE EmpfID = @p0", ID);    // seine Zahlungen mit ihm
+            }
         }
         #endregion
 
