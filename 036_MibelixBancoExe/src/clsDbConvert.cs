@@ -241,6 +241,15 @@ namespace Mibelix.Banco.Exe
                     return false;
                 }
 
+                Log.Convert("BankDaten, SammelEinzel, DepotOrder, Rechnungen");
+                if (!User.Db.InsertColumn("BankDaten", "BPDVersion", false) || !User.Db.InsertColumn("BankDaten", "BPD", true)
+                    || !User.Db.InsertColumn("SammelEinzel", "ZahlID", false) || !User.Db.InsertColumn("SammelEinzel", "Turnus", false)
+                    || !User.Db.InsertColumn("DepotOrder", "Flag", false) || !User.Db.InsertColumn("Rechnungen", "KontoIDAusf", false))
+                {
+                    MessageBox.Show("Neue Spalten konnten nicht angelegt werden: " + User.Db.LastError, "Convert");
+                    return false;
+                }
+
                 // Zahlungsverkehrstabelle neu anlegen
                 progress.Progress = 90;
                 Log.Convert("Create table Zahlungsverkehr");

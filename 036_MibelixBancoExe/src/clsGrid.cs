@@ -865,7 +865,7 @@ namespace Mibelix.Banco.Exe
             // Only standing orders show an end date and the next execution.
             if (kennung == "HIDAB")
             {
-                if (rsDetails.GetValue("LetztmalsAusführen") == "")
+                if (rsDetails.GetValue("Letztmals") == "")
                     AddGridRow(grdDetails, "Enddatum", "unbegrenzt");
                 else
                     AddGridRow(grdDetails, "Enddatum", ConvHbci2DateString(rsDetails.GetValue("Letztmals")));
@@ -1181,7 +1181,7 @@ namespace Mibelix.Banco.Exe
                 {
                     grd.Rows = row + 1;
 
-                    grd.SetText(row, 0, User.Kategorien.NameByID(rs.GetLong("Kategorie")));
+                    grd.SetText(row, 0, User.Kategorien.NameByID(rs.GetLong("KategorieID")));
                     grd.SetText(row, 1, rs.GetValue("EmpfKonto"));
                     grd.SetText(row, 2, clsDb.DbSplitWert(rs.GetValue("Name"), 1));
 					grd.SetText(row, 4, rs.GetValue("Betrag"));

@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Exe
                 sLines = File.ReadAllLines(sDatei, System.Text.Encoding.Default);
                 if (sLines.Length > 1)
                     if (sLines[0].StartsWith("#VER="))
-                        iVerNeu = MibelixProcs.StringToInt(sLines[0].Substring(6));
+                        iVerNeu = MibelixProcs.StringToInt(sLines[0].Substring(5));
 
                 ImportKatUndRegeln(sLines, false, bSilent, iVerNeu);
             }

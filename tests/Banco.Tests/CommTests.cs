@@ -113,6 +113,27 @@ namespace Banco.Tests
             Assert.Equal(gardaRiaState.TestOver, Lade(file).State);
         }
     
+        // Depot prices (005 colAktien): fetched prices go into Kurse.ai8, made on first use from the template in FixData, and are
+        // read back for the depot chart; storing the same days again adds nothing.
+        [Fact]
+        public void FetchedPricesAreStoredInKurseAi8AndReadBack()
+        {
+            MibelixOption.Paths.FixData = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData") + Path.DirectorySeparatorChar;
+            MibelixOption.Paths.AllUser = NeuesVerzeichnis();
+            colAktien col = new colAktien();
+            clsAktie a = col.Add("123456", "DE0001234567", "Muster AG");
+            a.KursAdd("20250102", "50,10");
+            a.KursAdd("20250103", "52,40");
+            Assert.True(col.WriteToDB(null));
+            Assert.True(col.WriteToDB(null));
+            colAktien neu = new colAktien();
+            Assert.True(neu.ReadDB());
+            Assert.Equal(1, neu.Count);
+            Assert.Equal("Muster AG", neu.Item(0).Name);
+            Assert.Equal(2, neu.Item(0).KursCount);
+            Assert.Equal("52,40", neu.Item(0).Kurs(1).Kurs);
+        }
+
         [Fact]
         public void TheUpdateIniFromTheUpdateServerNamesTheNewVersionAndOffersTheUpgradeOnlyToItsBanks()
         {

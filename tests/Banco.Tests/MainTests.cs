@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.WpfControls;
@@ -125,6 +126,83 @@ public class MainTests
         Assert.Equal("3,00", rs.GetValue("Skonto"));
         Assert.Equal((int)zahl[0] + 2, rs.GetLong("ZahlID"));
         Assert.Equal(1, rs.GetLong("ID1"));                 // doppelte Spalten wie frmRechnungSend sie liest: Name1, Name2 …
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
+    // Neuer Benutzer und Demo-Daten (User.InitUser → clsRegeln.ImportRegelnStd(true), dann ErzeugeDemoDaten): die mitgelieferten
+    // Standard-Kategorien und -Regeln aus FixData/BanCoRegeln.arg. ImportKatUndRegeln zeigt ein Fortschrittsfenster (WPF), hier
+    // also seine Schritte: Kopf, Kategorien über clsRegeln.AddKat, Regeln. Die Demo-Buchungen tragen die Kategorien ihrer
+    // Empfänger, und die Regeln (037 MibelixRegeln) ordnen sie ebenso zu.
+    [Fact]
+    public void Regeln_Standard_KategorisierenDieDemoBuchungen()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        string[] z = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "BanCoRegeln.arg"), System.Text.Encoding.Default);
+        Assert.Equal(new[] { "#VER=1", "#Begin_Kat" }, z.Take(2));
+        var rsKat = new RecordSet("SELECT * FROM Kategorien", db);
+        int i = 2;
+        for (string[] f; !z[i].StartsWith("#"); i++)
+        {
+            f = z[i].Split(';');
+            Rufe("clsRegeln", "AddKat", rsKat, new Mibelix.Banco.Procs.KategorieDaten { ID = int.Parse(f[0]), ParentID = int.Parse(f[1]), Einnahme = f[2] == "1", Name = f[3], AutoSuche = 1, SuchWorte = f[0] });
+        }
+        rsKat.Update();
+        Assert.Equal("#Begin_Reg", z[++i]);
+        for (int nr = 1; !z[++i].StartsWith("#"); nr++)
+        {
+            string[] f = z[i].Split(';');
+            db.Execute("INSERT INTO Regeln (ID, Nr, Typ, KontoID, KatID, Regel, Stand) VALUES (@p0, @p0, @p1, @p2, @p3, @p4, 1)", nr, int.Parse(f[0]), int.Parse(f[1]), int.Parse(f[2]), f[3]);
+        }
+        var kats = new Mibelix.Banco.Procs.MibelixKategorien(db);
+        Assert.True(kats.Count > 2);                                        // InitUser: sonst "keine Kategorien"
+
+        var rsUms = new RecordSet("SELECT * FROM Umsätze", db);
+        Rufe("DemoDaten.DemoDaten", "Umsätze", 1, 0, 0, rsUms, DemoEmpf(), 0.0);
+        rsUms.Update();
+        System.Collections.Generic.List<int> Kategorien() => new RecordSet("SELECT * FROM Umsätze ORDER BY ID", db).DataSource().Rows
+            .Cast<System.Data.DataRow>().Select(r => Convert.ToInt32(r["Kategorie"])).ToList();
+        var demo = Kategorien();
+        Assert.All(demo, k => Assert.NotEqual("", kats.NameByID(k)));
+        db.Execute("UPDATE Umsätze SET Kategorie = 0");
+        var regeln = new Mibelix.Banco.Parser.MibelixRegeln(new RecordSet("SELECT * FROM Regeln ORDER BY Nr", db), false);
+        Assert.Equal(demo.Count, regeln.UmsRegelnAnwenden(Enumerable.Range(1, 99).ToArray(), 0, true));
+        Assert.Equal(demo, Kategorien());
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
+    // Sammellauf (pageWiederkehrend → 013 ZendeTia; Berechnung.SaveSammelGutschrift zeigt bei Fehlern eine MessageBox und lädt
+    // unter Mono nicht): der neue Sammelauftrag und seine Posten, wie SaveNewSammel und SaveSammelGutschrift sie schreiben, jeder
+    // Posten mit seiner Zahlung (ZahlID, darüber zeigt pageWiederkehrend den Verlauf); pageWiederkehrend stellt ihn mit
+    // clsSammel.AuftragEinfügen in die Aufträge.
+    [Fact]
+    public void Sammellauf_SammelauftragInAuftraege()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        var rs = new RecordSet("Select * from Sammelaufträge where ID = 0", db);
+        rs.AddNew();
+        rs.SetLong("ID", 1); rs.SetLong("KontoID", 1); rs.SetValue("Kennung", "HKCME"); rs.SetValue("Name", "Miete"); rs.SetValue("Betrag", "780,00");
+        rs.SetLong("Anzahl", 1); rs.SetValue("Währung", "EUR"); rs.SetValue("Ausfdatum", "20250301"); rs.SetLong("Flags", 17); rs.SetLong("Turnus", 0);
+        rs.Update();
+        var rSam = new RecordSet("Select * from SammelEinzel where ID = 0", db);
+        rSam.AddNew();
+        rSam.SetLong("ID", 1); rSam.SetLong("ZahlID", 7); rSam.SetLong("SammelID", 1); rSam.SetValue("Kennung", "HKCCS"); rSam.SetValue("Betrag", "780,00");
+        rSam.Update();
+
+        Mibelix.Banco.Exe.Global.Comm = new Mibelix.Banco.Comm.GardaRia(true);
+        Assert.True((bool)Rufe("clsSammel", "AuftragEinfügen", new RecordSet("SELECT * FROM SammelAufträge WHERE Id = 1", db), 5));
+        Mibelix.Banco.Exe.Global.Comm = null;
+        rs = new RecordSet("SELECT * FROM Aufträge", db);
+        Assert.Equal(1, rs.RecordCount);
+        Assert.Equal("HKCME", rs.GetValue("Kennung"));
+        Assert.Equal(1, rs.GetLong("SammelID"));
+        Assert.Equal("780,00", rs.GetValue("Betrag"));
+        Assert.Equal(1, new RecordSet("SELECT * FROM SammelAufträge S INNER JOIN SammelEinzel E ON E.SammelID = S.ID and E.ZahlID = 7", db).RecordCount);
         SetzeUserDb(null);
         db.Close();
         File.Delete(path);

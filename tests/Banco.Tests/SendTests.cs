@@ -157,6 +157,30 @@ namespace Banco.Tests
             Assert.Equal("3035,63", Saldo(db));
         }
 
+        /// <summary>The first initialisation and every later send run 027 clsParams.HbCheckParamUpdate after the dialog: it keeps
+        /// the bank's parameters with the access (BankDaten.BPDVersion, GVs). Its last step, the TAN-method check, names
+        /// MibelixOption.MsgBox (WPF) and so stops under Mono with a TypeLoadException.</summary>
+        [Fact]
+        public void ParameterUpdateAfterTheDialogKeepsTheBanksParametersWithTheAccess()
+        {
+            Connection db = DbTests.OpenConnection(DbTests.NeueDb());
+            db.Execute("INSERT INTO BankDaten (ID, Bankleitzahl) VALUES (1, @p0)", Blz);
+            var hb = Engine(NeueBank(), 0);
+            Assert.True(hb.Sync(0), hb.Fehler.Text);
+            GlobalT.GetField("Hb").SetValue(null, hb);
+            GlobalT.GetField("Db").SetValue(null, db);
+            GlobalT.GetField("HbciAddMedium").SetValue(null, true);     // no account list: its dialog is WPF
+            try
+            {
+                typeof(Connection).Assembly.GetType("Mibelix.Banco.Send.clsParams").GetMethod("HbCheckParamUpdate").Invoke(null, new object[] { 1, true });
+            }
+            catch (TargetInvocationException ex) when (ex.InnerException is TypeLoadException) { }
+            finally { GlobalT.GetField("HbciAddMedium").SetValue(null, false); }
+            RecordSet rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = 1", db);
+            Assert.Equal(3, rs.GetLong("BPDVersion"));
+            Assert.Contains("HKCCS", rs.GetValue("GVs"));
+        }
+
         [Fact]
         public void BankParametersOfTheDialogAreReadByMibelixBPD()
         {

@@ -1,4 +1,6 @@
+using System;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Export;
@@ -54,6 +56,22 @@ namespace Banco.Tests
             Assert.Equal(9, e.ZahlId);
             Assert.Equal(2, e.KatId);
             Assert.Equal("Abschlag März", e.Vwz);
+            db.Close();
+        }
+
+        // Bank-code completion (039 MibelixText in the payment form, 004 LanteTro): 036 Global.Init copies FixData/blz.ai8
+        // to the all-users folder, the form opens the copy without a key; a typed start of a bank code brings the bank.
+        [Fact]
+        public void BankleitzahlWirdAusDerBlzDatenbankVervollstaendigt()
+        {
+            string kopie = Path.Combine(Path.GetTempPath(), "blz" + Guid.NewGuid().ToString("N") + ".ai8");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "blz.ai8"), kopie);
+            var db = new Connection(kopie);
+            var rs = new RecordSet("SELECT * FROM banken8 WHERE BLZ Like '1002%'", db);
+            Assert.Equal(1, rs.RecordCount);
+            var e = new Entry(eAutoCompleteModus.BLZ, rs, (Mibelix.Banco.Procs.MibelixKategorien)null);
+            Assert.Equal("10020030  Stand-in Bank Berlin", e.MainText);
+            Assert.Equal("STDIDEB1XXX", e.BIC);
             db.Close();
         }
     }

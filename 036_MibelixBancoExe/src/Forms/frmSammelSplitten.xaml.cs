@@ -211,7 +211,7 @@ namespace Mibelix.Banco.Exe.Forms
                 else
                     grdDaten.SetText(iRow, "Ausführungs-Datum", rs.GetValue("AusfDatum"));
                 grdDaten.SetText(iRow, "Turnus", rs.GetLong("Turnus").ToString());
-                grdDaten.SetText(iRow, "Gläubiger-ID", rs.GetValue("Gläubiger-ID"));
+                grdDaten.SetText(iRow, "Gläubiger-ID", rs.GetValue("GläubigerID"));
                 grdDaten.SetText(iRow, "Sequenz", rs.GetValue("Sequenz"));
                 grdDaten.SetRowData(iRow, rs.GetLong("ID"));
                 iRow++;

@@ -849,7 +849,7 @@ namespace Mibelix.Banco.Exe.Pages
                         string skurs = grdDaten.GetText(grdDaten.Row, "Kurspreis");
                         rs.SetValue("Anzahl", clsDepot.CBetrag2StrDepot(wert, 3));
                         rs.SetValue("Kaufpreis", clsDepot.CBetrag2StrDepot(preis / wert, 3));
-                        if (rs.GetValue("Währung") == "%")
+                        if (rs.GetValue("Waehrung") == "%")
                             rs.SetValue("Saldo", clsDepot.CBetrag2StrDepot(wert * clsDepot.BetragWertDepot(skurs) / 100, 3));
                         else
                             rs.SetValue("Saldo", clsDepot.CBetrag2StrDepot(wert * clsDepot.BetragWertDepot(skurs), 3));
