@@ -1976,10 +1976,8 @@ namespace Mibelix.Banco.Exe
                         rsSNeu.SetValue("AusfDatum", rsS.GetValue("AusfDatum"));
                         rsSNeu.SetValue("Sequenz", rsS.GetValue("Sequenz"));
                         rsSNeu.SetValue("GläubigerID", rsS.GetValue("GläubigerID"));
-                        // These column names do not look like real columns, so Datum and Zeit are
-                        // taken from whatever GetValue returns for them.
-                        rsSNeu.SetValue("Datum", rsS.GetValue("ConvDate2Hbci<DateTime>"));
-                        rsSNeu.SetValue("Zeit", rsS.GetValue("ConvTime2Hbci(Time)"));
+                        rsSNeu.SetValue("Datum", MibelixProcs.TodayHbci());
+                        rsSNeu.SetValue("Zeit", MibelixProcs.NowHbci());
                         if (User.Is4AugenPrinzip) rsSNeu.SetValue("Signatur", rsS.GetValue("Signatur"));
                         rsSNeu.Update();
                         rsSNeu.Close();
