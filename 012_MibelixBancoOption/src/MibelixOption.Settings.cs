@@ -41,7 +41,7 @@ namespace Mibelix.Banco.Option
                 case mibelixSettings.PathRoot: case mibelixSettings.DirRoot: case mibelixSettings.DirRootPath:
                 case mibelixSettings.PathBanCoRoot: case mibelixSettings.ePathBanCo: case mibelixSettings.mibelixRootPath:
                 case mibelixSettings.myPathRoot: case mibelixSettings.ExePath: case mibelixSettings.pathAppEXE:
-                case mibelixSettings.sw_SoftwarePath: case mibelixSettings.mibelixPathTools:
+                case mibelixSettings.mibelixPathTools:
                     return Paths.Root;
                 case mibelixSettings.PathFixData: case mibelixSettings.eMIBELIXData: case mibelixSettings.myDatenFix:
                 case mibelixSettings.konRef: case mibelixSettings.AppFolderPath:

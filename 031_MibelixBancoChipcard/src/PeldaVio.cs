@@ -121,6 +121,15 @@ namespace Mibelix.Banco.Chipcard
             return new[] { (byte)(0x20 | (pin ?? "").Length) }.Concat(Enumerable.Range(0, 7).Select(i => Convert.ToByte(s.Substring(2 * i, 2), 16))).ToArray();
         }
 
+        /// <summary>PIN und PUK bestehen aus Ziffern; sonst abgelehnt wie eine falsche (2002), ohne die Karte zu fragen.</summary>
+        private static bool NurZiffern(string sName, string sWert)
+        {
+            if ((sWert ?? "").All(c => c >= '0' && c <= '9'))
+                return true;
+            MibelixError.SetError(2002, "Die " + sName + " ist falsch: eine " + sName + " besteht nur aus Ziffern.");
+            return false;
+        }
+
         private bool Waehle(string aid)
         {
             byte[] b = Enumerable.Range(0, aid.Length / 2).Select(i => Convert.ToByte(aid.Substring(2 * i, 2), 16)).ToArray();
@@ -143,7 +152,7 @@ namespace Mibelix.Banco.Chipcard
         /// <summary>Wählt die Bankanwendung und prüft die PIN der Sitzung.</summary>
         private bool Oeffne()
         {
-            return GetCardVersion() != eVersion.Unbekannt && Senden(0, new byte[] { 0x00, 0x20, 0x00, 0x81, 0x08 }.Concat(PinBlock(mReader.Session.pin)).ToArray());
+            return NurZiffern("PIN", mReader.Session.pin) && GetCardVersion() != eVersion.Unbekannt && Senden(0, new byte[] { 0x00, 0x20, 0x00, 0x81, 0x08 }.Concat(PinBlock(mReader.Session.pin)).ToArray());
         }
 
         private bool LeseSatz(int sfi, int nr) { return Senden(0, 0x00, 0xB2, (byte)nr, (byte)((sfi << 3) | 4), 0x00); }
@@ -231,7 +240,7 @@ namespace Mibelix.Banco.Chipcard
         public bool ChangePIN(string newPin)
         {
             ClearError();
-            if (GetCardVersion() == eVersion.Unbekannt)
+            if (!NurZiffern("PIN", mReader.Session.pin) || !NurZiffern("PIN", newPin) || GetCardVersion() == eVersion.Unbekannt)
                 return false;
             if (!Senden(0, new byte[] { 0x00, 0x24, 0x00, 0x81, 0x10 }.Concat(PinBlock(mReader.Session.pin)).Concat(PinBlock(newPin)).ToArray()))
                 return false;
@@ -243,10 +252,14 @@ namespace Mibelix.Banco.Chipcard
         public bool ResetRetryCounter(string pin, string puk)
         {
             ClearError();
-            if (GetCardVersion() == eVersion.Unbekannt)
+            if (!NurZiffern("PUK", puk) || !NurZiffern("PIN", pin) || GetCardVersion() == eVersion.Unbekannt)
                 return false;
             if (!Senden(0, new byte[] { 0x00, 0x2C, 0x00, 0x81, 0x10 }.Concat(PinBlock(puk)).Concat(PinBlock(pin)).ToArray()))
+            {
+                if (MibelixError.giErrorcode == 2002)
+                    MibelixError.SetError(2002, "Die PUK ist falsch. Verbleibende Versuche: " + (GardaRiaand.mibelixApdu.SW2 & 0x0F));
                 return false;
+            }
             mReader.Session.pin = pin;
             return true;
         }

@@ -384,13 +384,44 @@ namespace EvviDex
         public int SetEKP(int ID, string AusfTag, string AusfDatum) => NichtAngeboten("HKEKP");
     }
 
+    /// <summary>The HBCI chip card in the card reader (stubs/CardReader), reached through 031's reader access: the reader set
+    /// up in the program, else the one attached. The bank-user records (EF_BNK) are read without the PIN.</summary>
     public class HbCard
     {
-        public bool Installed() => false;
-        public void CloseCT() { }
-        public new int GetType() => 0;
-        public int GetUserCount() => 0;
-        public bool GetUser_neu(int Nr, ref string Benutzer, ref string Url, ref string Name, ref string BankName, ref string Blz, ref string CardNr) => false;
+        readonly Mibelix.Banco.Chipcard.PeldaVio mLeser = new Mibelix.Banco.Chipcard.PeldaVio();
+        public bool Installed() { var ser = Mibelix.Banco.Option.MibelixOption.Serializer; return mLeser.IsInstalled(ref ser, false); }
+        public void CloseCT() => mLeser.Disconnect();
+        /// <summary>-1: no card in the reader, 0: no HBCI card, 5: HBCI chip card (DDV).</summary>
+        public new int GetType()
+        {
+            string leser = Mibelix.Banco.Option.MibelixOption.Serializer.AllUsers.Reader.StandardReader.Reader;
+            mLeser.iCard.Connect(string.IsNullOrEmpty(leser) ? mLeser.iCard.ListReaders().FirstOrDefault() : leser, Mibelix.Banco.Chipcard.SHARE.SHARED, Mibelix.Banco.Chipcard.PROTOCOL.Tx);
+            if (!mLeser.IsConnected()) return -1;
+            return mLeser.Chipcard.GetCardVersion() == Mibelix.Banco.Chipcard.eVersion.Unbekannt ? 0 : 5;
+        }
+        /// <summary>Record Nr, or null past the last; an empty record has no bank code.</summary>
+        Mibelix.Banco.Chipcard.MibelixUser Satz(int Nr)
+        {
+            var u = new Mibelix.Banco.Chipcard.MibelixUser { UserInd = Nr };
+            if (!mLeser.IsConnected() || !mLeser.Chipcard.GetUser(ref u)) return null;
+            if (u.BLZ == "20202020") u.BLZ = "";
+            return u;
+        }
+        public int GetUserCount()
+        {
+            int n = 0;
+            for (int i = 1; Satz(i) is Mibelix.Banco.Chipcard.MibelixUser u; i++) if (u.BLZ != "") n++;
+            return n;
+        }
+        /// <summary>The record's fields in the places the wizard (009 zeigeChipUser) takes them from: Name = user ID, Benutzer =
+        /// bank code, BankName = address, Url = bank name; the card holds no card number (Blz) and no customer ID (CardNr).</summary>
+        public bool GetUser_neu(int Nr, ref string Benutzer, ref string Url, ref string Name, ref string BankName, ref string Blz, ref string CardNr)
+        {
+            var u = Satz(Nr);
+            if (u == null) return false;
+            Name = u.Benutzerkennung; Benutzer = u.BLZ; BankName = u.IPAdresse; Url = u.BankName; Blz = ""; CardNr = "";
+            return true;
+        }
         public int ValidateBankKey(string Benutzer, string KeyNr, string KeyVer, string Hash) => 0;
     }
 

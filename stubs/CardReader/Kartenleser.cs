@@ -3,10 +3,12 @@
 // 031 Alfctapi; CTAPITreiber stands in for it under the name "ctstandin.dll") and the PC/SC reader access
 // (winscard and its wrapper iCard with the SHARE/PROTOCOL/DISCONNECT enums; MibelixICard). The reader answers the
 // CT-BCS commands to the terminal and the ISO 7816 commands to the card; the card keeps a PIN and a PUK with retry
-// counters and five bank-user records (EF_BNK). Its data live as long as the process.
+// counters and five bank-user records (EF_BNK, readable without the PIN, written with it). The card's data are kept
+// in CardReader/Karte.xml beside the library (made with the card's first use), so they are still there at the next start.
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace Mibelix.Banco.Chipcard
 {
@@ -18,12 +20,31 @@ namespace Mibelix.Banco.Chipcard
     {
         public const string Name = "Stand-in Kartenleser";
         public static bool KarteGesteckt = true;
-        public static string PIN = "12345", PUK = "12345678";
-        public static int PinZaehler = 3, PukZaehler = 10;
+        public static string PIN, PUK;
+        public static int PinZaehler, PukZaehler;
         static bool bVerified;
         static string sAID = "";
-        static readonly byte[][] Saetze = Enumerable.Range(0, 5).Select(i => Enumerable.Repeat((byte)0x20, 88).ToArray()).ToArray();
+        static byte[][] Saetze;
         static readonly byte[] ATR = { 0x3B, 0xFF, 0x18, 0x00, 0xFF, 0x81, 0x31, 0xFE, 0x45, 0x65, 0x63 };
+
+        static string Datei => Path.Combine(Path.GetDirectoryName(typeof(Kartenleser).Assembly.Location) ?? "", "CardReader", "Karte.xml");
+
+        /// <summary>Reads the card from its file; a new card (PIN 12345, PUK 12345678, empty records) when there is none.</summary>
+        static void Laden()
+        {
+            var k = File.Exists(Datei) ? XElement.Load(Datei) : new XElement("Karte");
+            PIN = (string)k.Attribute("PIN") ?? "12345"; PUK = (string)k.Attribute("PUK") ?? "12345678";
+            PinZaehler = (int?)k.Attribute("PinZaehler") ?? 3; PukZaehler = (int?)k.Attribute("PukZaehler") ?? 10;
+            Saetze = k.Elements("Satz").Select(x => Convert.FromBase64String(x.Value)).ToArray();
+            if (Saetze.Length != 5) Saetze = Enumerable.Range(0, 5).Select(i => Enumerable.Repeat((byte)0x20, 88).ToArray()).ToArray();
+        }
+
+        static void Speichern()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Datei));
+            new XElement("Karte", new XAttribute("PIN", PIN), new XAttribute("PUK", PUK), new XAttribute("PinZaehler", PinZaehler), new XAttribute("PukZaehler", PukZaehler),
+                Saetze.Select(b => new XElement("Satz", Convert.ToBase64String(b)))).Save(Datei);
+        }
 
         static byte[] Antwort(byte[] daten, byte sw1, byte sw2) => (daten ?? new byte[0]).Concat(new[] { sw1, sw2 }).ToArray();
 
@@ -50,6 +71,15 @@ namespace Mibelix.Banco.Chipcard
                 return Antwort(null, 0x6D, 0x00);
             }
             if (!KarteGesteckt) return Antwort(null, 0x64, 0x00);
+            Laden();
+            byte[] a = Karte(ins, p1, p2, daten);
+            Speichern();
+            return a;
+        }
+
+        /// <summary>One ISO 7816 command to the card.</summary>
+        static byte[] Karte(byte ins, byte p1, byte p2, byte[] daten)
+        {
             switch (ins)
             {
                 case 0xA4:                                                                                           // SELECT FILE (AID)
@@ -66,8 +96,8 @@ namespace Mibelix.Banco.Chipcard
                 case 0xDC:                                                                                           // UPDATE RECORD
                     if (sAID == "" || (p2 >> 3) != 3) return Antwort(null, 0x6A, 0x82);
                     if (p1 < 1 || p1 > Saetze.Length) return Antwort(null, 0x6A, 0x83);
-                    if (!bVerified) return Antwort(null, 0x69, 0x82);
                     if (ins == 0xB2) return Antwort(Saetze[p1 - 1], 0x90, 0x00);
+                    if (!bVerified) return Antwort(null, 0x69, 0x82);
                     Saetze[p1 - 1] = daten.Concat(Enumerable.Repeat((byte)0x20, 88)).Take(88).ToArray();
                     return Antwort(null, 0x90, 0x00);
             }

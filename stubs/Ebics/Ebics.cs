@@ -2,7 +2,9 @@
 // with PIN), orders, transaction and transport, with only the members 040 MibelixNet calls. The "server" is the
 // stand-in bank of the banking-engine stand-in (stubs/BankEngine, StandInBank/Bank.xml) at the contact's HostURL:
 // downloads (STA/VMK MT940/MT942, HKD accounts; the bank offers no C53) return its bookings, uploads (CCT/CDD/CD1/CDB pain
-// XML) are booked there. HostID = bank code, UserID = bank user. Nothing is encrypted or signed.
+// XML) are booked there. HostID = bank code, UserID = bank user. Nothing is encrypted or signed: the bank keeps the
+// hash of the key a user sent with INI and HIA (attributes INI/HIA of the user in the bank file, taken once) and
+// refuses every other order whose key is not that one (091002).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -294,7 +296,7 @@ namespace Subsembly.EBICS
     /// <summary>Transport to the host at the contact's HostURL (here: the stand-in bank).</summary>
     public class EbicsTransport { }
 
-    /// <summary>One order exchange: checks user and key, then lets the stand-in bank answer the order.</summary>
+    /// <summary>One order exchange: checks user and key (INI/HIA hand the key over), then lets the stand-in bank answer the order.</summary>
     public class EbicsTransaction
     {
         readonly EbicsContact mContact;
@@ -310,8 +312,12 @@ namespace Subsembly.EBICS
         {
             string tech = "000000", bus = "000000";
             var bank = StandInBank.Open(mContact.HostURL);
+            var user = bank?.FindUser(mContact.UserID);
+            string key = (mOps as EbicsSecurityMediumFile)?.PubKey?.Hash;
             if (bank == null || bank.BLZ != mContact.HostID) tech = "061002";
-            else if (mOps == null || bank.FindUser(mContact.UserID) == null) tech = "091002";
+            else if (user == null || key == null) tech = "091002";
+            else if (mOrder.OrderType == "INI" || mOrder.OrderType == "HIA") tech = EbicsBank.Schluessel(bank, user, mOrder.OrderType, key);
+            else if ((string)user.Attribute("INI") != key || (string)user.Attribute("HIA") != key) tech = "091002";
             else bus = EbicsBank.Execute(bank, mContact, mOrder);
             mOrder.TechnicalReturnCode = new EbicsReturnCode(tech);
             mOrder.BusinessReturnCode = tech == "000000" ? new EbicsReturnCode(bus) : null;
@@ -329,6 +335,15 @@ namespace Subsembly.EBICS
         internal static EbicsOrderDetails[] OrderDetails(EbicsDataBuffer d) => d.Length == 0 ? new EbicsOrderDetails[0] :
             XElement.Parse(d.ToString()).Descendants().Where(x => x.Name.LocalName == "OrderDetails").Select(x => new EbicsOrderDetails {
                 OrderID = (string)x.Attribute("OrderID"), OrderType = (string)x.Attribute("OrderType"), OriginatorInfo = new EbicsOriginatorInfo { Name = (string)x.Attribute("Originator") ?? "", Timestamp = (DateTime?)x.Attribute("Timestamp") ?? DateTime.MinValue } }).ToArray();
+
+        /// <summary>INI/HIA: the bank keeps the hash of the user's key; a user who already sent it is refused.</summary>
+        internal static string Schluessel(StandInBank bank, XElement user, string art, string key)
+        {
+            if (user.Attribute(art) != null) return "091002";
+            user.SetAttributeValue(art, key);
+            bank.Save();
+            return "000000";
+        }
 
         internal static string Execute(StandInBank bank, EbicsContact contact, EbicsOrder o)
         {
@@ -363,7 +378,7 @@ namespace Subsembly.EBICS
                     hpb.EncryptionPubKeyInfo = new EbicsPubKeyInfo { ModulusBitLength = 2048, Hash = bank.BLZ + "E002" };
                     return "000000";
                 case "HCS":
-                    return "000000";   // new user keys: the bank keeps none
+                    return "000000";   // longer user keys (UpgradeKeys): the key's hash the bank keeps stays the same
                 case "HVU":
                 case "HVZ":
                 case "PTK":

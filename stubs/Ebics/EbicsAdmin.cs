@@ -40,7 +40,7 @@ namespace Subsembly.EBICS.Admin
         public string TraceText { get; private set; } = "";
         public EbicsWizard(IEbicsContactFolder folder) { mFolder = folder; }
 
-        /// <summary>Asks for the access data and a PIN, makes a new key file for the user and returns the contact.</summary>
+        /// <summary>Asks for the access data and a PIN, makes a new key file for the user, sends its key to the bank (INI, HIA) and returns the contact.</summary>
         public EbicsContact NewContact(IWin32Window owner, EbicsContact vorlage, string titel)
         {
             var w = Eingabe.Zeige(owner, titel, "Bezeichnung", "Host-URL", "Host-ID (BLZ)", "Kunden-ID", "Teilnehmer-ID", "*PIN", "*PIN wiederholen");
@@ -49,7 +49,17 @@ namespace Subsembly.EBICS.Admin
             string datei = Path.Combine(mFolder.FolderPath, w[4] + "_" + w[2] + ".ses");
             EbicsSecurityMediumFile.Create(datei, w[5], 2048);
             TraceText = "Neuer Kontakt " + w[4] + "@" + w[2] + ", Schlüsseldatei " + datei;
-            return new EbicsContact { ContactName = w[0], HostURL = w[1], HostID = w[2], PartnerID = w[3], UserID = w[4], SecurityMediumID = datei };
+            var contact = new EbicsContact { ContactName = w[0], HostURL = w[1], HostID = w[2], PartnerID = w[3], UserID = w[4], SecurityMediumID = datei };
+            var medium = contact.CreateSecurityMedium();
+            medium.Select(datei); medium.Authenticate(w[5]);
+            foreach (var art in new[] { "INI", "HIA" })
+            {
+                var order = new EbicsOrder { OrderType = art, Upload = true };
+                contact.Send(order, medium, new EbicsTransportWin32());
+                TraceText += "\r\n" + order.TransactionTraceText;
+            }
+            medium.Release();
+            return contact;
         }
     }
 

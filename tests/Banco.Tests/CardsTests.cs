@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using Mibelix.Banco.Chipcard;
 using Mibelix.Banco.OpticTan;
+using Mibelix.Banco.Option;
+using Mibelix.Banco.Serialize;
 using Xunit;
 using CardReaderGlobal = Mibelix.Banco.CardReader.Global;
 
@@ -7,6 +11,13 @@ namespace Banco.Tests
 {
     public class CardsTests
     {
+        public CardsTests()
+        {
+            // every test with a new card: the card-reader stand-in keeps its card in CardReader/Karte.xml beside the library
+            string karte = Path.Combine(Path.GetDirectoryName(typeof(PeldaVio).Assembly.Location), "CardReader", "Karte.xml");
+            if (File.Exists(karte)) File.Delete(karte);
+        }
+
         [Fact]
         public void ErkennungCTAPI_FindetDenLeserDesTreibers()
         {
@@ -32,10 +43,54 @@ namespace Banco.Tests
             reader.Session.pin = "99999";
             Assert.False(reader.Chipcard.ChangePIN("54321"));
             Assert.Equal(2002, MibelixError.GetErrorCode());
+            // a PIN with a letter is refused the same way
+            reader.Session.pin = "12x45";
+            Assert.False(reader.Chipcard.ChangePIN("54321"));
+            Assert.Equal(2002, MibelixError.GetErrorCode());
             // the PIN stayed: the right old PIN changes it (and back)
             reader.Session.pin = "12345";
             Assert.True(reader.Chipcard.ChangePIN("54321"));
             Assert.True(reader.Chipcard.ChangePIN("12345"));
+        }
+
+        [Fact]
+        public void Entsperren_MitFalscherPuk_NenntDiePuk()
+        {
+            PeldaVio reader = new PeldaVio();
+            reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SHARED, PROTOCOL.Tx);
+            Assert.False(reader.Chipcard.ResetRetryCounter("54321", "87654321"));
+            Assert.StartsWith("Die PUK ist falsch", reader.GetError());
+        }
+
+        [Fact]
+        public void ChipkarteImAssistenten_ZeigtDieZugaengeAus004_AuchNachNeustart()
+        {
+            // 004 (LanteTro.CreateUser) writes an access to the card
+            PeldaVio reader = new PeldaVio();
+            reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SHARED, PROTOCOL.Tx);
+            reader.Session.pin = "12345";
+            Assert.Equal(0, reader.Chipcard.CreateUser(new MibelixUser { Benutzerkennung = "muster", BankName = "Stand-in Bank", IPAdresse = "127.0.0.1", BLZ = "10020030", Land = "280" }));
+            reader.Disconnect();
+            // at the program's next start the wizard's chip-card medium (009) reads it through the banking engine
+            AppDomain neustart = AppDomain.CreateDomain("Neustart", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                neustart.DoCallBack(LeseChipkarte);
+                Assert.Equal("True 5 1 muster 10020030 127.0.0.1", neustart.GetData("Karte"));
+            }
+            finally { AppDomain.Unload(neustart); }
+        }
+
+        /// <summary>As 009 Medium.ReadChipcard/ReadChipUser: reader installed, card type, number of accesses, the first one.</summary>
+        static void LeseChipkarte()
+        {
+            MibelixOption.Serializer = new RalleTor();
+            var hb = new EvviDex.MibelixHbci();
+            string benutzer = "", url = "", name = "", bankName = "", blz = "", cardNr = "";
+            string karte = hb.Card.Installed() + " " + hb.Card.GetType() + " " + hb.Card.GetUserCount();
+            hb.Card.GetUser_neu(1, ref benutzer, ref url, ref name, ref bankName, ref blz, ref cardNr);
+            hb.Card.CloseCT();
+            AppDomain.CurrentDomain.SetData("Karte", karte + " " + name + " " + benutzer + " " + bankName);
         }
 
         [Theory]

@@ -16,8 +16,9 @@ namespace Banco.Tests
 {
     /// <summary>
     /// EBICS (040 MibelixNet) against the EBICS stand-in and its bank (stubs/Ebics, stubs/BankEngine/Bank.xml):
-    /// the orders of one EBICS access go out as frmConnection's worker sends them (SendAsync "send"); the
-    /// download is written by 037 into the user database, the transfer is booked at the bank.
+    /// the orders of one EBICS access go out through MibelixNet.Send and frmConnection (Windows Forms, Xvfb); the
+    /// download is written by 037 into the user database, the transfer is booked at the bank; a key the bank did
+    /// not get with INI/HIA is refused.
     /// 008's API (NetApi) refuses a bad licence key and then lists no accounts.
     /// 040/008 are reached by name: they are only in the build once the parts they use compile.
     /// </summary>
@@ -40,14 +41,31 @@ namespace Banco.Tests
 
         static Type T(string name) => Lib.GetType(name) ?? throw new Xunit.Sdk.XunitException(name + " ist nicht im Build");
 
-        /// <summary>User database with one EBICS access (key file with PIN) at a copy of the stand-in bank, its Girokonto and one order.</summary>
+        /// <summary>A new key file (PIN "geheim") under the program folder; returns its full path.</summary>
+        static string Schluessel(string datei)
+        {
+            string pfad = Path.GetFullPath(MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathBanCoRoot) + datei);
+            T("Subsembly.EBICS.EbicsSecurityMediumFile").GetMethod("Create").Invoke(null, new object[] { pfad, "geheim", 2048 });
+            return pfad;
+        }
+
+        /// <summary>User database with one EBICS access (key file with PIN, its key sent to the bank with INI and HIA as the
+        /// set-up wizard sends it) at a copy of the stand-in bank, its Girokonto and one order.</summary>
         static Connection NeueDb(string bank, string kennung, Action<RecordSet> auftrag)
         {
             var db = DbTests.OpenConnection(DbTests.NeueDb());
 
             string datei = "ebics_" + Guid.NewGuid().ToString("N") + ".ses";
-            string root = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathBanCoRoot);
-            T("Subsembly.EBICS.EbicsSecurityMediumFile").GetMethod("Create").Invoke(null, new object[] { Path.GetFullPath(root + datei), "geheim", 2048 });
+            dynamic kontakt = Activator.CreateInstance(T("Subsembly.EBICS.EbicsContact"));
+            kontakt.HostURL = bank; kontakt.HostID = "10020030"; kontakt.UserID = "muster";
+            dynamic medium = Activator.CreateInstance(T("Subsembly.EBICS.EbicsSecurityMediumFile"));
+            medium.Select(Schluessel(datei)); medium.Authenticate("geheim");
+            foreach (var art in new[] { "INI", "HIA" })
+            {
+                dynamic order = Activator.CreateInstance(T("Subsembly.EBICS.EbicsOrder"));
+                order.OrderType = art;
+                kontakt.Send(order, medium, (dynamic)Activator.CreateInstance(T("Subsembly.EBICS.EbicsTransport")));
+            }
 
             var rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = 0", db);
             rs.AddNew();
@@ -71,17 +89,13 @@ namespace Banco.Tests
             return db;
         }
 
-        /// <summary>Sends the open orders of the EBICS access as MibelixNet.Send groups them and frmConnection runs them.</summary>
+        /// <summary>Sends the open orders as the program does: MibelixNet.Send groups them by access and runs them in frmConnection.</summary>
         static bool Sende(Connection db)
         {
             dynamic net = Activator.CreateInstance(T("Mibelix.Banco.NetClient.MibelixNet"), db);
-            dynamic banken = Activator.CreateInstance(T("Mibelix.Banco.NetClient.clsBanken"));
-            dynamic bank = Activator.CreateInstance(T("Mibelix.Banco.NetClient.clsBankDaten"));
-            bank.BankID = 1; bank.AnzAuftr = 1; bank.Modus = HbSecModus.EBICS;
-            foreach (dynamic k in (System.Collections.IEnumerable)Activator.CreateInstance(T("Mibelix.Banco.NetClient.clsKonten"), db, true, false)) bank.Konten.Add(k);
-            banken.Add(bank);
-            banken.Requests = 1;
-            return net.SendAsync("send", banken, Status, 0);
+            // the worker's completion closes the window on the calling (UI) thread, as on the program's
+            SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+            return net.Send(Status);
         }
 
         [Fact]
@@ -102,16 +116,32 @@ namespace Banco.Tests
         public void UeberweisungPerEbicsWirdBeiDerBankGebucht()
         {
             string bank = SendTests.NeueBank();
-            var db = NeueDb(bank, "HKCSE", rs =>
-            {
-                rs.SetValue("EmpfKonto", "DE27100200301234567891"); rs.SetValue("EmpfBLZ", "STDIDEB1XXX"); rs.SetValue("Name", "Max Muster");
-                rs.SetValue("Betrag", "12,50"); rs.SetValue("Währung", "EUR"); rs.SetValue("Vwz", "Sparen"); rs.SetValue("AusfDatum", DateTime.Today.ToString("yyyyMMdd"));
-            });
+            var db = NeueDb(bank, "HKCSE", Ueberweisung);
             Assert.True(Sende(db));
             var konten = XDocument.Load(bank).Root.Elements("Konto").ToList();
             Assert.Contains(konten[0].Elements("Buchung"), b => (string)b.Attribute("Betrag") == "-12.50" && (string)b.Attribute("IBAN") == "DE27100200301234567891" && (string)b.Attribute("VWZ") == "Sparen");
             Assert.Contains(konten[1].Elements("Buchung"), b => (string)b.Attribute("Betrag") == "12.50" && (string)b.Attribute("IBAN") == "DE54100200301234567890");
             Assert.Equal(4, new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db).GetLong("Status"));
+        }
+
+        static void Ueberweisung(RecordSet rs)
+        {
+            rs.SetValue("EmpfKonto", "DE27100200301234567891"); rs.SetValue("EmpfBLZ", "STDIDEB1XXX"); rs.SetValue("Name", "Max Muster");
+            rs.SetValue("Betrag", "12,50"); rs.SetValue("Währung", "EUR"); rs.SetValue("Vwz", "Sparen"); rs.SetValue("AusfDatum", DateTime.Today.ToString("yyyyMMdd"));
+        }
+
+        [Fact]
+        public void SchluesselDenDieBankNieBekamWirdAbgelehnt()
+        {
+            string bank = SendTests.NeueBank();
+            var db = NeueDb(bank, "HKCSE", Ueberweisung);
+            // a new key file with the same PIN in place of the one sent with INI/HIA
+            Schluessel(new RecordSet("SELECT * FROM BankDaten WHERE ID = 1", db).GetValue("SicherheitsDatei"));
+            Assert.True(Sende(db));
+            Assert.DoesNotContain(XDocument.Load(bank).Descendants("Buchung"), b => (string)b.Attribute("VWZ") == "Sparen");
+            var auftrag = new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db);
+            Assert.Equal(3, auftrag.GetLong("Status"));
+            Assert.EndsWith("(091002)", auftrag.GetValue("ErrText"));
         }
 
         [Fact]
