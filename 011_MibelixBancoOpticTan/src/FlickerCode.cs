@@ -88,7 +88,7 @@ namespace Mibelix.Banco.OpticTan
         /// <summary>
         /// Der Flickercode (hex): LC | LS [Steuerbyte 01 bei HHD 1.4] Startcode | je Datenelement Länge und Daten |
         /// Luhn-Prüfziffer und XOR-Prüfziffer. Ziffern gehen als BCD (mit F aufgefüllt), anderer Text als ASCII
-        /// (Bit 6 der Länge gesetzt); Bit 7 von LS kündigt das Steuerbyte an.
+        /// (in der Länge Bit 6 gesetzt bei HHD 1.4, Bit 4 bei HHD 1.3); Bit 7 von LS kündigt das Steuerbyte an.
         /// </summary>
         public static string Berechne(string version, string startCode, params string[] bde)
         {
@@ -102,7 +102,7 @@ namespace Mibelix.Banco.OpticTan
             {
                 bool bZiffern = de.All(char.IsDigit);
                 string sDaten = bZiffern ? Bcd(de) : string.Concat(Encoding.GetEncoding(28591).GetBytes(de).Select(b => b.ToString("X2")));
-                sb.Append(((sDaten.Length / 2) | (bZiffern ? 0 : 0x40)).ToString("X2")).Append(sDaten);
+                sb.Append(((sDaten.Length / 2) | (bZiffern ? 0 : bHHD14 ? 0x40 : 0x10)).ToString("X2")).Append(sDaten);
                 sbLuhn.Append(sDaten);
             }
             string s = (sb.Length / 2 + 1).ToString("X2") + sb;

@@ -1,14 +1,16 @@
 // Stand-in for the banking engine EvviDex.MibelixHbci (a COM component that is not in the repo) together
 // with the bank it talks to. Only the members the send path (027) and the setup wizard (009) call are here.
 // The bank is a small one of its own, kept in an XML file (see Bank.xml beside this file): users with PIN and
-// TAN secret, accounts with opening balance and bookings. Fetches (HKSAL, HKKAZ, HKCAZ) are answered from what
-// the file holds (MT940 / camt.052 for the project's parser 037); transfers are booked into the file, so a later
-// fetch shows them. Which file: the bank access's Kommunikationsadresse (BankDaten) when it names an existing file,
-// else BankEngine/Bank.xml next to the library.
+// TAN secret, accounts with opening balance and bookings, standing orders, payment files and depots. Fetches
+// (balances, transactions, monthly statements, standing orders, payment files, depot holdings) are answered from what
+// the file holds (MT940 for the project's parser 037, depot holdings as 037 MibelixDepot); orders are booked into the
+// file, so a later fetch shows them. Which file: the bank access's Kommunikationsadresse (BankDaten) when it names an
+// existing file, else BankEngine/Bank.xml next to the library.
 // PIN: asked through the program's callback (Art 40) when the bank access holds none; checked against the file.
-// TAN (two-step, callback Art 5): the challenge shows a start code = (amount in cent * 7 + the last six digits of
-// the recipient IBAN/account) mod 1000000; the right TAN = (start code + the user's TanGeheimnis) mod 1000000,
-// six digits. A wrong TAN refuses the order (code 9941) and nothing is booked.
+// TAN: through the callback of the user's TAN method (920 two-step: Art 5 with a start code in the text; 921 chipTAN
+// optical: Art 10 with an HHD 1.3 challenge; 922 chipTAN USB: Art 15 with the same challenge). The start code =
+// (amount in cent * 7 + the last six digits of the other account) mod 1000000; the right TAN = (start code + the
+// user's TanGeheimnis) mod 1000000, six digits. A wrong TAN refuses the order (code 9941) and nothing is booked.
 // Business transactions the stand-in bank does not offer are refused like a bank does (code 9010).
 using System;
 using System.Collections.Generic;
@@ -240,7 +242,7 @@ namespace EvviDex
             if (hb.User.BPDVersion != hb.Bank.BPDVersion) { BPDChanged = true; hb.User.BPDVersion = hb.Bank.BPDVersion; }
             if (hb.User.UPDVersion != hb.Bank.UPDVersion) { UPDChanged = true; hb.User.UPDVersion = hb.Bank.UPDVersion; }
             if (hb.User.TANVerfahren == "") hb.User.TANVerfahren = "920";
-            if (hb.User.TANVerfErlaubt == "") hb.User.TANVerfErlaubt = "920";
+            hb.User.TANVerfErlaubt = string.Join(":", Bank.StandInBank.TanVerfahren.Select(v => v.Verfahren));
         }
     }
 
@@ -257,6 +259,14 @@ namespace EvviDex
             return Hb.AddRequest(id, kennung, d);
         }
         internal int NichtAngeboten(string kennung) => Hb.Refuse(9010, "Geschäftsvorfall " + kennung + " wird von der Bank nicht angeboten");
+        /// <summary>Loads the answer entries of type T of request ReqNr into liste; true when the bank carried it out.</summary>
+        internal bool Ergebnis<T>(int ReqNr, List<T> liste)
+        {
+            liste.Clear();
+            if (ReqNr < 1 || ReqNr > Hb.Reqs.Count) return false;
+            liste.AddRange(Hb.Reqs[ReqNr - 1].Liste.OfType<T>());
+            return Hb.Reqs[ReqNr - 1].Status == HbStatus.HbSuccess || Hb.Reqs[ReqNr - 1].Status == HbStatus.HbWarning;
+        }
     }
 
     public class HbSaldo : HbTeil
@@ -330,16 +340,37 @@ namespace EvviDex
         public RenneDor.clsAuftragsDaten Daten = new RenneDor.clsAuftragsDaten();
         public string AuftragsID = "", Ordernummer = "";
         public int Status, Count;
-        public int SetWPD(int ID, string KontoNr, string BLZ, string UKonto) => NichtAngeboten("HKWPD");
-        public int SetWPO(int ID, string MT502) => NichtAngeboten("HKWPO");
+        public int SetWPD(int ID, string KontoNr, string BLZ, string UKonto) => Abfrage(ID, "HKWPD", KontoNr, BLZ, "");
+        /// <summary>A securities order (MT502) for the depot account in Daten; GegenKonto is the settlement account.</summary>
+        public int SetWPO(int ID, string MT502)
+        {
+            int n = Hb.AddRequest(ID, "HKWPO", Daten);
+            Hb.Reqs[n - 1].Daten2["MT502"] = MT502 ?? "";
+            Daten = new RenneDor.clsAuftragsDaten();
+            return n;
+        }
         public int SetWPK(int ID, string WKN) => NichtAngeboten("HKWPK");
         public int SetWPR(int ID, string SuchText) => NichtAngeboten("HKWPR");
         public int SetWPS(int ID) => NichtAngeboten("HKWPS");
         public int SetWSD(int ID, int Art, string WKN) => NichtAngeboten("HKWSD");
         public int SetOAN(int ID) => NichtAngeboten("HKOAN");
         public int SetWSO(int ID) => NichtAngeboten("HKWSO");
-        public bool ResultWPD(int ReqNr) => false;
-        public bool ResultWPO(int ReqNr) => false;
+        /// <summary>The holdings of the answer go to Parser.Depot (037 MibelixDepot), their number to Count.</summary>
+        public bool ResultWPD(int ReqNr)
+        {
+            var l = new List<Mibelix.Banco.Parser.MibelixDepot>();
+            bool ok = Ergebnis(ReqNr, l);
+            Hb.Parser.Depot.Depot = l.FirstOrDefault() ?? new Mibelix.Banco.Parser.MibelixDepot();
+            Count = Hb.Parser.Depot.Depot.Count;
+            return ok;
+        }
+        /// <summary>The bank's order identification and number of an order carried out; Status 6 = executed.</summary>
+        public bool ResultWPO(int ReqNr)
+        {
+            bool ok = Ergebnis(ReqNr, new List<object>());
+            if (ok) { AuftragsID = Hb.Reqs[ReqNr - 1].Daten.AuftragsId; Ordernummer = Hb.Reqs[ReqNr - 1].Daten.RefNr; Status = 6; }
+            return ok;
+        }
     }
 
     public class HbBestand : HbTeil
@@ -348,9 +379,11 @@ namespace EvviDex
         internal List<RenneDor.clsAuftragsDaten> Liste = new List<RenneDor.clsAuftragsDaten>();
         public int Count => Liste.Count;
         public RenneDor.clsAuftragsDaten this[int i] => Liste[i - 1];
-        public int SetGVSEPABestand(string Kennung, int ID, bool bAlle, string IBAN, string BIC, string Konto) => NichtAngeboten(Kennung);
+        /// <summary>Only the standing orders (HKCDB) are offered; Konto is "number:BLZ".</summary>
+        public int SetGVSEPABestand(string Kennung, int ID, bool bAlle, string IBAN, string BIC, string Konto) =>
+            Kennung == "HKCDB" ? Abfrage(ID, Kennung, (Konto ?? "").Split(':')[0], "", IBAN) : NichtAngeboten(Kennung);
         public int SetGVSammelBestand(int ID, bool bTerminiert, string KontoNr, string BLZ, string UKonto) => NichtAngeboten(bTerminiert ? "HKSLB" : "HKTSB");
-        public bool ResultSEPABestand(int ReqNr) { Liste.Clear(); return false; }
+        public bool ResultSEPABestand(int ReqNr) => Ergebnis(ReqNr, Liste);
         public bool ResultSammelBestand(int ReqNr) { Liste.Clear(); return false; }
     }
 
@@ -367,20 +400,35 @@ namespace EvviDex
     {
         internal HbZahlVerkehr(MibelixHbci hb) : base(hb) { }
         public clsZVDaten Datei = new clsZVDaten();
-        public int Count => 0;
-        public clsZVDaten this[int i] => null;
-        public int GetBestand(int ID, string KontoNr, string BLZ, ref string UKonto, string IBAN, string BIC) => NichtAngeboten("HKBAZ");
-        public int Freigabe(int ID) => NichtAngeboten("HKDAF");
-        public int Loeschen(int ID) => NichtAngeboten("HKDAL");
-        public bool ResultBestand(int ReqNr) => false;
+        readonly List<clsZVDaten> liste = new List<clsZVDaten>();
+        public int Count => liste.Count;
+        public clsZVDaten this[int i] => liste[i - 1];
+        public int GetBestand(int ID, string KontoNr, string BLZ, ref string UKonto, string IBAN, string BIC) => Abfrage(ID, "HKBAZ", KontoNr, BLZ, IBAN);
+        public int Freigabe(int ID) => DateiAuftrag(ID, "HKZDF");
+        public int Loeschen(int ID) => DateiAuftrag(ID, "HKZDL");
+        public bool ResultBestand(int ReqNr) => Ergebnis(ReqNr, liste);
+        /// <summary>Release or deletion of the payment file in Datei (its account, order ID, sum and new execution date).</summary>
+        int DateiAuftrag(int ID, string kennung)
+        {
+            var d = new RenneDor.clsAuftragsDaten { Konto = Datei.Konto, Betrag = Datei.Betragssumme, AuftragsId = Datei.AuftragsID, AusfDatum = Datei.AusfDatumNeu };
+            Datei = new clsZVDaten();
+            return Hb.AddRequest(ID, kennung, d);
+        }
     }
 
     public class HbAuszug : HbTeil
     {
         internal HbAuszug(MibelixHbci hb) : base(hb) { }
         public RenneDor.clsKonto Konto = new RenneDor.clsKonto();
-        public int SetKAU(int ID) => NichtAngeboten("HKKAU");
-        public int SetEKA(int ID, string AusfTag, string AusfDatum) => NichtAngeboten("HKEKA");
+        public int SetKAU(int ID) => Abfrage(ID, "HKKAU", Konto.Nummer, Konto.BLZ, Konto.IBAN);
+        /// <summary>The statement with the number AusfTag of the year AusfDatum; "0" and "" ask for the next one.</summary>
+        public int SetEKA(int ID, string AusfTag, string AusfDatum)
+        {
+            int n = Abfrage(ID, "HKEKA", Konto.Nummer, Konto.BLZ, Konto.IBAN);
+            Hb.Reqs[n - 1].Daten.AusfTag = AusfTag ?? "";
+            Hb.Reqs[n - 1].Daten.AusfDatum = AusfDatum ?? "";
+            return n;
+        }
         public int SetEKP(int ID, string AusfTag, string AusfDatum) => NichtAngeboten("HKEKP");
     }
 
@@ -404,11 +452,13 @@ namespace EvviDex
         public string GetLog() => "";
     }
 
-    /// <summary>Depot answers; the stand-in bank keeps no depots, so there is never one to write.</summary>
+    /// <summary>Depot answers, written by the project's parser 037: the holdings of the last HKWPD and a securities order (MT502).</summary>
     public class ParserDepot
     {
-        public int WriteToDatabase(int KontoID, object Db) => 0;
-        public bool WriteOrderToDatabase(int KontoID, string Waehrung, ref int ID, bool edit, string MT502, object Db) => false;
+        internal Mibelix.Banco.Parser.MibelixDepot Depot = new Mibelix.Banco.Parser.MibelixDepot();
+        public int WriteToDatabase(int KontoID, object Db) => Depot.WriteToDatabase(KontoID, (Mibelix.Banco.Db.Connection)Db);
+        public bool WriteOrderToDatabase(int KontoID, string Waehrung, ref int ID, bool edit, string MT502, object Db) =>
+            new Mibelix.Banco.Parser.MibelixDepot().WriteOrderToDatabase(KontoID, Waehrung, ref ID, edit, MT502, (Mibelix.Banco.Db.Connection)Db);
     }
 
     public class HbRequests
@@ -431,6 +481,8 @@ namespace DrateNia
         internal List<clsSegment> Antworten = new List<clsSegment>();
         internal Dictionary<string, string> Daten2 = new Dictionary<string, string>();
         internal List<RenneDor.clsUmsatzDaten> Umsaetze = new List<RenneDor.clsUmsatzDaten>();
+        /// <summary>Answer entries: standing orders, payment files, depot holdings.</summary>
+        internal readonly List<object> Liste = new List<object>();
         public string TAN { get => Daten.TAN; set => Daten.TAN = value; }
         public int AntwortCount => Antworten.Count;
         public clsSegment get_Antwort(int i) => Antworten[i - 1];
@@ -459,11 +511,11 @@ namespace DrateNia
         public bool BezTANMediumErf;
     }
 
-    /// <summary>Bank parameters of the stand-in bank: its business transactions and its one TAN method.</summary>
+    /// <summary>Bank parameters of the stand-in bank: its business transactions and its TAN methods.</summary>
     public class clsBPD
     {
         readonly string name;
-        readonly clsTANVerfahren verf = new clsTANVerfahren();
+        static clsTANVerfahren[] Verf => EvviDex.Bank.StandInBank.TanVerfahren;
         internal clsBPD(string bankName) { name = bankName; }
         public string GetValue(enBPDValues Value, string BLZ = "", int HBCIVersion = 0, string Kennung = null)
         {
@@ -477,9 +529,9 @@ namespace DrateNia
             }
         }
         public bool GVAllowed(string GV) => EvviDex.Bank.StandInBank.GVs.Split(';').Contains(GV);
-        public int TANVerfahrenCount() => 1;
-        public clsTANVerfahren TANVerfahren(int Index) => Index == 1 ? verf : null;
-        public clsTANVerfahren TANVerfByNumber(string Number) => Number == verf.Verfahren ? verf : null;
+        public int TANVerfahrenCount() => Verf.Length;
+        public clsTANVerfahren TANVerfahren(int Index) => Index >= 1 && Index <= Verf.Length ? Verf[Index - 1] : null;
+        public clsTANVerfahren TANVerfByNumber(string Number) => Verf.FirstOrDefault(v => v.Verfahren == Number);
     }
 }
 

@@ -1,22 +1,33 @@
 // Stand-in for the bank behind the banking engine EvviDex.MibelixHbci (see MibelixHbci.cs): its users, accounts,
-// balances and bookings live in an XML file (Bank.xml). It answers balance and statement fetches from the file
-// (MT940/MT942 text for the project's parser) and books transfers into it after checking the TAN. The EBICS and PayPal
-// stand-ins (stubs/Ebics, stubs/PayPal) use the same bank.
+// balances, bookings, standing orders, payment files awaiting release and securities depots live in an XML file
+// (Bank.xml). It answers fetches from the file (MT940/MT942 text for the project's parser, monthly statements,
+// standing orders, payment files, depot holdings) and books orders into it after checking the TAN. The EBICS and
+// PayPal stand-ins (stubs/Ebics, stubs/PayPal) use the same bank.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Mibelix.Banco.Parser;
 
 namespace EvviDex.Bank
 {
     internal class StandInBank
     {
         /// <summary>Business transactions the bank offers (BPD).</summary>
-        internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE";
-        static readonly string[] Ueberweisungen = { "HKCCS", "HKCSE", "HKCUM" };
+        internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE";
+        /// <summary>Payments, booked once (the direct debit HKDSE as a credit).</summary>
+        static readonly string[] Zahlungen = { "HKCCS", "HKCSE", "HKCUM", "HKIPZ", "HKDSE", "HKAUB", "HKAUP" };
+        /// <summary>Orders that need a TAN.</summary>
+        static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO" }).ToArray();
+        /// <summary>The TAN methods: two-step with a start code (920), chipTAN optical (921) and chipTAN USB (922).</summary>
+        internal static readonly DrateNia.clsTANVerfahren[] TanVerfahren = {
+            new DrateNia.clsTANVerfahren(),
+            new DrateNia.clsTANVerfahren { Verfahren = "921", TechID = "HHD1.3.0OPT", Name = "chipTAN optisch", Text = "Bitte halten Sie Ihren TAN-Generator an die Grafik und geben Sie die angezeigte TAN ein." },
+            new DrateNia.clsTANVerfahren { Verfahren = "922", TechID = "HHD1.3.0USB", Name = "chipTAN USB", Text = "Bitte stecken Sie Ihre Karte in den chipTAN-USB-Leser und geben Sie die TAN ein." } };
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         readonly string path;
         readonly XDocument doc;
@@ -75,11 +86,19 @@ namespace EvviDex.Bank
             string kopf(string k, int nr, int v) => k + ":" + nr + ":" + v + ":4+1+1+0";
             var l = new List<string> {
                 "HIBPA:2:3:4+" + BPDVersion + "+280:" + BLZ + "+" + Name + "+" + GVs.Split(';').Length + "+1+" + hbciVersion + "+0",
-                kopf("HIPINS", 3, 1) + "+5:20:6:Benutzerkennung:Kunden-ID:HKSAL:N:HKKAZ:N:HKCCS:J:HKCSE:J:HKCUM:J:HKTAB:N:HKPAE:J",
-                // one two-step method 920 (field layout as MibelixBPD reads HITANS version 6)
-                kopf("HITANS", 4, 6) + "+J:N:0:920:2:chipTAN:6:1:Stand-in TAN-Generator:6:N:Startcode in den TAN-Generator eingeben:N:N:N:N:N:N:00:0:N:0:1:N",
-                kopf("HISALS", 5, 7), kopf("HIKAZS", 6, 7) + "+365:J:N", kopf("HICCSS", 7, 1) + "+0", kopf("HICSES", 8, 1) + "+1:365",
-                kopf("HICUMS", 9, 1) + "+0", kopf("HITABS", 10, 4) + "+N", kopf("HIPAES", 11, 1) };
+                kopf("HIPINS", 3, 1) + "+5:20:6:Benutzerkennung:Kunden-ID:" + string.Join(":", GVs.Split(';').Except(new[] { "HKTAN", "HKIDN", "HKVVB", "HKSYN" })
+                    .Select(g => g + ":" + (MitTan.Contains(g) || g == "HKPAE" ? "J" : "N"))),
+                // the TAN methods (field layout as MibelixBPD reads HITANS version 6)
+                kopf("HITANS", 4, 6) + "+J:N:0:" + string.Join(":", TanVerfahren.Select(v => v.Verfahren + ":2:" + v.TechID + ":6:1:" + v.Name + ":6:N:" + v.Text + ":N:N:N:N:N:N:00:0:N:0:1:N")) };
+            // the parameter segments of the business transactions: kennung:version[+parameters]
+            string[] gv = { "HISALS:7", "HIKAZS:7+365:J:N", "HICCSS:1+0", "HICSES:1+1:365", "HICUMS:1+0", "HITABS:4+N", "HIPAES:1", "HIIPZS:1+0",
+                "HIDSES:1+1:30", "HIAUBS:1", "HIAUPS:1", "HICDES:1+1:360", "HICDNS:1+1:360", "HICDLS:1", "HICDBS:1+N", "HIEKAS:3+1", "HIKAUS:1",
+                "HIBAZS:1", "HIZDFS:1", "HIZDLS:1", "HIWPDS:5", "HIWPOS:3+GDAY:GTMO" };
+            for (int i = 0; i < gv.Length; i++)
+            {
+                string[] t = gv[i].Split(new[] { '+' }, 2);
+                l.Add(kopf(t[0].Substring(0, 6), 5 + i, int.Parse(t[0].Substring(7))) + (t.Length > 1 ? "+" + t[1] : ""));
+            }
             return string.Join("\r\n", l.Select(x => x + "'")) + "\r\n";
         }
 
@@ -114,8 +133,22 @@ namespace EvviDex.Bank
                 text = code == "3010" ? "Keine Umsätze im Zeitraum vorhanden" : "Auftrag ausgeführt";
                 return code == "3010" ? HbStatus.HbWarning : HbStatus.HbSuccess;
             }
-            if (Ueberweisungen.Contains(r.Kennung)) return Ueberweisung(hb, r, konto, out code, out text);
             code = "0020"; text = "Auftrag ausgeführt";
+            switch (r.Kennung)
+            {
+                case "HKCDB": r.Liste.AddRange(konto.Elements("Dauerauftrag").Select(DaDaten)); break;
+                case "HKBAZ": r.Liste.AddRange(konto.Elements("Datei").Select(f => ZvDaten(f, konto))); break;
+                case "HKWPD": r.Liste.Add(Depot(konto)); break;
+                case "HKEKA":
+                case "HKKAU": return Auszug(r, konto, out code, out text);
+                case "HKCDE":
+                case "HKCDN":
+                case "HKCDL": return Dauerauftrag(hb, r, konto, out code, out text);
+                case "HKZDF":
+                case "HKZDL": return Zahlungsdatei(hb, r, konto, out code, out text);
+                case "HKWPO": return Wertpapierorder(hb, r, konto, out code, out text);
+                default: if (Zahlungen.Contains(r.Kennung)) return Zahlung(hb, r, konto, out code, out text); break;
+            }
             return HbStatus.HbSuccess;
         }
 
@@ -127,29 +160,197 @@ namespace EvviDex.Bank
             return (int)(((long)Math.Round(Math.Abs(betrag) * 100) * 7 + rest) % 1000000);
         }
 
-        HbStatus Ueberweisung(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        /// <summary>
+        /// Asks for the TAN through the callback of the user's TAN method: two-step (5) with the start code in the text,
+        /// chipTAN optical (10: text, NUL, HHD 1.3 challenge) or chipTAN USB (15: the HHD challenge). The challenge holds
+        /// the start code, the last ten digits of the other account and the amount, each after its two-digit length, the
+        /// whole after the length of the rest. For each method the right TAN is (start code + TanGeheimnis) mod 1000000.
+        /// </summary>
+        bool TanRichtig(MibelixHbci hb, DrateNia.clsRequestDaten r, decimal betrag, string empf, out string code, out string text)
+        {
+            string start = StartCode(betrag, empf).ToString("000000");
+            if (string.IsNullOrEmpty(r.TAN))
+            {
+                string ziffern = new string(empf.Where(char.IsDigit).ToArray());
+                string hhd = string.Concat(new[] { start, ziffern.Substring(Math.Max(0, ziffern.Length - 10)), Fmt(betrag) }.Select(t => t.Length.ToString("00") + t));
+                hhd = hhd.Length.ToString("00") + hhd;
+                string info = r.Kennung + " " + Fmt(betrag) + " " + r.Daten.Betrag.Währung + " an " + empf;
+                string techId = (TanVerfahren.FirstOrDefault(v => hb.User.TANVerfahren.StartsWith(v.Verfahren)) ?? TanVerfahren[0]).TechID;
+                if (techId.EndsWith("OPT")) hb.Cb(10, info + "\0" + hhd);
+                else if (techId.EndsWith("USB")) hb.Cb(15, hhd);
+                else hb.Cb(5, info + Environment.NewLine + "Startcode: " + start);
+            }
+            int geheim = (int?)FindUser(hb.User.Benutzer).Attribute("TanGeheimnis") ?? 0;
+            code = "0010"; text = "Auftrag entgegengenommen";
+            if (string.IsNullOrEmpty(r.TAN)) { code = "9942"; text = "Keine TAN eingegeben - Auftrag nicht ausgeführt"; return false; }
+            if (r.TAN.Trim() != ((int.Parse(start) + geheim) % 1000000).ToString("000000")) { code = "9941"; text = "TAN ungültig - Auftrag nicht ausgeführt"; return false; }
+            return true;
+        }
+
+        static string A(XElement x, string name) => (string)x?.Attribute(name) ?? "";
+        static string Empf(RenneDor.clsKonto k) => k.IBAN != "" ? k.IBAN : k.Nummer;
+        static string Bic(RenneDor.clsKonto k) => k.BIC != "" ? k.BIC : k.BLZ;
+        static decimal Verfuegbar(XElement konto) => SaldoBis(konto, DateTime.MaxValue) + Betrag(A(konto, "Kreditlinie"));
+        static string NeueID() => Guid.NewGuid().ToString("N").Substring(0, 12).ToUpperInvariant();
+        static XElement Buchung(DateTime datum, decimal betrag, string name, string iban, string bic, string vwz) =>
+            new XElement("Buchung", new XAttribute("Datum", datum.ToString("yyyyMMdd")), new XAttribute("Betrag", betrag.ToString("0.00", Inv)),
+                new XAttribute("Name", name ?? ""), new XAttribute("IBAN", iban ?? ""), new XAttribute("BIC", bic ?? ""), new XAttribute("VWZ", vwz ?? ""));
+
+        /// <summary>A payment, booked on its execution date (not before today) after the TAN: a direct debit (HKDSE) as a credit,
+        /// the others as debits within the balance and credit line; another currency at the bank's rate (Kurs: units per EUR).</summary>
+        HbStatus Zahlung(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
         {
             var d = r.Daten;
             decimal betrag = Betrag(d.Betrag.Wert);
-            string empf = d.GegenKonto.IBAN != "" ? d.GegenKonto.IBAN : d.GegenKonto.Nummer;
-            if (betrag <= 0 || empf == "") { code = "9050"; text = "Betrag oder Empfängerkonto fehlt"; return HbStatus.HbError; }
+            string empf = Empf(d.GegenKonto), w = d.Betrag.Währung;
+            decimal kurs = w == "" || w == (A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung")) ? 1m
+                : Betrag(A(Root.Elements("Kurs").FirstOrDefault(k => A(k, "Waehrung") == w), "ProEUR"));
+            if (betrag <= 0 || empf == "" || kurs == 0) { code = "9050"; text = "Betrag, Währung oder Empfängerkonto fehlt"; return HbStatus.HbError; }
+            decimal gebucht = Math.Round(betrag / kurs, 2) * (r.Kennung == "HKDSE" ? 1 : -1);
+            if (-gebucht > Verfuegbar(konto)) { code = "9340"; text = "Kontodeckung nicht ausreichend"; return HbStatus.HbError; }
+            if (!TanRichtig(hb, r, betrag, empf, out code, out text)) return HbStatus.HbError;
             DateTime ausf = Datum(d.AusfDatum, DateTime.Today);
-            if (ausf < DateTime.Today) ausf = DateTime.Today;
-            decimal verfuegbar = SaldoBis(konto, DateTime.MaxValue) + Betrag((string)konto.Attribute("Kreditlinie"));
-            if (betrag > verfuegbar) { code = "9340"; text = "Kontodeckung nicht ausreichend"; return HbStatus.HbError; }
+            Buche(konto, Buchung(ausf < DateTime.Today ? DateTime.Today : ausf, gebucht, d.GegenName.GetAll(), empf, Bic(d.GegenKonto), d.Vwz.GetAll()), d.Name.GetAll());
+            return HbStatus.HbSuccess;
+        }
 
-            int start = StartCode(betrag, empf);
-            if (string.IsNullOrEmpty(r.TAN))
-                hb.Cb(5, "Überweisung " + Fmt(betrag) + " " + d.Betrag.Währung + " an " + empf + Environment.NewLine + "Startcode: " + start.ToString("000000"));
-            int geheim = (int?)hb.Bank.FindUser(hb.User.Benutzer).Attribute("TanGeheimnis") ?? 0;
-            string soll = ((start + geheim) % 1000000).ToString("000000");
-            if (string.IsNullOrEmpty(r.TAN)) { code = "9942"; text = "Keine TAN eingegeben - Auftrag nicht ausgeführt"; return HbStatus.HbError; }
-            if (r.TAN.Trim() != soll) { code = "9941"; text = "TAN ungültig - Auftrag nicht ausgeführt"; return HbStatus.HbError; }
+        /// <summary>The standing orders the bank holds for the account (Dauerauftrag): HKCDE sets one up, HKCDN changes and HKCDL
+        /// deletes the one with the order's AuftragsId.</summary>
+        HbStatus Dauerauftrag(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            var d = r.Daten;
+            var da = r.Kennung == "HKCDE" ? new XElement("Dauerauftrag", new XAttribute("AuftragsID", NeueID()))
+                : konto.Elements("Dauerauftrag").FirstOrDefault(x => A(x, "AuftragsID") == d.AuftragsId);
+            decimal betrag = Betrag(d.Betrag.Wert);
+            string empf = Empf(d.GegenKonto);
+            code = "9050"; text = "Betrag, Empfängerkonto oder erste Ausführung fehlt";
+            if (da == null) { code = "9120"; text = "Dauerauftrag " + d.AuftragsId + " ist nicht vorhanden"; return HbStatus.HbError; }
+            if (r.Kennung != "HKCDL" && (betrag <= 0 || empf == "" || d.ErstmalsAusf == "")) return HbStatus.HbError;
+            if (!TanRichtig(hb, r, betrag, empf, out code, out text)) return HbStatus.HbError;
+            if (r.Kennung == "HKCDL") { da.Remove(); return HbStatus.HbSuccess; }
+            if (da.Parent == null) konto.Add(da);
+            foreach (var (n, v) in new[] { ("Name", d.GegenName.GetAll()), ("IBAN", empf), ("BIC", Bic(d.GegenKonto)), ("Betrag", betrag.ToString("0.00", Inv)),
+                ("VWZ", d.Vwz.GetAll()), ("Erstmals", d.ErstmalsAusf), ("Letztmals", d.LetztmalsAusf), ("ZeitEinheit", d.ZeitEinheit), ("Turnus", d.Turnus), ("AusfTag", d.AusfTag) })
+                da.SetAttributeValue(n, v);
+            d.AuftragsId = A(da, "AuftragsID");
+            return HbStatus.HbSuccess;
+        }
 
-            string name = d.GegenName.GetAll(), vwz = d.Vwz.GetAll();
-            Buche(konto, new XElement("Buchung", new XAttribute("Datum", ausf.ToString("yyyyMMdd")), new XAttribute("Betrag", (-betrag).ToString("0.00", Inv)),
-                new XAttribute("Name", name), new XAttribute("IBAN", empf), new XAttribute("BIC", d.GegenKonto.BLZ), new XAttribute("VWZ", vwz)), d.Name.GetAll());
-            code = "0010"; text = "Auftrag entgegengenommen";
+        /// <summary>A standing order as the engine hands it to the program (HICDB); the payee's name is in Name and GegenName.</summary>
+        static RenneDor.clsAuftragsDaten DaDaten(XElement da)
+        {
+            var a = new RenneDor.clsAuftragsDaten { Kennung = "HKCDB", AuftragsId = A(da, "AuftragsID"), ErstmalsAusf = A(da, "Erstmals"), LetztmalsAusf = A(da, "Letztmals"),
+                ZeitEinheit = A(da, "ZeitEinheit"), Turnus = A(da, "Turnus"), AusfTag = A(da, "AusfTag") };
+            a.GegenKonto.IBAN = A(da, "IBAN"); a.GegenKonto.BIC = A(da, "BIC");
+            a.Name[1] = a.GegenName[1] = A(da, "Name");
+            a.Vwz[1] = A(da, "VWZ");
+            a.Betrag.Wert = Fmt(BBetrag(da));
+            return a;
+        }
+
+        /// <summary>A payment file awaiting release (Datei with its Posten) as HKBAZ lists it.</summary>
+        EvviDex.clsZVDaten ZvDaten(XElement f, XElement konto)
+        {
+            var z = new EvviDex.clsZVDaten { AuftragsID = A(f, "AuftragsID"), AusfDatum = A(f, "AusfDatum"), DateiID = A(f, "DateiID"), Einreichername = A(f, "Einreichername"),
+                ErstellDatum = A(f, "ErstellDatum"), Hashwert = A(f, "Hashwert"), AnzahlSaetze = f.Elements("Posten").Count(), DateiFormat = (int?)f.Attribute("Format") ?? 0,
+                Gutschrift = A(f, "Gutschrift") == "J" };
+            z.Konto.Nummer = A(konto, "Nummer"); z.Konto.IBAN = A(konto, "IBAN"); z.Konto.BLZ = BLZ;
+            z.Betragssumme.Wert = Fmt(f.Elements("Posten").Sum(BBetrag));
+            return z;
+        }
+
+        /// <summary>HKZDF releases the payment file with the order's AuftragsId: its items are booked on the new execution date
+        /// (else the file's, not before today), a credit-transfer file (Gutschrift) as debits, a direct-debit file as credits.
+        /// HKZDL deletes it.</summary>
+        HbStatus Zahlungsdatei(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            var f = konto.Elements("Datei").FirstOrDefault(x => A(x, "AuftragsID") == r.Daten.AuftragsId);
+            code = "9120"; text = "Zahlungsverkehrsdatei " + r.Daten.AuftragsId + " ist nicht vorhanden";
+            if (f == null || !TanRichtig(hb, r, f.Elements("Posten").Sum(BBetrag), A(konto, "Nummer"), out code, out text)) return HbStatus.HbError;
+            DateTime ausf = Datum(r.Daten.AusfDatum, Datum(A(f, "AusfDatum"), DateTime.Today));
+            if (r.Kennung == "HKZDF")
+                foreach (var p in f.Elements("Posten"))
+                    Buche(konto, Buchung(ausf < DateTime.Today ? DateTime.Today : ausf, A(f, "Gutschrift") == "J" ? -BBetrag(p) : BBetrag(p), A(p, "Name"), A(p, "IBAN"),
+                        A(p, "BIC"), A(p, "VWZ")), A(f, "Einreichername"));
+            f.Remove();
+            return HbStatus.HbSuccess;
+        }
+
+        XElement Wertpapier(string isin, string wkn) =>
+            Root.Elements("Wertpapier").FirstOrDefault(x => (isin != "" && A(x, "ISIN") == isin) || (wkn != "" && A(x, "WKN") == wkn));
+
+        /// <summary>The holdings of a depot account (Bestand) valued at the bank's prices (Wertpapier), as 037 MibelixDepot takes them.</summary>
+        MibelixDepot Depot(XElement konto)
+        {
+            var dep = new MibelixDepot { Waehrung = A(konto, "Waehrung"), SaldoDatum = DateTime.Today.ToString("yyyyMMdd"), SaldoZeit = DateTime.Now.ToString("HHmmss") };
+            decimal summe = 0;
+            foreach (var b in konto.Elements("Bestand"))
+            {
+                var wp = Wertpapier(A(b, "ISIN"), "");
+                decimal anzahl = Betrag(A(b, "Anzahl")), kurs = Betrag(A(wp, "Kurs"));
+                summe += anzahl * kurs;
+                dep.Add(new MibelixDepotdaten { ISIN = A(wp, "ISIN"), WKN = A(wp, "WKN"), WPName = A(wp, "Name"), Anzahl = (int)anzahl, AnzahlTyp = "UNIT",
+                    strAnzahl = anzahl.ToString("0.###", Inv).Replace('.', ','), Saldo = Fmt(anzahl * kurs), Waehrung = A(wp, "Waehrung"),
+                    Kurs = new MibelixKurs { Preis = Fmt(kurs), Waehrung = A(wp, "Waehrung"), Boerse = A(wp, "Boerse"), Datum = dep.SaldoDatum, Zeit = dep.SaldoZeit },
+                    Depotbestand = new MibelixDepotbestand { Waehrung = A(wp, "Waehrung"), Wertpapierart = A(wp, "Art"), Kaufdatum = A(b, "KaufDatum"),
+                        Kaufpreis = Fmt(Betrag(A(b, "KaufPreis"))), Faelligdatum = "" } });
+            }
+            dep.Saldo = Fmt(summe);
+            return dep;
+        }
+
+        /// <summary>A securities order (HKWPO, MT502 as 037 writes it): bought or sold at once at the bank's price, the holding changed
+        /// and the amount booked on the settlement account (the order's money account, else the depot's Verrechnungskonto).</summary>
+        HbStatus Wertpapierorder(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            string mt = r.Daten2.TryGetValue("MT502", out var s) ? s : "";
+            bool kauf = mt.Contains(":22H::BUSE//BUYI");
+            var id = Regex.Match(mt, @":35B:(?:ISIN (\w+)|/DE/(\w+))");
+            var wp = Wertpapier(id.Groups[1].Value, id.Groups[2].Value);
+            var bestand = konto.Elements("Bestand").FirstOrDefault(b => A(b, "ISIN") == A(wp, "ISIN"));
+            decimal anzahl = Betrag(Regex.Match(mt, @":36B::ORDR//\w*/([\d,]+)").Groups[1].Value), betrag = Math.Round(anzahl * Betrag(A(wp, "Kurs")), 2);
+            decimal neu = Betrag(A(bestand, "Anzahl")) + (kauf ? anzahl : -anzahl);
+            var geld = FindKonto(hb.User.Benutzer, r.Daten.GegenKonto.Nummer) ?? FindKonto(hb.User.Benutzer, A(konto, "Verrechnungskonto"));
+            if (wp == null || anzahl <= 0 || geld == null) { code = "9050"; text = "Wertpapier, Stückzahl oder Verrechnungskonto fehlt"; return HbStatus.HbError; }
+            if (neu < 0 || (kauf && betrag > Verfuegbar(geld))) { code = "9340"; text = kauf ? "Kontodeckung nicht ausreichend" : "Depotbestand nicht ausreichend"; return HbStatus.HbError; }
+            if (!TanRichtig(hb, r, betrag, A(wp, "ISIN"), out code, out text)) return HbStatus.HbError;
+            if (bestand == null)
+                konto.Add(bestand = new XElement("Bestand", new XAttribute("ISIN", A(wp, "ISIN")), new XAttribute("KaufPreis", A(wp, "Kurs")), new XAttribute("KaufDatum", DateTime.Today.ToString("yyyyMMdd"))));
+            if (neu == 0) bestand.Remove(); else bestand.SetAttributeValue("Anzahl", neu.ToString(Inv));
+            Buche(geld, Buchung(DateTime.Today, kauf ? -betrag : betrag, Name, "", "", (kauf ? "Wertpapierkauf " : "Wertpapierverkauf ") + anzahl.ToString("0.###", Inv) + " " + A(wp, "Name")));
+            r.Daten.AuftragsId = r.Daten.RefNr = NeueID();
+            return HbStatus.HbSuccess;
+        }
+
+        /// <summary>The account's statements: one for each past month with bookings, numbered by the month.</summary>
+        static List<DateTime> Auszuege(XElement konto)
+        {
+            DateTime monat = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+            return Buchungen(konto).Select(BDatum).Where(x => x < monat).Select(x => new DateTime(x.Year, x.Month, 1)).Distinct().OrderBy(x => x).ToList();
+        }
+
+        /// <summary>HKKAU lists the statements (HIKAU); HKEKA delivers one as MT940 (HIEKA): the one with the order's number (AusfTag)
+        /// and year (AusfDatum), without them the next one not yet picked up. The bank notes the last one picked up.</summary>
+        HbStatus Auszug(DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            var liste = Auszuege(konto);
+            DateTime abgeholt = Datum(A(konto, "AuszugAbgeholt"), DateTime.MinValue);
+            code = "0020"; text = "Auftrag ausgeführt";
+            if (r.Kennung == "HKKAU")
+            {
+                foreach (var m in liste)
+                    r.Antworten.Add(new DrateNia.clsSegment { Kennung = "HIKAU" }.Set("Kontoauszugsnummer", "", m.Month.ToString()).Set("Jahr", "", m.Year.ToString())
+                        .Set("Erstellungsdatum", "", m.AddMonths(1).ToString("yyyyMMdd")).Set("Format", "", "1").Set("Abgeholt", "", m <= abgeholt ? "J" : "N"));
+                return HbStatus.HbSuccess;
+            }
+            int.TryParse(r.Daten.AusfTag, out int nr);
+            DateTime a = nr > 0 ? liste.FirstOrDefault(m => m.Month == nr && m.Year.ToString() == r.Daten.AusfDatum) : liste.FirstOrDefault(m => m > abgeholt);
+            if (a == default(DateTime)) { code = "3010"; text = "Kein Kontoauszug vorhanden"; return HbStatus.HbWarning; }
+            DateTime bis = a.AddMonths(1).AddDays(-1);
+            r.Antworten.Add(new DrateNia.clsSegment { Kennung = "HIEKA" }.Set("Format", "", "1").Set("Zeitraum", "Von", a.ToString("yyyyMMdd"))
+                .Set("Zeitraum", "Bis", bis.ToString("yyyyMMdd")).Set("Kontoauszug", "", MT940(konto, a, bis, false)).Set("Jahr", "", a.Year.ToString())
+                .Set("Kontoauszugsnummer", "", a.Month.ToString()).Set("Erstellungsdatum", "", bis.AddDays(1).ToString("yyyyMMdd")));
+            if (a > abgeholt) konto.SetAttributeValue("AuszugAbgeholt", a.ToString("yyyyMMdd"));
             return HbStatus.HbSuccess;
         }
 
@@ -159,7 +360,7 @@ namespace EvviDex.Bank
         {
             konto.Add(buchung);
             string gegen = (string)buchung.Attribute("IBAN");
-            var ziel = Root.Elements("Konto").FirstOrDefault(k => (string)k.Attribute("IBAN") == gegen || (string)k.Attribute("Nummer") == gegen);
+            var ziel = Root.Elements("Konto").FirstOrDefault(k => gegen != "" && ((string)k.Attribute("IBAN") == gegen || (string)k.Attribute("Nummer") == gegen));
             if (ziel != null)
                 ziel.Add(new XElement(buchung.Name, buchung.Attribute("Datum"), new XAttribute("Betrag", (-BBetrag(buchung)).ToString("0.00", Inv)),
                     new XAttribute("Name", name ?? (string)konto.Attribute("Inhaber") ?? ""), new XAttribute("IBAN", (string)konto.Attribute("IBAN") ?? ""), new XAttribute("BIC", BIC), buchung.Attribute("VWZ")));

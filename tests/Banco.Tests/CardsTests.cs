@@ -40,7 +40,7 @@ namespace Banco.Tests
 
         [Theory]
         [InlineData("14", "1234567", "1234567890", "", "0D84011234567F0512345678907B")]
-        [InlineData("13", "91717556", "7110500000", "100,00", "130491717556057110500000463130302C303040")]
+        [InlineData("13", "91717556", "7110500000", "100,00", "130491717556057110500000163130302C303045")]
         public void Flickercode_ZurChallenge(string version, string startCode, string bde1, string bde2, string code)
         {
             Assert.Equal(code, FlickerCode.Berechne(version, startCode, bde1, bde2, ""));

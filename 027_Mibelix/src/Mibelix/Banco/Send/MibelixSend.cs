@@ -193,13 +193,24 @@ namespace Mibelix.Banco.Send
 
         public string GetLog() => Log.GetLog();
 
-        /// <summary>Shows the TAN window of the given kind with a test challenge.</summary>
+        /// <summary>
+        /// Shows the TAN window of the given kind with a test challenge: an HHD 1.3 challenge (start code, account of the
+        /// recipient, amount; each after its length, the whole after the length of the rest) for the flicker code or the
+        /// chipTAN-USB reader, and the sample transfer it stands for.
+        /// </summary>
         public void TestTan(frmTAN.eModus Modus)
         {
             frmTAN tan = new frmTAN();
             tan.Modus = Modus;
             tan.Challenge = "Test der TAN-Anzeige";
-            tan.ChaHHD = "";
+            tan.ChaHHD = "30" + "0891717556" + "107110500000" + "06100,00";
+            tan.AuftrDaten = new RenneDor.clsAuftragsDaten { Kennung = "HKCCS" };
+            tan.AuftrDaten.Konto.KontoName = "Testkonto";
+            tan.AuftrDaten.GegenName.set_Item(1, "Test-Empfänger");
+            tan.AuftrDaten.GegenKonto.Nummer = "DE02100100107110500000";
+            tan.AuftrDaten.GegenKonto.BLZ = "TESTDEFFXXX";
+            tan.AuftrDaten.Betrag.set_Wert("100,00");
+            tan.AuftrDaten.Vwz.set_Item(1, "Test der TAN-Anzeige");
             tan.ShowDialog();
         }
 

@@ -65,7 +65,10 @@ namespace Mibelix.Banco.Send {
                 case "HKBMB": ResultSepaSammelBestand(kennung, ReqNr, kontoID, status); break;
                 case "HKKAU":
                 case "HKEKA":
-                case "HKEKP": if (ok && found) AuszugSetNext(rsAufträge, kontoID); break;
+                case "HKEKP":
+                    if (ok) { if (kennung == "HKKAU") ResultKAU(ReqNr, kontoID); else ResultEKA(ReqNr, kontoID); }
+                    if (ok && found) AuszugSetNext(rsAufträge, kontoID);
+                    break;
                 default:
                     if (ok && found) {
                         ResultBestand(kennung, rsAufträge);
@@ -74,6 +77,62 @@ namespace Mibelix.Banco.Send {
                     break;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Writes the statements of the answer (HIEKA: number, year, period, format and the statement itself) into Auszüge,
+        /// into the entry the bank's list made for it or a new one, kept in the database (InDb 1) and marked unread (Flags 1).
+        /// </summary>
+        private static void ResultEKA(int ReqNr, int KontoID) {
+            for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++) {
+                DrateNia.clsSegment seg = Global.Hb.Request[ReqNr].get_Antwort(i);
+                RecordSet rs = AuszugEintrag(seg, KontoID);
+                rs.SetValue("DatumVon", seg.get_Value("Zeitraum", "Von"));
+                rs.SetValue("DatumBis", seg.get_Value("Zeitraum", "Bis"));
+                rs.SetLong("InDb", 1);
+                rs.SetValue("Auszug", seg.get_ValueBinary("Kontoauszug"));
+                rs.SetValue("AuszugName", "Auszug_" + rs.GetValue("Jahr") + "_" + rs.GetLong("AuszugsNummer") + (rs.GetLong("Format") == 3 ? ".pdf" : ".sta"));
+                rs.SetLong("Abholung", 1);
+                rs.SetLong("Flags", 1);
+                rs.Update();
+                rs.Close();
+            }
+        }
+
+        /// <summary>Writes the bank's list of statements (HIKAU) into Auszüge: an entry, not yet fetched, for each one not there.</summary>
+        private static void ResultKAU(int ReqNr, int KontoID) {
+            for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++) {
+                DrateNia.clsSegment seg = Global.Hb.Request[ReqNr].get_Antwort(i);
+                if (FindAuszug(seg.get_Value("Jahr"), MibelixProcs.StringToInt(seg.get_Value("Kontoauszugsnummer")), KontoID) == 0) {
+                    RecordSet rs = AuszugEintrag(seg, KontoID);
+                    rs.SetLong("InDb", 0);
+                    rs.SetLong("Abholung", seg.get_Value("Abgeholt") == "J" ? 1 : 0);
+                    rs.Update();
+                    rs.Close();
+                }
+            }
+        }
+
+        /// <summary>The Auszüge entry of the segment's statement (number and year): the one there, else a new one.</summary>
+        private static RecordSet AuszugEintrag(DrateNia.clsSegment seg, int KontoID) {
+            string jahr = seg.get_Value("Jahr");
+            int nr = MibelixProcs.StringToInt(seg.get_Value("Kontoauszugsnummer"));
+            int id = FindAuszug(jahr, nr, KontoID);
+            RecordSet rs = new RecordSet("SELECT * FROM Auszüge WHERE ID = @p0", Global.Db, id);
+            if (id == 0) {
+                rs.AddNew();
+                rs.SetLong("ID", clsDb.FindLastID("Auszüge") + 1);
+                rs.SetLong("KontoID", KontoID);
+                rs.SetValue("Jahr", jahr);
+                rs.SetLong("AuszugsNummer", nr);
+                rs.SetLong("Quittung", 0);
+                rs.SetLong("Flags", 0);
+                rs.SetValue("Erstellart", "HBCI/FinTS");
+                rs.SetValue("AuszugName", "");
+            }
+            rs.SetLong("Format", MibelixProcs.StringToInt(seg.get_Value("Format")));
+            rs.SetValue("Datum", seg.get_Value("Erstellungsdatum"));
+            return rs;
         }
 
         /// <summary>
