@@ -22,6 +22,7 @@ namespace Banco.Tests
     /// 008's API (NetApi) refuses a bad licence key and then lists no accounts.
     /// 040/008 are reached by name: they are only in the build once the parts they use compile.
     /// </summary>
+    [Collection("Comm")]   // sets MibelixOption.Paths
     public class EbicsTests
     {
         const int Status = 256;
@@ -93,9 +94,10 @@ namespace Banco.Tests
         static bool Sende(Connection db)
         {
             dynamic net = Activator.CreateInstance(T("Mibelix.Banco.NetClient.MibelixNet"), db);
-            // the worker's completion closes the window on the calling (UI) thread, as on the program's
-            SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
-            return net.Send(Status);
+            // on the tests' UI thread: the worker's completion closes the window there, as on the program's
+            Assert.True(UiThread.Run(() => (bool)net.Send(Status), out bool ok, out Exception fehler), "frmConnection still open");
+            if (fehler != null) throw new TargetInvocationException(fehler);
+            return ok;
         }
 
         [Fact]

@@ -6,6 +6,7 @@ using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
 using Xunit;
 
+[Collection("Comm")]   // sets MibelixOption.Paths
 public class OptionTests
 {
     // Alle Pfade (Programm, Einstellungen, Benutzer) in ein leeres Verzeichnis; FixData aus der Ausgabe.

@@ -20,6 +20,37 @@ using Xunit;
 namespace Banco.Tests
 {
     /// <summary>
+    /// The one thread on which the tests open Windows Forms windows (014 frmBrowser, 040 frmConnection): under Mono a modal
+    /// window on a second thread that uses Windows Forms never closes.
+    /// </summary>
+    static class UiThread
+    {
+        static readonly System.Collections.Concurrent.BlockingCollection<Action> Auftraege = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        static UiThread()
+        {
+            new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+                foreach (Action a in Auftraege.GetConsumingEnumerable()) a();
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Runs f there; false when it has not returned within 30 s (its window is still open).</summary>
+        public static bool Run<T>(Func<T> f, out T ergebnis, out Exception fehler)
+        {
+            T e = default(T);
+            Exception x = null;
+            var fertig = new ManualResetEventSlim();
+            Auftraege.Add(() => { try { e = f(); } catch (Exception ex) { x = ex; } fertig.Set(); });
+            bool ok = fertig.Wait(30000);
+            ergebnis = e;
+            fehler = x;
+            return ok;
+        }
+    }
+
+    /// <summary>
     /// The 019 DKB job against the stand-in bank site and control-file service (stubs/BankSite), down to the user's database.
     /// Under Mono the path 027 clsSsc.SSCSendNeu → MelvoVel.Send → Scrape_DKB.DoUmsaetze → SSCResultNeu cannot be compiled:
     /// SSCSendNeu and MelvoVel.pDoUmsaetze name MessageBox, MelvoVel.Send/Init and SSCResultNeu MibelixOption.MsgBox
@@ -28,6 +59,7 @@ namespace Banco.Tests
     /// StartScrapingByForm's steps (its own scraper wiring, settings, data source values, result handler → ReadUmsFromJson) and
     /// hands Global.Umsaetze and the balance to 037 MibelixWriteToDB as SSCResultNeu does.
     /// </summary>
+    [Collection("Comm")]   // sets MibelixOption.Paths
     public class ScrapingTests
     {
         const string Karte = "4748123412345678";
@@ -170,11 +202,8 @@ namespace Banco.Tests
                 scraper._RootUrl = skript.DocumentElement.GetAttribute("url");
                 typeof(Mibelix.Banco.Scraping.MibelixScraper).GetProperty("_reloadedFromCloud", Alle).SetValue(scraper, true);
 
-                bool ok = false;
-                Exception fehler = null;
-                var lauf = new Thread(() => { try { ok = scraper.pDoUmsaetzeBrowser("20261101", "20261130"); } catch (Exception e) { fehler = e; } }) { IsBackground = true };
-                lauf.Start();
-                Assert.True(lauf.Join(30000), "frmBrowser still open: " + string.Join(", ", site.Anfragen));
+                Assert.True(UiThread.Run(() => scraper.pDoUmsaetzeBrowser("20261101", "20261130"), out bool ok, out Exception fehler),
+                    "frmBrowser still open: " + string.Join(", ", site.Anfragen));
                 Assert.True(ok, fehler + scraper.Error.Text + scraper.GetLog());
                 Assert.Contains("GET /banking/logout", site.Anfragen);
                 var konto = scraper.Zugang.AccountList[0];
