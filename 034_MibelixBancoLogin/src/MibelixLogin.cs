@@ -219,11 +219,13 @@ namespace Mibelix.Banco.Login
             if (string.IsNullOrWhiteSpace(server)) return "";
             string db = MibelixOption.InputBox("SQL-Server-Umzug", "Name der Datenbank auf dem Server:", "BanCo8");
             if (string.IsNullOrWhiteSpace(db)) return "";
+            server = server.Trim();
+            db = db.Trim();
             new System.Xml.Linq.XElement("dbserverproperties",
-                new System.Xml.Linq.XElement("Server", server.Trim()),
-                new System.Xml.Linq.XElement("Database", db.Trim()),
+                new System.Xml.Linq.XElement("Server", server),
+                new System.Xml.Linq.XElement("Database", db),
                 new System.Xml.Linq.XElement("IntegratedSecurity", "true")).Save(Path.ChangeExtension(mUser.DbPath, ".alfsql8"));
-            var sb = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = server.Trim(), InitialCatalog = db.Trim(), IntegratedSecurity = true };
+            var sb = new System.Data.SqlClient.SqlConnectionStringBuilder { DataSource = server, InitialCatalog = db, IntegratedSecurity = true };
             return sb.ToString();
         }
 
