@@ -792,8 +792,8 @@ namespace Mibelix.Banco.Auswertung {
 				}
 			}
 			if (!bRet) {
-				// The message is suppressed in start mode. The result is false either way.
-				if (Global.gModus != Global.eModus.Start) MessageBox.Show("Diese Auswertung ergab keine Daten!", "Auswertung");
+				// The message is suppressed in start mode and for the budget page (its plan shows with an empty actual). The result is false either way.
+				if (Global.gModus != Global.eModus.Start && !Global.gbBudget) MessageBox.Show("Diese Auswertung ergab keine Daten!", "Auswertung");
 				return false;
 
 			} else {

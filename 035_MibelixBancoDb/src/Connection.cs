@@ -136,6 +136,13 @@ namespace Mibelix.Banco.Db
                 DbParameter p = cmd.CreateParameter();
                 p.ParameterName = Par(i);
                 p.Value = werte[i] ?? DBNull.Value;
+                // Microsoft.Data.Sqlite gibt längere Texte bis zum ersten '\0' weiter: solche Texte gehen als UTF-8-Bytes
+                // und werden in der Anweisung wieder zu Text, ganz.
+                if (DBType == eDBType.SQLite && werte[i] is string s && s.IndexOf('\0') >= 0)
+                {
+                    p.Value = Encoding.UTF8.GetBytes(s);
+                    cmd.CommandText = System.Text.RegularExpressions.Regex.Replace(cmd.CommandText, p.ParameterName + @"\b", "CAST(" + p.ParameterName + " AS TEXT)");
+                }
                 cmd.Parameters.Add(p);
             }
             return cmd;

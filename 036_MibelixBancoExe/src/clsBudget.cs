@@ -1649,8 +1649,10 @@ namespace Mibelix.Banco.Exe
 
         /// <summary>
         /// Soll der Budget-Einträge (Planung, Typ 0) je Kategorie für iMonate Monate ab von: Spalte COL gilt dem Datum
-        /// GetDateForAuswertung, ein Eintrag bringt GetAngepassteMonthlyAmount, bei individuellem Turnus
-        /// GetIndividuelMonthlyAmount mit dem Vorzeichen aus Betrag ("+"/"-"). Einträge einer Kategorie werden addiert.
+        /// GetDateForAuswertung. Ein Eintrag zählt ab dem Monat von Erstmals bis Letztmals, einmalig nur in seinem Monat,
+        /// sonst alle Turnus Monate ab Erstmals, mit dem Betrag aus GetAngepassteBetrag (die Anpassung des Formulars, fünf
+        /// Felder); bei individuellem Turnus jeden Monat GetIndividuelMonthlyAmount mit dem Vorzeichen aus Betrag ("+"/"-").
+        /// Einträge einer Kategorie werden addiert.
         /// </summary>
         public static Dictionary<int, double[]> GetSollWerte(DateTime von, int iMonate)
         {
@@ -1662,14 +1664,17 @@ namespace Mibelix.Banco.Exe
                 {
                     int kat = rs.GetLong("KatID"), turnus = rs.GetLong("Turnus");
                     string betrag = rs.GetValue("Betrag");
-                    DateTime letzt = MibelixProcs.ConvHbci2Date(rs.GetValue("Letztmals"));
+                    DateTime letzt = MibelixProcs.ConvHbci2Date(rs.GetValue("Letztmals")), erst = MibelixProcs.ConvHbci2Date(rs.GetValue("Erstmals"));
                     if (!werte.ContainsKey(kat)) werte[kat] = new double[iMonate];
                     for (int col = 0; col < iMonate; col++)
                     {
                         DateTime d = GetDateForAuswertung(von, von, true, col);
-                        werte[kat][col] += turnus == TURNUS_INDIVIDUELL_NUM
-                            ? (betrag == "-" ? -1 : 1) * GetIndividuelMonthlyAmount(rs.GetValue("Individuell"), MibelixProcs.ConvHbci2Date(rs.GetValue("Erstmals")), d, letzt, true, rs.GetValue("Anpassung"), col == 0)
-                            : GetAngepassteMonthlyAmount(MibelixProcs.BetragWert(betrag), rs.GetValue("Anpassung"), turnus, rs.GetValue("Erstmals"), letzt, d, true);
+                        int m = (d.Year - erst.Year) * 12 + d.Month - erst.Month;
+                        if (m < 0 || letzt < d && letzt.Year > 1920) continue;
+                        if (turnus == TURNUS_INDIVIDUELL_NUM)
+                            werte[kat][col] += (betrag == "-" ? -1 : 1) * GetIndividuelMonthlyAmount(rs.GetValue("Individuell"), erst, d, letzt, true, rs.GetValue("Anpassung"), col == 0);
+                        else if (turnus == 0 ? m == 0 : turnus > 0 && m % turnus == 0)
+                            werte[kat][col] += MibelixProcs.BetragWert(GetAngepassteBetrag(d, betrag, turnus, erst, letzt, rs.GetValue("Anpassung"), ""));
                     }
                     rs.MoveNext();
                 }
