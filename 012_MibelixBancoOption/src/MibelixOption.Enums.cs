@@ -117,9 +117,10 @@ namespace Mibelix.Banco.Option
             NewAuftrag = 0, TestError = 3, OK = 4, NewOpen = 5
         }
 
+        /// <summary>Sammelauftrag: Aufträge.Typ of a queued batch order, the queue (Typ 0) that 027 FillRequests sends.</summary>
         public enum mibelixJobsTyp
         {
-            Sammelauftrag = 10, Sepa = 11
+            Sammelauftrag = 0, Sepa = 11
         }
 
         public enum mibelixJobsStatus

@@ -3,8 +3,8 @@ namespace Mibelix.Banco.Exe
     /// <summary>Typ- und Statuswerte der Aufträge und Sammelaufträge.</summary>
     public static class clsAuftrag
     {
-        /// <summary>Aufträge.Typ 0 = noch zu senden; Sammelaufträge.Typ 256 = bei der Bank geführter Bestand (FrmSammelBestand).</summary>
-        public enum eAuftragsTyp { Auftrag = 0, BKK_Auftrag = 256 }
+        /// <summary>Aufträge.Typ 0 = noch zu senden; Sammelaufträge.Typ 10 = bei der Bank geführter Bestand (FrmSammelBestand).</summary>
+        public enum eAuftragsTyp { Auftrag = 0, BKK_Auftrag = 10 }
 
         /// <summary>Sammelaufträge.Status 0 = offen.</summary>
         public enum eStatusArt { Unerledigt = 0 }

@@ -45,7 +45,9 @@ namespace Mibelix.Banco.Procs
         Bauspar = 128, Bausparvertrag = 128, alfsSpar = 128,
         // credit card
         KTO_KREDITKARTE = 256, Kreditkarte = 256, CreditCard = 256, eCredit = 256, eGiroCredit = 256, eVis = 256,
-        mibelixVisa = 256, atMaster = 256,
+        mibelixVisa = 256,
+        // Sammelaufträge.Typ of the batch orders the bank holds (027 clsDb.WriteSammelBestandToDb writes them, 036 FrmSammelBestand lists them)
+        atMaster = 10,
         // account in a foreign currency / at a foreign institute
         KTO_FOREIGN = 512, Fremd = 512, Currency = 512,
         // other online accounts: savings, call money, fixed term, loans

@@ -329,8 +329,26 @@ namespace EvviDex
         internal List<RenneDor.clsAuftragsDaten> Posten = new List<RenneDor.clsAuftragsDaten>();
         public int Count => Posten.Count;
         public void Clear() { Posten.Clear(); Auftrag = new RenneDor.clsAuftragsDaten(); }
-        public void Add(ref string Kennung) { Auftrag.Kennung = Kennung; Posten.Add(Auftrag); Auftrag = new RenneDor.clsAuftragsDaten(); }
-        public int SetIt(int ID, ref string Kennung) => NichtAngeboten(Kennung);
+        /// <summary>Takes over the item the program filled into Hb.Auftrag.Daten (payee, amount, purpose, mandate).</summary>
+        public void Add(ref string Kennung)
+        {
+            var d = Hb.Auftrag.Daten;
+            var p = new RenneDor.clsAuftragsDaten { Kennung = Kennung, MandatsRef = d.MandatsRef, EndToEndId = d.EndToEndId };
+            p.GegenKonto.Nummer = d.GegenKonto.Nummer; p.GegenKonto.BLZ = d.GegenKonto.BLZ; p.GegenKonto.IBAN = d.GegenKonto.IBAN; p.GegenKonto.BIC = d.GegenKonto.BIC;
+            p.Betrag.Wert = d.Betrag.Wert; p.Betrag.Währung = d.Betrag.Währung;
+            p.GegenName[1] = d.GegenName.GetAll(); p.Vwz[1] = d.Vwz.GetAll();
+            Posten.Add(p);
+        }
+        /// <summary>Registers the batch: the header in Auftrag (account, sum, date) with its items; starts fresh buffers.</summary>
+        public int SetIt(int ID, ref string Kennung)
+        {
+            if (!Bank.StandInBank.GVs.Split(';').Contains(Kennung)) return NichtAngeboten(Kennung);
+            int n = Hb.AddRequest(ID, Kennung, Auftrag);
+            Hb.Reqs[n - 1].Liste.AddRange(Posten);
+            Clear();
+            Hb.Auftrag.Daten = new RenneDor.clsAuftragsDaten();
+            return n;
+        }
         public int SendDirekt(int ID, ref string Kennung, ref string PainDescriptor, ref string Xml) => NichtAngeboten(Kennung);
     }
 
@@ -379,12 +397,12 @@ namespace EvviDex
         internal List<RenneDor.clsAuftragsDaten> Liste = new List<RenneDor.clsAuftragsDaten>();
         public int Count => Liste.Count;
         public RenneDor.clsAuftragsDaten this[int i] => Liste[i - 1];
-        /// <summary>Only the standing orders (HKCDB) are offered; Konto is "number:BLZ".</summary>
+        /// <summary>Standing orders (HKCDB), held scheduled orders (HKCSB, HKDBS) and batches (HKCMB, HKBMB, HKDMB); Konto is "number:BLZ" or empty.</summary>
         public int SetGVSEPABestand(string Kennung, int ID, bool bAlle, string IBAN, string BIC, string Konto) =>
-            Kennung == "HKCDB" ? Abfrage(ID, Kennung, (Konto ?? "").Split(':')[0], "", IBAN) : NichtAngeboten(Kennung);
+            Bank.StandInBank.GVs.Split(';').Contains(Kennung) ? Abfrage(ID, Kennung, (Konto ?? "").Split(':')[0], "", IBAN) : NichtAngeboten(Kennung);
         public int SetGVSammelBestand(int ID, bool bTerminiert, string KontoNr, string BLZ, string UKonto) => NichtAngeboten(bTerminiert ? "HKSLB" : "HKTSB");
         public bool ResultSEPABestand(int ReqNr) => Ergebnis(ReqNr, Liste);
-        public bool ResultSammelBestand(int ReqNr) { Liste.Clear(); return false; }
+        public bool ResultSammelBestand(int ReqNr) => Ergebnis(ReqNr, Liste);
     }
 
     public class clsZVDaten

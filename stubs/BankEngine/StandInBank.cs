@@ -1,5 +1,5 @@
 // Stand-in for the bank behind the banking engine EvviDex.MibelixHbci (see MibelixHbci.cs): its users, accounts,
-// balances, bookings, standing orders, payment files awaiting release and securities depots live in an XML file
+// balances, bookings, standing orders, held scheduled orders and batches, payment files awaiting release and securities depots live in an XML file
 // (Bank.xml). It answers fetches from the file (MT940/MT942 text for the project's parser, monthly statements,
 // standing orders, payment files, depot holdings) and books orders into it after checking the TAN. The EBICS and
 // PayPal stand-ins (stubs/Ebics, stubs/PayPal) use the same bank.
@@ -18,11 +18,16 @@ namespace EvviDex.Bank
     internal class StandInBank
     {
         /// <summary>Business transactions the bank offers (BPD).</summary>
-        internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE";
+        internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE"
+            + ";HKBSE;HKDSC;HKCSB;HKCSA;HKCSL;HKDBS;HKDSA;HKDSL;HKDSW;HKCCM;HKCME;HKIPM;HKDME;HKBME;HKDMC;HKCMB;HKBMB;HKDMB;HKCML;HKBML;HKDML";
         /// <summary>Payments, booked once (the direct debit HKDSE as a credit).</summary>
-        static readonly string[] Zahlungen = { "HKCCS", "HKCSE", "HKCUM", "HKIPZ", "HKDSE", "HKAUB", "HKAUP" };
+        static readonly string[] Zahlungen = { "HKCCS", "HKCSE", "HKCUM", "HKIPZ", "HKDSE", "HKAUB", "HKAUP", "HKBSE", "HKDSC" };
+        /// <summary>Direct debits, single and batch, booked as credits.</summary>
+        static readonly string[] Lastschriften = { "HKDSE", "HKBSE", "HKDSC", "HKDME", "HKBME", "HKDMC" };
+        /// <summary>Changes and deletions of held orders, objections to a direct debit; batch orders.</summary>
+        static readonly string[] Aenderungen = { "HKCSA", "HKCSL", "HKDSA", "HKDSL", "HKDSW", "HKCML", "HKBML", "HKDML" }, Sammler = { "HKCCM", "HKCME", "HKIPM", "HKDME", "HKBME", "HKDMC" };
         /// <summary>Orders that need a TAN.</summary>
-        static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO" }).ToArray();
+        static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO" }).Concat(Aenderungen).Concat(Sammler).ToArray();
         /// <summary>The TAN methods: two-step with a start code (920), chipTAN optical (921) and chipTAN USB (922).</summary>
         internal static readonly DrateNia.clsTANVerfahren[] TanVerfahren = {
             new DrateNia.clsTANVerfahren(),
@@ -38,7 +43,7 @@ namespace EvviDex.Bank
         internal int BPDVersion => (int?)Root.Attribute("BPDVersion") ?? 1;
         internal int UPDVersion => (int?)Root.Attribute("UPDVersion") ?? 1;
 
-        StandInBank(string p) { path = p; doc = XDocument.Load(p); }
+        StandInBank(string p) { path = p; doc = XDocument.Load(p); Faellige(); }
 
         /// <summary>The bank at the address: an existing file there, else BankEngine/Bank.xml beside the library.</summary>
         internal static StandInBank Open(string address)
@@ -147,6 +152,10 @@ namespace EvviDex.Bank
                 case "HKZDF":
                 case "HKZDL": return Zahlungsdatei(hb, r, konto, out code, out text);
                 case "HKWPO": return Wertpapierorder(hb, r, konto, out code, out text);
+                case "HKCSB": case "HKDBS": case "HKCMB": case "HKBMB": case "HKDMB": r.Liste.AddRange(Gehaltene(konto, r.Kennung)); break;
+                case "HKCSA": case "HKCSL": case "HKDSA": case "HKDSL": case "HKCML": case "HKBML": case "HKDML": return Terminiert(hb, r, konto, out code, out text);
+                case "HKDSW": return Widerspruch(hb, r, konto, out code, out text);
+                case "HKCCM": case "HKCME": case "HKIPM": case "HKDME": case "HKBME": case "HKDMC": return Sammelauftrag(hb, r, konto, out code, out text);
                 default: if (Zahlungen.Contains(r.Kennung)) return Zahlung(hb, r, konto, out code, out text); break;
             }
             return HbStatus.HbSuccess;
@@ -196,8 +205,9 @@ namespace EvviDex.Bank
             new XElement("Buchung", new XAttribute("Datum", datum.ToString("yyyyMMdd")), new XAttribute("Betrag", betrag.ToString("0.00", Inv)),
                 new XAttribute("Name", name ?? ""), new XAttribute("IBAN", iban ?? ""), new XAttribute("BIC", bic ?? ""), new XAttribute("VWZ", vwz ?? ""));
 
-        /// <summary>A payment, booked on its execution date (not before today) after the TAN: a direct debit (HKDSE) as a credit,
-        /// the others as debits within the balance and credit line; another currency at the bank's rate (Kurs: units per EUR).</summary>
+        /// <summary>A payment, booked on its execution date (not before today) after the TAN: a direct debit (HKDSE, HKBSE, HKDSC) as a credit,
+        /// the others as debits within the balance and credit line; another currency at the bank's rate (Kurs: units per EUR). A scheduled
+        /// transfer (HKCSE) or a direct debit with a later date is held until then.</summary>
         HbStatus Zahlung(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
         {
             var d = r.Daten;
@@ -206,11 +216,112 @@ namespace EvviDex.Bank
             decimal kurs = w == "" || w == (A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung")) ? 1m
                 : Betrag(A(Root.Elements("Kurs").FirstOrDefault(k => A(k, "Waehrung") == w), "ProEUR"));
             if (betrag <= 0 || empf == "" || kurs == 0) { code = "9050"; text = "Betrag, Währung oder Empfängerkonto fehlt"; return HbStatus.HbError; }
-            decimal gebucht = Math.Round(betrag / kurs, 2) * (r.Kennung == "HKDSE" ? 1 : -1);
+            decimal gebucht = Math.Round(betrag / kurs, 2) * (Lastschriften.Contains(r.Kennung) ? 1 : -1);
             if (-gebucht > Verfuegbar(konto)) { code = "9340"; text = "Kontodeckung nicht ausreichend"; return HbStatus.HbError; }
             if (!TanRichtig(hb, r, betrag, empf, out code, out text)) return HbStatus.HbError;
             DateTime ausf = Datum(d.AusfDatum, DateTime.Today);
+            if (ausf > DateTime.Today && (r.Kennung == "HKCSE" || Lastschriften.Contains(r.Kennung))) { Halte(konto, r, ausf, new[] { d }); return HbStatus.HbSuccess; }
             Buche(konto, Buchung(ausf < DateTime.Today ? DateTime.Today : ausf, gebucht, d.GegenName.GetAll(), empf, Bic(d.GegenKonto), d.Vwz.GetAll()), d.Name.GetAll());
+            return HbStatus.HbSuccess;
+        }
+
+        /// <summary>The held orders (Termin) that a listing, change or deletion concerns.</summary>
+        static string[] Arten(string kennung) => kennung.StartsWith("HKCS") ? new[] { "HKCSE" } : kennung.StartsWith("HKCM") ? new[] { "HKCME" }
+            : kennung.StartsWith("HKBM") ? new[] { "HKBME" } : kennung.StartsWith("HKDM") ? new[] { "HKDME", "HKDMC" } : new[] { "HKDSE", "HKBSE", "HKDSC" };
+
+        /// <summary>Holds a scheduled order until its date (Termin: kind, the bank's AuftragsID, submission day, date and its items);
+        /// the order's data get the bank's ID.</summary>
+        XElement Halte(XElement konto, DrateNia.clsRequestDaten r, DateTime ausf, IEnumerable<RenneDor.clsAuftragsDaten> posten)
+        {
+            var t = new XElement("Termin", new XAttribute("Kennung", r.Kennung), new XAttribute("AuftragsID", NeueID()), new XAttribute("Erstellt", DateTime.Today.ToString("yyyyMMdd")));
+            Setze(t, ausf, posten);
+            konto.Add(t);
+            r.Daten.AuftragsId = A(t, "AuftragsID");
+            return t;
+        }
+
+        static void Setze(XElement t, DateTime ausf, IEnumerable<RenneDor.clsAuftragsDaten> posten)
+        {
+            t.SetAttributeValue("AusfDatum", ausf.ToString("yyyyMMdd"));
+            t.Elements("Posten").Remove();
+            foreach (var p in posten)
+                t.Add(new XElement("Posten", new XAttribute("Name", p.GegenName.GetAll()), new XAttribute("IBAN", Empf(p.GegenKonto)), new XAttribute("BIC", Bic(p.GegenKonto)),
+                    new XAttribute("Betrag", Betrag(p.Betrag.Wert).ToString("0.00", Inv)), new XAttribute("VWZ", p.Vwz.GetAll()), new XAttribute("MandatsRef", p.MandatsRef)));
+        }
+
+        /// <summary>Books a held order's items on the date (direct debits as credits) and drops it.</summary>
+        void Ausfuehren(XElement konto, XElement t, DateTime datum)
+        {
+            foreach (var p in t.Elements("Posten"))
+                Buche(konto, Buchung(datum, Lastschriften.Contains(A(t, "Kennung")) ? BBetrag(p) : -BBetrag(p), A(p, "Name"), A(p, "IBAN"), A(p, "BIC"), A(p, "VWZ")));
+            t.Remove();
+        }
+
+        /// <summary>Carries out the held orders whose date has come, as the bank does on that day.</summary>
+        void Faellige()
+        {
+            foreach (var t in Root.Elements("Konto").Elements("Termin").Where(x => Datum(A(x, "AusfDatum"), DateTime.MaxValue) <= DateTime.Today).ToList())
+                Ausfuehren(t.Parent, t, Datum(A(t, "AusfDatum"), DateTime.Today));
+        }
+
+        /// <summary>The held orders of the kinds a listing asks for, as the engine hands them to the program: HKCSB, HKDBS single orders
+        /// with their payee (as HICDB); HKCMB, HKBMB, HKDMB batches with submission day (ErstmalsAusf), number of items (Turnus) and sum.</summary>
+        IEnumerable<RenneDor.clsAuftragsDaten> Gehaltene(XElement konto, string kennung) =>
+            konto.Elements("Termin").Where(t => Arten(kennung).Contains(A(t, "Kennung"))).Select(t =>
+            {
+                var p = t.Elements("Posten").ToList();
+                var a = Sammler.Contains(A(t, "Kennung")) ? new RenneDor.clsAuftragsDaten { Turnus = p.Count.ToString(), ErstmalsAusf = A(t, "Erstellt") } : DaDaten(p[0]);
+                a.Kennung = A(t, "Kennung"); a.AuftragsId = A(t, "AuftragsID"); a.AusfDatum = A(t, "AusfDatum"); a.MandatsRef = A(p[0], "MandatsRef");
+                a.Betrag.Wert = Fmt(p.Sum(BBetrag));
+                return a;
+            });
+
+        /// <summary>Changes (HKCSA, HKDSA: date and data) or deletes (HKCSL, HKDSL, HKCML, HKBML, HKDML) the held order with the order's
+        /// AuftragsId after the TAN; a change to a date that has come is carried out at once.</summary>
+        HbStatus Terminiert(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            var d = r.Daten;
+            var t = konto.Elements("Termin").FirstOrDefault(x => A(x, "AuftragsID") == d.AuftragsId && Arten(r.Kennung).Contains(A(x, "Kennung")));
+            bool aendern = r.Kennung.EndsWith("A");
+            code = "9120"; text = "Terminierter Auftrag " + d.AuftragsId + " ist nicht vorhanden";
+            if (t == null) return HbStatus.HbError;
+            if (aendern && (Betrag(d.Betrag.Wert) <= 0 || Empf(d.GegenKonto) == "")) { code = "9050"; text = "Betrag oder Empfängerkonto fehlt"; return HbStatus.HbError; }
+            if (!TanRichtig(hb, r, aendern ? Betrag(d.Betrag.Wert) : t.Elements("Posten").Sum(BBetrag), aendern ? Empf(d.GegenKonto) : A(konto, "Nummer"), out code, out text))
+                return HbStatus.HbError;
+            if (!aendern) { t.Remove(); return HbStatus.HbSuccess; }
+            DateTime ausf = Datum(d.AusfDatum, DateTime.Today);
+            Setze(t, ausf, new[] { d });
+            if (ausf <= DateTime.Today) Ausfuehren(konto, t, DateTime.Today);
+            return HbStatus.HbSuccess;
+        }
+
+        /// <summary>A batch order (Posten of the request): HKCCM and HKIPM at once, HKCME and the direct-debit batches HKDME, HKBME,
+        /// HKDMC on their date (held until then); after the TAN for the sum each item is booked, transfers within the balance and credit line.</summary>
+        HbStatus Sammelauftrag(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            var posten = r.Liste.OfType<RenneDor.clsAuftragsDaten>().ToList();
+            decimal summe = posten.Sum(p => Betrag(p.Betrag.Wert));
+            code = "9050"; text = "Sammelauftrag ohne Posten, Betrag oder Empfängerkonto";
+            if (posten.Count == 0 || posten.Any(p => Betrag(p.Betrag.Wert) <= 0 || Empf(p.GegenKonto) == "")) return HbStatus.HbError;
+            if (!Lastschriften.Contains(r.Kennung) && summe > Verfuegbar(konto)) { code = "9340"; text = "Kontodeckung nicht ausreichend"; return HbStatus.HbError; }
+            if (!TanRichtig(hb, r, summe, A(konto, "Nummer"), out code, out text)) return HbStatus.HbError;
+            DateTime ausf = Datum(r.Daten.AusfDatum, DateTime.Today);
+            var t = Halte(konto, r, ausf, posten);
+            if (ausf <= DateTime.Today) Ausfuehren(konto, t, DateTime.Today);
+            return HbStatus.HbSuccess;
+        }
+
+        /// <summary>An objection to a direct debit booked on the account (HKDSW with its booking day, amount and creditor's account, as
+        /// FillHKDSW sends them): after the TAN the amount is booked back and the debit marked (Widerspruch).</summary>
+        HbStatus Widerspruch(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            var d = r.Daten;
+            var b = konto.Elements("Buchung").FirstOrDefault(x => A(x, "Art") == "Lastschrift" && A(x, "Widerspruch") == "" && BBetrag(x) == -Betrag(d.Betrag.Wert)
+                && A(x, "IBAN") == Empf(d.GegenKonto) && (d.AusfDatum == "" || Datum(d.AusfDatum, DateTime.MinValue) == BDatum(x)));
+            code = "9120"; text = "Keine rückgabefähige Lastschrift über " + d.Betrag.Wert + " vorhanden";
+            if (b == null || !TanRichtig(hb, r, -BBetrag(b), A(b, "IBAN"), out code, out text)) return HbStatus.HbError;
+            b.SetAttributeValue("Widerspruch", "J");
+            Buche(konto, Buchung(DateTime.Today, -BBetrag(b), A(b, "Name"), A(b, "IBAN"), A(b, "BIC"), "Rückbuchung Lastschrift-Widerspruch " + A(b, "VWZ")));
             return HbStatus.HbSuccess;
         }
 

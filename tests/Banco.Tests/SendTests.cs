@@ -12,6 +12,7 @@ using Mibelix.Banco.Hbci;
 using Mibelix.Banco.OpticTan;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
+using Mibelix.Banco.Procs;
 using Mibelix.Banco.Serialize;
 using Xunit;
 
@@ -29,7 +30,7 @@ namespace Banco.Tests
     /// </summary>
     public class SendTests
     {
-        const string Blz = "10020030", Konto = "1234567890", Tagesgeld = "1234567891", Depot = "1234567892", Empf = "DE27100200301234567891";
+        const string Blz = "10020030", Konto = "1234567890", Tagesgeld = "1234567891", Depot = "1234567892", Empf = "DE27100200301234567891", Iban = "DE54100200301234567890";
         static readonly Type GlobalT = typeof(Connection).Assembly.GetType("Mibelix.Banco.Send.Global");
         static readonly Type ResultT = typeof(Connection).Assembly.GetType("Mibelix.Banco.Send.clsResult");
 
@@ -284,6 +285,102 @@ namespace Banco.Tests
             Assert.False(rs.Find("AuftragsID", id));
             Assert.StartsWith("9120", Sende(bank, 271828, "HKCDL", d => d.AuftragsId = id, out n).Request[n].Rueckmeldung);
             Assert.Equal("3035,63", Abruf(bank, db));
+        }
+
+        /// <summary>A batch order of two items, filled as clsSammel.HbGVSammelauftrag fills the engine: each item into Hb.Auftrag.Daten and
+        /// Sammel.Add, then the header (account, sum, count, date) and Sammel.SetIt.</summary>
+        MibelixHbci SendeSammel(string bank, int tanDazu, string kennung, string ausfDatum, out int n)
+        {
+            var hb = Engine(bank, tanDazu);
+            Assert.True(hb.Init(true), hb.Fehler.Text);
+            foreach (var (iban, betrag) in new[] { (Empf, "12,50"), ("DE02120300000000202051", "7,50") })
+            {
+                var d = hb.Auftrag.Daten;
+                d.Name[1] = "Max Muster"; d.Konto.Nummer = Konto; d.Konto.BLZ = Blz; d.Kennung = kennung;
+                d.GegenKonto.Nummer = iban; d.GegenKonto.BLZ = "STDIDEB1XXX"; d.Betrag.Wert = betrag; d.GegenName[1] = "Erika Muster"; d.Vwz[0] = "Rechnung";
+                hb.Auftrag.Sammel.Add(ref kennung);
+            }
+            var h = hb.Auftrag.Sammel.Auftrag;
+            h.Konto.Nummer = Konto; h.Konto.BLZ = Blz; h.Betrag.Wert = "20,00"; h.Turnus = "2"; h.Kennung = kennung; h.AusfDatum = ausfDatum; h.Sammel = true;
+            n = hb.Auftrag.Sammel.SetIt(1, ref kennung);
+            Assert.True(n > 0, hb.Fehler.Text);
+            hb.Send();
+            return hb;
+        }
+
+        /// <summary>Batch orders of pagesammelauftraege: HKCCM is booked item by item with the right TAN, not at all with a wrong one;
+        /// HKDME with a later date is held, listed by HKDMB into Sammelaufträge (where FrmSammelBestand reads them) and deleted by
+        /// HKDML (filled as HbGVAuftrag fills it from the row SammelBestandLoeschen writes), which FillRequests follows with HKDMB.</summary>
+        [Fact]
+        public void BatchOrdersAreBookedOrHeldListedAndDeleted()
+        {
+            string bank = NeueBank();
+            Connection db = NeueDb();
+            Assert.StartsWith("9941", SendeSammel(bank, 1, "HKCCM", "", out int n).Request[n].Rueckmeldung);
+            Assert.Equal("3035,63", Abruf(bank, db));
+            Assert.StartsWith("0010", SendeSammel(bank, 271828, "HKCCM", "", out n).Request[n].Rueckmeldung);
+            Assert.Equal("3015,63", Abruf(bank, db));
+            Assert.True(Umsaetze(db).Find("Betrag", "-7,50"));
+
+            Assert.StartsWith("0010", SendeSammel(bank, 271828, "HKDME", "20270105", out n).Request[n].Rueckmeldung);
+            RecordSet Gehalten(string auftragsId)
+            {
+                var hb = Engine(bank, 271828);
+                Assert.True(hb.Init(true), hb.Fehler.Text);
+                if (auftragsId != null)
+                {
+                    var d = hb.Auftrag.Daten;
+                    d.Konto.Nummer = Konto; d.Konto.BLZ = Blz; d.AuftragsId = auftragsId; d.Betrag.Wert = "20,00"; d.Turnus = "2";
+                    hb.Auftrag.SetIt(1, "HKDML");
+                }
+                int b = hb.Bestand.SetGVSEPABestand("HKDMB", -1, true, Iban, "", "");
+                Assert.True(hb.Send(), hb.Fehler.Text);
+                Auswerten(hb, db, b);
+                return new RecordSet("SELECT * FROM Sammelaufträge WHERE KontoID = 1 AND Typ = " + (int)mibelixKontoTyp.atMaster, db);
+            }
+            RecordSet rs = Gehalten(null);
+            Assert.Equal(new[] { "HIDMB", "2", "20,00", "20270105" }, new[] { "Kennung", "Anzahl", "Betrag", "AusfDatum" }.Select(rs.GetValue));
+            Assert.Equal(0, Gehalten(rs.GetValue("AuftragsID")).RecordCount);
+            Assert.Equal("3015,63", Abruf(bank, db));
+        }
+
+        /// <summary>Scheduled orders of pageZahlung (filled as HbGVAuftrag does): HKCSE with a later date is held, listed by HKCSB into
+        /// Bestand, changed by HKCSA and booked when its date has come; a B2B direct debit (HKBSE) is held like HKDSE, listed by HKDBS
+        /// and deleted by HKDSL; an objection (HKDSW, from a booked direct debit as AddGV_HKDSW writes it) books the debit back.</summary>
+        [Fact]
+        public void ScheduledOrdersAreHeldListedChangedAndBookedOnTheirDate()
+        {
+            string bank = NeueBank();
+            Connection db = NeueDb();
+            RecordSet Bestand(string kennung, string antwort)
+            {
+                var hb = Engine(bank, 0);
+                int b = hb.Bestand.SetGVSEPABestand(kennung, -1, false, Iban, "", kennung == "HKCSB" ? Konto + ":" + Blz : "");
+                Assert.True(hb.Send(), hb.Fehler.Text);
+                Auswerten(hb, db, b);
+                return new RecordSet("SELECT * FROM Bestand WHERE KontoID = 1 AND Kennung = @p0", db, antwort);
+            }
+            Assert.StartsWith("0010", Sende(bank, 271828, "HKCSE", d => d.AusfDatum = "20270101", out int n).Request[n].Rueckmeldung);
+            RecordSet rs = Bestand("HKCSB", "HICSB");
+            Assert.Equal(new[] { "12,50", Empf, "Erika Muster", "20270101" }, new[] { "Betrag", "EmpfKonto", "Name", "AusfDatum" }.Select(rs.GetValue));
+            string id = rs.GetValue("AuftragsID");
+            Sende(bank, 271828, "HKCSA", d => { d.AuftragsId = id; d.AusfDatum = "20270202"; d.Betrag.set_Wert("20,00"); }, out n);
+            rs = Bestand("HKCSB", "HICSB");
+            Assert.Equal(new[] { id, "20,00", "20270202" }, new[] { "AuftragsID", "Betrag", "AusfDatum" }.Select(rs.GetValue));
+            Assert.Equal("3035,63", Abruf(bank, db));
+            File.WriteAllText(bank, File.ReadAllText(bank).Replace("20270202", DateTime.Today.ToString("yyyyMMdd")));    // its date has come
+            Assert.Equal("3015,63", Abruf(bank, db));
+            Assert.Equal(0, Bestand("HKCSB", "HICSB").RecordCount);
+
+            Sende(bank, 271828, "HKBSE", d => { d.AusfDatum = "20270101"; d.MandatsRef = "M-2025-1"; }, out n);
+            id = Bestand("HKDBS", "HIDBS").GetValue("AuftragsID");
+            Assert.StartsWith("0010", Sende(bank, 271828, "HKDSL", d => d.AuftragsId = id, out n).Request[n].Rueckmeldung);
+            Assert.Equal(0, Bestand("HKDBS", "HIDBS").RecordCount);
+
+            rs = Umsaetze(db);
+            Assert.True(rs.Find("Betrag", "-64,37"));
+            Sende(bank, 271828, "HKDSW", d => { d.GegenKonto.IBAN = rs.GetValue("KontoNummer"); d.Betrag.set_Wert("64,37"); d.AusfDatum = rs.GetValue("Buchungsdatum"); }, out n);
+            Assert.Equal("3080,00", Abruf(bank, db));
         }
 
         /// <summary>"Kontoauszug holen" (HKEKA with the list HKKAU, as FillRequests queues them), then the listed one by its number.</summary>

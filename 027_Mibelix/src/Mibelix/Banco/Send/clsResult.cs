@@ -830,7 +830,7 @@ namespace Mibelix.Banco.Send {
                             rs.SetLong("ID", clsDb.FindLastID("Bestand") + 1);
                             rs.SetLong("Typ", 5);
                             rs.SetLong("Status", 1);
-                            rs.SetValue("Kennung", "HIDSB");
+                            rs.SetValue("Kennung", "HIDBS");
                             rs.SetValue("AusfDatum", rsAufträge.GetValue("AusfDatum"));
                             break;
                         case "HKCME":
