@@ -605,13 +605,14 @@ namespace Mibelix.Banco.Archiv
         }
 
         /// <summary>
-        /// Daten kopieren von einem Recordset ins andere
+        /// Daten kopieren von einem Recordset ins andere, Spalte für Spalte nach dem Namen (eine aktualisierte
+        /// Datenbank hat die von clsDbConvert angehängten Spalten am Ende, HbLeer.new mittendrin)
         /// </summary>
         private static void CopyRecordset( Db.RecordSet rsFrom, Db.RecordSet rsTo )
         {
             for (int i = 0; i < rsFrom.ColumnCount; i++)
             {
-                rsTo.SetField(i, rsFrom.GetField(i));
+                rsTo.SetValue(rsFrom.DataSource().Columns[i].ColumnName, rsFrom.GetField(i));
             }
         }
 

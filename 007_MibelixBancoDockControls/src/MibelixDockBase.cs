@@ -65,7 +65,7 @@ namespace Mibelix.Banco.DockControls
         {
             mPageKey = bStart ? KEY_START : PageKey();
             Items.Clear();
-            foreach (DockBar bar in MibelixOption.Serializer.DockBars(mPageKey))
+            foreach (DockBar bar in MibelixOption.Serializer.DockBars(mPageKey) ?? new List<DockBar>())   // null: auch FixData.dat hat die Seite nicht
             {
                 var item = new MibelixDockItem { Key = bar.Key, Title = bar.Key, IsStartSeite = bStart };
                 SetFromBar(item, bar);

@@ -76,6 +76,8 @@ namespace Mibelix.Banco.Option
                 case mibelixSettings.ImageFrmSende: case mibelixSettings.picAbout: case mibelixSettings.IconBackmain:
                     // Hintergrundbild der Fenster (Senden, TAN, Info, ConvertTo8), liegt in der Bibliothek
                     return "pack://application:,,,/Mibelix.Banco;component/012_MibelixBancoOption/src/Resources/Hintergrund.png";
+                case mibelixSettings.DBVersion:         // Datenbank-Version des Programms (Optionen.Version), wie der Versionsteil der NetApi-Schlüssel
+                    return "800";
                 case mibelixSettings.Rechner:
                     return Environment.MachineName;
                 case mibelixSettings.Programmdatum:     // Datum der Programmdatei, wie Date= der update.ini

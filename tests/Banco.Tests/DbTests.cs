@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Parser;
@@ -103,6 +104,36 @@ public class DbTests
         Assert.Equal(Connection.States.DbError, new Connection(path, "falsch").State());
         Assert.Equal(Connection.States.DbError, new Connection(path).State());
         File.Delete(path);
+    }
+
+    [Fact]
+    public void Archiv_kopiert_Zeilen_einer_neuen_und_einer_aktualisierten_Datenbank_unveraendert()
+    {
+        MethodInfo kopiere = typeof(Connection).Assembly.GetType("Mibelix.Banco.Archiv.Archiv").GetMethod("CopyRecordset", BindingFlags.Static | BindingFlags.NonPublic);
+        foreach (bool aktualisiert in new[] { false, true })
+        {
+            Connection quelle = OpenConnection(NeueDb());
+            if (aktualisiert)
+            {
+                // SammelEinzel vor Version 800, dann wie clsDbConvert.ConvertTo800: ZahlID und Turnus angehängt
+                quelle.Execute("ALTER TABLE SammelEinzel DROP COLUMN ZahlID");
+                quelle.Execute("ALTER TABLE SammelEinzel DROP COLUMN Turnus");
+                Assert.True(quelle.InsertColumn("SammelEinzel", "ZahlID", false) && quelle.InsertColumn("SammelEinzel", "Turnus", false));
+            }
+            quelle.Execute("INSERT INTO SammelEinzel (ID, SammelID, ZahlID, Name, Betrag, Turnus, Flags) VALUES (1, 2, 7, 'Miete', '-800,00', 1, 4)");
+            Connection archiv = OpenConnection(NeueDb());   // Archiv.NewArchive: Kopie von HbLeer.new
+            // Archiv.CopyData
+            var von = new RecordSet("SELECT * FROM SammelEinzel", quelle);
+            var nach = new RecordSet("SELECT * FROM SammelEinzel", archiv);
+            nach.AddNew();
+            kopiere.Invoke(null, new object[] { von, nach });
+            nach.Update();
+            var rs = new RecordSet("SELECT * FROM SammelEinzel", archiv);
+            Assert.Equal(new[] { "1", "2", "7", "Miete", "-800,00", "1", "4" },
+                new[] { "ID", "SammelID", "ZahlID", "Name", "Betrag", "Turnus", "Flags" }.Select(rs.GetValue));
+            quelle.Close();
+            archiv.Close();
+        }
     }
 
     [Fact]

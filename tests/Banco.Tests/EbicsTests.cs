@@ -162,5 +162,31 @@ namespace Banco.Tests
             Assert.False(d.Konten.Read());
             Assert.Equal(0, d.Konten.Count);
         }
+
+        [Fact]
+        public void NetApiLehntSchluesselEinerAnderenVersionBeimAnmeldenAb()
+        {
+            // RegVers as clsCheckSum.CheckKey leaves it for a key of version 0800 / 0700 (no key is made here)
+            var regVers = T("Mibelix.Banco.NetApi.clsCheckSum").GetField("RegVers");
+            dynamic user = Activator.CreateInstance(T("Mibelix.Banco.NetApi.clsUser"));
+            var global = T("Mibelix.Banco.NetApi.Global").GetField("Error");
+            global.SetValue(null, Activator.CreateInstance(global.FieldType));
+            regVers.SetValue(null, "0800");
+            Assert.True((bool)user.GetType().GetMethod("CheckVersion", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(user, null));
+            regVers.SetValue(null, "0700");
+            int id = 0; string name = "";
+            // the refusal's message box is closed by a timer on the tests' UI thread
+            Assert.True(UiThread.Run(() =>
+            {
+                using (var t = new System.Windows.Forms.Timer { Interval = 300, Enabled = true })
+                {
+                    t.Tick += (s, e) => { foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) f.Close(); };
+                    return (bool)user.Login(ref id, ref name, "");
+                }
+            }, out bool ok, out Exception fehler), "message box still open");
+            Assert.Null(fehler);
+            Assert.False(ok);
+            Assert.Equal("VersionInvalid", ((dynamic)global.GetValue(null)).Code.ToString());
+        }
     }
 }
