@@ -120,6 +120,7 @@ namespace EvviDex
                 Cb(4, HbciText(r.Kennung));
                 string code, text;
                 r.Status = Bank.Execute(this, r, out code, out text);
+                global::EvviDex.Bank.StandInBank.AuftragsId(r);
                 r.Rueckmeldung = code + " " + text;
                 log.AppendLine(r.Kennung + ": " + r.Rueckmeldung);
                 if (r.Status == HbStatus.HbError) { allOk = false; Fehler.Set(int.Parse(code), text); }
@@ -236,7 +237,7 @@ namespace EvviDex
                 {
                     Nummer = (string)k.Attribute("Nummer"), BLZ = hb.Bank.BLZ, Währung = (string)k.Attribute("Waehrung") ?? "EUR",
                     IBAN = (string)k.Attribute("IBAN") ?? "", BIC = hb.Bank.BIC, Name1 = (string)k.Attribute("Inhaber") ?? "",
-                    KundenId = hb.User.KundenId, GVs = Bank.StandInBank.GVs, Produktbezeichnung = (string)k.Attribute("Name") ?? ""
+                    KundenId = hb.User.KundenId, GVs = Bank.StandInBank.GVsVon(k), Produktbezeichnung = (string)k.Attribute("Name") ?? ""
                 });
             bpd = new DrateNia.clsBPD(hb.Bank.Name);
             if (hb.User.BPDVersion != hb.Bank.BPDVersion) { BPDChanged = true; hb.User.BPDVersion = hb.Bank.BPDVersion; }
@@ -342,17 +343,20 @@ namespace EvviDex
         public int Status, Count;
         public int SetWPD(int ID, string KontoNr, string BLZ, string UKonto) => Abfrage(ID, "HKWPD", KontoNr, BLZ, "");
         /// <summary>A securities order (MT502) for the depot account in Daten; GegenKonto is the settlement account.</summary>
-        public int SetWPO(int ID, string MT502)
+        public int SetWPO(int ID, string MT502) => Auftrag(ID, "HKWPO", "MT502", MT502);
+        /// <summary>Prices of the security with the WKN or ISIN (all without one), its master data (SetWSD; Art 1 ISIN, 2 WKN), the securities
+        /// whose name holds the text (SetWPR).</summary>
+        public int SetWPK(int ID, string WKN) => Auftrag(ID, "HKWPK", "WP", WKN);
+        public int SetWPR(int ID, string SuchText) => Auftrag(ID, "HKWPR", "WP", SuchText);
+        public int SetWPS(int ID) => NichtAngeboten("HKWPS");
+        public int SetWSD(int ID, int Art, string WKN) => Auftrag(ID, "HKWSD", "WP", WKN);
+        int Auftrag(int ID, string kennung, string feld, string wert)
         {
-            int n = Hb.AddRequest(ID, "HKWPO", Daten);
-            Hb.Reqs[n - 1].Daten2["MT502"] = MT502 ?? "";
+            int n = Hb.AddRequest(ID, kennung, Daten);
+            Hb.Reqs[n - 1].Daten2[feld] = wert ?? "";
             Daten = new RenneDor.clsAuftragsDaten();
             return n;
         }
-        public int SetWPK(int ID, string WKN) => NichtAngeboten("HKWPK");
-        public int SetWPR(int ID, string SuchText) => NichtAngeboten("HKWPR");
-        public int SetWPS(int ID) => NichtAngeboten("HKWPS");
-        public int SetWSD(int ID, int Art, string WKN) => NichtAngeboten("HKWSD");
         public int SetOAN(int ID) => NichtAngeboten("HKOAN");
         public int SetWSO(int ID) => NichtAngeboten("HKWSO");
         /// <summary>The holdings of the answer go to Parser.Depot (037 MibelixDepot), their number to Count.</summary>
@@ -429,7 +433,14 @@ namespace EvviDex
             Hb.Reqs[n - 1].Daten.AusfDatum = AusfDatum ?? "";
             return n;
         }
-        public int SetEKP(int ID, string AusfTag, string AusfDatum) => NichtAngeboten("HKEKP");
+        /// <summary>The statement as PDF; AusfTag and AusfDatum as with SetEKA.</summary>
+        public int SetEKP(int ID, string AusfTag, string AusfDatum)
+        {
+            int n = Abfrage(ID, "HKEKP", Konto.Nummer, Konto.BLZ, Konto.IBAN);
+            Hb.Reqs[n - 1].Daten.AusfTag = AusfTag ?? "";
+            Hb.Reqs[n - 1].Daten.AusfDatum = AusfDatum ?? "";
+            return n;
+        }
     }
 
     /// <summary>The HBCI chip card in the card reader (stubs/CardReader), reached through 031's reader access: the reader set
@@ -496,7 +507,17 @@ namespace EvviDex
     {
         readonly MibelixHbci hb;
         internal HbRequests(MibelixHbci h) { hb = h; }
-        public DrateNia.clsRequestDaten this[int i] => hb.Reqs[i - 1];
+        /// <summary>Request i. Once the dialog's orders are sent, the request read is the engine's current order: its data, with the bank's
+        /// order identification, are Auftrag.Daten, where the evaluation (027 clsResult.ResultBestand) reads them.</summary>
+        public DrateNia.clsRequestDaten this[int i]
+        {
+            get
+            {
+                var r = hb.Reqs[i - 1];
+                if (hb.RequestSendNr() == hb.Reqs.Count) hb.Auftrag.Daten = r.Daten;
+                return r;
+            }
+        }
     }
 }
 

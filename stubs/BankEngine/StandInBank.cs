@@ -18,11 +18,13 @@ namespace EvviDex.Bank
     internal class StandInBank
     {
         /// <summary>Business transactions the bank offers (BPD).</summary>
-        internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE";
+        internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE;HKCAZ;HKEKP;HKKDM;HKPPD;HKUMB;HKWPK;HKWPR;HKWSD";
         /// <summary>Payments, booked once (the direct debit HKDSE as a credit).</summary>
-        static readonly string[] Zahlungen = { "HKCCS", "HKCSE", "HKCUM", "HKIPZ", "HKDSE", "HKAUB", "HKAUP" };
+        static readonly string[] Zahlungen = { "HKCCS", "HKCSE", "HKCUM", "HKIPZ", "HKDSE", "HKAUB", "HKAUP", "HKUMB" };
         /// <summary>Orders that need a TAN.</summary>
-        static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO" }).ToArray();
+        static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO", "HKKDM", "HKPPD" }).ToArray();
+        /// <summary>The securities transactions: a depot account (Art="Depot") has these, the other accounts all the others.</summary>
+        static readonly string[] DepotGVs = { "HKWPD", "HKWPO", "HKWPK", "HKWPR", "HKWSD" };
         /// <summary>The TAN methods: two-step with a start code (920), chipTAN optical (921) and chipTAN USB (922).</summary>
         internal static readonly DrateNia.clsTANVerfahren[] TanVerfahren = {
             new DrateNia.clsTANVerfahren(),
@@ -93,7 +95,8 @@ namespace EvviDex.Bank
             // the parameter segments of the business transactions: kennung:version[+parameters]
             string[] gv = { "HISALS:7", "HIKAZS:7+365:J:N", "HICCSS:1+0", "HICSES:1+1:365", "HICUMS:1+0", "HITABS:4+N", "HIPAES:1", "HIIPZS:1+0",
                 "HIDSES:1+1:30", "HIAUBS:1", "HIAUPS:1", "HICDES:1+1:360", "HICDNS:1+1:360", "HICDLS:1", "HICDBS:1+N", "HIEKAS:3+1", "HIKAUS:1",
-                "HIBAZS:1", "HIZDFS:1", "HIZDLS:1", "HIWPDS:5", "HIWPOS:3+GDAY:GTMO" };
+                "HIBAZS:1", "HIZDFS:1", "HIZDLS:1", "HIWPDS:5", "HIWPOS:3+GDAY:GTMO",
+                "HICAZS:1+365:J:N", "HIEKPS:1", "HIKDMS:1", "HIPPDS:1", "HIUMBS:1", "HIWPKS:1", "HIWPRS:1", "HIWSDS:1" };
             for (int i = 0; i < gv.Length; i++)
             {
                 string[] t = gv[i].Split(new[] { '+' }, 2);
@@ -109,7 +112,9 @@ namespace EvviDex.Bank
             var konto = FindKonto(hb.User.Benutzer, d.Konto.Nummer) ?? FindKonto(hb.User.Benutzer, d.Konto.IBAN);
             code = "9010"; text = "Geschäftsvorfall " + r.Kennung + " wird von der Bank nicht angeboten";
             if (!GVs.Split(';').Contains(r.Kennung)) return HbStatus.HbError;
+            if (r.Kennung == "HKWPK" || r.Kennung == "HKWPR" || r.Kennung == "HKWSD") return Wertpapierinfo(r, out code, out text);
             if (konto == null) { code = "9210"; text = "Konto " + d.Konto.Nummer + " ist dem Benutzer nicht zugeordnet"; return HbStatus.HbError; }
+            if (!GVsVon(konto).Split(';').Contains(r.Kennung)) { text = "Geschäftsvorfall " + r.Kennung + " ist für Konto " + A(konto, "Nummer") + " nicht zugelassen"; return HbStatus.HbError; }
             DateTime heute = DateTime.Today;
             if (r.Kennung == "HKSAL")
             {
@@ -123,13 +128,14 @@ namespace EvviDex.Bank
                 code = "0020"; text = "Auftrag ausgeführt";
                 return HbStatus.HbSuccess;
             }
-            if (r.Kennung == "HKKAZ")
+            if (r.Kennung == "HKKAZ" || r.Kennung == "HKCAZ")
             {
                 DateTime von = Datum(d.ErstmalsAusf, heute.AddDays(-90)), bis = Datum(d.LetztmalsAusf, heute);
                 if (bis > heute) bis = heute;
-                r.Daten2["MT940"] = MT940(konto, von, bis, false);
-                r.Daten2["MT942"] = MT940(konto, bis.AddDays(1), DateTime.MaxValue, true);
-                code = r.Daten2["MT940"] == "" ? "3010" : "0020";
+                bool camt = r.Kennung == "HKCAZ";   // camt.052: booked under CAMT, pending under CAMTV
+                r.Daten2[camt ? "CAMT" : "MT940"] = camt ? Camt052(konto, von, bis, false) : MT940(konto, von, bis, false);
+                r.Daten2[camt ? "CAMTV" : "MT942"] = camt ? Camt052(konto, bis.AddDays(1), DateTime.MaxValue, true) : MT940(konto, bis.AddDays(1), DateTime.MaxValue, true);
+                code = r.Daten2[camt ? "CAMT" : "MT940"] == "" ? "3010" : "0020";
                 text = code == "3010" ? "Keine Umsätze im Zeitraum vorhanden" : "Auftrag ausgeführt";
                 return code == "3010" ? HbStatus.HbWarning : HbStatus.HbSuccess;
             }
@@ -140,7 +146,10 @@ namespace EvviDex.Bank
                 case "HKBAZ": r.Liste.AddRange(konto.Elements("Datei").Select(f => ZvDaten(f, konto))); break;
                 case "HKWPD": r.Liste.Add(Depot(konto)); break;
                 case "HKEKA":
+                case "HKEKP":
                 case "HKKAU": return Auszug(r, konto, out code, out text);
+                case "HKKDM": return Nachricht(hb, r, konto, out code, out text);
+                case "HKPPD": return Prepaid(hb, r, konto, out code, out text);
                 case "HKCDE":
                 case "HKCDN":
                 case "HKCDL": return Dauerauftrag(hb, r, konto, out code, out text);
@@ -329,8 +338,9 @@ namespace EvviDex.Bank
             return Buchungen(konto).Select(BDatum).Where(x => x < monat).Select(x => new DateTime(x.Year, x.Month, 1)).Distinct().OrderBy(x => x).ToList();
         }
 
-        /// <summary>HKKAU lists the statements (HIKAU); HKEKA delivers one as MT940 (HIEKA): the one with the order's number (AusfTag)
-        /// and year (AusfDatum), without them the next one not yet picked up. The bank notes the last one picked up.</summary>
+        /// <summary>HKKAU lists the statements (HIKAU); HKEKA delivers one as MT940 (HIEKA), HKEKP as PDF (HIEKP, format 3, the file in
+        /// Base64 as the program keeps PDF statements): the one with the order's number (AusfTag) and year (AusfDatum), without them the
+        /// next one not yet picked up. The bank notes the last one picked up.</summary>
         HbStatus Auszug(DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
         {
             var liste = Auszuege(konto);
@@ -347,8 +357,9 @@ namespace EvviDex.Bank
             DateTime a = nr > 0 ? liste.FirstOrDefault(m => m.Month == nr && m.Year.ToString() == r.Daten.AusfDatum) : liste.FirstOrDefault(m => m > abgeholt);
             if (a == default(DateTime)) { code = "3010"; text = "Kein Kontoauszug vorhanden"; return HbStatus.HbWarning; }
             DateTime bis = a.AddMonths(1).AddDays(-1);
-            r.Antworten.Add(new DrateNia.clsSegment { Kennung = "HIEKA" }.Set("Format", "", "1").Set("Zeitraum", "Von", a.ToString("yyyyMMdd"))
-                .Set("Zeitraum", "Bis", bis.ToString("yyyyMMdd")).Set("Kontoauszug", "", MT940(konto, a, bis, false)).Set("Jahr", "", a.Year.ToString())
+            bool pdf = r.Kennung == "HKEKP";
+            r.Antworten.Add(new DrateNia.clsSegment { Kennung = pdf ? "HIEKP" : "HIEKA" }.Set("Format", "", pdf ? "3" : "1").Set("Zeitraum", "Von", a.ToString("yyyyMMdd"))
+                .Set("Zeitraum", "Bis", bis.ToString("yyyyMMdd")).Set("Kontoauszug", "", pdf ? AuszugPdf(konto, a, bis) : MT940(konto, a, bis, false)).Set("Jahr", "", a.Year.ToString())
                 .Set("Kontoauszugsnummer", "", a.Month.ToString()).Set("Erstellungsdatum", "", bis.AddDays(1).ToString("yyyyMMdd")));
             if (a > abgeholt) konto.SetAttributeValue("AuszugAbgeholt", a.ToString("yyyyMMdd"));
             return HbStatus.HbSuccess;
@@ -394,6 +405,119 @@ namespace EvviDex.Bank
             if (!vorgemerkt) sb.Append(":62F:" + (saldo < 0 ? "D" : "C") + bis.ToString("yyMMdd") + w + Fmt(saldo) + "\r\n");
             sb.Append("-\r\n");
             return sb.ToString();
+        }
+
+        /// <summary>The business transactions of the account (its UPD): a depot account (Art="Depot") the securities ones, the others the rest.</summary>
+        internal static string GVsVon(XElement konto) => string.Join(";", GVs.Split(';').Where(g => DepotGVs.Contains(g) == (A(konto, "Art") == "Depot")));
+
+        /// <summary>The bank's order identification: every order carried out that needs a TAN gets one, unless it names one already
+        /// (a held order changed or deleted, a payment file); the engine hands it to the program with the order's data.</summary>
+        internal static void AuftragsId(DrateNia.clsRequestDaten r)
+        {
+            if (r.Status == HbStatus.HbSuccess && MitTan.Contains(r.Kennung) && r.Daten.AuftragsId == "") r.Daten.AuftragsId = NeueID();
+        }
+
+        /// <summary>camt.052 report (booked with opening and closing balance, or pending: Sts PDNG) of the account's bookings from von to
+        /// bis, in the form 037 MibelixCAMT reads: one Ntry a booking, the other party under RltdPties/RltdAgts, the purpose in Ustrd.</summary>
+        internal string Camt052(XElement konto, DateTime von, DateTime bis, bool vorgemerkt)
+        {
+            var liste = Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis).ToList();
+            if (liste.Count == 0) return "";
+            XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.02";
+            string w = A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung");
+            XElement E(string name, params object[] inhalt) => new XElement(ns + name, inhalt);
+            XElement[] Amt(decimal b) => new[] { E("Amt", new XAttribute("Ccy", w), Math.Abs(b).ToString("0.00", Inv)), E("CdtDbtInd", b < 0 ? "DBIT" : "CRDT") };
+            XElement Bal(string cd, decimal b, DateTime dt) => E("Bal", E("Tp", E("CdOrPrtry", E("Cd", cd))), Amt(b), E("Dt", E("Dt", dt.ToString("yyyy-MM-dd"))));
+            var rpt = E("Rpt", E("Id", NeueID()), E("CreDtTm", DateTime.Now.ToString("s")),
+                E("Acct", E("Id", E("IBAN", A(konto, "IBAN"))), E("Ccy", w), E("Svcr", E("FinInstnId", E("BIC", BIC)))));
+            decimal anfang = SaldoBis(konto, von.AddDays(-1));
+            if (!vorgemerkt) rpt.Add(Bal("PRCD", anfang, von.AddDays(-1)), Bal("CLBD", anfang + liste.Sum(BBetrag), bis));
+            foreach (var b in liste)
+            {
+                decimal bt = BBetrag(b);
+                string p = bt < 0 ? "Cdtr" : "Dbtr";
+                rpt.Add(E("Ntry", Amt(bt), E("Sts", vorgemerkt ? "PDNG" : "BOOK"), E("BookgDt", E("Dt", BDatum(b).ToString("yyyy-MM-dd"))),
+                    E("ValDt", E("Dt", BDatum(b).ToString("yyyy-MM-dd"))), E("BkTxCd", E("Prtry", E("Cd", bt < 0 ? "NTRF+116" : "NTRF+166"), E("Issr", "ZKA"))),
+                    E("NtryDtls", E("TxDtls", E("RltdPties", E(p, E("Nm", A(b, "Name"))), E(p + "Acct", E("Id", E("IBAN", A(b, "IBAN"))))),
+                        E("RltdAgts", E(p + "Agt", E("FinInstnId", E("BIC", A(b, "BIC"))))), E("RmtInf", E("Ustrd", A(b, "VWZ"))))),
+                    E("AddtlNtryInf", bt < 0 ? "SEPA-UEBERWEISUNG" : "SEPA-GUTSCHRIFT")));
+            }
+            return E("Document", E("BkToCstmrAcctRpt", E("GrpHdr", E("MsgId", NeueID()), E("CreDtTm", DateTime.Now.ToString("s"))), rpt)).ToString();
+        }
+
+        /// <summary>The statement from von to bis as the plainest PDF of its lines (account, balances, one line a booking), in Base64.</summary>
+        string AuszugPdf(XElement konto, DateTime von, DateTime bis)
+        {
+            string w = A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung");
+            string Saldo(decimal s) => (s < 0 ? "-" : "") + Fmt(s) + " " + w;
+            var z = new List<string> { Name + " - Kontoauszug " + von.Month + "/" + von.Year, "Konto " + A(konto, "Nummer") + "  IBAN " + A(konto, "IBAN") + "  " + A(konto, "Inhaber"),
+                "Zeitraum " + von.ToString("dd.MM.yyyy") + " - " + bis.ToString("dd.MM.yyyy"), "", "Alter Saldo " + Saldo(SaldoBis(konto, von.AddDays(-1))), "" };
+            z.AddRange(Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis)
+                .Select(b => BDatum(b).ToString("dd.MM.yyyy") + " " + ((BBetrag(b) < 0 ? "-" : "+") + Fmt(BBetrag(b))).PadLeft(12) + "  " + A(b, "Name") + "  " + A(b, "VWZ")));
+            z.AddRange(new[] { "", "Neuer Saldo " + Saldo(SaldoBis(konto, bis)) });
+            return Convert.ToBase64String(Pdf(z));
+        }
+
+        /// <summary>A PDF 1.4 file of the text lines: Courier 10 pt, 60 lines a page, Latin-1 text (WinAnsiEncoding).</summary>
+        static byte[] Pdf(List<string> zeilen)
+        {
+            var obj = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", "", "<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>" };
+            var seiten = new List<string>();
+            for (int i = 0; i < zeilen.Count; i += 60)
+            {
+                string inhalt = "BT /F1 10 Tf 12 TL 40 812 Td" + string.Concat(zeilen.Skip(i).Take(60).Select(t => " (" + t.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ") '")) + " ET";
+                obj.Add("<< /Length " + inhalt.Length + " >>\nstream\n" + inhalt + "\nendstream");
+                obj.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 3 0 R >> >> /Contents " + obj.Count + " 0 R >>");
+                seiten.Add(obj.Count + " 0 R");
+            }
+            obj[1] = "<< /Type /Pages /Kids [" + string.Join(" ", seiten) + "] /Count " + seiten.Count + " >>";
+            var sb = new StringBuilder("%PDF-1.4\n");
+            var xref = new StringBuilder("xref\n0 " + (obj.Count + 1) + "\n0000000000 65535 f \n");
+            for (int i = 0; i < obj.Count; i++)
+            {
+                xref.Append(sb.Length.ToString("0000000000") + " 00000 n \n");
+                sb.Append(i + 1 + " 0 obj\n" + obj[i] + "\nendobj\n");
+            }
+            int start = sb.Length;
+            sb.Append(xref).Append("trailer\n<< /Size " + (obj.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + start + "\n%%EOF\n");
+            return Encoding.GetEncoding(28591).GetBytes(sb.ToString());
+        }
+
+        /// <summary>HKKDM: a message to the bank (subject in Name, text in Vwz) is kept with the account (Nachricht) after the TAN.</summary>
+        HbStatus Nachricht(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            if (!TanRichtig(hb, r, 0, A(konto, "Nummer"), out code, out text)) return HbStatus.HbError;
+            konto.Add(new XElement("Nachricht", new XAttribute("Datum", DateTime.Now.ToString("yyyyMMddHHmmss")), new XAttribute("Betreff", r.Daten.Name[1]), new XAttribute("Text", r.Daten.Vwz[1])));
+            return HbStatus.HbSuccess;
+        }
+
+        /// <summary>HKPPD: a prepaid top-up of the mobile number (GegenKonto.Nummer) at the provider (GegenKonto.BLZ, its number), booked
+        /// today within the balance and credit line after the TAN.</summary>
+        HbStatus Prepaid(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
+        {
+            decimal betrag = Betrag(r.Daten.Betrag.Wert);
+            string nr = r.Daten.GegenKonto.Nummer;
+            code = "9050"; text = "Betrag oder Rufnummer fehlt";
+            if (betrag <= 0 || nr == "") return HbStatus.HbError;
+            if (betrag > Verfuegbar(konto)) { code = "9340"; text = "Kontodeckung nicht ausreichend"; return HbStatus.HbError; }
+            if (!TanRichtig(hb, r, betrag, nr, out code, out text)) return HbStatus.HbError;
+            Buche(konto, Buchung(DateTime.Today, -betrag, "Prepaid-Aufladung Anbieter " + r.Daten.GegenKonto.BLZ, "", "", "Aufladung Rufnummer " + nr));
+            return HbStatus.HbSuccess;
+        }
+
+        /// <summary>Securities information from the bank's list (Wertpapier), with the elements 027 clsResult reads: HKWPK the price of the
+        /// one with the WKN/ISIN asked for (all without one), HKWSD its master data, HKWPR those whose name holds the text.</summary>
+        HbStatus Wertpapierinfo(DrateNia.clsRequestDaten r, out string code, out string text)
+        {
+            string such = r.Daten2.TryGetValue("WP", out var s) ? s.Trim() : "";
+            var liste = Root.Elements("Wertpapier").Where(w => r.Kennung == "HKWPR" ? A(w, "Name").IndexOf(such, StringComparison.OrdinalIgnoreCase) >= 0
+                : such == "" || A(w, "ISIN") == such || A(w, "WKN") == such).ToList();
+            foreach (var w in liste)
+                r.Antworten.Add(new DrateNia.clsSegment { Kennung = "HI" + r.Kennung.Substring(2) }.Set("WPBezeichnung", "", A(w, "Name")).Set("WPReferenz", "", A(w, "ISIN"))
+                    .Set("Boersenplatz", "", A(w, "Boerse")).Set("Letzterkurs", "Kurs", Fmt(Betrag(A(w, "Kurs")))).Set("Letzterkurs", "Waehrung", A(w, "Waehrung"))
+                    .Set("WPArttext", "", A(w, "Art")).Set("Weitereinfo", "", "WKN " + A(w, "WKN") + ", ISIN " + A(w, "ISIN") + ", " + A(w, "Waehrung") + ", " + A(w, "Boerse")));
+            code = liste.Count == 0 ? "3010" : "0020"; text = liste.Count == 0 ? "Kein Wertpapier gefunden" : "Auftrag ausgeführt";
+            return liste.Count == 0 ? HbStatus.HbWarning : HbStatus.HbSuccess;
         }
     }
 }

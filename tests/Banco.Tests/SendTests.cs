@@ -4,8 +4,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using EvviDex;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Hbci;
@@ -216,6 +218,7 @@ namespace Banco.Tests
         [InlineData("HKDSE", "EUR", "12,50")]
         [InlineData("HKAUB", "USD", "-11,57")]
         [InlineData("HKAUP", "EUR", "-12,50")]
+        [InlineData("HKUMB", "EUR", "-12,50")]
         public void PaymentFormsAreBookedWithTheRightTanAndRefusedWithAWrongOne(string kennung, string waehrung, string gebucht)
         {
             string bank = NeueBank();
@@ -389,6 +392,118 @@ namespace Banco.Tests
             rs = new RecordSet("SELECT * FROM Depot WHERE KontoID = 1", db);
             Assert.Equal(new[] { "15", "SAP SE", "235,50", "3532,50" }, new[] { "Anzahl", "WPName", "KursPreis", "Saldo" }.Select(rs.GetValue));
             Assert.Equal("1858,13", Abruf(bank, NeueDb()));
+        }
+
+        /// <summary>The statement as PDF (HKEKP, as AddGV_AuszugAbruf queues it when PDF is chosen) goes into Auszüge as ResultEKA writes it;
+        /// the bookings as camt.052 (HKCAZ, which FillRequests prefers when offered) are written as ResultCAZ does, a future one pending.</summary>
+        [Fact]
+        public void PdfStatementAndCamtBookingsLandInTheDatabase()
+        {
+            string bank = NeueBank();
+            Connection db = NeueDb();
+            Sende(bank, 271828, "HKCCS", d => d.AusfDatum = DateTime.Today.AddDays(3).ToString("yyyyMMdd"), out int n);
+            var hb = Engine(bank, 0);
+            hb.Auszug.Konto.Nummer = Konto; hb.Auszug.Konto.BLZ = Blz;
+            int ekp = hb.Auszug.SetEKP(-1, "0", "");
+            int caz = hb.Umsatz.SetItSEPA(-1, Konto, Blz, "EUR", "", "", "", true, "20250101", "");
+            Assert.True(hb.Send(), hb.Fehler.Text);
+            Auswerten(hb, db, ekp);
+            RecordSet rs = new RecordSet("SELECT * FROM Auszüge WHERE KontoID = 1", db);
+            Assert.Equal(new[] { "2025", "1", "3", "Auszug_2025_1.pdf" }, new[] { "Jahr", "AuszugsNummer", "Format", "AuszugName" }.Select(rs.GetValue));
+            string pdf = Encoding.GetEncoding(28591).GetString(Convert.FromBase64String(rs.GetValue("Auszug")));
+            Assert.StartsWith("%PDF-1.4", pdf);
+            Assert.Contains("-850,00  Wohnbau eG  Miete Januar", pdf);
+
+            hb.Umsatz.ResultCamt(caz, true);
+            Assert.True(MibelixWriteToDB.WriteToDatabase(1, hb.Umsatz.MT940(), true, db, (st, p, t) => { }));
+            rs = Umsaetze(db);
+            Assert.Equal(3, rs.RecordCount);
+            Assert.True(rs.Find("Betrag", "-850,00"));
+            Assert.Equal(new[] { "Wohnbau eG", "DE12500105170648489890", "Miete Januar" }, new[] { "Name", "KontoNummer", "Vwz" }.Select(rs.GetValue));
+            Assert.Equal("3035,63", Saldo(db));
+            hb.Umsatz.ResultCamt(caz, false);
+            Assert.Equal("-12,50", new MibelixCAMT(hb.Umsatz.MT940()).Umsaetze.Single().Betrag.Wert);
+        }
+
+        /// <summary>"Handy aufladen" (HKPPD, filled as FillHKPPD) and "Nachricht an die Bank" (HKKDM, as FillHKKDM): a wrong TAN refuses them,
+        /// the right one books the top-up and keeps the message at the bank.</summary>
+        [Fact]
+        public void PrepaidTopUpIsBookedAndTheMessageKeptAtTheBank()
+        {
+            string bank = NeueBank();
+            Action<RenneDor.clsAuftragsDaten> handy = d => { d.GegenKonto.Nummer = "01701234567"; d.GegenKonto.BLZ = "2"; d.Betrag.set_Wert("15,00"); };
+            Action<RenneDor.clsAuftragsDaten> nachricht = d => { d.Name.set_Item(1, "Adresse"); d.Vwz.set_Item(1, "Neue Anschrift: Weg 1"); d.GegenKonto.Nummer = ""; };
+            foreach (var (kennung, fuelle) in new[] { ("HKPPD", handy), ("HKKDM", nachricht) })
+            {
+                Assert.StartsWith("9941", Sende(bank, 1, kennung, fuelle, out int n).Request[n].Rueckmeldung);
+                Assert.StartsWith("0010", Sende(bank, 271828, kennung, fuelle, out n).Request[n].Rueckmeldung);
+            }
+            Connection db = NeueDb();
+            Assert.Equal("3020,63", Abruf(bank, db));
+            Assert.True(Umsaetze(db).Find("Betrag", "-15,00"));
+            Assert.Equal("Neue Anschrift: Weg 1", (string)XDocument.Load(bank).Descendants("Nachricht").Single().Attribute("Text"));
+        }
+
+        /// <summary>The queries of pageDepotKauf (prices HKWPK, master data HKWSD, search HKWPR; filled as FillRequests does) are answered from
+        /// the bank's securities with the elements 027 clsResult.ResultWPK and ResultWSD show.</summary>
+        [Fact]
+        public void SecuritiesQueriesAreAnsweredFromTheBanksList()
+        {
+            var hb = Engine(NeueBank(), 0);
+            hb.Depot.Daten.Turnus = "2";
+            int wpk = hb.Depot.SetWPK(1, "716460");
+            hb.Depot.Daten.Konto.Nummer = Depot; hb.Depot.Daten.Konto.BLZ = Blz;
+            int wsd = hb.Depot.SetWSD(2, 1, "IE00B4L5Y983");
+            int wpr = hb.Depot.SetWPR(3, "msci");
+            Assert.True(hb.Send(), hb.Fehler.Text);
+            DrateNia.clsSegment kurs = hb.Request[wpk].get_Antwort(1), stamm = hb.Request[wsd].get_Antwort(1);
+            Assert.Equal(new[] { "SAP SE", "XETR", "235,50" }, new[] { kurs.get_Value("WPBezeichnung"), kurs.get_Value("Boersenplatz"), kurs.get_Value("Letzterkurs", "Kurs") });
+            Assert.Equal("Fonds", stamm.get_Value("WPArttext"));
+            Assert.Equal("iShares Core MSCI World UCITS ETF", hb.Request[wpr].get_Antwort(1).get_Value("WPBezeichnung"));
+        }
+
+        /// <summary>A new access takes the accounts of the bank's parameters and files each by its transactions (027 clsParams.HbNeueUPD,
+        /// which names MibelixOption.MsgBox (WPF) and cannot load under Mono: its rule is applied here): the depot (HKWPD without HKKAZ/HKCAZ)
+        /// as KontoTyp 4, giro and savings accounts as 1. A depot transaction is refused for a giro account.</summary>
+        [Fact]
+        public void NewAccessFilesGiroAndDepotAccountsAsTheirOwnTypes()
+        {
+            var hb = Engine(NeueBank(), 0);
+            Assert.True(hb.Sync(0), hb.Fehler.Text);
+            string Typ(EinKonto k) => !k.GVs.Contains("HKWPD") ? "1" : k.GVs.Contains("HKKAZ") || k.GVs.Contains("HKCAZ") ? "5" : "4";
+            Assert.Equal(new[] { "1", "1", "4" }, Enumerable.Range(1, hb.Parameter.Konto.Count).Select(i => Typ(hb.Parameter.Konto[i])));
+            Assert.Contains("HKWPO", hb.Parameter.Konto[3].GVs);
+            Assert.Contains("HKCCS", hb.Parameter.Konto[1].GVs);
+            int n = hb.Depot.SetWPD(-1, Konto, Blz, "");
+            hb.Send();
+            Assert.StartsWith("9010", hb.Request[n].Rueckmeldung);
+        }
+
+        /// <summary>The bank's order identification reaches Bestand: a scheduled transfer (HKCSE), a direct debit (HKDSE) and a standing order
+        /// (HKCDE), each evaluated by 027 clsResult.ResultBestand after the evaluation read its request, get it; a change (HKCDN) keeps it.</summary>
+        [Fact]
+        public void HeldOrdersKeepTheBanksOrderIdInBestand()
+        {
+            string bank = NeueBank();
+            Connection db = NeueDb();
+            Action<RenneDor.clsAuftragsDaten> termin = d => { d.AusfDatum = d.ErstmalsAusf = "20270101"; d.ZeitEinheit = "M"; d.Turnus = "1"; d.AusfTag = "1"; };
+            RecordSet Bestand(string kennung, Action<RenneDor.clsAuftragsDaten> mehr)
+            {
+                db.Execute("DELETE FROM Aufträge");
+                db.Execute("INSERT INTO Aufträge (ID, KontoID, Typ, Kennung, BestandID, AusfDatum, DatumVon, ZeitEinheit, Turnus) VALUES (1, 1, 0, @p0, 3, '20270101', '20270101', 'M', 1)", kennung);
+                var hb = Sende(bank, 271828, kennung, mehr, out int n);
+                GlobalT.GetField("Hb").SetValue(null, hb);
+                GlobalT.GetField("Db").SetValue(null, db);
+                Assert.StartsWith("0010", hb.Request[n].Rueckmeldung);
+                ResultT.GetMethod("ResultBestand", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { kennung, new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db) });
+                return new RecordSet("SELECT * FROM Bestand ORDER BY ID DESC", db);
+            }
+            Assert.NotEqual("", Bestand("HKCSE", termin).GetValue("AuftragsID"));
+            Assert.NotEqual("", Bestand("HKDSE", termin).GetValue("AuftragsID"));
+            string id = Bestand("HKCDE", termin).GetValue("AuftragsID");
+            Assert.Equal(id, (string)XDocument.Load(bank).Descendants("Dauerauftrag").Last().Attribute("AuftragsID"));
+            RecordSet rs = Bestand("HKCDN", d => { termin(d); d.AuftragsId = id; });
+            Assert.Equal(new[] { "3", "2", id }, new[] { "ID", "Status", "AuftragsID" }.Select(rs.GetValue));
         }
 
         [Fact]
