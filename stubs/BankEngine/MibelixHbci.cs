@@ -6,7 +6,8 @@
 // the file holds (MT940 for the project's parser 037, depot holdings as 037 MibelixDepot); orders are booked into the
 // file, so a later fetch shows them. Which file: the bank access's Kommunikationsadresse (BankDaten) when it names an
 // existing file, else BankEngine/Bank.xml next to the library.
-// PIN: asked through the program's callback (Art 40) when the bank access holds none; checked against the file.
+// PIN: asked through the program's callback (Art 40) when the bank access holds none; checked against the file, with the
+// chip-card medium on the card in the reader (stubs/CardReader), which must hold a record of the user and bank code.
 // TAN: through the callback of the user's TAN method (920 two-step: Art 5 with a start code in the text; 921 chipTAN
 // optical: Art 10 with an HHD 1.3 challenge; 922 chipTAN USB: Art 15 with the same challenge). The start code =
 // (amount in cent * 7 + the last six digits of the other account) mod 1000000; the right TAN = (start code + the
@@ -35,7 +36,7 @@ namespace EvviDex
         public HbBestand Bestand;
         public HbZahlVerkehr ZahlVerkehr;
         public HbAuszug Auszug;
-        public HbCard Card = new HbCard();
+        public HbCard Card;
         public MibelixHbParse Parser = new MibelixHbParse();
         public List<string> Meldungen = new List<string>();
         public HbRequests Request;
@@ -49,6 +50,7 @@ namespace EvviDex
             Saldo = new HbSaldo(this); Umsatz = new HbUmsatz(this); Auftrag = new HbAuftrag(this);
             Depot = new HbDepot(this); Bestand = new HbBestand(this); ZahlVerkehr = new HbZahlVerkehr(this);
             Auszug = new HbAuszug(this); Request = new HbRequests(this);
+            Card = new HbCard(this);
         }
 
         internal void Cb(int art, ref int iVal, ref string text)
@@ -95,7 +97,9 @@ namespace EvviDex
                 if (ok != 1) { Fehler.Set(9800, "Dialog abgebrochen"); return false; }
                 User.PIN = pin;
             }
-            if (User.PIN != (string)u.Attribute("PIN")) { User.PIN = ""; Fehler.Set(9931, "PIN ungültig"); return false; }
+            // the chip card (DDV) holds the PIN: it is verified on the card, not at the bank
+            if (User.Medium == HbMedium.HB_CHIP ? !Card.Anmelden(User.PIN) : User.PIN != (string)u.Attribute("PIN"))
+            { User.PIN = ""; if (Fehler.Code == 0) Fehler.Set(9931, "PIN ungültig"); return false; }
             if (string.IsNullOrEmpty(User.KundenId)) User.KundenId = (string)u.Attribute("KundenID") ?? User.Benutzer;
             Parameter.Load(this, u);
             return true;
@@ -437,14 +441,16 @@ namespace EvviDex
     public class HbCard
     {
         readonly Mibelix.Banco.Chipcard.PeldaVio mLeser = new Mibelix.Banco.Chipcard.PeldaVio();
+        readonly MibelixHbci Hb;
+        internal HbCard(MibelixHbci hb) { Hb = hb; }
         public bool Installed() { var ser = Mibelix.Banco.Option.MibelixOption.Serializer; return mLeser.IsInstalled(ref ser, false); }
         public void CloseCT() => mLeser.Disconnect();
-        /// <summary>-1: no card in the reader, 0: no HBCI card, 5: HBCI chip card (DDV).</summary>
+        /// <summary>-1: no card in the reader (Fehler holds the reader's error), 0: no HBCI card, 5: HBCI chip card (DDV).</summary>
         public new int GetType()
         {
             string leser = Mibelix.Banco.Option.MibelixOption.Serializer.AllUsers.Reader.StandardReader.Reader;
             mLeser.iCard.Connect(string.IsNullOrEmpty(leser) ? mLeser.iCard.ListReaders().FirstOrDefault() : leser, Mibelix.Banco.Chipcard.SHARE.SHARED, Mibelix.Banco.Chipcard.PROTOCOL.Tx);
-            if (!mLeser.IsConnected()) return -1;
+            if (!mLeser.IsConnected()) { Hb.Fehler.Set(2001, mLeser.GetError()); return -1; }
             return mLeser.Chipcard.GetCardVersion() == Mibelix.Banco.Chipcard.eVersion.Unbekannt ? 0 : 5;
         }
         /// <summary>Record Nr, or null past the last; an empty record has no bank code.</summary>
@@ -469,6 +475,20 @@ namespace EvviDex
             if (u == null) return false;
             Name = u.Benutzerkennung; Benutzer = u.BLZ; BankName = u.IPAdresse; Url = u.BankName; Blz = ""; CardNr = "";
             return true;
+        }
+        /// <summary>The chip-card medium at the dialog start: an HBCI card with a record of the access's user and bank code,
+        /// and the PIN verified on it (a wrong one counts down its retry counter); else false with the card's error in Fehler.</summary>
+        internal bool Anmelden(string pin)
+        {
+            int typ = GetType();
+            mLeser.Session.pin = pin;
+            bool ok = typ == 5 && mLeser.Chipcard.GetUserCount() > 0;
+            if (typ == 0) Hb.Fehler.Set(2000, "Dies ist keine HBCI-Chipkarte");
+            else if (typ == 5 && !ok) Hb.Fehler.Set(Mibelix.Banco.Chipcard.MibelixError.GetErrorCode(), Mibelix.Banco.Chipcard.MibelixError.GetErrortext());
+            for (int i = 1; ok && Satz(i) is Mibelix.Banco.Chipcard.MibelixUser u; i++) if (u.Benutzerkennung == Hb.User.Benutzer && u.BLZ == Hb.User.BLZOnline) { CloseCT(); return true; }
+            if (ok) Hb.Fehler.Set(2006, "Der Benutzer " + Hb.User.Benutzer + " der Bank " + Hb.User.BLZOnline + " steht nicht auf der Chipkarte.");
+            CloseCT();
+            return false;
         }
         public int ValidateBankKey(string Benutzer, string KeyNr, string KeyVer, string Hash) => 0;
     }

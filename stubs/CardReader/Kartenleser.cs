@@ -4,7 +4,8 @@
 // (winscard and its wrapper iCard with the SHARE/PROTOCOL/DISCONNECT enums; MibelixICard). The reader answers the
 // CT-BCS commands to the terminal and the ISO 7816 commands to the card; the card keeps a PIN and a PUK with retry
 // counters and five bank-user records (EF_BNK, readable without the PIN, written with it). The card's data are kept
-// in CardReader/Karte.xml beside the library (made with the card's first use), so they are still there at the next start.
+// in CardReader/Karte.xml beside the library (made with the card's first use), so they are still there at the next start;
+// TanGeheimnis there is the card's chipTAN secret (stubs/ChipTanUsb), a new card has that of the bank's user muster.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +22,7 @@ namespace Mibelix.Banco.Chipcard
         public const string Name = "Stand-in Kartenleser";
         public static bool KarteGesteckt = true;
         public static string PIN, PUK;
-        public static int PinZaehler, PukZaehler;
+        public static int PinZaehler, PukZaehler, TanGeheimnis;
         static bool bVerified;
         static string sAID = "";
         static byte[][] Saetze;
@@ -29,12 +30,13 @@ namespace Mibelix.Banco.Chipcard
 
         static string Datei => Path.Combine(Path.GetDirectoryName(typeof(Kartenleser).Assembly.Location) ?? "", "CardReader", "Karte.xml");
 
-        /// <summary>Reads the card from its file; a new card (PIN 12345, PUK 12345678, empty records) when there is none.</summary>
-        static void Laden()
+        /// <summary>Reads the card from its file; a new card (PIN 12345, PUK 12345678, TAN secret 271828, empty records) when there is none.</summary>
+        internal static void Laden()
         {
             var k = File.Exists(Datei) ? XElement.Load(Datei) : new XElement("Karte");
             PIN = (string)k.Attribute("PIN") ?? "12345"; PUK = (string)k.Attribute("PUK") ?? "12345678";
             PinZaehler = (int?)k.Attribute("PinZaehler") ?? 3; PukZaehler = (int?)k.Attribute("PukZaehler") ?? 10;
+            TanGeheimnis = (int?)k.Attribute("TanGeheimnis") ?? 271828;
             Saetze = k.Elements("Satz").Select(x => Convert.FromBase64String(x.Value)).ToArray();
             if (Saetze.Length != 5) Saetze = Enumerable.Range(0, 5).Select(i => Enumerable.Repeat((byte)0x20, 88).ToArray()).ToArray();
         }
@@ -43,7 +45,7 @@ namespace Mibelix.Banco.Chipcard
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Datei));
             new XElement("Karte", new XAttribute("PIN", PIN), new XAttribute("PUK", PUK), new XAttribute("PinZaehler", PinZaehler), new XAttribute("PukZaehler", PukZaehler),
-                Saetze.Select(b => new XElement("Satz", Convert.ToBase64String(b)))).Save(Datei);
+                new XAttribute("TanGeheimnis", TanGeheimnis), Saetze.Select(b => new XElement("Satz", Convert.ToBase64String(b)))).Save(Datei);
         }
 
         static byte[] Antwort(byte[] daten, byte sw1, byte sw2) => (daten ?? new byte[0]).Concat(new[] { sw1, sw2 }).ToArray();

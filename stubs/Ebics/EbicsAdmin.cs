@@ -40,25 +40,31 @@ namespace Subsembly.EBICS.Admin
         public string TraceText { get; private set; } = "";
         public EbicsWizard(IEbicsContactFolder folder) { mFolder = folder; }
 
-        /// <summary>Asks for the access data and a PIN, makes a new key file for the user, sends its key to the bank (INI, HIA) and returns the contact.</summary>
+        /// <summary>Asks for the access data and a PIN, makes a new key file for the user, sends its key to the bank (INI, HIA) and returns the contact;
+        /// null when the bank refuses (its code is shown). The new key takes the place of the key file only once the bank has it.</summary>
         public EbicsContact NewContact(IWin32Window owner, EbicsContact vorlage, string titel)
         {
             var w = Eingabe.Zeige(owner, titel, "Bezeichnung", "Host-URL", "Host-ID (BLZ)", "Kunden-ID", "Teilnehmer-ID", "*PIN", "*PIN wiederholen");
             if (w == null) { TraceText = "abgebrochen"; return null; }
             if (w[5] == "" || w[5] != w[6]) { MessageBox.Show("Die PINs stimmen nicht überein.", titel); TraceText = "PIN"; return null; }
-            string datei = Path.Combine(mFolder.FolderPath, w[4] + "_" + w[2] + ".ses");
-            EbicsSecurityMediumFile.Create(datei, w[5], 2048);
+            string datei = Path.Combine(mFolder.FolderPath, w[4] + "_" + w[2] + ".ses"), neu = datei + ".neu";
+            EbicsSecurityMediumFile.Create(neu, w[5], 2048);
             TraceText = "Neuer Kontakt " + w[4] + "@" + w[2] + ", Schlüsseldatei " + datei;
             var contact = new EbicsContact { ContactName = w[0], HostURL = w[1], HostID = w[2], PartnerID = w[3], UserID = w[4], SecurityMediumID = datei };
             var medium = contact.CreateSecurityMedium();
-            medium.Select(datei); medium.Authenticate(w[5]);
+            medium.Select(neu); medium.Authenticate(w[5]);
             foreach (var art in new[] { "INI", "HIA" })
             {
                 var order = new EbicsOrder { OrderType = art, Upload = true };
                 contact.Send(order, medium, new EbicsTransportWin32());
                 TraceText += "\r\n" + order.TransactionTraceText;
+                if (order.Success) continue;
+                medium.Release(); File.Delete(neu);
+                MessageBox.Show("Die Bank hat den Schlüssel (" + art + ") abgelehnt: " + (order.BusinessReturnCode ?? order.TechnicalReturnCode) + "\r\nDer Zugang wurde nicht eingerichtet; eine vorhandene Schlüsseldatei " + datei + " bleibt unverändert.", titel);
+                return null;
             }
             medium.Release();
+            File.Copy(neu, datei, true); File.Delete(neu);
             return contact;
         }
     }

@@ -93,6 +93,36 @@ namespace Banco.Tests
             AppDomain.CurrentDomain.SetData("Karte", karte + " " + name + " " + benutzer + " " + bankName);
         }
 
+        /// <summary>The chip card as the access's medium (009): the engine checks the PIN on the card, so after a change in 004 the
+        /// new PIN is taken and the old one refused and counted; with the card pulled out the engine gives the reader's error.</summary>
+        [Fact]
+        public void ChipkarteAlsMedium_PinDerKarteZaehlt_OhneKarteFehlerDesLesers()
+        {
+            MibelixOption.Serializer = new RalleTor();
+            PeldaVio reader = new PeldaVio();
+            reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SHARED, PROTOCOL.Tx);
+            reader.Session.pin = "12345";
+            Assert.Equal(0, reader.Chipcard.CreateUser(new MibelixUser { Benutzerkennung = "muster", BankName = "Stand-in Bank", BLZ = "10020030", Land = "280" }));
+            Assert.True(reader.Chipcard.ChangePIN("54321"));
+            reader.Disconnect();
+            var hb = new EvviDex.MibelixHbci();
+            hb.User.BLZOnline = "10020030"; hb.User.Benutzer = "muster"; hb.User.IPAddress = SendTests.NeueBank();
+            typeof(EvviDex.HbUser).GetField("Medium").SetValue(hb.User, 0);     // HB_CHIP, as 009's ReadChipcard sets it
+            hb.User.PIN = "12345";
+            Assert.False(hb.Sync(0));
+            Assert.Equal("2002: Die PIN ist falsch. Verbleibende Versuche: 2", hb.Fehler.Text);
+            hb.User.PIN = "54321";
+            Assert.True(hb.Sync(0), hb.Fehler.Text);
+            var gesteckt = typeof(PeldaVio).Assembly.GetType("Mibelix.Banco.Chipcard.Kartenleser").GetField("KarteGesteckt");
+            gesteckt.SetValue(null, false);
+            try
+            {
+                Assert.False(hb.Sync(0));
+                Assert.Equal("2001: SCardConnect Fehler: The smart card has been removed.", hb.Fehler.Text);
+            }
+            finally { gesteckt.SetValue(null, true); }
+        }
+
         [Theory]
         [InlineData("14", "1234567", "1234567890", "", "0D84011234567F0512345678907B")]
         [InlineData("13", "91717556", "7110500000", "100,00", "130491717556057110500000163130302C303045")]

@@ -146,6 +146,48 @@ namespace Banco.Tests
             Assert.EndsWith("(091002)", auftrag.GetValue("ErrText"));
         }
 
+        /// <summary>The EBICS set-up (040 MibelixNet.Einr with the wizard) run twice for the same user: the bank refuses the second
+        /// key, the wizard shows its code and makes no access, and the key file the bank holds stays.</summary>
+        [Fact]
+        public void EinrichtungZweimal_ErsterZugangBleibt_ZweiteNenntDenGrund()
+        {
+            string bank = SendTests.NeueBank();
+            var db = DbTests.OpenConnection(DbTests.NeueDb());
+            var meldungen = new System.Collections.Generic.List<string>();
+            bool Einrichten()
+            {
+                dynamic net = Activator.CreateInstance(T("Mibelix.Banco.NetClient.MibelixNet"), db);
+                Assert.True(UiThread.Run(() =>
+                {
+                    // the user at the windows: fills in the wizard's fields, reads each message and closes it
+                    var t = new System.Windows.Forms.Timer { Interval = 50 };
+                    t.Tick += (o, e) =>
+                    {
+                        foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+                        {
+                            var boxen = f.Controls.OfType<System.Windows.Forms.TextBox>().ToList();
+                            if (boxen.Count == 7)
+                                for (int i = 0; i < 7; i++) boxen[i].Text = new[] { "Stand-in", bank, "10020030", "muster", "muster", "geheim", "geheim" }[i];
+                            else meldungen.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f));  // Mono's MessageBox
+                            f.DialogResult = System.Windows.Forms.DialogResult.OK;
+                        }
+                    };
+                    t.Start();
+                    try { return (bool)net.Einr(); } finally { t.Stop(); }
+                }, out bool ok, out Exception fehler), "window still open");
+                if (fehler != null) throw new TargetInvocationException(fehler);
+                return ok;
+            }
+            Assert.True(Einrichten());
+            Assert.False(Einrichten());
+            Assert.StartsWith("Die Einrichtung des Zugangs war erfolgreich", meldungen[0]);
+            Assert.StartsWith("Die Bank hat den Schlüssel (INI) abgelehnt: 091002", meldungen[1]);
+            // the key file holds the key the bank keeps (the one it accepts orders with)
+            string datei = Path.Combine(MibelixOption.GetSetting(MibelixOption.mibelixSettings.PathBanCoRoot), "muster_10020030.ses");
+            string hash = (string)XElement.Load(datei).Attribute("Hash");
+            Assert.Equal(new[] { hash, hash }, new[] { "INI", "HIA" }.Select(a => (string)XDocument.Load(bank).Root.Element("Benutzer").Attribute(a)));
+        }
+
         [Fact]
         public void NetApiLehntFalschenSchluesselAbUndListetDannKeineKonten()
         {

@@ -36,6 +36,8 @@ namespace Banco.Tests
         /// <summary>The last TAN callback (Art) and the flicker code 011 computes for its HHD challenge.</summary>
         int art;
         string flicker;
+        /// <summary>chipTAN USB: the TAN comes from the stand-in reader, as frmTAN.ShowChipTanUsb takes it.</summary>
+        bool usbLeser;
 
         public SendTests()
         {
@@ -49,8 +51,10 @@ namespace Banco.Tests
             var hb = new MibelixHbci();
             hb.User.BLZOnline = Blz; hb.User.Benutzer = "muster"; hb.User.PIN = "12345"; hb.User.IPAddress = bank; hb.User.HbciVersion = 300;
             hb.User.TANVerfahren = verfahren;
+            typeof(HbUser).GetField("Medium").SetValue(hb.User, 2);      // HB_NONE, as the program sets a PIN/TAN access (an embedded interop enum)
             hb.Callback += (ref int a, ref int iVal, ref string text) =>
             {
+                if (a == 15 && usbLeser) { hb.Request[hb.RequestSendNr()].TAN = new Mibelix.Banco.Chipcard.MibelixChipTANUSB(text).TAN; return; }
                 if (a != 5 && a != 10 && a != 15) return;
                 art = a;
                 string start = Regex.Match(text, @"Startcode: (\d{6})").Groups[1].Value;
@@ -248,6 +252,21 @@ namespace Banco.Tests
             Assert.Equal(erwartet, art);
             Assert.StartsWith("0010", Sende(bank, 271828, "HKCCS", null, out n, verfahren).Request[n].Rueckmeldung);
             Assert.Equal(erwartet == 5 ? null : "11035766410512345678911531322C35309D", flicker);
+        }
+
+        /// <summary>chipTAN USB: the card in the reader gives the TAN to the challenge; a card with another secret than the bank
+        /// user's gives one the bank refuses.</summary>
+        [Fact]
+        public void ChipTanUsbReaderGivesTheTanOfItsCard()
+        {
+            string bank = NeueBank(), karte = Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "CardReader", "Karte.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(karte));
+            usbLeser = true;
+            new System.Xml.Linq.XElement("Karte", new System.Xml.Linq.XAttribute("TanGeheimnis", 4711)).Save(karte);
+            Assert.StartsWith("9941", Sende(bank, 0, "HKCCS", null, out int n, "922").Request[n].Rueckmeldung);
+            new System.Xml.Linq.XElement("Karte", new System.Xml.Linq.XAttribute("TanGeheimnis", 271828)).Save(karte);
+            Assert.StartsWith("0010", Sende(bank, 0, "HKCCS", null, out n, "922").Request[n].Rueckmeldung);
+            Assert.Single(System.Xml.Linq.XDocument.Load(bank).Descendants("Buchung"), b => (string)b.Attribute("Betrag") == "-12.50");
         }
 
         [Fact]
