@@ -3474,6 +3474,7 @@ namespace Mibelix.Banco.Grids {
                         rsUmb.MoveNext();
                     }
                 }
+                MibelixProcs.UmsVorLoeschen(ums.ID, mDB);
                 mDB.Execute("DELETE FROM Umsätze WHERE ID = " + ums.ID.ToString());
                 // In the short PayPal view, hidden rows linked through AuftID = -ID are deleted
                 // too.
@@ -3532,6 +3533,7 @@ namespace Mibelix.Banco.Grids {
                                 rs.MoveFirst();
                                 if (!rs.EOF) {
                                     iKonto = rs.GetLong("KontoID");
+                                    MibelixProcs.UmsVorLoeschen(BuchungsID, mRS.Conn);
                                     rs.Delete(true);
                                     MibelixProcs.UmsBerechneSaldoAb(iKonto, mRS.Conn, "");
                                 }

@@ -136,6 +136,10 @@ namespace Mibelix.Banco.Exe
                 Log.Add("BLZ Datenbank nicht gefunden");
                 MessageBox.Show("Bankleitzahl-Datenbank nicht gefunden:\n" + PathFixData + "blz.ai8", "Init");
             }
+            // HBCI-Zugangsdaten je BLZ: 004 (Chipkarte) liest sie im All-Users-, 027 (Senden) im Benutzer-Ordner
+            foreach (string ziel in new[] { PathAllUser, PathAppData })
+                try { File.Copy(PathFixData + "HbciData.ini", ziel + "HbciData.ini", true); }
+                catch (Exception ex) { Log.Add("HbciData.ini: " + ex.Message); }
             return (true);
         }
         /// <summary>

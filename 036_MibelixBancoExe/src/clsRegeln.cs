@@ -595,7 +595,7 @@ namespace Mibelix.Banco.Exe
 
                 dialog = new SaveFileDialog();
                 // The export writes four fields per line, with no version field. On import,
-                // missing versions take the file's #VER value, which such files do not include.
+                // missing versions take the file's #VER value (the user's RegelVersion).
                 dialog.DefaultExt = ".aop7";
                 dialog.Filter = "Alle Dateien (*.*)|*.*|Regel-Datei (*.arg)|*.arg";
                 dialog.InitialDirectory = Global.PathAppData;
@@ -623,6 +623,7 @@ namespace Mibelix.Banco.Exe
                             // Category and rule sections are written with the markers that
                             // ImportKatUndRegeln expects; rule lines start with Typ, which the
                             // import reads as iNummer.
+                            sw.WriteLine("#VER=" + new RecordSet("SELECT * FROM Optionen", User.Db).GetLong("RegelVersion"));
                             sw.WriteLine("#Begin_Kat");
                             while (!rs.EOF)
                             {

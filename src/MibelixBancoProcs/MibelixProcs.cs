@@ -299,6 +299,24 @@ namespace Mibelix.Banco.Procs
             }
         }
 
+        /// <summary>
+        /// Before a booking is deleted. The first booking of an offline account holds its start balance (SaldoVor), from which
+        /// UmsBerechneSaldoAb computes: it passes to the next booking, or to the account when no booking is left.
+        /// </summary>
+        public static void UmsVorLoeschen(long ID, Connection Db)
+        {
+            using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = (SELECT KontoID FROM Umsätze WHERE ID = @p0)"
+                + " AND KontoID IN (SELECT ID FROM Konten WHERE KontoTyp = @p1) ORDER BY BuchungsID", Db, ID, (int)mibelixKontoTyp.Offline))
+            {
+                if (rs.EOF || rs.GetLong("ID") != ID) return;
+                string vor = rs.GetValue("SaldoVor");
+                long konto = rs.GetLong("KontoID");
+                rs.MoveNext();
+                if (rs.EOF) Db.Execute("UPDATE Konten SET Saldo = @p0 WHERE ID = @p1", vor, konto);
+                else { rs.SetValue("SaldoVor", vor); rs.Update(); }
+            }
+        }
+
         #endregion
 
         #region Oberfläche

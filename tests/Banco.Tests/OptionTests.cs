@@ -164,4 +164,19 @@ public class OptionTests
         Assert.True(MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.Umsatz, 3));
         MibelixOption.Rechte.ParseRights("");                                                   // für die übrigen Tests wieder Administrator
     }
+
+    // "URL prüfen" eines Bankzugangs (036 KontoEditZugang, WPF) und 027 clsSendHbci.SucheHbciBlz lesen die mitgelieferte
+    // FixData/HbciData.ini; 036 Global.Init kopiert sie in den All-Users- und den Benutzer-Ordner (hier beides d).
+    [Fact]
+    public void HbciData_gibt_Adresse_und_Version_der_Bank()
+    {
+        string d = TempPfade();
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "HbciData.ini"), d + "HbciData.ini");
+        MethodInfo suche = typeof(Connection).Assembly.GetType("Mibelix.Banco.Send.clsSendHbci").GetMethod("SucheHbciBlz", BindingFlags.Static | BindingFlags.NonPublic);
+        object pinTan = Enum.ToObject(suche.GetParameters()[0].ParameterType, 2);
+        object[] a = { pinTan, "10020030", null, null };
+        Assert.True((bool)suche.Invoke(null, a));
+        Assert.Equal(new object[] { "https://127.0.0.1/fints", "3.00" }, new[] { a[2], a[3] });
+        Assert.False((bool)suche.Invoke(null, new object[] { pinTan, "99999999", null, null }));
+    }
 }

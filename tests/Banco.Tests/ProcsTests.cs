@@ -45,6 +45,17 @@ namespace Banco.Tests
             db.Execute("INSERT INTO Umsätze (KontoID, BuchungsID, Buchungsdatum, Betrag, SaldoVor) VALUES (2, '202401100000', '20240110', '-20,00', '70,00')");
             MibelixProcs.UmsBerechneSaldoAb(2, db, "");
             Assert.Equal("50,00", new RecordSet("SELECT * FROM Konten WHERE ID = 2", db).GetValue("Saldo"));
+
+            // Deleted as the grid does (025 LoescheUmsZeile, then pageUmsaetze.Loesche recomputes): the first booking's start
+            // balance passes to the next one, and to the account when its last booking is deleted.
+            foreach (string saldo in new[] { "-894,50", "-900,00", "100,00" })
+            {
+                long id = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY BuchungsID", db).GetLong("ID");
+                MibelixProcs.UmsVorLoeschen(id, db);
+                db.Execute("DELETE FROM Umsätze WHERE ID = @p0", id);
+                MibelixProcs.UmsBerechneSaldoAb(1, db, "");
+                Assert.Equal(saldo, new RecordSet("SELECT * FROM Konten WHERE ID = 1", db).GetValue("Saldo"));
+            }
             db.Close();
         }
 

@@ -135,6 +135,24 @@ namespace Banco.Tests
         static RecordSet Umsaetze(Connection db) => new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY BuchungsID", db);
         static string Saldo(Connection db) => new RecordSet("SELECT * FROM Konten WHERE ID = 1", db).GetValue("Saldo");
 
+        /// <summary>After a send 027 clsDb.WriteLogToDb keeps the log for the days that 012's page Online stores (unset: 14).</summary>
+        [Fact]
+        public void SendLogKeepsTheDaysOfTheOptionsPage()
+        {
+            Connection db = NeueDb();
+            GlobalT.GetField("Db").SetValue(null, db);
+            Action schreibe = () => GlobalT.Assembly.GetType("Mibelix.Banco.Send.clsDb").GetMethod("WriteLogToDb").Invoke(null, null);
+            Func<string> log = () => (string)GlobalT.Assembly.GetType("Mibelix.Banco.Send.Log").GetMethod("GetLog").Invoke(null, null);
+            schreibe();
+            Assert.Contains("Tage = 14", log());
+            MibelixOption.SetSetting(MibelixOption.mibelixSettings.LogZeitraum, "7");          // as Online.SaveOptions stores "7 Tage"
+            schreibe();
+            Assert.Contains("Tage = 7", log());
+#if !DEBUG
+            Assert.Equal(2, new RecordSet("SELECT * FROM Daten WHERE Typ = 3", db).RecordCount);    // written only in a build without DEBUG
+#endif
+        }
+
         [Fact]
         public void FetchWritesTheBanksBookingsAndBalanceIntoTheDatabase()
         {

@@ -281,7 +281,8 @@ namespace Mibelix.Banco.Send
 
             else
             {
-                var tage = MibelixProcs.StringToInt(MibelixOption.GetSetting(MibelixOption.mibelixSettings.LoeschProtokoll));
+                string sTage = MibelixOption.GetSetting(MibelixOption.mibelixSettings.LogZeitraum);   // wie die Seite Online sie schreibt
+                var tage = sTage == "" ? 14 : MibelixProcs.StringToInt(sTage);                      // nicht gesetzt: 14 Tage, wie die Seite zeigt
                 if (tage < 0 || tage > 90)                                      // Settings-Vorgabe max 90 Tage!
                 {
                     tage = 14;
