@@ -117,10 +117,11 @@ namespace Mibelix.Banco.Option
             NewAuftrag = 0, TestError = 3, OK = 4, NewOpen = 5
         }
 
-        /// <summary>Sammelauftrag: Aufträge.Typ of a queued batch order, the queue (Typ 0) that 027 FillRequests sends.</summary>
+        /// <summary>Sammelauftrag: Aufträge.Typ of a queued batch order, the queue (Typ 0) that 027 FillRequests sends.
+        /// Sepa: Sammelaufträge.Typ of a SEPA batch as frmsammelneu writes it (frmSammelSplitten lists Typ 0 or 16).</summary>
         public enum mibelixJobsTyp
         {
-            Sammelauftrag = 0, Sepa = 11
+            Sammelauftrag = 0, Sepa = 16
         }
 
         public enum mibelixJobsStatus
