@@ -320,7 +320,7 @@ namespace EvviDex
         /// <summary>Registers the order in Daten under the given ID and starts a fresh buffer.</summary>
         public int SetIt(int ID, string Kennung)
         {
-            if (!Bank.StandInBank.GVs.Split(';').Contains(Kennung)) return NichtAngeboten(Kennung);
+            if (!Bank.StandInBank.Bietet(Kennung)) return NichtAngeboten(Kennung);
             int n = Hb.AddRequest(ID, Kennung, Daten);
             Daten = new RenneDor.clsAuftragsDaten();
             return n;
@@ -347,7 +347,7 @@ namespace EvviDex
         /// <summary>Registers the batch: the header in Auftrag (account, sum, date) with its items; starts fresh buffers.</summary>
         public int SetIt(int ID, ref string Kennung)
         {
-            if (!Bank.StandInBank.GVs.Split(';').Contains(Kennung)) return NichtAngeboten(Kennung);
+            if (!Bank.StandInBank.Bietet(Kennung)) return NichtAngeboten(Kennung);
             int n = Hb.AddRequest(ID, Kennung, Auftrag);
             Hb.Reqs[n - 1].Liste.AddRange(Posten);
             Clear();
@@ -407,7 +407,7 @@ namespace EvviDex
         public RenneDor.clsAuftragsDaten this[int i] => Liste[i - 1];
         /// <summary>Standing orders (HKCDB), held scheduled orders (HKCSB, HKDBS) and batches (HKCMB, HKBMB, HKDMB); Konto is "number:BLZ" or empty.</summary>
         public int SetGVSEPABestand(string Kennung, int ID, bool bAlle, string IBAN, string BIC, string Konto) =>
-            Bank.StandInBank.GVs.Split(';').Contains(Kennung) ? Abfrage(ID, Kennung, (Konto ?? "").Split(':')[0], "", IBAN) : NichtAngeboten(Kennung);
+            Bank.StandInBank.Bietet(Kennung) ? Abfrage(ID, Kennung, (Konto ?? "").Split(':')[0], "", IBAN) : NichtAngeboten(Kennung);
         public int SetGVSammelBestand(int ID, bool bTerminiert, string KontoNr, string BLZ, string UKonto) => NichtAngeboten(bTerminiert ? "HKSLB" : "HKTSB");
         public bool ResultSEPABestand(int ReqNr) => Ergebnis(ReqNr, Liste);
         public bool ResultSammelBestand(int ReqNr) => Ergebnis(ReqNr, Liste);
@@ -618,7 +618,7 @@ namespace DrateNia
                 default: return "";
             }
         }
-        public bool GVAllowed(string GV) => EvviDex.Bank.StandInBank.GVs.Split(';').Contains(GV);
+        public bool GVAllowed(string GV) => EvviDex.Bank.StandInBank.Bietet(GV);
         public int TANVerfahrenCount() => Verf.Length;
         public clsTANVerfahren TANVerfahren(int Index) => Index >= 1 && Index <= Verf.Length ? Verf[Index - 1] : null;
         public clsTANVerfahren TANVerfByNumber(string Number) => Verf.FirstOrDefault(v => v.Verfahren == Number);

@@ -20,6 +20,8 @@ namespace EvviDex.Bank
         /// <summary>Business transactions the bank offers (BPD).</summary>
         internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE;HKCAZ;HKEKP;HKKDM;HKPPD;HKUMB;HKWPK;HKWPR;HKWSD"
             + ";HKBSE;HKDSC;HKCSB;HKCSA;HKCSL;HKDBS;HKDSA;HKDSL;HKDSW;HKCCM;HKCME;HKIPM;HKDME;HKBME;HKDMC;HKCMB;HKBMB;HKDMB;HKCML;HKBML;HKDML";
+        /// <summary>Whether the bank offers the business transaction.</summary>
+        internal static bool Bietet(string kennung) => GVs.Split(';').Contains(kennung);
         /// <summary>Payments, booked once (the direct debit HKDSE as a credit).</summary>
         static readonly string[] Zahlungen = { "HKCCS", "HKCSE", "HKCUM", "HKIPZ", "HKDSE", "HKAUB", "HKAUP", "HKUMB", "HKBSE", "HKDSC" };
         /// <summary>Direct debits, single and batch, booked as credits.</summary>
@@ -116,7 +118,7 @@ namespace EvviDex.Bank
             var d = r.Daten;
             var konto = FindKonto(hb.User.Benutzer, d.Konto.Nummer) ?? FindKonto(hb.User.Benutzer, d.Konto.IBAN);
             code = "9010"; text = "Geschäftsvorfall " + r.Kennung + " wird von der Bank nicht angeboten";
-            if (!GVs.Split(';').Contains(r.Kennung)) return HbStatus.HbError;
+            if (!Bietet(r.Kennung)) return HbStatus.HbError;
             if (r.Kennung == "HKWPK" || r.Kennung == "HKWPR" || r.Kennung == "HKWSD") return Wertpapierinfo(r, out code, out text);
             if (konto == null) { code = "9210"; text = "Konto " + d.Konto.Nummer + " ist dem Benutzer nicht zugeordnet"; return HbStatus.HbError; }
             if (!GVsVon(konto).Split(';').Contains(r.Kennung)) { text = "Geschäftsvorfall " + r.Kennung + " ist für Konto " + A(konto, "Nummer") + " nicht zugelassen"; return HbStatus.HbError; }
