@@ -109,9 +109,9 @@ namespace Mibelix.Banco.Exe
 
         /// <summary>
         /// Replays a stepped adjustment from sErstmals up to dDate. sAnpassung holds five
-        /// tab-separated fields: step amount, percent flag (1 = percent), direction (0 = growing),
-        /// interval, and unit (non-zero means the interval is in years). For example
-        /// "10\t0\t0\t1\t0" adds 10 every month, so 100 from January becomes 130 by April.
+        /// tab-separated fields: step amount, frmBudgetNeu's cboPcnt index (0 = "%", 1 = "€"),
+        /// direction (0 = growing), interval, and unit (non-zero means the interval is in years). For example
+        /// "10\t1\t0\t1\t0" adds 10 every month, so 100 from January becomes 130 by April.
         /// </summary>
         private static string BetragAnpassen(DateTime dDate, string sBetrag, DateTime sErstmals, DateTime sletztmals, string sAnpassung)
         {
@@ -124,7 +124,7 @@ namespace Mibelix.Banco.Exe
             if (ss.Length == 5)
             {
                 fBetrag = MibelixProcs.BetragWert(ss[0]);
-                if (Convert.ToInt64(ss[1]) == 1)
+                if (Convert.ToInt64(ss[1]) == 0)
                     bPercnt = true;
                 if (Convert.ToInt64(ss[2]) == 0)
                     bStufen = true;
@@ -143,7 +143,7 @@ namespace Mibelix.Banco.Exe
 
 
             // The sign of the base amount sets the direction. "Growing" raises the magnitude of a
-            // negative amount: -100 with a fixed step of 10 becomes -110.
+            // negative amount: -100 with a step of 10 or of 10 % becomes -110.
             double dBetrag = MibelixProcs.BetragWert(sBetrag);
             if (dBetrag > 0)
                 bPositiv = true;
@@ -161,7 +161,8 @@ namespace Mibelix.Banco.Exe
 
             int monthsBetween = (dDate.Year - dErst.Year) * 12 + dDate.Month - dErst.Month;
 
-            for (int i0 = 0; i0 <= monthsBetween; i0 += iInter)
+            // An interval that is not positive adjusts nothing.
+            for (int i0 = 0; i0 <= monthsBetween && iInter > 0; i0 += iInter)
             {
                 // Step 0 is the start month itself, which still has the unadjusted base amount.
                 if (i0 > 0)
@@ -173,7 +174,7 @@ namespace Mibelix.Banco.Exe
                         break;
 
                     if (bPercnt)
-                        fToAdd = dBetrag * fBetrag / 100;
+                        fToAdd = Math.Abs(dBetrag) * fBetrag / 100;
                     else
                         fToAdd = fBetrag;
 
@@ -1049,7 +1050,7 @@ namespace Mibelix.Banco.Exe
         }
 
         /// <summary>
-        /// Turns a five-field adjustment into readable German text. Field 1 picks EUR or %, field 2
+        /// Turns a five-field adjustment into readable German text. Field 1 picks % (0) or EUR, field 2
         /// picks growing or shrinking, and fields 3 and 4 give the interval and whether it is in
         /// months or years. An interval of 1 is written as "jeden Monat" or "jedes Jahr".
         /// </summary>
@@ -1065,9 +1066,9 @@ namespace Mibelix.Banco.Exe
                 {
                     s = MibelixProcs.FormatBetragOut(ss[0]);
                     if (Convert.ToInt32(ss[1]) == 0)
-                        s += " EUR ";
-                    else
                         s += " % ";
+                    else
+                        s += " EUR ";
 
                     if (Convert.ToInt32(ss[2]) == 0)
                         s += " zunehmend ";
