@@ -76,7 +76,6 @@ namespace Mibelix.Banco.Exe
             int iNummer;
             List<int> colKatOldID = new List<int>();
             List<int> colKatNewID = new List<int>();
-            int iKatMaxOldNew = 0;
             MibelixKategorien colKatRegel = new MibelixKategorien();
             KategorieDaten cKat = null;
             Int64 iVerAlt;
@@ -187,14 +186,11 @@ namespace Mibelix.Banco.Exe
                             else
                             {
                                 // zur Sicherheit: Evtl noch andere Kat voher in Datei eingetragen, die nun ebenfalls schon auf Neu-ID unterwegs ist, und mit ID der aktuellen Kat belegt ist:
-                                if (iKatMaxOldNew > 0)
+                                if (colKatNewID.Count > 0)
                                 {
                                     // nur die richtige Kat auswerten:
-                                    for (int icol = 1; icol <= iKatMaxOldNew; icol++)
+                                    for (int icol = 0; icol < colKatNewID.Count; icol++)
                                     {
-                                        // The loop starts at 1 and runs up to iKatMaxOldNew, which
-                                        // is never raised above 0 in the shown code, so this
-                                        // branch does not run.
                                         if (colKatNewID[icol] == cKat.ID)
                                         {
                                             colKatOldID.Add(cKat.ID);       // Merken, damit spaeter Regeln, die sich noch auf die alte Kat beziehen, auf die neue ID gesetzt werden koennen
@@ -313,7 +309,7 @@ namespace Mibelix.Banco.Exe
                                     // -> entweder gleich Name -> update
                                     // oder abweichend -> neue Nummer
 
-                                    for (int icol = 1; icol <= iKatMaxOldNew; icol++)
+                                    for (int icol = 0; icol < colKatOldID.Count; icol++)
                                     {
                                         if (colKatOldID[icol] == iKatID)
                                         {
