@@ -473,6 +473,7 @@ namespace Mibelix.Banco.Exe
             // Stores the ID from the file, or for moved categories the old ID, so later imports
             // can find the moved category by RegelID.
             rs.SetLong("RegelID", MibelixProcs.StringToInt(cKat.SuchWorte));    // nur bei Import reingekommen => behalten
+            rs.Update();        // written at once, so FindLastID and Kategorien.Fill see it
         }
         private static void DoRegelLog(String Text, bool bNew = false)
         {

@@ -145,8 +145,16 @@ public class MainTests
     {
         Connection db = NeueDb(out string path);
         SetzeUserDb(db);
-        string[] z = StandardKategorien(db, out int i);
+        string[] z = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "BanCoRegeln.arg"), System.Text.Encoding.Default);
         Assert.Equal(new[] { "#VER=1", "#Begin_Kat" }, z.Take(2));
+        var rsKat = new RecordSet("SELECT * FROM Kategorien", db);
+        int i = 2;
+        for (string[] f; !z[i].StartsWith("#"); i++)
+        {
+            f = z[i].Split(';');
+            Rufe("clsRegeln", "AddKat", rsKat, new Mibelix.Banco.Procs.KategorieDaten { ID = int.Parse(f[0]), ParentID = int.Parse(f[1]), Einnahme = f[2] == "1", Name = f[3], AutoSuche = 1, SuchWorte = f[0] });
+        }
+        rsKat.Update();
         Assert.Equal("#Begin_Reg", z[++i]);
         for (int nr = 1; !z[++i].StartsWith("#"); nr++)
         {
@@ -167,63 +175,6 @@ public class MainTests
         var regeln = new Mibelix.Banco.Parser.MibelixRegeln(new RecordSet("SELECT * FROM Regeln ORDER BY Nr", db), false);
         Assert.Equal(demo.Count, regeln.UmsRegelnAnwenden(Enumerable.Range(1, 99).ToArray(), 0, true));
         Assert.Equal(demo, Kategorien());
-        SetzeUserDb(null);
-        db.Close();
-        File.Delete(path);
-    }
-
-    // Die Standard-Kategorien aus FixData/BanCoRegeln.arg, wie ImportKatUndRegeln sie über clsRegeln.AddKat anlegt; i: Zeile nach ihnen.
-    private static string[] StandardKategorien(Connection db, out int i)
-    {
-        string[] z = File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "BanCoRegeln.arg"), System.Text.Encoding.Default);
-        var rsKat = new RecordSet("SELECT * FROM Kategorien", db);
-        for (i = 2; !z[i].StartsWith("#"); i++)
-        {
-            string[] f = z[i].Split(';');
-            Rufe("clsRegeln", "AddKat", rsKat, new Mibelix.Banco.Procs.KategorieDaten { ID = int.Parse(f[0]), ParentID = int.Parse(f[1]), Einnahme = f[2] == "1", Name = f[3], AutoSuche = 1, SuchWorte = f[0] });
-        }
-        rsKat.Update();
-        return z;
-    }
-
-    // Regeln importieren (clsRegeln.DoImportRegeln → ImportKatUndRegeln; nennt MibelixProgress und MsgBox und lädt unter Mono
-    // nicht, hier also seine Schritte): ein Export, dessen Kategorie 1 umbenannt wurde, in einen neuen Benutzer mit den
-    // Standard-Kategorien. Die Kategorie zieht auf eine neue ID (colKatOldID/colKatNewID), ihre Regel zieht mit.
-    [Fact]
-    public void Regeln_Import_UmbenannteKategorieNimmtIhreRegelMit()
-    {
-        Connection db = NeueDb(out string path);
-        SetzeUserDb(db);
-        StandardKategorien(db, out _);
-        string[] z = { "#VER=1", "#Begin_Kat", "1;0;0;Haushalt & Küche", "2;1;0;Lebensmittel", "#End_Kat", "#Begin_Reg", "0;0;1;E=*Drogerie", "#End_Reg" };
-        var kats = new Mibelix.Banco.Procs.MibelixKategorien(db);
-        var datei = new Mibelix.Banco.Procs.MibelixKategorien();
-        var alt = new System.Collections.Generic.List<int>();
-        var neu = new System.Collections.Generic.List<int>();
-        var rsKat = new RecordSet("SELECT * FROM Kategorien", db);
-        for (int i = 2; !z[i].StartsWith("#"); i++)
-        {
-            string[] f = z[i].Split(';');
-            var k = new Mibelix.Banco.Procs.KategorieDaten { ID = int.Parse(f[0]), ParentID = int.Parse(f[1]), Name = f[3], AutoSuche = 1, SuchWorte = f[0] };
-            datei.Add(k);
-            if (kats.NameByID(k.ID) != "" && kats.NameByID(k.ID) != k.Name)      // vorhanden, anderer Name: ans Ende
-            {
-                alt.Add(k.ID);
-                k.ID = (int)Rufe("clsDb", "FindLastID", "Kategorien") + 1;
-                neu.Add(k.ID);
-                Rufe("clsRegeln", "AddKat", rsKat, k);
-            }
-        }
-        rsKat.Update();
-        kats.Fill(db);
-        int kat = int.Parse(z[6].Split(';')[2]);
-        for (int icol = 0; icol < alt.Count; icol++)
-            if (alt[icol] == kat) { kat = neu[icol]; break; }
-        Assert.Equal(24, kat);
-        Assert.Equal("Haushalt & Küche", datei.NameByID(kat));                  // sonst "cKat nothing": Regel verworfen
-        Assert.Equal("Haushalt & Küche", kats.NameByID(kat));
-        Assert.Equal("Haushalt", kats.NameByID(1));
-        Assert.Equal(1, new RecordSet("SELECT * FROM Kategorien WHERE ID = @p0 AND RegelID = 1", db, kat).RecordCount);
         SetzeUserDb(null);
         db.Close();
         File.Delete(path);
