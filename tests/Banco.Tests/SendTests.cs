@@ -578,22 +578,31 @@ namespace Banco.Tests
             Assert.Equal("Neue Anschrift: Weg 1", (string)XDocument.Load(bank).Descendants("Nachricht").Single().Attribute("Text"));
         }
 
-        /// <summary>The queries of pageDepotKauf (prices HKWPK, master data HKWSD, search HKWPR; filled as FillRequests does) are answered from
-        /// the bank's securities with the elements 027 clsResult.ResultWPK and ResultWSD show.</summary>
+        /// <summary>The queries of pageDepotKauf's menu (master data HKWSD, search HKWPR, prices HKWPK), queued as Abfrage_Stamm, Abfrage and
+        /// Abfrage_Kurs write them (the page cannot load under Mono), are the rows 027 clsSendHbci.FillRequests sends, filled as it does; the
+        /// answers carry the elements 027 clsResult.ResultWSD, ResultWPR and ResultWPK show (they name MibelixOption.MsgBox, WPF).</summary>
         [Fact]
-        public void SecuritiesQueriesAreAnsweredFromTheBanksList()
+        public void DepotPageQueriesAreSentAndAnswered()
         {
+            Connection db = NeueDb(Depot);
+            db.Execute("INSERT INTO Aufträge (ID, Status, Typ, KontoID, Memo, Turnus, Kennung) VALUES (1, 5, 0, 1, 'IE00B4L5Y983', 1, 'HKWSD')");
+            db.Execute("INSERT INTO Aufträge (ID, Status, Typ, KontoID, Memo, Kennung) VALUES (2, 5, 0, 1, 'msci', 'HKWPR')");
+            db.Execute("INSERT INTO Aufträge (ID, Status, Typ, KontoID, Memo, Turnus, Kennung) VALUES (3, 5, 0, 1, '716460', 2, 'HKWPK')");
             var hb = Engine(NeueBank(), 0);
-            hb.Depot.Daten.Turnus = "2";
-            int wpk = hb.Depot.SetWPK(1, "716460");
-            hb.Depot.Daten.Konto.Nummer = Depot; hb.Depot.Daten.Konto.BLZ = Blz;
-            int wsd = hb.Depot.SetWSD(2, 1, "IE00B4L5Y983");
-            int wpr = hb.Depot.SetWPR(3, "msci");
+            var n = new Dictionary<string, int>();
+            for (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0 And Status = 5", db); !rs.EOF; rs.MoveNext())
+            {
+                string k = rs.GetValue("Kennung"), memo = rs.GetValue("Memo");
+                hb.Depot.Daten.Konto.Nummer = Depot; hb.Depot.Daten.Konto.BLZ = Blz;
+                hb.Depot.Daten.Turnus = rs.GetLong("Turnus").ToString();
+                n[k] = k == "HKWSD" ? hb.Depot.SetWSD(rs.GetLong("ID"), rs.GetLong("Turnus"), memo) : k == "HKWPR" ? hb.Depot.SetWPR(rs.GetLong("ID"), memo) : hb.Depot.SetWPK(rs.GetLong("ID"), memo);
+            }
+            Assert.Equal(3, n.Count);
             Assert.True(hb.Send(), hb.Fehler.Text);
-            DrateNia.clsSegment kurs = hb.Request[wpk].get_Antwort(1), stamm = hb.Request[wsd].get_Antwort(1);
+            DrateNia.clsSegment stamm = hb.Request[n["HKWSD"]].get_Antwort(1), such = hb.Request[n["HKWPR"]].get_Antwort(1), kurs = hb.Request[n["HKWPK"]].get_Antwort(1);
+            Assert.Equal(new[] { "iShares Core MSCI World UCITS ETF", "Fonds" }, new[] { stamm.get_Value("WPBezeichnung"), stamm.get_Value("WPArttext") });
+            Assert.Equal(new[] { "iShares Core MSCI World UCITS ETF", "IE00B4L5Y983" }, new[] { such.get_Value("WPBezeichnung"), such.get_Value("WPReferenz") });
             Assert.Equal(new[] { "SAP SE", "XETR", "235,50" }, new[] { kurs.get_Value("WPBezeichnung"), kurs.get_Value("Boersenplatz"), kurs.get_Value("Letzterkurs", "Kurs") });
-            Assert.Equal("Fonds", stamm.get_Value("WPArttext"));
-            Assert.Equal("iShares Core MSCI World UCITS ETF", hb.Request[wpr].get_Antwort(1).get_Value("WPBezeichnung"));
         }
 
         /// <summary>A new access takes the accounts of the bank's parameters and files each by its transactions (027 clsParams.HbNeueUPD,

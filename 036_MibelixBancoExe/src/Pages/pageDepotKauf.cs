@@ -1166,6 +1166,7 @@ namespace Mibelix.Banco.Exe.Pages
                     rec.AddNew();
                     rec.SetLong("ID", clsDb.FindLastID("Aufträge") + 1);
                     rec.SetLong("Status", 5);
+                    rec.SetLong("Typ", 0); //Online
                     rec.SetLong("KontoID", User.AktivKontoId);
                     if (txtWKN.Text.Trim() != "") // 'WKN wird verwendet
                     {
@@ -1213,6 +1214,7 @@ namespace Mibelix.Banco.Exe.Pages
                     rec.AddNew();
                     rec.SetLong("ID", clsDb.FindLastID("Aufträge") + 1);
                     rec.SetLong("Status", 5);
+                    rec.SetLong("Typ", 0); //Online
                     rec.SetLong("KontoID", User.AktivKontoId);
                     rec.SetValue("Memo", sBez);
                     rec.SetValue("Kennung", "HKWPR"); // HKWPR - WertpapierInformationenAbrufen
@@ -1245,6 +1247,7 @@ namespace Mibelix.Banco.Exe.Pages
                     rec.AddNew();
                     rec.SetLong("ID", clsDb.FindLastID("Aufträge") + 1);
                     rec.SetLong("Status", 5);
+                    rec.SetLong("Typ", 0); //Online
                     rec.SetLong("KontoID", User.AktivKontoId);
                     if (txtWKN.Text.Trim() != "") // 'WKN wird verwendet
                     {

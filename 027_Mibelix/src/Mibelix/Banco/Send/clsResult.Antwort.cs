@@ -51,6 +51,7 @@ namespace Mibelix.Banco.Send {
                 case "HKWPO": if (ok && found) ResultWPO(ReqNr, kontoID, rsAufträge.GetValue("Memo")); break;
                 case "HKWPK": if (ok) ResultWPK(ReqNr, kontoID); break;
                 case "HKWSD": if (ok) ResultWSD(ReqNr, kontoID); break;
+                case "HKWPR": if (ok) ResultWPR(ReqNr, kontoID); break;
                 case "HKOAN": if (ok) ResultOAN(ReqNr, kontoID); break;
                 case "HKWSO": if (ok) ResultWSO(ReqNr, kontoID); break;
                 case "HKBAZ":

@@ -237,6 +237,18 @@ namespace Mibelix.Banco.Send {
             }
         }
 
+        private static void ResultWPR(int ReqNr, int KontoID) {
+            Global.Hb.ResultRequestID(ReqNr);
+            if (Global.Hb.Request[ReqNr].AntwortCount > 0) {
+                string txt = "Wertpapier-Referenznummern:" + Environment.NewLine;
+                for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++) {
+                    DrateNia.clsSegment Seg = Global.Hb.Request[ReqNr].get_Antwort(i);
+                    txt += Seg.get_Value(Elements.EL_WPBezeichnung) + " : " + Seg.get_Value(Elements.EL_WPReferenz) + Environment.NewLine;
+                }
+                MibelixOption.MsgBox(txt);
+            }
+        }
+
         /// <summary>
         /// OrderId is passed by ref into every iteration, so each answer segment writes its own
         /// order row. Each row is then reopened by the ID that was returned.
