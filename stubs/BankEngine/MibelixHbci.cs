@@ -243,6 +243,7 @@ namespace EvviDex
                     IBAN = (string)k.Attribute("IBAN") ?? "", BIC = hb.Bank.BIC, Name1 = (string)k.Attribute("Inhaber") ?? "",
                     KundenId = hb.User.KundenId, GVs = Bank.StandInBank.GVsVon(k), Produktbezeichnung = (string)k.Attribute("Name") ?? ""
                 });
+            NurErlaubteGVs = true;      // the UPD list each account's transactions; those not listed are barred
             bpd = new DrateNia.clsBPD(hb.Bank.Name);
             if (hb.User.BPDVersion != hb.Bank.BPDVersion) { BPDChanged = true; hb.User.BPDVersion = hb.Bank.BPDVersion; }
             if (hb.User.UPDVersion != hb.Bank.UPDVersion) { UPDChanged = true; hb.User.UPDVersion = hb.Bank.UPDVersion; }

@@ -216,10 +216,19 @@ namespace Banco.Tests
         [Fact]
         public void ParameterUpdateAfterTheDialogKeepsTheBanksParametersWithTheAccess()
         {
+            Connection db = ParameterUpdate(out _);
+            RecordSet rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = 1", db);
+            Assert.Equal(3, rs.GetLong("BPDVersion"));
+            Assert.Contains("HKCCS", rs.GetValue("GVs"));
+        }
+
+        /// <summary>A new user database with bank access 1, the engine's dialog (Sync) and then clsParams.HbCheckParamUpdate without the account list.</summary>
+        Connection ParameterUpdate(out MibelixHbci hb)
+        {
             Connection db = DbTests.OpenConnection(DbTests.NeueDb());
-            db.Execute("INSERT INTO BankDaten (ID, Bankleitzahl) VALUES (1, @p0)", Blz);
-            var hb = Engine(NeueBank(), 0);
+            hb = Engine(NeueBank(), 0);
             Assert.True(hb.Sync(0), hb.Fehler.Text);
+            db.Execute("INSERT INTO BankDaten (ID, Bankleitzahl) VALUES (1, @p0)", Blz);
             GlobalT.GetField("Hb").SetValue(null, hb);
             GlobalT.GetField("Db").SetValue(null, db);
             GlobalT.GetField("HbciAddMedium").SetValue(null, true);     // no account list: its dialog is WPF
@@ -229,9 +238,7 @@ namespace Banco.Tests
             }
             catch (TargetInvocationException ex) when (ex.InnerException is TypeLoadException) { }
             finally { GlobalT.GetField("HbciAddMedium").SetValue(null, false); }
-            RecordSet rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = 1", db);
-            Assert.Equal(3, rs.GetLong("BPDVersion"));
-            Assert.Contains("HKCCS", rs.GetValue("GVs"));
+            return db;
         }
 
         /// <summary>The other payment forms of pageZahlung, filled as HbGVAuftrag fills each: a wrong TAN refuses them and
@@ -611,6 +618,29 @@ namespace Banco.Tests
             int n = hb.Depot.SetWPD(-1, Konto, Blz, "");
             hb.Send();
             Assert.StartsWith("9010", hb.Request[n].Rueckmeldung);
+        }
+
+        /// <summary>After a new access each account offers only its own transactions: 027 clsParams.HbNeueUPD stores each account's list
+        /// and the engine's NurErlaubteGVs with it (its steps here: it cannot load under Mono), HbCheckParamUpdate the bank's list, and
+        /// MibelixKonten keeps the account's list instead of the bank's.</summary>
+        [Fact]
+        public void NewAccessOffersEachAccountOnlyItsOwnTransactions()
+        {
+            Connection db = ParameterUpdate(out MibelixHbci hb);
+            RecordSet rs = new RecordSet("SELECT * FROM Konten", db);
+            for (int i = 1; i <= hb.Parameter.Konto.Count; i++)
+            {
+                rs.AddNew();
+                rs.SetLong("ID", i); rs.SetLong("Nr", i); rs.SetLong("BankID", 1); rs.SetValue("KontoNummer", hb.Parameter.Konto[i].Nummer);
+                rs.SetValue("GVs", hb.Parameter.Konto[i].GVs);
+                rs.SetBool("NurErlaubteGVs", hb.Parameter.NurErlaubteGVs);
+            }
+            rs.Update();
+            var konten = new MibelixKonten(db);
+            string[] wp = { "HKWPD", "HKWPO", "HKWPK", "HKWPR", "HKWSD" };
+            Assert.Equal(wp, konten.ItemByID(3).GVs.Split(';'));
+            Assert.True(konten.ItemByID(1).GVErlaubt("HKCCS"));
+            Assert.DoesNotContain(wp, konten.ItemByID(1).GVErlaubt);
         }
 
         /// <summary>The bank's order identification reaches Bestand: a scheduled transfer (HKCSE), a direct debit (HKDSE) and a standing order
