@@ -19,7 +19,7 @@ namespace EvviDex.Bank
     {
         /// <summary>Business transactions the bank offers (BPD).</summary>
         internal const string GVs = "HKSAL;HKKAZ;HKCCS;HKCSE;HKCUM;HKIPZ;HKDSE;HKAUB;HKAUP;HKCDE;HKCDN;HKCDL;HKCDB;HKEKA;HKKAU;HKBAZ;HKZDF;HKZDL;HKWPD;HKWPO;HKTAN;HKIDN;HKVVB;HKSYN;HKTAB;HKPAE;HKCAZ;HKEKP;HKKDM;HKPPD;HKUMB;HKWPK;HKWPR;HKWSD"
-            + ";HKBSE;HKDSC;HKCSB;HKCSA;HKCSL;HKDBS;HKDSA;HKDSL;HKDSW;HKCCM;HKCME;HKIPM;HKDME;HKBME;HKDMC;HKCMB;HKBMB;HKDMB;HKCML;HKBML;HKDML";
+            + ";HKBSE;HKDSC;HKCSB;HKCSA;HKCSL;HKDBS;HKDSA;HKDSL;HKDSW;HKLSW;HKCCM;HKCME;HKIPM;HKDME;HKBME;HKDMC;HKCMB;HKBMB;HKDMB;HKCML;HKBML;HKDML";
         /// <summary>Whether the bank offers the business transaction.</summary>
         internal static bool Bietet(string kennung) => GVs.Split(';').Contains(kennung);
         /// <summary>Payments, booked once (the direct debit HKDSE as a credit).</summary>
@@ -27,7 +27,7 @@ namespace EvviDex.Bank
         /// <summary>Direct debits, single and batch, booked as credits.</summary>
         static readonly string[] Lastschriften = { "HKDSE", "HKBSE", "HKDSC", "HKDME", "HKBME", "HKDMC" };
         /// <summary>Changes and deletions of held orders, objections to a direct debit; batch orders.</summary>
-        static readonly string[] Aenderungen = { "HKCSA", "HKCSL", "HKDSA", "HKDSL", "HKDSW", "HKCML", "HKBML", "HKDML" }, Sammler = { "HKCCM", "HKCME", "HKIPM", "HKDME", "HKBME", "HKDMC" };
+        static readonly string[] Aenderungen = { "HKCSA", "HKCSL", "HKDSA", "HKDSL", "HKDSW", "HKLSW", "HKCML", "HKBML", "HKDML" }, Sammler = { "HKCCM", "HKCME", "HKIPM", "HKDME", "HKBME", "HKDMC" };
         /// <summary>Orders that need a TAN.</summary>
         static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO", "HKKDM", "HKPPD" }).Concat(Aenderungen).Concat(Sammler).ToArray();
         /// <summary>The securities transactions: a depot account (Art="Depot") has these, the other accounts all the others.</summary>
@@ -103,7 +103,7 @@ namespace EvviDex.Bank
             string[] gv = { "HISALS:7", "HIKAZS:7+365:J:N", "HICCSS:1+0", "HICSES:1+1:365", "HICUMS:1+0", "HITABS:4+N", "HIPAES:1", "HIIPZS:1+0",
                 "HIDSES:1+1:30", "HIAUBS:1", "HIAUPS:1", "HICDES:1+1:360", "HICDNS:1+1:360", "HICDLS:1", "HICDBS:1+N", "HIEKAS:3+1", "HIKAUS:1",
                 "HIBAZS:1", "HIZDFS:1", "HIZDLS:1", "HIWPDS:5", "HIWPOS:3+GDAY:GTMO",
-                "HICAZS:1+365:J:N", "HIEKPS:1", "HIKDMS:1", "HIPPDS:1", "HIUMBS:1", "HIWPKS:1", "HIWPRS:1", "HIWSDS:1" };
+                "HICAZS:1+365:J:N", "HIEKPS:1", "HIKDMS:1", "HIPPDS:1", "HIUMBS:1", "HIWPKS:1", "HIWPRS:1", "HIWSDS:1", "HIDSWS:1", "HILSWS:1" };
             for (int i = 0; i < gv.Length; i++)
             {
                 string[] t = gv[i].Split(new[] { '+' }, 2);
@@ -165,7 +165,7 @@ namespace EvviDex.Bank
                 case "HKWPO": return Wertpapierorder(hb, r, konto, out code, out text);
                 case "HKCSB": case "HKDBS": case "HKCMB": case "HKBMB": case "HKDMB": r.Liste.AddRange(Gehaltene(konto, r.Kennung)); break;
                 case "HKCSA": case "HKCSL": case "HKDSA": case "HKDSL": case "HKCML": case "HKBML": case "HKDML": return Terminiert(hb, r, konto, out code, out text);
-                case "HKDSW": return Widerspruch(hb, r, konto, out code, out text);
+                case "HKDSW": case "HKLSW": return Widerspruch(hb, r, konto, out code, out text);
                 case "HKCCM": case "HKCME": case "HKIPM": case "HKDME": case "HKBME": case "HKDMC": return Sammelauftrag(hb, r, konto, out code, out text);
                 default: if (Zahlungen.Contains(r.Kennung)) return Zahlung(hb, r, konto, out code, out text); break;
             }
@@ -323,7 +323,8 @@ namespace EvviDex.Bank
         }
 
         /// <summary>An objection to a direct debit booked on the account (HKDSW with its booking day, amount and creditor's account, as
-        /// FillHKDSW sends them): after the TAN the amount is booked back and the debit marked (Widerspruch).</summary>
+        /// FillHKDSW sends them; HKLSW the same, the account in GegenKonto.Nummer as FillHKLSW sends it): after the TAN the amount is
+        /// booked back and the debit marked (Widerspruch).</summary>
         HbStatus Widerspruch(MibelixHbci hb, DrateNia.clsRequestDaten r, XElement konto, out string code, out string text)
         {
             var d = r.Daten;
@@ -506,8 +507,9 @@ namespace EvviDex.Bank
                 decimal bt = BBetrag(b);
                 saldo += bt;
                 DateTime dt = BDatum(b);
-                sb.Append(":61:" + dt.ToString("yyMMdd") + dt.ToString("MMdd") + (bt < 0 ? "D" : "C") + Fmt(bt) + "NTRFNONREF\r\n");
-                sb.Append(":86:" + (bt < 0 ? "116?00SEPA-UEBERWEISUNG" : "166?00SEPA-GUTSCHRIFT"));
+                string[] c = Code(b);
+                sb.Append(":61:" + dt.ToString("yyMMdd") + dt.ToString("MMdd") + (bt < 0 ? "D" : "C") + Fmt(bt) + c[0] + "NONREF\r\n");
+                sb.Append(":86:" + c[1] + "?00" + c[2]);
                 string vwz = "SVWZ+" + ((string)b.Attribute("VWZ") ?? "");
                 for (int i = 0; i < 10 && i * 27 < vwz.Length; i++)
                     sb.Append("?2" + i + vwz.Substring(i * 27, Math.Min(27, vwz.Length - i * 27)));
@@ -519,6 +521,11 @@ namespace EvviDex.Bank
             sb.Append("-\r\n");
             return sb.ToString();
         }
+
+        /// <summary>A booking's key, GV code and text: a direct debit (Art="Lastschrift") as a SEPA direct debit (105), other debits as
+        /// transfers (116), credits 166.</summary>
+        static string[] Code(XElement b) => A(b, "Art") == "Lastschrift" ? new[] { "NDDT", "105", "SEPA-BASISLASTSCHRIFT" }
+            : BBetrag(b) < 0 ? new[] { "NTRF", "116", "SEPA-UEBERWEISUNG" } : new[] { "NTRF", "166", "SEPA-GUTSCHRIFT" };
 
         /// <summary>The business transactions of the account (its UPD): a depot account (Art="Depot") the securities ones, the others the rest.</summary>
         internal static string GVsVon(XElement konto) => string.Join(";", GVs.Split(';').Where(g => DepotGVs.Contains(g) == (A(konto, "Art") == "Depot")));
@@ -549,11 +556,12 @@ namespace EvviDex.Bank
             {
                 decimal bt = BBetrag(b);
                 string p = bt < 0 ? "Cdtr" : "Dbtr";
+                string[] c = Code(b);
                 rpt.Add(E("Ntry", Amt(bt), E("Sts", vorgemerkt ? "PDNG" : "BOOK"), E("BookgDt", E("Dt", BDatum(b).ToString("yyyy-MM-dd"))),
-                    E("ValDt", E("Dt", BDatum(b).ToString("yyyy-MM-dd"))), E("BkTxCd", E("Prtry", E("Cd", bt < 0 ? "NTRF+116" : "NTRF+166"), E("Issr", "ZKA"))),
+                    E("ValDt", E("Dt", BDatum(b).ToString("yyyy-MM-dd"))), E("BkTxCd", E("Prtry", E("Cd", c[0] + "+" + c[1]), E("Issr", "ZKA"))),
                     E("NtryDtls", E("TxDtls", E("RltdPties", E(p, E("Nm", A(b, "Name"))), E(p + "Acct", E("Id", E("IBAN", A(b, "IBAN"))))),
                         E("RltdAgts", E(p + "Agt", E("FinInstnId", E("BIC", A(b, "BIC"))))), E("RmtInf", E("Ustrd", A(b, "VWZ"))))),
-                    E("AddtlNtryInf", bt < 0 ? "SEPA-UEBERWEISUNG" : "SEPA-GUTSCHRIFT")));
+                    E("AddtlNtryInf", c[2])));
             }
             return E("Document", E("BkToCstmrAcctRpt", E("GrpHdr", E("MsgId", NeueID()), E("CreDtTm", DateTime.Now.ToString("s"))), rpt)).ToString();
         }

@@ -230,7 +230,7 @@ namespace Banco.Tests
             catch (TargetInvocationException ex) when (ex.InnerException is TypeLoadException) { }
             finally { GlobalT.GetField("HbciAddMedium").SetValue(null, false); }
             RecordSet rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = 1", db);
-            Assert.Equal(3, rs.GetLong("BPDVersion"));
+            Assert.Equal(4, rs.GetLong("BPDVersion"));
             Assert.Contains("HKCCS", rs.GetValue("GVs"));
         }
 
@@ -386,7 +386,7 @@ namespace Banco.Tests
 
         /// <summary>Scheduled orders of pageZahlung (filled as HbGVAuftrag does): HKCSE with a later date is held, listed by HKCSB into
         /// Bestand, changed by HKCSA and booked when its date has come; a B2B direct debit (HKBSE) is held like HKDSE, listed by HKDBS
-        /// and deleted by HKDSL; an objection (HKDSW, from a booked direct debit as AddGV_HKDSW writes it) books the debit back.</summary>
+        /// and deleted by HKDSL.</summary>
         [Fact]
         public void ScheduledOrdersAreHeldListedChangedAndBookedOnTheirDate()
         {
@@ -416,11 +416,43 @@ namespace Banco.Tests
             id = Bestand("HKDBS", "HIDBS").GetValue("AuftragsID");
             Assert.StartsWith("0010", Sende(bank, 271828, "HKDSL", d => d.AuftragsId = id, out n).Request[n].Rueckmeldung);
             Assert.Equal(0, Bestand("HKDBS", "HIDBS").RecordCount);
+        }
 
-            rs = Umsaetze(db);
+        /// <summary>"Lastschrift online widersprechen" in the bookings grid: the bank's direct debit is fetched with GV code 105, for which the
+        /// grid offers HKDSW; for 005 (a pre-SEPA debit, as an older fetch kept it) it offers HKLSW, each when the bank's parameters (written
+        /// at the dialog, loaded as the grid loads them) list it. pageUmsaetze.PopupClick queues the order by clsGVs.AddGV_HKDSW/AddGV_HKLSW
+        /// and FillRequests hands it to FillHKDSW/FillHKLSW; both name WPF, so the row is written here as AddGV writes it and the Fill is
+        /// called here. The bank books the debit back.</summary>
+        [Theory]
+        [InlineData("105", "HKDSW")]
+        [InlineData("005", "HKLSW")]
+        public void DebitObjectionFromTheGridIsSentAndBookedBack(string gvCode, string kennung)
+        {
+            string bank = NeueBank(), dir = Path.Combine(Path.GetTempPath(), "bpd" + Guid.NewGuid().ToString("N"));
+            Connection db = NeueDb();
+            Abruf(bank, db);
+            RecordSet rs = Umsaetze(db);
             Assert.True(rs.Find("Betrag", "-64,37"));
-            Sende(bank, 271828, "HKDSW", d => { d.GegenKonto.IBAN = rs.GetValue("KontoNummer"); d.Betrag.set_Wert("64,37"); d.AusfDatum = rs.GetValue("Buchungsdatum"); }, out n);
-            Assert.Equal("3080,00", Abruf(bank, db));
+            Assert.Equal("105", rs.GetValue("GVCode"));
+            db.Execute("UPDATE Umsätze SET GVCode = @p0 WHERE ID = @p1", gvCode, rs.GetLong("ID"));      // the booking the grid shows the menu on
+            db.Execute("INSERT INTO Aufträge (ID, KontoID, Typ, Status, Kennung, AusfDatum, Betrag, Währung, EmpfKonto, EmpfBLZ, Name, Memo) " +
+                "SELECT 1, KontoID, 0, 5, @p0, Buchungsdatum, substr(Betrag, 2), Währung, KontoNummer, BLZ_Konto, Name, Primanota FROM Umsätze WHERE ID = @p1", kennung, rs.GetLong("ID"));
+            db.Execute("UPDATE Konten SET Nr = 1");
+
+            Directory.CreateDirectory(dir);
+            var hb = Engine(bank, 271828);
+            hb.User.PathAppData = dir;
+            Assert.True(hb.Init(true), hb.Fehler.Text);
+            var bpd = new MibelixBPD();
+            Assert.True(bpd.Load(Blz, 300, dir, true, false) && bpd.GVs.IsAllowed(kennung));
+            GlobalT.GetField("Hb").SetValue(null, hb);
+            GlobalT.GetField("Konten").SetValue(null, new MibelixKonten(db));
+            int n = (int)GlobalT.Assembly.GetType("Mibelix.Banco.Send.clsSendHbci").GetMethod("Fill" + kennung, BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { 0, 1, new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0 AND Status = 5", db) });
+            hb.Send();
+            Assert.StartsWith("0010", hb.Request[n].Rueckmeldung);
+            Assert.Equal("3100,00", Abruf(bank, db));
+            Assert.True(Umsaetze(db).Find("Betrag", "64,37"));
         }
 
         /// <summary>"Kontoauszug holen" (HKEKA with the list HKKAU, as FillRequests queues them), then the listed one by its number.</summary>
@@ -554,6 +586,7 @@ namespace Banco.Tests
             Assert.Equal(3, rs.RecordCount);
             Assert.True(rs.Find("Betrag", "-850,00"));
             Assert.Equal(new[] { "Wohnbau eG", "DE12500105170648489890", "Miete Januar" }, new[] { "Name", "KontoNummer", "Vwz" }.Select(rs.GetValue));
+            Assert.Equal("105", rs.Find("Betrag", "-64,37") ? rs.GetValue("GVCode") : "");     // the direct debit
             Assert.Equal("3035,63", Saldo(db));
             hb.Umsatz.ResultCamt(caz, false);
             Assert.Equal("-12,50", new MibelixCAMT(hb.Umsatz.MT940()).Umsaetze.Single().Betrag.Wert);

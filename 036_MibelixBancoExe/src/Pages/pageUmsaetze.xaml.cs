@@ -423,7 +423,9 @@ namespace Mibelix.Banco.Exe.Pages
                     break;
                 case "Holen": Forms.frmBestandHolen.HoleUmsätze(false, 0);
                     break;
-                case "hkdsw": pLastschriftWiderspruch();
+                case "hkdsw": pLastschriftWiderspruch(false);
+                    break;
+                case "hklsw": pLastschriftWiderspruch(true);
                     break;
                 case "Kategorien": clsForms.ShowKatWindow(0, false);
                     break;
@@ -1030,7 +1032,8 @@ namespace Mibelix.Banco.Exe.Pages
             }
         }
 
-        private void pLastschriftWiderspruch()
+        /// <summary>Objects to the selected debit: bLSW by HKLSW (the grid offers it for GV code 005), else by HKDSW.</summary>
+        private void pLastschriftWiderspruch(bool bLSW)
         {
             try
             {
@@ -1055,9 +1058,10 @@ namespace Mibelix.Banco.Exe.Pages
                     Log.Add("Lastschrift-Widerspruch: Suche Umsatz");
                     if (sucheUmsatzSel(rs))
                     {
-                        clsGVs.AddGV_HKDSW(rs);
+                        if (bLSW) clsGVs.AddGV_HKLSW(rs);
+                        else clsGVs.AddGV_HKDSW(rs);
                         Log.Add("Lastschrift-Widerspruch: Check neue Aufträge");
-                        // The queued HKDSW order is only sent if CheckNeueAuftraege reports new
+                        // The queued objection is only sent if CheckNeueAuftraege reports new
                         // orders.
                         if (clsGVs.CheckNeueAuftraege(false))
                         {

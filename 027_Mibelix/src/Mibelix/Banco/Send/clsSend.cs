@@ -1348,7 +1348,7 @@ namespace Mibelix.Banco.Send
                                 }
                             }
                         }
-                        else if (sKennung == "HKDSW")
+                        else if (sKennung == "HKDSW" || sKennung == "HKLSW")
                         {
                             if (MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.AllLSAuf))
                             {
@@ -1659,7 +1659,7 @@ namespace Mibelix.Banco.Send
                                 }
                             }
                         }
-                        else if (sKennung == "HKDSW")
+                        else if (sKennung == "HKDSW" || sKennung == "HKLSW")
                         {
                             if (MibelixOption.IsAllowed(MibelixOption.mibelixFunctions.AllLSAuf))
                             {
