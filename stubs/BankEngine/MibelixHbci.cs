@@ -12,6 +12,7 @@
 // optical: Art 10 with an HHD 1.3 challenge; 922 chipTAN USB: Art 15 with the same challenge). The start code =
 // (amount in cent * 7 + the last six digits of the other account) mod 1000000; the right TAN = (start code + the
 // user's TanGeheimnis) mod 1000000, six digits. A wrong TAN refuses the order (code 9941) and nothing is booked.
+// A chip-card access is asked no TAN: the card signs its orders once its PIN is verified.
 // Business transactions the stand-in bank does not offer are refused like a bank does (code 9010).
 using System;
 using System.Collections.Generic;
@@ -511,7 +512,9 @@ namespace EvviDex
         {
             int typ = GetType();
             mLeser.Session.pin = pin;
-            bool ok = typ == 5 && mLeser.Chipcard.GetUserCount() > 0;
+            // 031 verifies the PIN and counts the records up to the first empty one: its 9999 (none before it) is no error,
+            // the user's record is looked for in all records, as the wizard lists them
+            bool ok = typ == 5 && (mLeser.Chipcard.GetUserCount() > 0 || Mibelix.Banco.Chipcard.MibelixError.GetErrorCode() == 9999);
             if (typ == 0) Hb.Fehler.Set(2000, "Dies ist keine HBCI-Chipkarte");
             else if (typ == 5 && !ok) Hb.Fehler.Set(Mibelix.Banco.Chipcard.MibelixError.GetErrorCode(), Mibelix.Banco.Chipcard.MibelixError.GetErrortext());
             for (int i = 1; ok && Satz(i) is Mibelix.Banco.Chipcard.MibelixUser u; i++) if (u.Benutzerkennung == Hb.User.Benutzer && u.BLZ == Hb.User.BLZOnline) { CloseCT(); return true; }

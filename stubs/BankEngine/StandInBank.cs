@@ -188,6 +188,9 @@ namespace EvviDex.Bank
         /// </summary>
         bool TanRichtig(MibelixHbci hb, DrateNia.clsRequestDaten r, decimal betrag, string empf, out string code, out string text)
         {
+            code = "0010"; text = "Auftrag entgegengenommen";
+            // a chip-card access signs its orders with the card, whose PIN was verified at the dialog start: no TAN
+            if (hb.User.Medium == HbMedium.HB_CHIP) return true;
             string start = StartCode(betrag, empf).ToString("000000");
             if (string.IsNullOrEmpty(r.TAN))
             {
@@ -201,7 +204,6 @@ namespace EvviDex.Bank
                 else hb.Cb(5, info + Environment.NewLine + "Startcode: " + start);
             }
             int geheim = (int?)FindUser(hb.User.Benutzer).Attribute("TanGeheimnis") ?? 0;
-            code = "0010"; text = "Auftrag entgegengenommen";
             if (string.IsNullOrEmpty(r.TAN)) { code = "9942"; text = "Keine TAN eingegeben - Auftrag nicht ausgeführt"; return false; }
             if (r.TAN.Trim() != ((int.Parse(start) + geheim) % 1000000).ToString("000000")) { code = "9941"; text = "TAN ungültig - Auftrag nicht ausgeführt"; return false; }
             return true;

@@ -41,6 +41,8 @@ namespace Banco.Tests
         string flicker;
         /// <summary>chipTAN USB: the TAN comes from the stand-in reader, as frmTAN.ShowChipTanUsb takes it.</summary>
         bool usbLeser;
+        /// <summary>The access's medium: 2 HB_NONE (PIN/TAN), 0 HB_CHIP as 009's ReadChipcard sets it.</summary>
+        int medium = 2;
 
         public SendTests()
         {
@@ -54,7 +56,7 @@ namespace Banco.Tests
             var hb = new MibelixHbci();
             hb.User.BLZOnline = Blz; hb.User.Benutzer = "muster"; hb.User.PIN = "12345"; hb.User.IPAddress = bank; hb.User.HbciVersion = 300;
             hb.User.TANVerfahren = verfahren;
-            typeof(HbUser).GetField("Medium").SetValue(hb.User, 2);      // HB_NONE, as the program sets a PIN/TAN access (an embedded interop enum)
+            typeof(HbUser).GetField("Medium").SetValue(hb.User, medium);      // as the program sets the access's medium (an embedded interop enum)
             hb.Callback += (ref int a, ref int iVal, ref string text) =>
             {
                 if (a == 15 && usbLeser) { hb.Request[hb.RequestSendNr()].TAN = new Mibelix.Banco.Chipcard.MibelixChipTANUSB(text).TAN; return; }
@@ -289,6 +291,48 @@ namespace Banco.Tests
             new System.Xml.Linq.XElement("Karte", new System.Xml.Linq.XAttribute("TanGeheimnis", 271828)).Save(karte);
             Assert.StartsWith("0010", Sende(bank, 0, "HKCCS", null, out n, "922").Request[n].Rueckmeldung);
             Assert.Single(System.Xml.Linq.XDocument.Load(bank).Descendants("Buchung"), b => (string)b.Attribute("Betrag") == "-12.50");
+        }
+
+        /// <summary>A new card in the stand-in reader with records of these users of the bank, written as 004 writes them, and
+        /// the access's medium the chip card.</summary>
+        Mibelix.Banco.Chipcard.PeldaVio ChipKarte(params string[] benutzer)
+        {
+            File.Delete(Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "CardReader", "Karte.xml"));
+            var reader = new Mibelix.Banco.Chipcard.PeldaVio();
+            reader.iCard.Connect(reader.iCard.ListReaders()[0], Mibelix.Banco.Chipcard.SHARE.SHARED, Mibelix.Banco.Chipcard.PROTOCOL.Tx);
+            reader.Session.pin = "12345";
+            foreach (string b in benutzer)
+                Assert.Equal(0, reader.Chipcard.CreateUser(new Mibelix.Banco.Chipcard.MibelixUser { Benutzerkennung = b, BankName = "Stand-in Bank", BLZ = Blz, Land = "280" }));
+            medium = 0;
+            return reader;
+        }
+
+        /// <summary>A chip-card access: with a wrong PIN the dialog does not open (clsSendHbci.Send then fills and sends nothing);
+        /// with the card's PIN the card signs the transfer, no TAN is asked, and the bank books it.</summary>
+        [Fact]
+        public void ChipCardTransferIsBookedAfterTheCardsPinWithNoTan()
+        {
+            string bank = NeueBank();
+            ChipKarte("muster");
+            var hb = Engine(bank, 0);
+            hb.User.PIN = "54321";
+            Assert.False(hb.Init(true));
+            Assert.StartsWith("2002", hb.Fehler.Text);
+            Assert.StartsWith("0010", Sende(bank, 1, "HKCCS", null, out int n).Request[n].Rueckmeldung);
+            Assert.Equal(0, art);
+            Assert.Single(XDocument.Load(bank).Descendants("Buchung"), b => (string)b.Attribute("Betrag") == "-12.50");
+        }
+
+        /// <summary>004 deleted record 1 of the card while the user stands in record 2: the engine finds the user's record, so the
+        /// first initialisation and a fetch go through.</summary>
+        [Fact]
+        public void ChipCardUserInTheSecondRecordSetsUpAndFetches()
+        {
+            string bank = NeueBank();
+            Assert.Equal(0, ChipKarte("andere", "muster").Chipcard.DeleteUser(new Mibelix.Banco.Chipcard.MibelixUser { UserInd = 1 }));
+            var hb = Engine(bank, 0);
+            Assert.True(hb.Sync(0), hb.Fehler.Text);
+            Assert.Equal("3035,63", Abruf(bank, NeueDb()));
         }
 
         [Fact]
