@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Xml.Serialization;
 
 namespace Mibelix.Banco.Serialize
 {
@@ -96,6 +97,7 @@ namespace Mibelix.Banco.Serialize
         public List<GridTable> Tables = new List<GridTable>();
 
         /// <summary>Index der zuletzt mit Table gefundenen Tabelle (-1: keine)</summary>
+        [XmlIgnore]
         public int TableIndex { get; private set; }
         public int Count { get { return Tables.Count; } }
 

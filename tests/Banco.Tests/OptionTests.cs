@@ -1,9 +1,11 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Login;
 using Mibelix.Banco.Option;
+using Mibelix.Banco.Serialize;
 using Xunit;
 
 [Collection("Comm")]   // sets MibelixOption.Paths
@@ -178,5 +180,67 @@ public class OptionTests
         Assert.True((bool)suche.Invoke(null, a));
         Assert.Equal(new object[] { "https://127.0.0.1/fints", "3.00" }, new[] { a[2], a[3] });
         Assert.False((bool)suche.Invoke(null, new object[] { pinTan, "99999999", null, null }));
+    }
+
+    // Unter Mono fehlt PresentationFramework: RalleTor nennt MessageBox, GridColumn DataGridLengthUnitType. In einer
+    // eigenen AppDomain gibt ein hier erzeugtes PresentationFramework diese Typen, so laufen RalleTor und XmlSerializer selbst.
+    private static Assembly mWpf;
+    private static Assembly Wpf(object sender, ResolveEventArgs a)
+    {
+        if (!a.Name.StartsWith("PresentationFramework,")) return null;
+        if (mWpf != null) return mWpf;
+        var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
+        ModuleBuilder mb = ab.DefineDynamicModule("PresentationFramework");
+        EnumBuilder unit = mb.DefineEnum("System.Windows.Controls.DataGridLengthUnitType", TypeAttributes.Public, typeof(int));
+        string[] namen = { "Auto", "Pixel", "SizeToCells", "SizeToHeader", "Star" };
+        for (int i = 0; i < namen.Length; i++) unit.DefineLiteral(namen[i], i);
+        unit.CreateType();
+        EnumBuilder res = mb.DefineEnum("System.Windows.MessageBoxResult", TypeAttributes.Public, typeof(int));
+        res.DefineLiteral("None", 0);
+        TypeBuilder box = mb.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+        ILGenerator il = box.DefineMethod("Show", MethodAttributes.Public | MethodAttributes.Static, res.CreateType(), new[] { typeof(string), typeof(string) }).GetILGenerator();
+        il.Emit(OpCodes.Ldc_I4_0);
+        il.Emit(OpCodes.Ret);
+        box.CreateType();
+        return mWpf = ab;
+    }
+
+    [Fact]
+    public void Einstellungen_beim_Abmelden_geschrieben_und_bei_der_naechsten_Anmeldung_gelesen()
+    {
+        AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+        setup.ShadowCopyFiles = "true";                                                         // eigene Kopie: Mono merkt sich das fehlende WPF je Datei
+        AppDomain dom = AppDomain.CreateDomain("RalleTor", null, setup);
+        try { dom.DoCallBack(() => { AppDomain.CurrentDomain.AssemblyResolve += Wpf; AbmeldenUndAnmelden(); }); }
+        finally { AppDomain.Unload(dom); }
+    }
+
+    private static void AbmeldenUndAnmelden()
+    {
+        string datei = TempPfade() + "BanCo001.aop8";
+        MibelixOption.SettingsFile = datei;                                                     // MibelixLogin: LoginUser
+        RalleTor ser = MibelixOption.Serializer;
+        Assert.Equal(6, ser.DockBars("Uebersicht").Count);                                      // neuer Benutzer: Startseite aus FixData.dat
+        ser.DockBar("Uebersicht", "Grafik").State = 2;                                          // frmStartAnpassen
+        var gt = new GridTable { Name = "Umsaetze", SortCol = "Datum", SortDirection = "Descending" };
+        gt.Columns.Add(new GridColumn { Name = "Datum", Binding = "Datum", Width = 80 });
+        ser.AddGrid(gt);                                                                        // MibelixGridBase.LoadColumnsFromDefault
+        ser.WPFWindow("frmUeberweisung").Left = 120;                                            // MibelixOption.FormSavePos
+        MibelixOption.Serializer.Write();                                                       // User.SaveOptionen beim Abmelden
+
+        MibelixOption.Serializer = null;                                                        // nächster Programmstart
+        MibelixOption.SettingsFile = datei;
+        ser = MibelixOption.Serializer;
+        Assert.Equal(80, ser.Grid("Umsaetze").Columns[0].Width);
+        Assert.Equal("Descending", ser.Grid("Umsaetze").SortDirection);
+        Assert.Equal(0, ser.CurUser.Grid.TableIndex);
+        Assert.Equal(2, ser.DockBar("Uebersicht", "Grafik").State);
+        Assert.Equal(120, ser.WPFWindow("frmUeberweisung").Left);
+
+        File.WriteAllText(datei, "<CurrentUser><Grid>");                                       // beschädigt: durch FixData.dat ersetzt
+        MibelixOption.Serializer = null;
+        MibelixOption.SettingsFile = datei;
+        Assert.True(File.Exists(datei + ".defekt"));
+        Assert.Equal(6, MibelixOption.Serializer.CurUser.PageDockBars("Uebersicht").Count);
     }
 }
