@@ -136,10 +136,11 @@ namespace Mibelix.Banco.Exe
                 Log.Add("BLZ Datenbank nicht gefunden");
                 MessageBox.Show("Bankleitzahl-Datenbank nicht gefunden:\n" + PathFixData + "blz.ai8", "Init");
             }
-            // HBCI-Zugangsdaten je BLZ: 004 (Chipkarte) liest sie im All-Users-, 027 (Senden) im Benutzer-Ordner
-            foreach (string ziel in new[] { PathAllUser, PathAppData })
-                try { File.Copy(PathFixData + "HbciData.ini", ziel + "HbciData.ini", true); }
-                catch (Exception ex) { Log.Add("HbciData.ini: " + ex.Message); }
+            // HBCI-Zugangsdaten je BLZ: 004 (Chipkarte) liest sie im All-Users-, 027 (Senden) im Benutzer-Ordner;
+            // Spalten-Vorgaben der Tabellen (Options.aop8) liest 025 MibelixGridBase.LoadColumnsFromDefault im Benutzer-Ordner
+            foreach (string ziel in new[] { PathAllUser + "HbciData.ini", PathAppData + "HbciData.ini", PathAppData + "Options.aop8" })
+                try { File.Copy(PathFixData + Path.GetFileName(ziel), ziel, true); }
+                catch (Exception ex) { Log.Add(Path.GetFileName(ziel) + ": " + ex.Message); }
             return (true);
         }
         /// <summary>

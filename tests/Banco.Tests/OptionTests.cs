@@ -205,14 +205,40 @@ public class OptionTests
         return mWpf = ab;
     }
 
-    [Fact]
-    public void Einstellungen_beim_Abmelden_geschrieben_und_bei_der_naechsten_Anmeldung_gelesen()
+    private static void ImWpf(CrossAppDomainDelegate job)
     {
         AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
         setup.ShadowCopyFiles = "true";                                                         // eigene Kopie: Mono merkt sich das fehlende WPF je Datei
         AppDomain dom = AppDomain.CreateDomain("RalleTor", null, setup);
-        try { dom.DoCallBack(() => { AppDomain.CurrentDomain.AssemblyResolve += Wpf; AbmeldenUndAnmelden(); }); }
+        try { dom.DoCallBack(() => AppDomain.CurrentDomain.AssemblyResolve += Wpf); dom.DoCallBack(job); }
         finally { AppDomain.Unload(dom); }
+    }
+
+    [Fact]
+    public void Einstellungen_beim_Abmelden_geschrieben_und_bei_der_naechsten_Anmeldung_gelesen()
+    {
+        ImWpf(AbmeldenUndAnmelden);
+    }
+
+    // Umsatzliste eines neuen Benutzers: 025 MibelixUmsGrid_Detail.Fill holt "Umsätze" über LoadColumnsFromDefault aus
+    // Options.aop8 im Benutzer-Ordner (036 Global.Init kopiert sie aus FixData) und liest SortDirection; SetColumns ordnet
+    // die Spalten über ihre Überschrift (XAML) bzw. Binding "Expand"/"Flags" zu, Notiz wird in der Liste bearbeitet.
+    [Fact]
+    public void Options_aop8_gibt_der_Umsatzliste_ihre_Spalten()
+    {
+        ImWpf(UmsatzSpalten);
+    }
+
+    private static void UmsatzSpalten()
+    {
+        string d = TempPfade();
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "Options.aop8"), d + "Options.aop8");
+        GridTable gt = new RalleTor(MibelixOption.GetSetting(MibelixOption.mibelixSettings.MibelixOptionsPath) + "Options.aop8").Grid("Umsätze");
+        Assert.Equal(new[] { "Buchung", "Descending" }, new[] { gt.SortCol, gt.SortDirection });
+        Assert.Equal(new[] { "Expand", "Flags" }, gt.Columns.FindAll(c => c.Name == "").ConvertAll(c => c.Binding));
+        foreach (string kopf in new[] { "Buchung", "Name", "Verwendungszweck", "Betrag", "Saldo", "Gebühr", "Kategorie", "Notiz" })
+            Assert.True(new Mibelix.Banco.Grids.ColumnFlags(gt.Columns.Find(c => c.Name == kopf).Flag).Visible, kopf);
+        Assert.True(new Mibelix.Banco.Grids.ColumnFlags(gt.Columns.Find(c => c.Name == "Notiz").Flag).Edit);
     }
 
     private static void AbmeldenUndAnmelden()
