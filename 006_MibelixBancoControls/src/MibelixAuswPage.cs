@@ -324,7 +324,7 @@ namespace Mibelix.Banco.Controls
             DetailsHeader.Title = "Details: " + mAuswData.cData.Data(row + 1).Data(0).Data + " - " + mAuswData.cData.Data(0).Data(column).Data;
             string sFelder = "ID, BuchungsID, KontoID, Betrag, Name, vwz, Notiz, AuswDatum, Kategorie, Buchungsdatum, SaldoVor, SaldoNach";
             lBoldRows = new List<int>();
-            grdDetails.Init(MibelixGridBase.eModus.eNurAnzeige);
+            grdDetails.Init(MibelixGridBase.eModus.Auswertung_Details);
 
             if (string.IsNullOrEmpty(sKlammer))
                 return;
@@ -667,7 +667,7 @@ namespace Mibelix.Banco.Controls
                     mDT = ausw.Data;
                     ShowAuswertung(bShowAuswertung);
                     FillGrid(mDT);
-                    grdDetails.Init(MibelixGridBase.eModus.eNurAnzeige);
+                    grdDetails.Init(MibelixGridBase.eModus.Auswertung_Details);
                 }
                 if (AuswertungChanged != null)
                 {

@@ -233,49 +233,49 @@ namespace Mibelix.Banco.Exe
 
 						if (showAtEinzelauftr)
 						{
-							grdDaten.Init(MibelixGridBase.eModus.UebAnzeigenFuerAuftrAnzGrid);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
 						}
 						else if (AlteAufträge)
-							grdDaten.Init(MibelixGridBase.eModus.Tueb2);
-						else grdDaten.Init(MibelixGridBase.eModus.Aufträge2);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Einzel_Ueb);
+						else grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
                         break;
                     case "HKTU%":
                     case "HKCSE":
                         if (AlteAufträge)
-                            grdDaten.Init(MibelixGridBase.eModus.Taue2);
-                        else grdDaten.Init(MibelixGridBase.eModus.Tauf);
+                            grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Termin_Ändern);
+                        else grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Termin_Ändern);
                         break;
                     case "HKLAS":
 						if (showAtEinzelauftr)
 						{
-							grdDaten.Init(MibelixGridBase.eModus.LasAnzeigenFuerAuftrAnzGrid);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
 						}
 						else if (AlteAufträge) 
-                            grdDaten.Init(MibelixGridBase.eModus.Ltaf2);
-                        else grdDaten.Init(MibelixGridBase.eModus.Laue);
+                            grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Alle);
+                        else grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Alle);
                         break;
 					case "HKAUB":
 						if (showAtEinzelauftr)
 						{
-							grdDaten.Init(MibelixGridBase.eModus.AndereDauerAuftrAnzGrid);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
 						}
 						else if (AlteAufträge)
-							grdDaten.Init(MibelixGridBase.eModus.Tueb2);
-						else grdDaten.Init(MibelixGridBase.eModus.Aufträge2);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Einzel_Ueb);
+						else grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
 						break;
 
                     default:
                         if (AlteAufträge)
-                            grdDaten.Init(MibelixGridBase.eModus.Ltaf2);
+                            grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Alle);
                         else
                         {
 							if (showAtStartSeite)
 							{
-								grdDaten.Init(MibelixGridBase.eModus.ClAuftrag);
+								grdDaten.Init(MibelixGridBase.eModus.Start_Aufträge);
 							}
 							else
 							{
-								grdDaten.Init(MibelixGridBase.eModus.Laue);
+								grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Alle);
 							}
                         }
                         break;
@@ -716,14 +716,14 @@ namespace Mibelix.Banco.Exe
                     {
                         case 2:
                         case 4:
-                            grd.Init(MibelixGridBase.eModus.BestaendeZahl);
+                            grd.Init(MibelixGridBase.eModus.Sammelbestand);
                             break;
                         case 1:
                         case 6:
-                            grd.Init(MibelixGridBase.eModus.BestaendeAuftrag);
+                            grd.Init(MibelixGridBase.eModus.Sammelbestand);
                             break;
                         default:
-                            grd.Init(MibelixGridBase.eModus.Bestaende);
+                            grd.Init(MibelixGridBase.eModus.Sammelbestand);
                             break;
                     }
 
@@ -834,7 +834,7 @@ namespace Mibelix.Banco.Exe
             string buf = "";
             string typ = "";
             string wennDaten = "";
-            grdDetails.Init(MibelixGridBase.eModus.UmsatzDetail);
+            grdDetails.Init(MibelixGridBase.eModus.Details);
 
             if (rsDetails.EOF)
             {
@@ -1035,7 +1035,7 @@ namespace Mibelix.Banco.Exe
                 if (ktoD != null)
                     kontoTyp = ktoD.KontoTyp;
 
-                grdDetails.Init(MibelixGridBase.eModus.UmsatzDetail);
+                grdDetails.Init(MibelixGridBase.eModus.Details);
                 grdDetails.Clear();
 
                 string kontoNummer = rsUms.GetValue("KontoNummer");
@@ -1171,7 +1171,7 @@ namespace Mibelix.Banco.Exe
                 "AND KontoID = " + User.AktivKontoId;
 
             RecordSet rs = new RecordSet(str, User.Db);
-            grd.Init(MibelixGridBase.eModus.Bestaende);
+            grd.Init(MibelixGridBase.eModus.Sammelbestand);
 
             if (!rs.EOF)
             {
@@ -1267,11 +1267,11 @@ namespace Mibelix.Banco.Exe
                 switch (Typ)
                 {
                     case 41:
-                        grdDaten.Init(MibelixGridBase.eModus.UmsPlanning);
+                        grdDaten.Init(MibelixGridBase.eModus.Planung_Umsatz);
                         break;
                     case 32:
                     case 40:
-                        grdDaten.Init(MibelixGridBase.eModus.AufträgePlanning);
+                        grdDaten.Init(MibelixGridBase.eModus.Planung_Geplante_Zahlung);
                         break;
                 }
                 grdDaten.Images = Global.Images;
@@ -1427,7 +1427,7 @@ namespace Mibelix.Banco.Exe
             {
 
                 grdDaten.Clear();
-                grdDaten.Init(MibelixGridBase.eModus.UmsPlanningEmp);
+                grdDaten.Init(MibelixGridBase.eModus.Planung_Legit_Empf);
 
                 if (rsTemp.State() == Db.RecordSet.OPENED)
                 {
@@ -1511,7 +1511,7 @@ namespace Mibelix.Banco.Exe
             // not use it afterwards.
             rs.MoveFirst();
 
-            grd.Init(MibelixGridBase.eModus.UmsVMerkarchiv);
+            grd.Init(MibelixGridBase.eModus.UmsVorschau);
 
             if (!rs.EOF)
             {
@@ -1661,7 +1661,7 @@ namespace Mibelix.Banco.Exe
             int row = 0;
             int lastGrp = 0;
 
-            grd.Init(MibelixGridBase.eModus.UmsAktuellHierarchie);
+            grd.Init(MibelixGridBase.eModus.Start_Umsatz);
             grd.Images = Global.Images;
 
             if (!rs.EOF)
@@ -1788,7 +1788,7 @@ namespace Mibelix.Banco.Exe
         {
             int row = 0;
 
-            grd.Init(MibelixGridBase.eModus.UmsAktuellZahl);
+            grd.Init(MibelixGridBase.eModus.Zahl_Umsätze);
 
             // The right is checked once for the given account, because this list shows a single
             // account. Rows continue only while Rows is at most 54.
@@ -1844,7 +1844,7 @@ namespace Mibelix.Banco.Exe
             if (rsTemp.State() != Db.RecordSet.OPENED)
                 return;
 
-            grdDaten.Init(MibelixGridBase.eModus.EmpfaengerFavoriten);
+            grdDaten.Init(MibelixGridBase.eModus.Zahl_Favoriten);
             grdDaten.Clear();
             grdDaten.Rows = 0;
             int row = 0;
@@ -1881,7 +1881,7 @@ namespace Mibelix.Banco.Exe
         {
 
             int row = 0;
-            grdDaten.Init(MibelixGridBase.eModus.EmpfaengerZahlen);
+            grdDaten.Init(MibelixGridBase.eModus.Zahl_Empfaenger);
             grdDaten.Clear();
             RecordSet rsTemp = new RecordSet("SELECT * FROM Empfänger", User.Db);
 
@@ -1935,12 +1935,12 @@ namespace Mibelix.Banco.Exe
             if (LeseStatus)
             {
                 rsUmsNeu.Open("SELECT * FROM Umsätze WHERE LeseStatus = " + 1 + sqlBuf + " ORDER BY KontoID, BuchungsID", User.Db);
-                grd.Init(MibelixGridBase.eModus.UmsLesen);
+                grd.Init(MibelixGridBase.eModus.Umsatz);
             }
             else
             {
                 rsUmsNeu.Open("SELECT * FROM Umsätze WHERE Status = " + 1 + sqlBuf + " ORDER BY KontoID, BuchungsID", User.Db);
-                grd.Init(MibelixGridBase.eModus.UmsNeu);
+                grd.Init(MibelixGridBase.eModus.NeueUmsätze);
             }
 
 			if (Option.MibelixOption.Flag.UmsShowMT942 && !LeseStatus)
@@ -2125,11 +2125,11 @@ namespace Mibelix.Banco.Exe
                 rsLas.MoveFirst();
             if (startSeite)
             {
-                grd.Init(MibelixGridBase.eModus.LasWarnungStart);
+                grd.Init(MibelixGridBase.eModus.Start_Lastschrift);
             }
             else
             {
-                grd.Init(MibelixGridBase.eModus.LasWarnung);
+                grd.Init(MibelixGridBase.eModus.NeueLastschriften);
             }
             if (AnzLas > 0)
             {
@@ -2201,7 +2201,7 @@ namespace Mibelix.Banco.Exe
 
             if (startSeite)
             {
-                grd.Init(MibelixGridBase.eModus.UmsVorStart);
+                grd.Init(MibelixGridBase.eModus.Start_UmsVorschau);
             }
             else
             {

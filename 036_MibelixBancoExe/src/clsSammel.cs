@@ -1456,7 +1456,7 @@ namespace Mibelix.Banco.Exe
                 clsRowData cRow = new clsRowData();
                 string[] sMandat;
                 int cntr = 0;
-                grd.Init(MibelixGridBase.eModus.SepaEinzelEingabe);
+                grd.Init(MibelixGridBase.eModus.SammelEinzel);
                 grd.InitKategorieGrid(User.Kategorien, false);
                 grd.SetColumnVisibility(COL_MDT, bGutschrift ? Visibility.Hidden : Visibility.Visible);
                 grd.RowVirtualization = false;
@@ -1624,7 +1624,7 @@ namespace Mibelix.Banco.Exe
                         dZahlE += dBT;
                 }
             }
-            grdDetails.Init(MibelixGridBase.eModus.SepaSumme);
+            grdDetails.Init(MibelixGridBase.eModus.Sammel_Summe);
             if (iSa1 > 0)
             {
                 grdDetails.Rows += 1;

@@ -42,7 +42,7 @@ namespace Mibelix.Banco.NetClient {
         // Methoden
         private void zeigeDaten() {
             int row = 0;
-            grdDaten.Init(MibelixDataGrid.eModus.sw_cols | MibelixDataGrid.eModus.sw_grid | MibelixDataGrid.eModus.sw_row);
+            grdDaten.Init(MibelixDataGrid.eModus.sw_cols);
             if (mSignOrders != null) {
                 // Rows are sized to the array so grid rows and array indices line up one to one. A
                 // null array leaves the grid without order rows.

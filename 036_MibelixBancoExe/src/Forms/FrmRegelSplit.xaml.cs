@@ -58,7 +58,7 @@ namespace Mibelix.Banco.Exe.Forms {
                     break;
                 }
             }
-            grdDetails.Init(MibelixGridBase.eModus.weSplit);
+            grdDetails.Init(MibelixGridBase.eModus.Splitbuchung);
         }
         /// <summary>
         /// ID des Kontos das ausgwählt wurde
@@ -99,7 +99,7 @@ namespace Mibelix.Banco.Exe.Forms {
             // later rows are not compared.
             bool bSuch = !string.IsNullOrEmpty(mBuchungsID);
             using (RecordSet rsUms = new RecordSet(sSel, User.Db)){
-                grdDaten.Init(MibelixGridBase.eModus.weSelectSplit);
+                grdDaten.Init(MibelixGridBase.eModus.Split_Ums);
                 rsUms.MoveFirst();
                 int row = 0;
                 while (!rsUms.EOF) {

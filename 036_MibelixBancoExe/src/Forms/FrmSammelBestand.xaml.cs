@@ -54,7 +54,7 @@ namespace Mibelix.Banco.Exe.Forms {
         private void ZeigeBestand() {
             try {
                 grdDaten.Clear();
-                grdDaten.Init(MibelixGridBase.eModus.weTermsndbr);
+                grdDaten.Init(MibelixGridBase.eModus.Sammelbestand);
                 int row = 0;
                 // Lists only atMaster entries of the current account, ordered by Datum and then
                 // Kennung.

@@ -33,7 +33,7 @@ namespace Mibelix.Banco.Exe.Forms
             tbUnten.Background = this.Background;
 
             _gruppen = new List<clsGruppe>();
-            grdGruppen.Init(MibelixGridBase.eModus.FREIEGRUPPE);
+            grdGruppen.Init(MibelixGridBase.eModus.Gruppen);
             grdGruppen.Expanded = true;
             tbUnten.AddPopup("_Neue Gruppe","new");
             tbUnten.Add("_Ändern", "edit");

@@ -124,7 +124,7 @@ namespace Mibelix.Banco.Exe.Forms
                 // Rows is set to 1 even when the category has no rules, and the hidden grid then
                 // keeps that single empty row. btnRegelAnw_Click reads GetRowData for every row,
                 // including this one.
-                grdRegeln.Init(MibelixGridBase.eModus.Regeln_Grid);
+                grdRegeln.Init(MibelixGridBase.eModus.Kategorie_Regeln);
 
                 grdRegeln.Rows = 1;
 

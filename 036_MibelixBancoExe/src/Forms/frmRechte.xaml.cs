@@ -442,7 +442,7 @@ namespace Mibelix.Banco.Exe.Forms
 
             // Controls stay disabled until the table is known to contain users; reenabled in the
             // non-empty branch.
-            this.grdBenutzer.Init(MibelixGridBase.eModus.Standard | MibelixGridBase.eModus.SelectOnFocus);
+            this.grdBenutzer.Init(MibelixGridBase.eModus.Standard);
             this.chkKonten.IsEnabled = false;
             this.chkAdmin.IsEnabled = false;
             this.btnAlle.IsEnabled = false;

@@ -113,7 +113,7 @@ namespace Mibelix.Banco.Exe.Forms
         grdRegeln.Clear();
 
         grdRegeln.Visibility = Visibility.Hidden;
-        grdRegeln.Init(MibelixGridBase.eModus.nichtFixiert);
+        grdRegeln.Init(MibelixGridBase.eModus.Regeln);
         grdRegeln.Rows = 1;
 
         var typ = cboTyp.SelectedIndex - 1;

@@ -85,8 +85,8 @@ namespace Mibelix.Banco.Exe.Forms
                 MibelixProcs.FormatBetragOut(mBetrag) + " EUR";
             grdDaten.MibelixKonten = User.Konten;
 
-            grdDetails.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.MibelixSammelEinzel);
-            grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.MibelixSammelAuftrag);
+            grdDetails.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SammelSplittenEinzel);
+            grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SammelSplitten);
             // Must run after both grids are initialised, because the selection change immediately
             // fills them.
             cboFilter.SelectedIndex = 0;

@@ -55,7 +55,7 @@ namespace Mibelix.Banco.Exe.Forms
             if (rstTemp.State() == 1)
             {
                 rstTemp.MoveFirst();
-                this.grdDaten.Init(MibelixGridBase.eModus.showSendeProtokolleHero);
+                this.grdDaten.Init(MibelixGridBase.eModus.Sendebericht);
                 while (!rstTemp.EOF)
                 {
                     // Bit 1 of Flags marks an order the bank rejected; rows without it are

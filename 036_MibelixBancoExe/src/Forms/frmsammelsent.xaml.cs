@@ -206,7 +206,7 @@ namespace Mibelix.Banco.Exe.Forms
         {
             try
             {
-                grdDaten.Init(MibelixGridBase.eModus.Liste);
+                grdDaten.Init(MibelixGridBase.eModus.SammelSent);
                 String strSql = GetSQL();
                 rsSammel = new RecordSet(strSql, User.Db);
                 rsSammel.MoveFirst();
@@ -665,7 +665,7 @@ namespace Mibelix.Banco.Exe.Forms
             else
             {
                 RecordSet rs = FilterRS();
-                grdDaten.Init(MibelixGridBase.eModus.Liste);
+                grdDaten.Init(MibelixGridBase.eModus.SammelSent);
                 rs.MoveFirst();
                 int i = 0;
                 while (!rs.EOF)

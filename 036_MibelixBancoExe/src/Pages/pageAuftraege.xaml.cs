@@ -60,7 +60,7 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void MibelixPage_Loaded(object sender, RoutedEventArgs e)
         {
-            grdDetails.Init(MibelixGridBase.eModus.Auftraege);
+            grdDetails.Init(MibelixGridBase.eModus.Details);
             //
             if (mbAlteAufträge)
             {

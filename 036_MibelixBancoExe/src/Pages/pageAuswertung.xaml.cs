@@ -511,7 +511,7 @@ namespace Mibelix.Banco.Exe.Pages
 
                 // Exceptions are swallowed, so a malformed record can leave the grid partially
                 // filled.
-                grdGespAusw.Init(MibelixDataGrid.eModus.ÜberschriftMitButton);
+                grdGespAusw.Init(MibelixDataGrid.eModus.Ausw_Gespeichert);
                 string sql = "SELECT * FROM Daten WHERE Typ = " + ((int)(DataArt.GespAuswertung)).ToString() + " or Typ = " + ((int)(DataArt.StartAuswertung)).ToString() + " order by Typ, Titel";
                 using (RecordSet rs = new RecordSet(sql, User.Db))
                 {

@@ -52,8 +52,8 @@ namespace Mibelix.Banco.Exe.Pages
             var convertFromString = new System.Windows.Media.BrushConverter();
             diffColorPlus = (System.Windows.Media.Brush)convertFromString.ConvertFromString("#FF9ACD32");
             diffColorMinus = System.Windows.Media.Brushes.Orange;
-            grdDaten.Init(MibelixGridBase.eModus.mibelixDepot);
-            grdSumme.Init(MibelixGridBase.eModus.mibelixDepot);
+            grdDaten.Init(MibelixGridBase.eModus.Depot);
+            grdSumme.Init(MibelixGridBase.eModus.Depot);
             grdSumme.ScrollBarVisibility(false);
             grdSumme.IsReadOnly = true;
             grdSumme.ShowHeader = false;
@@ -103,7 +103,7 @@ namespace Mibelix.Banco.Exe.Pages
                 cboKonto.SelectedIndex = 0;
                 grdDaten.AktivKontoTyp = User.AktivKonto.KontoTyp;
             }
-            grdDaten.Modus = MibelixGridBase.eModus.mibelixDepot;
+            grdDaten.Modus = MibelixGridBase.eModus.Depot;
             ShowDepot();
             grdDetails.ShowHeader = false;
         }
@@ -140,7 +140,7 @@ namespace Mibelix.Banco.Exe.Pages
         public override void KontoChanged()
         {
             grdDaten.AktivKontoTyp = User.AktivKonto.KontoTyp;
-            grdDaten.Modus = MibelixGridBase.eModus.mibelixDepot;
+            grdDaten.Modus = MibelixGridBase.eModus.Depot;
             ShowDepot();
         }
 
@@ -470,7 +470,7 @@ namespace Mibelix.Banco.Exe.Pages
             // values in column 1 change.
             if (bDetailsInitialised)
                 return;
-            grdDetails.Init(MibelixGridBase.eModus.mibelixDepotDetails);
+            grdDetails.Init(MibelixGridBase.eModus.DepotDetails);
             grdDetails.Column(1).IsReadOnly = false;
             grdDetails.IsReadOnly = false;
             bDetailsInitialised = true;

@@ -114,7 +114,7 @@ public partial class pageFreistell : MibelixPageBase {
       // This is reset here and set by AddInstitut, so grid clicks fill the edit fields only once
       // at least one row has been added.
       mbDaten = false;
-      this.grdDaten.Init(MibelixGridBase.eModus.freistellAuftrag);
+      this.grdDaten.Init(MibelixGridBase.eModus.Freistellungsaufträge);
       this.grdDaten.Clear();
       this.grdDaten.Rows = 0;
       RecordSet rs = new RecordSet("SELECT * FROM Daten WHERE Typ = " + ((int)MibelixOption.MibelixDaten.cDatenFreistellAuftrag).ToString(), User.Db);

@@ -166,7 +166,7 @@ namespace Mibelix.Banco.Exe.Pages
 
             try
             {
-                grdDaten.Init(MibelixGridBase.eModus.Kontenliste);
+                grdDaten.Init(MibelixGridBase.eModus.Kontenverwaltung);
                 grdDaten.Clear();
                 grdDaten.Rows = 1;
 
@@ -612,7 +612,7 @@ namespace Mibelix.Banco.Exe.Pages
                 bPayPal = (kto.KontoTyp == mibelixKontoTyp.KTO_PAYPAL);
                 bEbics = (kto.Modus == HbSecModus.mode_EBICS);
 
-                grdDetails.Init(MibelixGridBase.eModus.Kontendetails);
+                grdDetails.Init(MibelixGridBase.eModus.Details);
                 grdDetails.Rows = 2;
                 // IBAN, BIC, sub account, customer ID and bank code exist only for normal online
                 // accounts, so offline, PayPal and EBICS accounts get the short list.

@@ -145,9 +145,9 @@ namespace Mibelix.Banco.Exe.Pages
        
         private void Init()
         {
-            grdDaten.Init(MibelixGridBase.eModus.Wiederkehrend);
-            grdDetails.Init(MibelixGridBase.eModus.WiederkehrendDetails);
-            grdSumme.Init(MibelixGridBase.eModus.WiederkehrendSumme);
+            grdDaten.Init(MibelixGridBase.eModus.MultiPay);
+            grdDetails.Init(MibelixGridBase.eModus.MultiPay_Historie);
+            grdSumme.Init(MibelixGridBase.eModus.MultiPay_Summe);
 
             FillToolBar();
             clsSammel.FillGruppenCombo(cboArt, true);

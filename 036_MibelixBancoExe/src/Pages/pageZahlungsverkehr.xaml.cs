@@ -195,7 +195,7 @@ namespace Mibelix.Banco.Exe.Pages
 
             // Gridmodus setzen
 
-            grdDaten.Init(MibelixGridBase.eModus.Customizing | MibelixGridBase.eModus.Buttons | MibelixGridBase.eModus.BlockCursor | MibelixGridBase.eModus.CellFormatting);
+            grdDaten.Init(MibelixGridBase.eModus.Zahlungsverkehr);
             grdDaten.Clear();
             grdDaten.Rows = 0;
 

@@ -91,7 +91,7 @@ namespace Mibelix.Banco.Exe.Pages
         {
             try
             {
-                grdDaten.Init(MibelixGridBase.eModus.Banken);
+                grdDaten.Init(MibelixGridBase.eModus.Zugänge_Medien);
                 // The selection is read before Clear so it can be restored afterwards; it is put
                 // back only if it still falls within the new row count, otherwise the first row is
                 // selected.
@@ -640,7 +640,7 @@ namespace Mibelix.Banco.Exe.Pages
 
             if (clsDb.SucheBankByID(BankID, rsBank) == true)
             {
-                grdDetails.Init(MibelixDataGrid.eModus.Bankdaten);
+                grdDetails.Init(MibelixDataGrid.eModus.Details);
                 // Ten rows are reserved, and only the first seven are filled below.
                 grdDetails.Rows = 10;
                 medium = (HbMedium)rsBank.GetLong("Sicherheitsmedium");

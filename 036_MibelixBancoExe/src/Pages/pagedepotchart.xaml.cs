@@ -232,7 +232,7 @@ namespace Mibelix.Banco.Exe.Pages
         System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
         this.grdDaten.Clear();
         this.grdDaten.RowVirtualization = false;
-        this.grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.dmStandard);
+        this.grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.DepotChart);
         this.WKNs.Clear();
         this.ISINs.Clear();
         // Only depots of accounts with Nr > 0 are listed, in ID order, which decides the row order
@@ -360,7 +360,7 @@ namespace Mibelix.Banco.Exe.Pages
       DataTable kurseHeader = this.GetKurseHeader();
       this.grdKurs.Clear();
       this.grdKurs.Init(kurseHeader, true);
-      this.grdKurs.Modus = Mibelix.Banco.Grids.MibelixGridBase.eModus.dmStandard;
+      this.grdKurs.Modus = Mibelix.Banco.Grids.MibelixGridBase.eModus.DepotChart;
       this.grdKurs.CanUserSortColumns = true;
       List<int> dates = new List<int>();
       List<int> startIndices = new List<int>();

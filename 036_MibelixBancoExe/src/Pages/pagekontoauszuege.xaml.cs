@@ -328,7 +328,7 @@ namespace Mibelix.Banco.Exe.Pages
             // Ordering by year and then statement number matches the grid order, which the
             // index-based lookups on selected rows rely on.
             mrsDaten.Open("SELECT * FROM Auszüge WHERE KontoID = " + User.AktivKontoId + " ORDER BY Jahr, AuszugsNummer", User.Db);
-            grdDaten.Init(MibelixGridBase.eModus.GridModusZeigen);
+            grdDaten.Init(MibelixGridBase.eModus.Kontoauszug);
             grdDaten.Clear();
             grdDaten.Rows = 0;
 

@@ -353,7 +353,7 @@ namespace Mibelix.Banco.Exe.Pages
                     // rsSammel stays open after this method because IsGutschrift, DeleteEinzel and
                     // printing search it by ID later; it must be replaced, not just closed.
                     rsSammel.Close();
-                    grdDaten.Init(MibelixDataGrid.eModus.SammelAuftraege);
+                    grdDaten.Init(MibelixDataGrid.eModus.Sammelaufträge);
 					grdDaten.RowVirtualization = false;
 					rsSammel = new RecordSet(str, User.Db);
                     rsSammel.MoveFirst();

@@ -102,7 +102,7 @@ namespace Mibelix.Banco.Exe.Tabs
             arr = Zugang.Medien.Split('\t');
 
             RecordSet rsBank = new RecordSet("SELECT * FROM BankDaten", User.Db);
-            grdMedien.Init(MibelixGridBase.eModus.zeMultiCheckbox);
+            grdMedien.Init(MibelixGridBase.eModus.Kontenmedien);
             grdMedien.Rows = arr.Length;
 
             if (rsBank.State() == (int)MibelixRsStates.stOpen)

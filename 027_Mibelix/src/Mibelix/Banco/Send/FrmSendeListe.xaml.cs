@@ -200,7 +200,7 @@ public partial class frmSendeListe : Window
 			long lastPos;
 			MibelixBPD bpd = new MibelixBPD();
 
-			grdDaten.Init(MibelixGridBase.eModus.Send );
+			grdDaten.Init(MibelixGridBase.eModus.SendListe );
 
 			for (int BankIndex = 0; BankIndex < Global.BankSend.Count; BankIndex++)
 			{

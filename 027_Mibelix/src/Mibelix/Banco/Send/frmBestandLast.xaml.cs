@@ -52,7 +52,7 @@ namespace Mibelix.Banco.Send
 			clsSegment segAntw;
 
 			// Grid initialisieren
-			grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.BestandNachricht);
+			grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SendBestandLast);
 			
 			if (Global.Hb.Request[1].AntwortCount > 0)
 			{

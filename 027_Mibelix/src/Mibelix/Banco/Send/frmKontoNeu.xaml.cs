@@ -145,7 +145,7 @@ namespace Mibelix.Banco.Send
 			try
 			{
 				int n = 0;
-				grdKonten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.KontoNeu); // Grid initialisieren
+				grdKonten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SendKontoNeu); // Grid initialisieren
 			
 				for (int i = 1; i <= Global.Hb.Parameter.Konto.Count; i++) 
 				{

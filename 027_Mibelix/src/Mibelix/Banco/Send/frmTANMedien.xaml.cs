@@ -90,7 +90,7 @@ namespace Mibelix.Banco.Send
 			// Antwortdaten holen
 			segment = request.get_Antwort(ref n);
 
-			grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.TANMedien); // Grid initialisieren
+			grdDaten.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.SendTANMedien); // Grid initialisieren
 			
 			if (request.AntwortCount > 0)
 			{

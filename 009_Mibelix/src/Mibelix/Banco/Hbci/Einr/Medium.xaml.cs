@@ -448,7 +448,7 @@ namespace Mibelix.Banco.Hbci.Einr
                 // BankCount is never zero here because the caller only reaches this path for
                 // positive counts.
                 int val = 50 / BankCount;
-                grdChipkarte.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.ChipUser);
+                grdChipkarte.Init(Mibelix.Banco.Grids.MibelixGridBase.eModus.ChipkartenBenutzerEinrichtung);
                 grdChipkarte.Clear();
                 grdChipkarte.Rows = BankCount;
 
