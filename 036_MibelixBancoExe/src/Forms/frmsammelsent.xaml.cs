@@ -453,7 +453,7 @@ namespace Mibelix.Banco.Exe.Forms
                 rsTemp.MoveFirst();
                 if (!rsTemp.EOF)
                 {
-                    grdDaten.SetText(row, "Anzahl", rsTemp.GetLong("Anzahl").ToString());
+                    grdDaten.SetText(row, "Aufträge", rsTemp.GetLong("Anzahl").ToString());
                     grdDaten.SetText(row, "Betrag", rsTemp.GetValue("Betrag").ToString());
                     grdDaten.SetItemSource(false);
                 }
