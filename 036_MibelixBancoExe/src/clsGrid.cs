@@ -233,7 +233,7 @@ namespace Mibelix.Banco.Exe
 
 						if (showAtEinzelauftr)
 						{
-							grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Einzel_Ueb);
 						}
 						else if (AlteAufträge)
 							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Einzel_Ueb);
@@ -248,7 +248,7 @@ namespace Mibelix.Banco.Exe
                     case "HKLAS":
 						if (showAtEinzelauftr)
 						{
-							grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Alle);
 						}
 						else if (AlteAufträge) 
                             grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Alle);
@@ -257,7 +257,7 @@ namespace Mibelix.Banco.Exe
 					case "HKAUB":
 						if (showAtEinzelauftr)
 						{
-							grdDaten.Init(MibelixGridBase.eModus.Auf_Offen_Einzel_Ueb);
+							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Alle);
 						}
 						else if (AlteAufträge)
 							grdDaten.Init(MibelixGridBase.eModus.Auf_Sent_Einzel_Ueb);
@@ -1511,7 +1511,7 @@ namespace Mibelix.Banco.Exe
             // not use it afterwards.
             rs.MoveFirst();
 
-            grd.Init(MibelixGridBase.eModus.UmsVorschau);
+            grd.Init(MibelixGridBase.eModus.Umsatz);
 
             if (!rs.EOF)
             {
