@@ -88,8 +88,10 @@ namespace Mibelix.Banco.Grids
         }
     }
 
+    /// <summary>BuchungsID (JJJJMMTT und vierstelliger Zähler, clsDb.GetNextBuchungsID) als Datum TT.MM.JJJJ.</summary>
     public class UmsatzDateTimeFormatConverter : DateTimeFormatConverter
     {
+        protected override object Format(string s) { return base.Format(s.Length == 12 && s.All(char.IsDigit) ? s.Substring(0, 8) : s); }
     }
 
     /// <summary>IBAN in Vierergruppen.</summary>

@@ -1549,7 +1549,7 @@ namespace Mibelix.Banco.Exe
                                 LastKonto = kto;
                                 row = grd.Rows;
                                 grd.Rows = row + 1;
-                                grd.SetText(row, 6, User.Konten.ItemByID(kto).KontoName);
+                                grd.SetText(row, 0, User.Konten.ItemByID(kto).KontoName);
                                 grd.MergeRow(row, User.Konten.ItemByID(kto).KontoName);
                                 grd.SetOutlineLevel(row, 0);
                             }
