@@ -753,8 +753,8 @@ namespace Mibelix.Banco.Exe.Pages
                         mibelixZahl.EndToEndId = rs.GetValue("EndToEndId");
                         mibelixZahl.MandatsRef = rs.GetValue("MandatsRef");
                         mibelixZahl.TextSchl = rs.GetValue("TextSchl");
-                        mibelixZahl.AusfDatum = MibelixProcs.ConvHbci2DateString(grdDaten.GetText(Row, COL_BET));
-                        mibelixZahl.EndDatum = MibelixProcs.ConvHbci2DateString(grdDaten.GetText(Row, COL_BET));
+                        mibelixZahl.AusfDatum = MibelixProcs.ConvHbci2DateString(grdDaten.GetText(Row, COL_NXT));
+                        mibelixZahl.EndDatum = MibelixProcs.ConvHbci2DateString(grdDaten.GetText(Row, COL_LST));
                     }
                 }
             }
