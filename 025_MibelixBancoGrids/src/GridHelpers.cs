@@ -26,9 +26,9 @@ namespace Mibelix.Banco.Grids
         public ColumnTypes() : this(0) { }
         public ColumnTypes(int type) { mType = type; }
         private bool Bit(int b) { return (mType & b) != 0; }
-        public bool CHK { get { return Bit(1); } }
+        public bool CHK { get { return Bit(4); } }
         public bool Betrag { get { return Bit(2); } }
-        public bool Date { get { return Bit(4); } }
+        public bool Date { get { return Bit(1); } }
         public bool ComboBox { get { return Bit(8); } }
         public bool Img { get { return Bit(16); } }
         public bool Kto { get { return Bit(32); } }

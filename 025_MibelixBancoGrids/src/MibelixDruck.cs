@@ -1116,9 +1116,8 @@ namespace Mibelix.Banco.Grids
                     {
                         if (gr.Name == dgc.Header.ToString())
                         {
-                            // Here Flag is stored, whereas InitColumns stores Type; GetDruckText
-                            // treats value 1 as a date column.
-                            mColFlags.Add(gr.Flag);
+                            // the column's Type, as InitColumns stores it: GetDruckText prints type 1 as a date
+                            mColFlags.Add(gr.Type);
                             break;
                         }
                     }

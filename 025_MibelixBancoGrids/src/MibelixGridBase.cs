@@ -316,7 +316,7 @@ namespace Mibelix.Banco.Grids
         {
             String = 0,
             Betrag = 2,
-            Datum = 4
+            Datum = 1
         }
 
         /// <summary>Ausrichtung einer Spalte (GridColumn.Align).</summary>
