@@ -450,17 +450,12 @@ namespace EvviDex
         public RenneDor.clsKonto Konto = new RenneDor.clsKonto();
         public int SetKAU(int ID) => Abfrage(ID, "HKKAU", Konto.Nummer, Konto.BLZ, Konto.IBAN);
         /// <summary>The statement with the number AusfTag of the year AusfDatum; "0" and "" ask for the next one.</summary>
-        public int SetEKA(int ID, string AusfTag, string AusfDatum)
-        {
-            int n = Abfrage(ID, "HKEKA", Konto.Nummer, Konto.BLZ, Konto.IBAN);
-            Hb.Reqs[n - 1].Daten.AusfTag = AusfTag ?? "";
-            Hb.Reqs[n - 1].Daten.AusfDatum = AusfDatum ?? "";
-            return n;
-        }
+        public int SetEKA(int ID, string AusfTag, string AusfDatum) => Auszug(ID, "HKEKA", AusfTag, AusfDatum);
         /// <summary>The statement as PDF; AusfTag and AusfDatum as with SetEKA.</summary>
-        public int SetEKP(int ID, string AusfTag, string AusfDatum)
+        public int SetEKP(int ID, string AusfTag, string AusfDatum) => Auszug(ID, "HKEKP", AusfTag, AusfDatum);
+        int Auszug(int ID, string kennung, string AusfTag, string AusfDatum)
         {
-            int n = Abfrage(ID, "HKEKP", Konto.Nummer, Konto.BLZ, Konto.IBAN);
+            int n = Abfrage(ID, kennung, Konto.Nummer, Konto.BLZ, Konto.IBAN);
             Hb.Reqs[n - 1].Daten.AusfTag = AusfTag ?? "";
             Hb.Reqs[n - 1].Daten.AusfDatum = AusfDatum ?? "";
             return n;

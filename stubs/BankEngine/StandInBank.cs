@@ -84,6 +84,9 @@ namespace EvviDex.Bank
         }
 
         static IEnumerable<XElement> Buchungen(XElement konto) => konto.Elements("Buchung").OrderBy(b => (string)b.Attribute("Datum"));
+        static List<XElement> Buchungen(XElement konto, DateTime von, DateTime bis) => Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis).ToList();
+        /// <summary>The account's currency, EUR when it names none.</summary>
+        static string Waehrung(XElement konto) => A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung");
         static DateTime BDatum(XElement b) => Datum((string)b.Attribute("Datum"), DateTime.MinValue);
         internal static decimal BBetrag(XElement b) => Betrag((string)b.Attribute("Betrag"));
         internal static decimal SaldoBis(XElement konto, DateTime bis) =>
@@ -226,7 +229,7 @@ namespace EvviDex.Bank
             var d = r.Daten;
             decimal betrag = Betrag(d.Betrag.Wert);
             string empf = Empf(d.GegenKonto), w = d.Betrag.Währung;
-            decimal kurs = w == "" || w == (A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung")) ? 1m
+            decimal kurs = w == "" || w == Waehrung(konto) ? 1m
                 : Betrag(A(Root.Elements("Kurs").FirstOrDefault(k => A(k, "Waehrung") == w), "ProEUR"));
             if (betrag <= 0 || empf == "" || kurs == 0) { code = "9050"; text = "Betrag, Währung oder Empfängerkonto fehlt"; return HbStatus.HbError; }
             decimal gebucht = Math.Round(betrag / kurs, 2) * (Lastschriften.Contains(r.Kennung) ? 1 : -1);
@@ -496,9 +499,9 @@ namespace EvviDex.Bank
         /// <summary>MT940 (booked) or MT942 (pending) statement of the account's bookings from von to bis.</summary>
         internal string MT940(XElement konto, DateTime von, DateTime bis, bool vorgemerkt)
         {
-            var liste = Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis).ToList();
+            var liste = Buchungen(konto, von, bis);
             if (liste.Count == 0) return "";
-            string w = (string)konto.Attribute("Waehrung") ?? "EUR";
+            string w = Waehrung(konto);
             decimal saldo = SaldoBis(konto, von.AddDays(-1));
             var sb = new StringBuilder();
             sb.Append(":20:STARTUMS\r\n:25:" + BLZ + "/" + (string)konto.Attribute("Nummer") + "\r\n:28C:1/1\r\n");
@@ -543,10 +546,10 @@ namespace EvviDex.Bank
         /// bis, in the form 037 MibelixCAMT reads: one Ntry a booking, the other party under RltdPties/RltdAgts, the purpose in Ustrd.</summary>
         internal string Camt052(XElement konto, DateTime von, DateTime bis, bool vorgemerkt)
         {
-            var liste = Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis).ToList();
+            var liste = Buchungen(konto, von, bis);
             if (liste.Count == 0) return "";
             XNamespace ns = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.02";
-            string w = A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung");
+            string w = Waehrung(konto);
             XElement E(string name, params object[] inhalt) => new XElement(ns + name, inhalt);
             XElement[] Amt(decimal b) => new[] { E("Amt", new XAttribute("Ccy", w), Math.Abs(b).ToString("0.00", Inv)), E("CdtDbtInd", b < 0 ? "DBIT" : "CRDT") };
             XElement Bal(string cd, decimal b, DateTime dt) => E("Bal", E("Tp", E("CdOrPrtry", E("Cd", cd))), Amt(b), E("Dt", E("Dt", dt.ToString("yyyy-MM-dd"))));
@@ -571,12 +574,11 @@ namespace EvviDex.Bank
         /// <summary>The statement from von to bis as the plainest PDF of its lines (account, balances, one line a booking), in Base64.</summary>
         string AuszugPdf(XElement konto, DateTime von, DateTime bis)
         {
-            string w = A(konto, "Waehrung") == "" ? "EUR" : A(konto, "Waehrung");
+            string w = Waehrung(konto);
             string Saldo(decimal s) => (s < 0 ? "-" : "") + Fmt(s) + " " + w;
             var z = new List<string> { Name + " - Kontoauszug " + von.Month + "/" + von.Year, "Konto " + A(konto, "Nummer") + "  IBAN " + A(konto, "IBAN") + "  " + A(konto, "Inhaber"),
                 "Zeitraum " + von.ToString("dd.MM.yyyy") + " - " + bis.ToString("dd.MM.yyyy"), "", "Alter Saldo " + Saldo(SaldoBis(konto, von.AddDays(-1))), "" };
-            z.AddRange(Buchungen(konto).Where(b => BDatum(b) >= von && BDatum(b) <= bis)
-                .Select(b => BDatum(b).ToString("dd.MM.yyyy") + " " + ((BBetrag(b) < 0 ? "-" : "+") + Fmt(BBetrag(b))).PadLeft(12) + "  " + A(b, "Name") + "  " + A(b, "VWZ")));
+            z.AddRange(Buchungen(konto, von, bis).Select(b => BDatum(b).ToString("dd.MM.yyyy") + " " + ((BBetrag(b) < 0 ? "-" : "+") + Fmt(BBetrag(b))).PadLeft(12) + "  " + A(b, "Name") + "  " + A(b, "VWZ")));
             z.AddRange(new[] { "", "Neuer Saldo " + Saldo(SaldoBis(konto, bis)) });
             return Convert.ToBase64String(Pdf(z));
         }
