@@ -206,45 +206,26 @@ namespace Mibelix.Banco.Send {
         }
 
         private static void ResultWPK(int ReqNr, int KontoID) {
-            Global.Hb.ResultRequestID(ReqNr);
-            if (Global.Hb.Request[ReqNr].AntwortCount > 0) {
-                string txt = "Wertpapier-Kurse:" + Environment.NewLine;
-                for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++) {
-                    DrateNia.clsSegment Seg;
-                    Seg = Global.Hb.Request[ReqNr].get_Antwort(i);
-                    txt += Seg.get_Value(Elements.EL_WPBezeichnung) + " : ";
-
-                    txt += Seg.get_Value(Elements.EL_Boersenplatz) + " : ";
-
-                    txt += Seg.get_Value(Elements.EL_Letzterkurs, Elements.SE_Kurs) + Environment.NewLine;
-                }
-                MibelixOption.MsgBox(txt);
-            }
+            ZeigeAntworten(ReqNr, "Wertpapier-Kurse:", Seg => Seg.get_Value(Elements.EL_WPBezeichnung) + " : " + Seg.get_Value(Elements.EL_Boersenplatz) + " : "
+                + Seg.get_Value(Elements.EL_Letzterkurs, Elements.SE_Kurs) + Environment.NewLine);
         }
 
         private static void ResultWSD(int ReqNr, int KontoID) {
-            Global.Hb.ResultRequestID(ReqNr);
-            if (Global.Hb.Request[ReqNr].AntwortCount > 0) {
-                string txt = "Wertpapier-Stammdaten:" + Environment.NewLine;
-                for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++) {
-                    DrateNia.clsSegment Seg;
-                    Seg = Global.Hb.Request[ReqNr].get_Antwort(i);
-                    txt += Seg.get_Value(Elements.EL_WPBezeichnung) + Environment.NewLine;
-                    txt += Seg.get_Value(Elements.EL_WPArttext) + Environment.NewLine;
-                    txt += Seg.get_Value(Elements.EL_Weitereinfo) + Environment.NewLine;
-                }
-                MibelixOption.MsgBox(txt);
-            }
+            ZeigeAntworten(ReqNr, "Wertpapier-Stammdaten:", Seg => Seg.get_Value(Elements.EL_WPBezeichnung) + Environment.NewLine
+                + Seg.get_Value(Elements.EL_WPArttext) + Environment.NewLine + Seg.get_Value(Elements.EL_Weitereinfo) + Environment.NewLine);
         }
 
         private static void ResultWPR(int ReqNr, int KontoID) {
+            ZeigeAntworten(ReqNr, "Wertpapier-Referenznummern:", Seg => Seg.get_Value(Elements.EL_WPBezeichnung) + " : " + Seg.get_Value(Elements.EL_WPReferenz) + Environment.NewLine);
+        }
+
+        /// <summary>Shows the answer segments of the request in a box under the title, each as zeile writes it.</summary>
+        private static void ZeigeAntworten(int ReqNr, string titel, Func<DrateNia.clsSegment, string> zeile) {
             Global.Hb.ResultRequestID(ReqNr);
             if (Global.Hb.Request[ReqNr].AntwortCount > 0) {
-                string txt = "Wertpapier-Referenznummern:" + Environment.NewLine;
-                for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++) {
-                    DrateNia.clsSegment Seg = Global.Hb.Request[ReqNr].get_Antwort(i);
-                    txt += Seg.get_Value(Elements.EL_WPBezeichnung) + " : " + Seg.get_Value(Elements.EL_WPReferenz) + Environment.NewLine;
-                }
+                string txt = titel + Environment.NewLine;
+                for (int i = 1; i <= Global.Hb.Request[ReqNr].AntwortCount; i++)
+                    txt += zeile(Global.Hb.Request[ReqNr].get_Antwort(i));
                 MibelixOption.MsgBox(txt);
             }
         }
