@@ -185,8 +185,8 @@ namespace Mibelix.Banco.Exe
                             dBetrag -= fToAdd;
                     else
                     {
-                        // A shrinking positive amount is held at 0 and never turns negative.
-                        // Shrinking a negative amount moves it toward zero without any limit.
+                        // A shrinking amount is held at 0: an income never turns into an expense,
+                        // nor an expense into an income.
                         if (bPositiv)
                         {
                             dBetrag -= fToAdd;
@@ -194,7 +194,7 @@ namespace Mibelix.Banco.Exe
                                 dBetrag = 0;
                         }
                         else
-                            dBetrag += fToAdd;
+                            dBetrag = Math.Min(dBetrag + fToAdd, 0);
                     }
 
                 }
