@@ -754,7 +754,7 @@ namespace Mibelix.Banco.Exe.Pages
                         mibelixZahl.MandatsRef = rs.GetValue("MandatsRef");
                         mibelixZahl.TextSchl = rs.GetValue("TextSchl");
                         mibelixZahl.AusfDatum = MibelixProcs.ConvHbci2DateString(grdDaten.GetText(Row, COL_NXT));
-                        mibelixZahl.EndDatum = MibelixProcs.ConvHbci2DateString(grdDaten.GetText(Row, COL_LST));
+                        mibelixZahl.EndDatum = grdDaten.GetText(Row, COL_LST);
                     }
                 }
             }
