@@ -60,7 +60,7 @@ namespace Mibelix.Banco.Exe
         /// Imports categories first, then rules, within one transaction. A line is applied only if
         /// its version (fifth field, or a default when absent) is above iVerAlt. iVerAlt is -1 for
         /// manual imports, so every line qualifies. Categories whose ID is taken under another name
-        /// are moved to a new ID, and rules follow that move.
+        /// are moved to a new ID, and rules and subcategories follow that move.
         /// </summary>
         public static void ImportKatUndRegeln(String[] sLines, bool bAutoUpdate, bool bSilent, int VerNeu)
         {
@@ -110,11 +110,14 @@ namespace Mibelix.Banco.Exe
                 if (VerNeu > 0)
                 {
                     if (sLines[1] != "#Begin_Kat")
-                        MibelixOption.MsgBox("Dateiformat nicht korrekt");
+                    {
+                        DateiformatFalsch(progress);
+                        return;
+                    }
                 }
 
                 // iPos starts at 1, so the first data line read is index 2; line 0 (version) and
-                // line 1 ("#Begin_Kat") are always skipped, even when line 1 is something else.
+                // line 1 ("#Begin_Kat") are always skipped, unchecked when the file gives no version.
                 iPos++;
                 while (iPos < sLines.Length)
                 {
@@ -135,6 +138,8 @@ namespace Mibelix.Banco.Exe
                         cKat = new KategorieDaten();
                         cKat.ID = MibelixProcs.StringToInt(aLine[0]);
                         cKat.ParentID = MibelixProcs.StringToInt(aLine[1]);
+                        if (colKatOldID.IndexOf(cKat.ParentID) >= 0)
+                            cKat.ParentID = colKatNewID[colKatOldID.IndexOf(cKat.ParentID)];     // Parent umgezogen: wie bei den Regeln auf die neue ID
                         cKat.Einnahme = (MibelixProcs.StringToInt(aLine[2]) == 1);
                         cKat.Name = aLine[3];
                         // SuchWorte keeps the ID from the file; AddKat stores it as RegelID, which
@@ -253,12 +258,15 @@ namespace Mibelix.Banco.Exe
                                                  User.Db);
             if (rsReg.State() == 1)
             {
-                // Expects the line right after the category section to be "#Begin_Reg". A file
-                // that ends without that line fails here with an index exception.
-                sLine = sLines[iPos];
+                // Expects the line right after the category section to be "#Begin_Reg"; a file
+                // without it (also an empty one) ends the import here.
+                sLine = iPos < sLines.Length ? sLines[iPos] : "";
                 iPos++;
                 if (sLine != "#Begin_Reg")
-                    MibelixOption.MsgBox("Dateiformat nicht korrekt");
+                {
+                    DateiformatFalsch(progress);
+                    return;
+                }
 
                 while (iPos < sLines.Length)
                 {
@@ -459,6 +467,18 @@ namespace Mibelix.Banco.Exe
                 else
                     MibelixOption.MsgBox("Es wurden " + Convert.ToString(iAnzKat) + " neue Kategorien und " + Convert.ToString(iAnzRegeln) + " neue Regeln hinzugefügt.");
             }
+        }
+
+        /// <summary>
+        /// Ends an import whose file is not a rules export: nothing of it is kept, and the
+        /// in-memory categories are read again, as they were before.
+        /// </summary>
+        private static void DateiformatFalsch(MibelixProgress progress)
+        {
+            User.Db.RollbackTrans();
+            User.Kategorien.Fill(User.Db);
+            progress.Close();
+            MibelixOption.MsgBox("Dateiformat nicht korrekt");
         }
 
         private static void AddKat(RecordSet rs, KategorieDaten cKat)
