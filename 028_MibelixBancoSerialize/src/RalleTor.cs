@@ -707,9 +707,9 @@ namespace Mibelix.Banco.Serialize
                     {
                         dockPage = new DockPage();
                         dockPage.Key = sDockBarPage;
+                        mibelixCurUser.DockBars.Add(dockPage);
                     }
                     dockPage.PageDockBars = pageDockBars;
-                    mibelixCurUser.DockBars.Add(dockPage);
                 }
                 // May be null if the template has no such page; the user's settings then stay as
                 // they were.

@@ -268,5 +268,13 @@ public class OptionTests
         MibelixOption.SettingsFile = datei;
         Assert.True(File.Exists(datei + ".defekt"));
         Assert.Equal(6, MibelixOption.Serializer.CurUser.PageDockBars("Uebersicht").Count);
+
+        // Seite ohne Elemente (MibelixDockBase.SaveLayout ohne Items): DockBars füllt sie aus FixData.dat, einmal
+        File.WriteAllText(datei, "<CurrentUser><DockBars><DockPage><Key>Uebersicht</Key></DockPage></DockBars></CurrentUser>");
+        MibelixOption.Serializer = null;
+        MibelixOption.SettingsFile = datei;
+        for (int i = 0; i < 3; i++) Assert.Equal(6, MibelixOption.Serializer.DockBars("Uebersicht").Count);
+        MibelixOption.Serializer.Write();
+        Assert.Single(System.Xml.Linq.XDocument.Load(datei).Descendants("DockPage"));
     }
 }
