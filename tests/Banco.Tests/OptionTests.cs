@@ -277,4 +277,29 @@ public class OptionTests
         MibelixOption.Serializer.Write();
         Assert.Single(System.Xml.Linq.XDocument.Load(datei).Descendants("DockPage"));
     }
+
+    // 023 ConvertTo8.ConvertIniDatei (WPF-Fenster): die Benutzerdatei ist eine Kopie von FixData/Options.aop8, ohne FixData.dat
+    // dahinter; ConvertStartseite setzt die [DockBar] Start5… der alten ini in deren Startseite, Write speichert sie mit den Tabellen.
+    [Fact]
+    public void Konvertierung_traegt_die_Startseite_in_die_Kopie_von_Options_aop8_ein()
+    {
+        ImWpf(StartseiteKonvertieren);
+    }
+
+    private static void StartseiteKonvertieren()
+    {
+        string aopNew = TempPfade() + "Erika.aop8";
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "Options.aop8"), aopNew);
+        var ser = new RalleTor(aopNew);
+        System.Collections.Generic.List<DockBar> bars = ser.DockBars("Uebersicht");
+        Assert.Equal(new[] { "Konten", "Grafik", "Zahlung", "Daten1", "Hinweise", "Daten2" }, bars.ConvertAll(b => b.Key));
+        DockBar konten = bars.Find(b => b.Key == "Konten");                                     // DockElement: Start5Konten=3:2:1:450
+        konten.Pos = 3; konten.Align = 1; konten.State = 0; konten.Height = 15;
+        ser.Write();
+
+        ser = new RalleTor(aopNew);
+        konten = ser.DockBar("Uebersicht", "Konten");
+        Assert.Equal(new double[] { 3, 15 }, new[] { konten.Pos, konten.Height });              // Vorlage: Pos 1, Höhe 10
+        Assert.NotNull(ser.Grid("Umsätze"));
+    }
 }
