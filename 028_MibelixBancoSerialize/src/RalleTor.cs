@@ -633,9 +633,12 @@ namespace Mibelix.Banco.Serialize
                 if (dockPageDefault != null)
                 {
                     // When the template has the bar, its whole page is added to the user's
-                    // settings so the next call finds it there and the next save keeps it.
+                    // settings (the bar alone where the user has the page) so the next call finds
+                    // it there and the next save keeps it.
                     dockBarDefault = dockPageDefault.GetDockBar(sDockBarPage, sDockBar);
-                    if (dockBarDefault != null)
+                    if (dockBarDefault != null && mibelixCurUser.GetDockPage(sDockBarPage) != null)
+                        mibelixCurUser.GetDockPage(sDockBarPage).PageDockBars.Add(dockBarDefault);
+                    else if (dockBarDefault != null)
                         mibelixCurUser.DockBars.Add(dockPageDefault);
                     
                 }

@@ -276,6 +276,13 @@ public class OptionTests
         for (int i = 0; i < 3; i++) Assert.Equal(6, MibelixOption.Serializer.DockBars("Uebersicht").Count);
         MibelixOption.Serializer.Write();
         Assert.Single(System.Xml.Linq.XDocument.Load(datei).Descendants("DockPage"));
+
+        // Seite ohne das verlangte Element (DockBar): das Element der Vorlage kommt in diese Seite, keine zweite Seite
+        File.WriteAllText(datei, "<CurrentUser><DockBars><DockPage><Key>Uebersicht</Key><PageDockBars><DockBar><Key>Grafik</Key></DockBar></PageDockBars></DockPage></DockBars></CurrentUser>");
+        MibelixOption.Serializer = null;
+        MibelixOption.SettingsFile = datei;
+        for (int i = 0; i < 2; i++) Assert.Equal("Konten", MibelixOption.Serializer.DockBar("Uebersicht", "Konten").Key);
+        Assert.Equal(2, MibelixOption.Serializer.CurUser.PageDockBars("Uebersicht").Count);
     }
 
     // 023 ConvertTo8.ConvertIniDatei (WPF-Fenster): die Benutzerdatei ist eine Kopie von FixData/Options.aop8, ohne FixData.dat
