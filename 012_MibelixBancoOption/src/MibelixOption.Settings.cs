@@ -60,6 +60,7 @@ namespace Mibelix.Banco.Option
                 case mibelixSettings.PathUserData: case mibelixSettings.mibelixUserDataPath: case mibelixSettings.myAppDaten:
                 case mibelixSettings.csUserSettings: case mibelixSettings.DatenVerzeichnis: case mibelixSettings.MibelixOptionsPath:
                 case mibelixSettings.User_Settings: case mibelixSettings.PathBPD: case mibelixSettings.MsgBitLenPath:
+                case mibelixSettings.localhbci:
                     return Paths.CurUser;
                 case mibelixSettings.TempVerzeichnis:
                     return Path.GetTempPath();

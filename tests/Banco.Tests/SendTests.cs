@@ -30,6 +30,7 @@ namespace Banco.Tests
     /// The TAN is entered as 027 clsTAN does it: on the callback of the TAN method (5 two-step, 10 optical, 15 chipTAN USB)
     /// into the request being sent, computed from the start code in the text or in the HHD challenge (read as frmTAN reads it).
     /// </summary>
+    [Collection("Comm")]   // sets MibelixOption.Paths
     public class SendTests
     {
         const string Blz = "10020030", Konto = "1234567890", Tagesgeld = "1234567891", Depot = "1234567892", Empf = "DE27100200301234567891", Iban = "DE54100200301234567890";
@@ -479,7 +480,8 @@ namespace Banco.Tests
         [InlineData("005", "HKLSW")]
         public void DebitObjectionFromTheGridIsSentAndBookedBack(string gvCode, string kennung)
         {
-            string bank = NeueBank(), dir = Path.Combine(Path.GetTempPath(), "bpd" + Guid.NewGuid().ToString("N"));
+            string bank = NeueBank(), dir = Path.Combine(Path.GetTempPath(), "bpd" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            typeof(MibelixOption).GetField("mPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new MibelixPaths { CurUser = dir });
             Connection db = NeueDb();
             Abruf(bank, db);
             RecordSet rs = Umsaetze(db);
@@ -492,10 +494,10 @@ namespace Banco.Tests
 
             Directory.CreateDirectory(dir);
             var hb = Engine(bank, 271828);
-            hb.User.PathAppData = dir;
+            hb.User.PathAppData = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PfadAppData);     // as Global.InitHb
             Assert.True(hb.Init(true), hb.Fehler.Text);
-            var bpd = new MibelixBPD();
-            Assert.True(bpd.Load(Blz, 300, dir, true, false) && bpd.GVs.IsAllowed(kennung));
+            var bpd = new MibelixBPD();     // loaded as IsOfflineKonto loads the grid's Global.BPD (that class holds WPF fields)
+            Assert.True(bpd.Load(Blz, 300, MibelixOption.GetSetting(MibelixOption.mibelixSettings.localhbci), true, false) && bpd.GVs.IsAllowed(kennung));
             GlobalT.GetField("Hb").SetValue(null, hb);
             GlobalT.GetField("Konten").SetValue(null, new MibelixKonten(db));
             int n = (int)GlobalT.Assembly.GetType("Mibelix.Banco.Send.clsSendHbci").GetMethod("Fill" + kennung, BindingFlags.Static | BindingFlags.NonPublic)
