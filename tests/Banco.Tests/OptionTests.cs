@@ -205,7 +205,7 @@ public class OptionTests
         return mWpf = ab;
     }
 
-    private static void ImWpf(CrossAppDomainDelegate job)
+    internal static void ImWpf(CrossAppDomainDelegate job)
     {
         AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
         setup.ShadowCopyFiles = "true";                                                         // eigene Kopie: Mono merkt sich das fehlende WPF je Datei

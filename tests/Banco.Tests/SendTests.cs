@@ -82,7 +82,7 @@ namespace Banco.Tests
         internal static string NeueBank()
         {
             string datei = Path.GetTempFileName();
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "BankEngine", "Bank.xml"), datei, true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BankEngine", "Bank.xml"), datei, true);     // also in ImWpf (shadow copy)
             return datei;
         }
 
@@ -173,6 +173,30 @@ namespace Banco.Tests
             Assert.True(rs.Find("Betrag", "-850,00"));
             Assert.Contains("Wohnbau", rs.GetValue("Name"));
             Assert.Equal("3035,63", Saldo(db));
+        }
+
+        /// <summary>An HKKAZ fetch from an old date with no end date: clsSendHbci.CheckDatumVon (names MessageBox, so run in ImWpf) takes
+        /// the open end as today, so it shows no box and moves the start up to the bank's limit (HIKAZS: 365 days); the bank answers
+        /// from there to today, the transfer booked today included.</summary>
+        [Fact]
+        public void FetchFromAnOldDateWithNoEndDateStartsAtTheBanksLimit() => OptionTests.ImWpf(FetchOhneEnde);
+
+        static void FetchOhneEnde()
+        {
+            var t = new SendTests();
+            string bank = NeueBank();
+            t.Sende(bank, 271828, "HKCCS", null, out int n);
+            var hb = t.Engine(bank, 0);
+            GlobalT.GetField("Hb").SetValue(null, hb);
+            object[] a = { "20000101", "" };
+            GlobalT.Assembly.GetType("Mibelix.Banco.Send.clsSendHbci").GetMethod("CheckDatumVon", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, a);
+            DateTime grenze = DateTime.Today.AddDays(-365);
+            Assert.Equal(grenze.ToString("yyyyMMdd"), a[0]);
+            int u = hb.Umsatz.SetItSEPA(-1, Konto, Blz, "EUR", "", "", "", false, (string)a[0], "");     // as FillRequests for HKKAZ
+            Assert.True(hb.Send(), hb.Fehler.Text);
+            hb.Umsatz.Result(u);
+            Assert.Matches(":60F:[CD]" + grenze.AddDays(-1).ToString("yyMMdd"), hb.Umsatz.MT940());
+            Assert.Contains(new MibelixMT940(hb.Umsatz.MT940()).Umsaetze, x => x.Betrag.Wert == "-12,50");
         }
 
         [Fact]

@@ -1658,7 +1658,7 @@ namespace Mibelix.Banco.Send
 						{
 							System.DateTime vonDatum = MibelixProcs.ConvHbci2Date(DatumVon);
 							System.DateTime minDatum = System.DateTime.Today.AddDays(-maxTage);
-							System.DateTime bisDatum = MibelixProcs.ConvHbci2Date(DatumBis);
+							System.DateTime bisDatum = string.IsNullOrEmpty(DatumBis) ? System.DateTime.Today : MibelixProcs.ConvHbci2Date(DatumBis);
 							Log.Add("CheckDatumVon: VonDatum = " + vonDatum.ToShortDateString());
 							Log.Add("CheckDatumVon: MinDatum = " + minDatum.ToShortDateString());
 							Log.Add("CheckDatumVon: BisDatum = " + bisDatum.ToShortDateString());
