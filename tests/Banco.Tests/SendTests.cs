@@ -30,6 +30,7 @@ namespace Banco.Tests
     /// The TAN is entered as 027 clsTAN does it: on the callback of the TAN method (5 two-step, 10 optical, 15 chipTAN USB)
     /// into the request being sent, computed from the start code in the text or in the HHD challenge (read as frmTAN reads it).
     /// </summary>
+    [Collection("Comm")]   // sets MibelixOption.Paths
     public class SendTests
     {
         const string Blz = "10020030", Konto = "1234567890", Tagesgeld = "1234567891", Depot = "1234567892", Empf = "DE27100200301234567891", Iban = "DE54100200301234567890";
@@ -81,7 +82,7 @@ namespace Banco.Tests
         internal static string NeueBank()
         {
             string datei = Path.GetTempFileName();
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "BankEngine", "Bank.xml"), datei, true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BankEngine", "Bank.xml"), datei, true);     // also in ImWpf (shadow copy)
             return datei;
         }
 
@@ -172,6 +173,30 @@ namespace Banco.Tests
             Assert.True(rs.Find("Betrag", "-850,00"));
             Assert.Contains("Wohnbau", rs.GetValue("Name"));
             Assert.Equal("3035,63", Saldo(db));
+        }
+
+        /// <summary>An HKKAZ fetch from an old date with no end date: clsSendHbci.CheckDatumVon (names MessageBox, so run in ImWpf) takes
+        /// the open end as today, so it shows no box and moves the start up to the bank's limit (HIKAZS: 365 days); the bank answers
+        /// from there to today, the transfer booked today included.</summary>
+        [Fact]
+        public void FetchFromAnOldDateWithNoEndDateStartsAtTheBanksLimit() => OptionTests.ImWpf(FetchOhneEnde);
+
+        static void FetchOhneEnde()
+        {
+            var t = new SendTests();
+            string bank = NeueBank();
+            t.Sende(bank, 271828, "HKCCS", null, out int n);
+            var hb = t.Engine(bank, 0);
+            GlobalT.GetField("Hb").SetValue(null, hb);
+            object[] a = { "20000101", "" };
+            GlobalT.Assembly.GetType("Mibelix.Banco.Send.clsSendHbci").GetMethod("CheckDatumVon", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, a);
+            DateTime grenze = DateTime.Today.AddDays(-365);
+            Assert.Equal(grenze.ToString("yyyyMMdd"), a[0]);
+            int u = hb.Umsatz.SetItSEPA(-1, Konto, Blz, "EUR", "", "", "", false, (string)a[0], "");     // as FillRequests for HKKAZ
+            Assert.True(hb.Send(), hb.Fehler.Text);
+            hb.Umsatz.Result(u);
+            Assert.Matches(":60F:[CD]" + grenze.AddDays(-1).ToString("yyMMdd"), hb.Umsatz.MT940());
+            Assert.Contains(new MibelixMT940(hb.Umsatz.MT940()).Umsaetze, x => x.Betrag.Wert == "-12,50");
         }
 
         [Fact]
@@ -479,7 +504,8 @@ namespace Banco.Tests
         [InlineData("005", "HKLSW")]
         public void DebitObjectionFromTheGridIsSentAndBookedBack(string gvCode, string kennung)
         {
-            string bank = NeueBank(), dir = Path.Combine(Path.GetTempPath(), "bpd" + Guid.NewGuid().ToString("N"));
+            string bank = NeueBank(), dir = Path.Combine(Path.GetTempPath(), "bpd" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            typeof(MibelixOption).GetField("mPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new MibelixPaths { CurUser = dir });
             Connection db = NeueDb();
             Abruf(bank, db);
             RecordSet rs = Umsaetze(db);
@@ -492,10 +518,10 @@ namespace Banco.Tests
 
             Directory.CreateDirectory(dir);
             var hb = Engine(bank, 271828);
-            hb.User.PathAppData = dir;
+            hb.User.PathAppData = MibelixOption.GetSetting(MibelixOption.mibelixSettings.PfadAppData);     // as Global.InitHb
             Assert.True(hb.Init(true), hb.Fehler.Text);
-            var bpd = new MibelixBPD();
-            Assert.True(bpd.Load(Blz, 300, dir, true, false) && bpd.GVs.IsAllowed(kennung));
+            var bpd = new MibelixBPD();     // loaded as IsOfflineKonto loads the grid's Global.BPD (that class holds WPF fields)
+            Assert.True(bpd.Load(Blz, 300, MibelixOption.GetSetting(MibelixOption.mibelixSettings.localhbci), true, false) && bpd.GVs.IsAllowed(kennung));
             GlobalT.GetField("Hb").SetValue(null, hb);
             GlobalT.GetField("Konten").SetValue(null, new MibelixKonten(db));
             int n = (int)GlobalT.Assembly.GetType("Mibelix.Banco.Send.clsSendHbci").GetMethod("Fill" + kennung, BindingFlags.Static | BindingFlags.NonPublic)
