@@ -380,6 +380,7 @@ namespace Mibelix.Banco.NetApi
             RecordSet rsAuftrag = new RecordSet("Select * from Aufträge where ID = 0", Global.Db);
             rsAuftrag.AddNew();
             rsAuftrag.SetLong("ID", ID);
+            rsAuftrag.SetLong("Typ", 0);
             rsAuftrag.SetLong("Status", 256);
             rsAuftrag.SetLong("KontoID", rs.GetLong("KontoID"));
             rsAuftrag.SetValue("Betrag", MibelixProcs.FormatBetrag(rs.GetValue("Betrag")));

@@ -113,6 +113,7 @@ namespace Mibelix.Banco.Import
                     {
                         rs.AddNew();
                         rs.SetLong("ID", Global.GetMax("ID", "Aufträge", true));
+                        rs.SetLong("Typ", 0);
                         rs.SetLong("KontoID", Global.gKontoID);
                         rs.SetLong("Status", iStatus);
                         rs.SetValue("Kennung", a.Mandatsref != "" && o.KennLas != "" ? o.KennLas : "HKCCS");

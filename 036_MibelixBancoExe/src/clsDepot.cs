@@ -781,6 +781,7 @@ namespace Mibelix.Banco.Exe
                     }
                     // Status 5 is stored both for new orders and for edits.
                     rs.SetLong("status", 5);
+                    rs.SetLong("Typ", 0); //Online
                     rs.SetLong("KontoID", User.AktivKontoId);
                     rs.SetValue("Memo", mt502);
                     rs.SetValue("Kennung", "HKWPO");

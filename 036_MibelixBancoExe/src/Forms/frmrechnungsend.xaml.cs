@@ -142,6 +142,8 @@ namespace Mibelix.Banco.Exe.Forms
                     {
                         rsAuft.AddNew();
                         rsAuft.SetLong("ID", iID++);
+                        rsAuft.SetLong("Typ", 0); //Online
+                        rsAuft.SetLong("Status", 5);
                         rsAuft.SetLong("KontoID", KontoID);
                         rsAuft.SetValue("Name", rs.GetValue("Name"));
 
