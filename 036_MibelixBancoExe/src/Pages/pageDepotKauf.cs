@@ -450,8 +450,7 @@ namespace Mibelix.Banco.Exe.Pages
                 else
                 {
                     // cboBoerse already holds an empty first item, so the entries here sit one
-                    // position after their mboerse index. FillMT502Data uses
-                    // cboBoerse.SelectedIndex directly to index mboerse.
+                    // position after their mboerse index.
                     foreach (string s in mboerse)
                     {
                         cboBoerse.Items.Add(new cboiItem(clsDepot.GetBoerseBezeichnung(s)));
@@ -648,13 +647,13 @@ namespace Mibelix.Banco.Exe.Pages
                 }
                 if (cMT502.LimitArt == "MAKT")
                 {
-                    rbLimit.IsChecked = true;
-                    rbLimit_Click(null, null);
+                    rbBest.IsChecked = true;
+                    rbBest_Click(null, null);
                 }
                 else
                 {
-                    rbBest.IsChecked = true;
-                    rbBest_Click(null, null);
+                    rbLimit.IsChecked = true;
+                    rbLimit_Click(null, null);
                     cboOrderzusatz.SelectedIndex = (cMT502.LimitArt == "LMTO" ? 0 : 1);
                     txtLimit.Text = cMT502.LimitPreis.Wert;
                 }
@@ -723,13 +722,13 @@ namespace Mibelix.Banco.Exe.Pages
                     sTyp = rs.GetValue("LimitArt");
                     if (sTyp == "MAKT")
                     {
-                        rbLimit.IsChecked = true;
-                        rbLimit_Click(null, null);
+                        rbBest.IsChecked = true;
+                        rbBest_Click(null, null);
                     }
                     else
                     {
-                        rbBest.IsChecked = true;
-                        rbBest_Click(null, null);
+                        rbLimit.IsChecked = true;
+                        rbLimit_Click(null, null);
                         if (sTyp == "LMTO") cboOrderzusatz.SelectedIndex = 0;
                         else cboOrderzusatz.SelectedIndex = 1;
                         txtLimit.Text = rs.GetValue("LimitMenge");
@@ -1005,16 +1004,17 @@ namespace Mibelix.Banco.Exe.Pages
                 }
                 else
                 {
-                    // Online, the exchange code is taken from mboerse at the same index as
-                    // cboBoerse. This index works only while both lists stay in the same order.
-                    if (cboBez.SelectedIndex == 0)
+                    // Online, the exchange code is taken from mboerse one position before
+                    // cboBoerse, whose first entry is empty. This index works only while both
+                    // lists stay in the same order.
+                    if (cboBoerse.SelectedIndex == 0)
                     {
                         cMT502.Boerse = "FREE";
                         cMT502.BoerseName = "";
                     }
-                    else if(mboerse [cboBoerse.SelectedIndex] != "OTCO")
+                    else if(mboerse [cboBoerse.SelectedIndex - 1] != "OTCO")
                     {
-                       cMT502.Boerse = mboerse[cboBoerse.SelectedIndex];
+                       cMT502.Boerse = mboerse[cboBoerse.SelectedIndex - 1];
                        cMT502.BoerseName = cboBoerse.Text;
                     }
                     else
@@ -1024,7 +1024,7 @@ namespace Mibelix.Banco.Exe.Pages
                     }
                 }
 
-                if (rbLimit.IsChecked.Value)
+                if (rbBest.IsChecked.Value)
                 {
                     cMT502.LimitArt = "MAKT";
                 }
