@@ -418,7 +418,8 @@ namespace Mibelix.Banco.Parser
                     rs.SetValue("Fon", cMT502.Fon);
                     rs.SetLong("flag", flag);
                     // Orders without MT502 text get status 6 and the limit date as date. Edited
-                    // orders get -1 and today. New parsed orders leave both unset.
+                    // orders get -1 and today. New parsed orders get today and leave the status
+                    // to the caller.
                     if(flag == 1)
                     {
                         rs.SetLong("Status", 6);
@@ -429,6 +430,7 @@ namespace Mibelix.Banco.Parser
                         rs.SetLong("Status", -1);
                         rs.SetValue("Datum", MibelixProcs.TodayHbci());
                     }
+                    else rs.SetValue("Datum", MibelixProcs.TodayHbci());
                     rs.SetValue("Zeit", MibelixProcs.NowHbci());
 
 

@@ -299,7 +299,7 @@ namespace Mibelix.Banco.Parser
                 else sbB.Append("/EXCH/" + Boerse);
 
                 if (LimitArt != "MAKT")
-                    sbB.Append(SetB1Folge_Limit());
+                    sbB.Append(SetB1Folge_Limit() + MT502_TRENN + ":16S:PRIC");
 
                 sbB.Append(MT502_TRENN + ":22H::BUSE//");
 
@@ -365,7 +365,7 @@ namespace Mibelix.Banco.Parser
                 else sbB.Append("/EXCH/" + Boerse);
 
                 if (LimitArt != "MAKT")
-                    sbB.Append(SetB1Folge_Limit());
+                    sbB.Append(SetB1Folge_Limit() + MT502_TRENN + ":16S:PRIC");
 
                 sbB.Append(MT502_TRENN + ":22H::BUSE//");
 
@@ -431,7 +431,7 @@ namespace Mibelix.Banco.Parser
                 else sbB.Append("/EXCH/" + Boerse);
 
                 if (LimitArt != "MAKT")
-                    sbB.Append(SetB1Folge_Limit());
+                    sbB.Append(SetB1Folge_Limit() + MT502_TRENN + ":16S:PRIC");
 
                 sbB.Append(MT502_TRENN + ":22H::BUSE//");
 
@@ -497,7 +497,7 @@ namespace Mibelix.Banco.Parser
                 else sbB.Append("/EXCH/" + Boerse);
 
                 if (LimitArt != "MAKT")
-                    sbB.Append(SetB1Folge_Limit());
+                    sbB.Append(SetB1Folge_Limit() + MT502_TRENN + ":16S:PRIC");
 
                 sbB.Append(MT502_TRENN + ":22H::BUSE//");
 
@@ -871,9 +871,9 @@ namespace Mibelix.Banco.Parser
                     // end of the line.
                     ISIN = bFolge.Substring(mPosAnf + 5, mPosEnd - mPosAnf - 5);
                     mPosAnf = bFolge.IndexOf("/DE/", mPosEnd);
-                    if (mPosEnd > -1) WKN = bFolge.Substring(mPosAnf + 4, 6);
+                    if (mPosAnf > -1) WKN = bFolge.Substring(mPosAnf + 4, 6);
                     mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
-                    if (mPosEnd > -1)
+                    if (mPosAnf > -1 && mPosEnd > -1)
                     {
                         mPosAnf = bFolge.IndexOf(":16S:", mPosAnf + 1);
                         WPName = bFolge.Substring(mPosEnd + 1, mPosAnf - mPosEnd - 1);
@@ -1127,7 +1127,7 @@ namespace Mibelix.Banco.Parser
                         // "::XXXX//ACTU/" is 13 characters long, so the 3-letter currency starts
                         // at +13 and the value at +16.
                         LimitPreis.Datum = b1Folge.Substring(mPosAnf + 2, 4);
-                        mPosEnd = b1Folge.IndexOf(MT502_TRENN);
+                        mPosEnd = b1Folge.IndexOf(MT502_TRENN, mPosAnf);
                         // Only 3-letter currency codes are supported.
                         LimitPreis.Waehrung = b1Folge.Substring(mPosAnf + 13, 3);
                         LimitPreis.Wert = b1Folge.Substring(mPosAnf + 16, mPosEnd - mPosAnf - 16);
@@ -1138,9 +1138,9 @@ namespace Mibelix.Banco.Parser
                     LimitPreis.Waehrung = "%";
                     mPosAnf = b1Folge.IndexOf("::");
                     LimitPreis.Datum = b1Folge.Substring(mPosAnf + 2, 4);
-                    mPosEnd = b1Folge.IndexOf(MT502_TRENN);
+                    mPosEnd = b1Folge.IndexOf(MT502_TRENN, mPosAnf);
                     // For 90A the prefix "::XXXX//PRCT/" is also 13 characters, and the value runs
-                    // from there to the first line break of the block.
+                    // from there to the end of the price line.
                     LimitPreis.Wert = b1Folge.Substring(mPosAnf + 13, mPosEnd - mPosAnf - 13);
                 }
             }

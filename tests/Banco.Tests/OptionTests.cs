@@ -205,14 +205,22 @@ public class OptionTests
         return mWpf = ab;
     }
 
-    private static void ImWpf(CrossAppDomainDelegate job)
+    internal static void ImWpf(CrossAppDomainDelegate job)
     {
         AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
         setup.ShadowCopyFiles = "true";                                                         // eigene Kopie: Mono merkt sich das fehlende WPF je Datei
         AppDomain dom = AppDomain.CreateDomain("RalleTor", null, setup);
-        try { dom.DoCallBack(() => AppDomain.CurrentDomain.AssemblyResolve += Wpf); dom.DoCallBack(job); }
+        try { dom.DoCallBack(() => AppDomain.CurrentDomain.AssemblyResolve += Wpf); dom.DoCallBack(SqliteImSchatten); dom.DoCallBack(job); }
         finally { AppDomain.Unload(dom); }
     }
+
+    // Mono sucht die native SQLite der Db-Schicht neben der Schattenkopie ihres Providers; eine zweite Kopie der Bibliothek
+    // im Prozess stürzt ab, darum zeigt die Abbildung auf dieselbe Datei wie in der Haupt-Domain.
+    private static void SqliteImSchatten()
+    {
+        mono_dllmap_insert(IntPtr.Zero, "sqlite3mc", null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libsqlite3mc.so"), null);
+    }
+    [System.Runtime.InteropServices.DllImport("__Internal")] private static extern void mono_dllmap_insert(IntPtr assembly, string dll, string func, string tdll, string tfunc);
 
     [Fact]
     public void Einstellungen_beim_Abmelden_geschrieben_und_bei_der_naechsten_Anmeldung_gelesen()

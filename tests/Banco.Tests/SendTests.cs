@@ -81,7 +81,7 @@ namespace Banco.Tests
         internal static string NeueBank()
         {
             string datei = Path.GetTempFileName();
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "BankEngine", "Bank.xml"), datei, true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BankEngine", "Bank.xml"), datei, true);
             return datei;
         }
 
@@ -575,40 +575,61 @@ namespace Banco.Tests
             Assert.Equal(0, hb.ZahlVerkehr.Count);
         }
 
-        /// <summary>A purchase of pageDepotKauf (MT502 of 037, queued by clsDepot.HKWPO, filled as FillRequests does) is booked:
-        /// the order as ResultWPO writes it, the holdings of HKWPD as ResultWPD writes them, the price on the settlement account.</summary>
+        /// <summary>A purchase "Billigst" with no exchange and a sale "Limit" 190,00 at XETR, with the values pageDepotKauf's FillMT502Data
+        /// gives (the page cannot load under Mono) and the MT502 of 037, queued by 036 clsDepot.HKWPO, are the rows 027's send query finds;
+        /// filled as FillRequests does they are booked, 027 clsResult.RequestAntwortAuswerten (ResultWPO) writes their order-book rows;
+        /// then the holdings of HKWPD as ResultWPD writes them and the settlement account.</summary>
         [Fact]
-        public void DepotOrderIsBookedAndTheHoldingsAreFetched()
+        public void DepotOrderIsBookedAndTheHoldingsAreFetched() => OptionTests.ImWpf(DepotOrder);     // HKWPO and SetAuftragAsSent name WPF's MessageBox
+
+        static void DepotOrder()
         {
+            var t = new SendTests();
             string bank = NeueBank();
             Connection db = NeueDb(Depot);
-            var order = new MibelixMT502 { Buy = true, ISIN = "DE0007164600", WKN = "716460", WPName = "SAP SE", Anzahl = "5", AnzahlTyp = "UNIT", Boerse = "XETR",
-                LimitArt = "MAKT", KursArt = "", SonderBed = "", LimitGuelt = "", LimitDatum = "", Fon = "" };
-            order.DepotKonto.Nummer = Depot; order.DepotKonto.BLZ = Blz;
-            order.Geldzahlung.Nummer = Konto; order.Geldzahlung.BLZ = Blz;
-            string mt502 = order.GenerateMT502(3);             // the layout of the bank's HIWPOS version
-            var hb = Engine(bank, 271828);
+            Type user = typeof(Mibelix.Banco.Exe.clsDepot).Assembly.GetType("Mibelix.Banco.Exe.User");
+            user.GetField("Db").SetValue(null, db);
+            user.GetField("AktivKontoId").SetValue(null, 1);
+            foreach (var (kauf, isin, wkn, name, anzahl, boerse, limit) in new[] {
+                (true, "IE00B4L5Y983", "A0RPWH", "iShares Core MSCI World UCITS ETF", "10", "FREE", ""), (false, "DE0007164600", "716460", "SAP SE", "5", "XETR", "190,00") })
+            {
+                var order = new MibelixMT502 { Buy = kauf, ISIN = isin, WKN = wkn, WPName = name, Anzahl = anzahl, AnzahlTyp = "UNIT", Kaufpreis = "", Boerse = boerse,
+                    LimitArt = "MAKT", KursArt = "AUCT", SonderBed = "", LimitGuelt = "", LimitDatum = "", Fon = "" };
+                if (limit != "") { order.LimitArt = "LMTO"; order.LimitPreis.Wert = limit; order.LimitPreis.Datum = "LIMI"; order.LimitPreis.Waehrung = "EUR"; }
+                order.DepotKonto.Nummer = Depot; order.DepotKonto.BLZ = Blz;
+                order.Geldzahlung.Nummer = Konto; order.Geldzahlung.BLZ = Blz;
+                Assert.True(Mibelix.Banco.Exe.clsDepot.HKWPO(order.GenerateMT502(3), false, 0, order));     // the layout of the bank's HIWPOS version
+            }
+            var hb = t.Engine(bank, 271828);
             Assert.True(hb.Init(true), hb.Fehler.Text);
-            hb.Depot.Daten.Konto.Nummer = Depot; hb.Depot.Daten.Konto.BLZ = Blz;
-            hb.Depot.Daten.GegenKonto.Nummer = Konto; hb.Depot.Daten.GegenKonto.BLZ = Blz;
-            int n = hb.Depot.SetWPO(1, mt502);
+            var n = new List<int>();
+            for (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0 And Status = 5", db); !rs.EOF; rs.MoveNext())
+            {
+                hb.Depot.Daten.Konto.Nummer = Depot; hb.Depot.Daten.Konto.BLZ = Blz;
+                hb.Depot.Daten.GegenKonto.Nummer = rs.GetValue("EmpfKonto"); hb.Depot.Daten.GegenKonto.BLZ = rs.GetValue("EmpfBLZ");
+                n.Add(hb.Depot.SetWPO(rs.GetLong("ID"), rs.GetValue("Memo")));
+            }
+            Assert.Equal(2, n.Count);
             Assert.True(hb.Send(), hb.Fehler.Text);
-            GlobalT.GetField("Hb").SetValue(null, hb);
-            GlobalT.GetField("Db").SetValue(null, db);
-            ResultT.GetMethod("ResultWPO", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { n, 1, mt502 });
-            RecordSet rs = new RecordSet("SELECT * FROM DepotOrder WHERE KontoID = 1", db);
-            Assert.Equal(new[] { "DE0007164600", "6", "1" }, new[] { "ISIN", "Status", "Kauf" }.Select(rs.GetValue));
-            Assert.NotEqual("", rs.GetValue("AuftragsID"));
+            n.ForEach(i => Auswerten(hb, db, i));
+            RecordSet rsOrder = new RecordSet("SELECT * FROM DepotOrder WHERE KontoID = 1 ORDER BY ID", db);
+            string heute = MibelixProcs.TodayHbci();
+            string Orderbuch() => string.Join("|", new[] { "Kauf", "ISIN", "WKN", "WPName", "LimitArt", "LimitMenge", "Boerse", "Datum", "Status" }.Select(rsOrder.GetValue));
+            Assert.Equal("1|IE00B4L5Y983|||MAKT||FREE|" + heute + "|6", Orderbuch());
+            rsOrder.MoveNext();
+            Assert.Equal("0|DE0007164600|||LMTO|190,00|XETR|" + heute + "|6", Orderbuch());
 
-            hb = Engine(bank, 0);
-            n = hb.Depot.SetWPD(-1, Depot, Blz, "");
+            hb = t.Engine(bank, 0);
+            int wpd = hb.Depot.SetWPD(-1, Depot, Blz, "");
             Assert.True(hb.Send(), hb.Fehler.Text);
-            Assert.True(hb.Depot.ResultWPD(n));
-            Assert.Equal(1, hb.Depot.Count);
+            Assert.True(hb.Depot.ResultWPD(wpd));
+            Assert.Equal(2, hb.Depot.Count);
             hb.Parser.Depot.WriteToDatabase(1, db);
-            rs = new RecordSet("SELECT * FROM Depot WHERE KontoID = 1", db);
-            Assert.Equal(new[] { "15", "SAP SE", "235,50", "3532,50" }, new[] { "Anzahl", "WPName", "KursPreis", "Saldo" }.Select(rs.GetValue));
-            Assert.Equal("1858,13", Abruf(bank, NeueDb()));
+            RecordSet rsDepot = new RecordSet("SELECT * FROM Depot WHERE KontoID = 1 ORDER BY ISIN", db);
+            Assert.Equal(new[] { "5", "SAP SE", "235,50", "1177,50" }, new[] { "Anzahl", "WPName", "KursPreis", "Saldo" }.Select(rsDepot.GetValue));
+            rsDepot.MoveNext();
+            Assert.Equal(new[] { "10", "982,00" }, new[] { "Anzahl", "Saldo" }.Select(rsDepot.GetValue));
+            Assert.Equal("3231,13", t.Abruf(bank, NeueDb()));
         }
 
         /// <summary>The statement as PDF (HKEKP, as AddGV_AuszugAbruf queues it when PDF is chosen) goes into Auszüge as ResultEKA writes it;
