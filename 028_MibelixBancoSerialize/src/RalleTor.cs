@@ -636,10 +636,14 @@ namespace Mibelix.Banco.Serialize
                     // settings (the bar alone where the user has the page) so the next call finds
                     // it there and the next save keeps it.
                     dockBarDefault = dockPageDefault.GetDockBar(sDockBarPage, sDockBar);
-                    if (dockBarDefault != null && mibelixCurUser.GetDockPage(sDockBarPage) != null)
-                        mibelixCurUser.GetDockPage(sDockBarPage).PageDockBars.Add(dockBarDefault);
-                    else if (dockBarDefault != null)
-                        mibelixCurUser.DockBars.Add(dockPageDefault);
+                    if (dockBarDefault != null)
+                    {
+                        DockPage dockPage = mibelixCurUser.GetDockPage(sDockBarPage);
+                        if (dockPage != null)
+                            dockPage.PageDockBars.Add(dockBarDefault);
+                        else
+                            mibelixCurUser.DockBars.Add(dockPageDefault);
+                    }
                     
                 }
                 return dockBarDefault;

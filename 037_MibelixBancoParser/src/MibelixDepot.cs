@@ -425,12 +425,11 @@ namespace Mibelix.Banco.Parser
                         rs.SetLong("Status", 6);
                         rs.SetValue("Datum", MibelixProcs.ConvDateString2Hbci(cMT502.LimitDatum));
                     }
-                    else if (edit)
+                    else
                     {
-                        rs.SetLong("Status", -1);
+                        if (edit) rs.SetLong("Status", -1);
                         rs.SetValue("Datum", MibelixProcs.TodayHbci());
                     }
-                    else rs.SetValue("Datum", MibelixProcs.TodayHbci());
                     rs.SetValue("Zeit", MibelixProcs.NowHbci());
 
 
