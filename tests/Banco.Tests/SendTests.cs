@@ -601,7 +601,7 @@ namespace Banco.Tests
             Assert.Equal(0, hb.ZahlVerkehr.Count);
         }
 
-        /// <summary>A purchase "Billigst" with no exchange and a sale "Limit" 190,00 at XETR, with the values pageDepotKauf's FillMT502Data
+        /// <summary>A purchase "Billigst" with no exchange and a sale "Limit" 190,00 at the second of the bank's exchanges (XFRA, read from HIWPOS as the page reads it), with the values pageDepotKauf's FillMT502Data
         /// gives (the page cannot load under Mono) and the MT502 of 037, queued by 036 clsDepot.HKWPO, are the rows 027's send query finds;
         /// filled as FillRequests does they are booked, 027 clsResult.RequestAntwortAuswerten (ResultWPO) writes their order-book rows;
         /// then the holdings of HKWPD as ResultWPD writes them and the settlement account.</summary>
@@ -616,8 +616,19 @@ namespace Banco.Tests
             Type user = typeof(Mibelix.Banco.Exe.clsDepot).Assembly.GetType("Mibelix.Banco.Exe.User");
             user.GetField("Db").SetValue(null, db);
             user.GetField("AktivKontoId").SetValue(null, 1);
+            string dir = Path.Combine(Path.GetTempPath(), "bpd" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var hb = t.Engine(bank, 271828);
+            hb.User.PathAppData = dir;     // as Global.InitHb; pageDepotKauf loads the BPD from there (Global.PathAppData)
+            Assert.True(hb.Init(true), hb.Fehler.Text);
+            var bpd = new MibelixBPD();     // read as FillBoerseCombo, FillGueltigkeitCombo and FillSonderCombo read it
+            Assert.True(bpd.Load(Blz, 300, dir, false, false));
+            string[] mboerse = bpd.GetValue("HIWPOS", Elements.DepotAuftragsparameter, SubElements.Handelsplätze).Split(';');
+            Assert.Equal(new[] { "XETRA", "Frankfurt", "Stuttgart", "Tradegate" }, mboerse.Select(Mibelix.Banco.Exe.clsDepot.GetBoerseBezeichnung));
+            Assert.Equal(new[] { "GDAY", "GTMO", "GTCA", "GTHD" }, bpd.GetValue("HIWPOS", Elements.DepotAuftragsparameter, SubElements.Limittypen).Split(':'));
+            Assert.Equal(new[] { "ALNO", "CARE", "ICEB", "XBST" }, bpd.GetValue("HIWPOS", Elements.DepotAuftragsparameter, SubElements.Sonderbedingungen).Split(':'));
             foreach (var (kauf, isin, wkn, name, anzahl, boerse, limit) in new[] {
-                (true, "IE00B4L5Y983", "A0RPWH", "iShares Core MSCI World UCITS ETF", "10", "FREE", ""), (false, "DE0007164600", "716460", "SAP SE", "5", "XETR", "190,00") })
+                (true, "IE00B4L5Y983", "A0RPWH", "iShares Core MSCI World UCITS ETF", "10", "FREE", ""), (false, "DE0007164600", "716460", "SAP SE", "5", mboerse[1], "190,00") })
             {
                 var order = new MibelixMT502 { Buy = kauf, ISIN = isin, WKN = wkn, WPName = name, Anzahl = anzahl, AnzahlTyp = "UNIT", Kaufpreis = "", Boerse = boerse,
                     LimitArt = "MAKT", KursArt = "AUCT", SonderBed = "", LimitGuelt = "", LimitDatum = "", Fon = "" };
@@ -626,8 +637,6 @@ namespace Banco.Tests
                 order.Geldzahlung.Nummer = Konto; order.Geldzahlung.BLZ = Blz;
                 Assert.True(Mibelix.Banco.Exe.clsDepot.HKWPO(order.GenerateMT502(3), false, 0, order));     // the layout of the bank's HIWPOS version
             }
-            var hb = t.Engine(bank, 271828);
-            Assert.True(hb.Init(true), hb.Fehler.Text);
             var n = new List<int>();
             for (RecordSet rs = new RecordSet("SELECT * FROM Aufträge WHERE Typ = 0 And Status = 5", db); !rs.EOF; rs.MoveNext())
             {
@@ -643,7 +652,7 @@ namespace Banco.Tests
             string Orderbuch() => string.Join("|", new[] { "Kauf", "ISIN", "WKN", "WPName", "LimitArt", "LimitMenge", "Boerse", "Datum", "Status" }.Select(rsOrder.GetValue));
             Assert.Equal("1|IE00B4L5Y983|||MAKT||FREE|" + heute + "|6", Orderbuch());
             rsOrder.MoveNext();
-            Assert.Equal("0|DE0007164600|||LMTO|190,00|XETR|" + heute + "|6", Orderbuch());
+            Assert.Equal("0|DE0007164600|||LMTO|190,00|XFRA|" + heute + "|6", Orderbuch());
 
             hb = t.Engine(bank, 0);
             int wpd = hb.Depot.SetWPD(-1, Depot, Blz, "");

@@ -120,11 +120,11 @@ namespace Mibelix.Banco.Exe.Pages
 
         public override void KontoChanged()
         {
-            bool haveKonto = ((User.AktivKonto.KontoTyp == Procs.mibelixKontoTyp.mibelixVerb || User.AktivKonto.KontoTyp == Procs.mibelixKontoTyp.mibelixDepot));
+            bool haveKonto = ((User.AktivKonto.KontoTyp & (Procs.mibelixKontoTyp.mibelixDepot | Procs.mibelixKontoTyp.mibelixSledo)) != 0);
             tbUnten.Button("ok").IsEnabled = haveKonto;
             tbUnten.Button("leeren").IsEnabled = haveKonto;
             tbUnten.Button("zusatz").IsEnabled = haveKonto;
-            rbOnline.IsEnabled = User.AktivKonto.KontoTyp == Procs.mibelixKontoTyp.mibelixVerb;
+            rbOnline.IsEnabled = (User.AktivKonto.KontoTyp & Procs.mibelixKontoTyp.mibelixDepot) != 0;
             if (!rbOnline.IsEnabled) rbOffline.IsChecked = true;
         }
 
@@ -174,7 +174,7 @@ namespace Mibelix.Banco.Exe.Pages
             else rbVerkauf.IsChecked = true;
 
             FillToolBar();
-            User.Konten.Anzeige(cboKonto, false, Procs.mibelixKontoTyp.mibelixVerb | Procs.mibelixKontoTyp.mibelixDepot);
+            User.Konten.Anzeige(cboKonto, false, Procs.mibelixKontoTyp.mibelixDepot | Procs.mibelixKontoTyp.mibelixSledo);
             bool bok = cboKonto.Items.Count > 0;
             if (bok)
             {
@@ -372,12 +372,12 @@ namespace Mibelix.Banco.Exe.Pages
                      User.Konten.ItemByID(User.AktivKontoId).HBCIVersion,
                      Global.PathAppData, false, false);
             mHKWPOSegVersion = bpd.GVs.MaxVersion("HKWPO");
-            items = bpd.GetValue("HKWPO", Elements.DepotAuftragsparameter, SubElements.Limittypen).Split(':');
+            items = bpd.GetValue("HIWPOS", Elements.DepotAuftragsparameter, SubElements.Limittypen).Split(':');
             string a = "";
             foreach (string s in items)
             {
                 a = clsDepot.GetGueltigkeitAsString(s);
-                if (s != "") cboGueltigkeit.Items.Add(new cboiItem(s));
+                if (a != "") cboGueltigkeit.Items.Add(new cboiItem(a));
             }
             if (cboGueltigkeit.Items.Count > 0) cboGueltigkeit.SelectedIndex = 0;
         }
@@ -394,9 +394,9 @@ namespace Mibelix.Banco.Exe.Pages
             // For segment version 1, the special conditions are read from the limit-types field,
             // and only ALNO and NOHE are offered.
             if (mHKWPOSegVersion == 1)
-                items = bpd.GetValue("HKWPO", Elements.DepotAuftragsparameter, SubElements.Limittypen).Split(':');
+                items = bpd.GetValue("HIWPOS", Elements.DepotAuftragsparameter, SubElements.Limittypen).Split(':');
             else
-                items = bpd.GetValue("HKWPO", Elements.DepotAuftragsparameter, SubElements.Sonderbedingungen).Split(':');
+                items = bpd.GetValue("HIWPOS", Elements.DepotAuftragsparameter, SubElements.Sonderbedingungen).Split(':');
             if (mHKWPOSegVersion == 1 && items.Length != 0)
             {
                 if (items[0].IndexOf("ALNO") > -1)
@@ -411,7 +411,7 @@ namespace Mibelix.Banco.Exe.Pages
                 foreach (string s in items)
                 {
                     a = clsDepot.GetSonderbedingungen(s);
-                    if (s != "") cboSonder.Items.Add(new cboiItem(s));
+                    if (a != "") cboSonder.Items.Add(new cboiItem(a));
                 }
             }
             cboSonder.SelectedIndex = 0;
@@ -2208,8 +2208,7 @@ namespace Mibelix.Banco.Exe.Pages
             if (kItem != null)
             {
                 if (kItem.KontoID < 1) return;
-                // This is true only when KontoTyp equals exactly the combined Giro|Verb value.
-                _KontoOnline = (kItem.KontoTyp == (Procs.mibelixKontoTyp.mibelixGiro | Procs.mibelixKontoTyp.mibelixVerb));
+                _KontoOnline = (kItem.KontoTyp & Procs.mibelixKontoTyp.mibelixDepot) != 0;     // online depot (4), also with giro (5)
                 if (_KontoOnline && !clsGVs.HbGVErlaubt("HKWPO", false,0))
                 {
                     rbOnline.Visibility = Visibility.Collapsed;
@@ -2222,8 +2221,8 @@ namespace Mibelix.Banco.Exe.Pages
                     rbOffline.Visibility = Visibility.Visible;
                     lblOnline.Visibility = Visibility.Collapsed;
                 }
-                // Depot-type accounts and banks without HKWPO are forced to offline mode.
-                if (((int)kItem.KontoTyp & (int)Procs.mibelixKontoTyp.mibelixDepot) == (int)Procs.mibelixKontoTyp.mibelixDepot || !clsGVs.HbGVErlaubt("HKWPO", false,0))
+                // Depots kept by hand and banks without HKWPO are forced to offline mode.
+                if (((int)kItem.KontoTyp & (int)Procs.mibelixKontoTyp.mibelixSledo) == (int)Procs.mibelixKontoTyp.mibelixSledo || !clsGVs.HbGVErlaubt("HKWPO", false,0))
                 {
                     rbOnline.IsEnabled = false;
                     rbOffline.IsChecked = true;

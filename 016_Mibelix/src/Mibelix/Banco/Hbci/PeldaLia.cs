@@ -47,7 +47,7 @@ namespace Mibelix.Banco.Hbci {
 			MibelixElement el = GetElement(element);
 			int pos = GVSyntax.SubElementPosition(Version, sub);
 			MibelixSubElement s = el.SubElemente.FirstOrDefault(x => x.Position == pos);
-			return s == null ? "" : s.Value ?? "";
+			return s == null ? "" : System.Text.RegularExpressions.Regex.Replace(s.Value ?? "", @"\?(.)", "$1");	// '?' escapes the next character (e.g. "GDAY?:GTMO")
 		}
 		public string Generate() => string.Join("+", Elemente.Select(e => e.Generate())) + "'";
 	}
@@ -167,6 +167,9 @@ namespace Mibelix.Banco.Hbci.Xml {
 				case SubElements.Hashalgorithmus: return 3;
 				case SubElements.MaximaleVorlaufzeit: return 2;
 				case SubElements.DatumSignierteAuftragsdatenZulaessig: return kennung == "HICCSS" ? 3 : 1;
+				// HIWPOS: validities (':'), special conditions (':'), exchanges (';'); Limittypen is the first
+				case SubElements.Sonderbedingungen: return 2;
+				case SubElements.Handelsplätze: return 3;
 				default: return 1;
 			}
 		}
