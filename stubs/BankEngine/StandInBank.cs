@@ -32,8 +32,8 @@ namespace EvviDex.Bank
         static readonly string[] MitTan = Zahlungen.Concat(new[] { "HKCDE", "HKCDN", "HKCDL", "HKZDF", "HKZDL", "HKWPO", "HKKDM", "HKPPD" }).Concat(Aenderungen).Concat(Sammler).ToArray();
         /// <summary>The securities transactions: a depot account (Art="Depot") has these, the other accounts all the others.</summary>
         static readonly string[] DepotGVs = { "HKWPD", "HKWPO", "HKWPK", "HKWPR", "HKWSD" };
-        /// <summary>HIWPOS: the validities and special conditions of an order (':'), the exchanges it takes (';'), as 036 pageDepotKauf splits them.</summary>
-        const string Gueltigkeiten = "GDAY:GTMO:GTCA:GTHD", Sonderbedingungen = "ALNO:CARE:ICEB:XBST", Handelsplaetze = "XETR;XFRA;XSTU;TGAT";
+        /// <summary>The exchanges the bank takes orders at (HIWPOS, ';' as 036 pageDepotKauf splits them).</summary>
+        const string Handelsplaetze = "XETR;XFRA;XSTU;TGAT";
         /// <summary>The TAN methods: two-step with a start code (920), chipTAN optical (921) and chipTAN USB (922).</summary>
         internal static readonly DrateNia.clsTANVerfahren[] TanVerfahren = {
             new DrateNia.clsTANVerfahren(),
@@ -107,7 +107,7 @@ namespace EvviDex.Bank
             // the parameter segments of the business transactions: kennung:version[+parameters]
             string[] gv = { "HISALS:7", "HIKAZS:7+365:J:N", "HICCSS:1+0", "HICSES:1+1:365", "HICUMS:1+0", "HITABS:4+N", "HIPAES:1", "HIIPZS:1+0",
                 "HIDSES:1+1:30", "HIAUBS:1", "HIAUPS:1", "HICDES:1+1:360", "HICDNS:1+1:360", "HICDLS:1", "HICDBS:1+N", "HIEKAS:3+1", "HIKAUS:1",
-                "HIBAZS:1", "HIZDFS:1", "HIZDLS:1", "HIWPDS:5", "HIWPOS:3+" + string.Join(":", new[] { Gueltigkeiten, Sonderbedingungen, Handelsplaetze }.Select(x => x.Replace(":", "?:"))),
+                "HIBAZS:1", "HIZDFS:1", "HIZDLS:1", "HIWPDS:5", "HIWPOS:3+GDAY?:GTMO?:GTCA?:GTHD:ALNO?:CARE?:ICEB?:XBST:" + Handelsplaetze,
                 "HICAZS:1+365:J:N", "HIEKPS:1", "HIKDMS:1", "HIPPDS:1", "HIUMBS:1", "HIWPKS:1", "HIWPRS:1", "HIWSDS:1", "HIDSWS:1", "HILSWS:1" };
             for (int i = 0; i < gv.Length; i++)
             {
