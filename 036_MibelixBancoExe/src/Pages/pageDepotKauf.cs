@@ -2089,8 +2089,17 @@ namespace Mibelix.Banco.Exe.Pages
                         cboSonder.SelectedIndex = (int)Convert.ToInt16(vals[4]);
                         cboHandelsZusatz.SelectedIndex = (int)Convert.ToInt16(vals[5]);
                         txtTelefon.Text = vals[6];
-                        if (vals[7] == "0") rbOnline.IsChecked = true;
-                        else rbOffline.IsChecked = true;
+                        // The saved mode is set as FillOrderData sets it; an Offline that the account forces stays.
+                        if (vals[7] == "0" && rbOnline.IsEnabled)
+                        {
+                            rbOnline.IsChecked = true;
+                            rbOnline_Click(null, null);
+                        }
+                        else
+                        {
+                            rbOffline.IsChecked = true;
+                            rbOffline_Click(null, null);
+                        }
                         txtKaufPreis.Text = "";
                         lblkSaldo.Content = "";
                     }
@@ -2208,6 +2217,9 @@ namespace Mibelix.Banco.Exe.Pages
             if (kItem != null)
             {
                 if (kItem.KontoID < 1) return;
+                // The depot shown becomes the active account, and the account list follows (as pageDepot.Init).
+                User.SetzeAktivesKonto(cboKonto);
+                Global.MainWin.ktoListe.KontoID = kItem.KontoID;
                 _KontoOnline = (kItem.KontoTyp & Procs.mibelixKontoTyp.mibelixDepot) != 0;     // online depot (4), also with giro (5)
                 if (_KontoOnline && !clsGVs.HbGVErlaubt("HKWPO", false,0))
                 {
