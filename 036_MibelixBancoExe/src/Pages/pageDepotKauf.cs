@@ -74,7 +74,7 @@ namespace Mibelix.Banco.Exe.Pages
             {
                 foreach (KontoDaten konto in cboKonto.Items)
                 {
-                    if (konto.KontoID == ID)
+                    if (konto.KontoID == User.AktivKontoId)
                     {
                         cboKonto.SelectedItem = konto;
                         break;
@@ -126,6 +126,7 @@ namespace Mibelix.Banco.Exe.Pages
             tbUnten.Button("zusatz").IsEnabled = haveKonto;
             rbOnline.IsEnabled = (User.AktivKonto.KontoTyp & Procs.mibelixKontoTyp.mibelixDepot) != 0;
             if (!rbOnline.IsEnabled) rbOffline.IsChecked = true;
+            if (haveKonto) Aktualisiere();   // a depot clicked in the account list is selected in cboKonto
         }
 
         #endregion
@@ -2219,7 +2220,7 @@ namespace Mibelix.Banco.Exe.Pages
                 if (kItem.KontoID < 1) return;
                 // The depot shown becomes the active account, and the account list follows (as pageDepot.Init).
                 User.SetzeAktivesKonto(cboKonto);
-                Global.MainWin.ktoListe.KontoID = kItem.KontoID;
+                if (Global.MainWin.ktoListe.KontoID != kItem.KontoID) Global.MainWin.ktoListe.KontoID = kItem.KontoID;
                 _KontoOnline = (kItem.KontoTyp & Procs.mibelixKontoTyp.mibelixDepot) != 0;     // online depot (4), also with giro (5)
                 if (_KontoOnline && !clsGVs.HbGVErlaubt("HKWPO", false,0))
                 {
