@@ -66,7 +66,7 @@ namespace Mibelix.Banco.Archiv
             else
             {
                 if (!String.IsNullOrEmpty(Global.gfrm.d.txtDatei.Text.Trim()))
-                    Mibelix.Banco.Option.MibelixOption.Serializer.CurUser.Option.Setting.ExPathArchiv = System.IO.Path.GetDirectoryName(Global.gfrm.a.txtDatei.Text) + "\\";
+                    Mibelix.Banco.Option.MibelixOption.Serializer.CurUser.Option.Setting.ExPathArchiv = System.IO.Path.GetDirectoryName(Global.gfrm.d.txtDatei.Text) + "\\";
             }
 
             Global.gfrm.Close();
