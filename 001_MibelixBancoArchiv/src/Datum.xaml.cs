@@ -44,6 +44,11 @@ namespace Mibelix.Banco.Archiv
         {
             // The unboxing casts need a non-null date and check states. The date is exclusive:
             // only bookings before it are counted.
+            if (!dtVon.SelectedDate.HasValue)
+            {
+                MessageBox.Show("Bitte ein Datum auswählen.");
+                return false;
+            }
             Global.gDatumBis = (DateTime)dtVon.SelectedDate;
             Global.gEntfern = (bool)chk2.IsChecked;
             Global.gSichern = (bool)chk1.IsChecked;
