@@ -306,7 +306,7 @@ namespace Mibelix.Banco.Archiv
                     n = CopyData(nConn, "SELECT * FROM SammelEinzel", "SammelEinzel", " WHERE SammelID = " + rsOpt1.GetLong("ID"));
                     rsOpt1.MoveNext();
                 }
-                n = CopyData(nConn, "SELECT * FROM SammelAufträge", "SammelAufträge", " WHERE (Status = 1 OR Status = 4) AND Datum < " + datum);
+                n = CopyData(nConn, "SELECT * FROM SammelAufträge", "SammelAufträge", " WHERE (Status = 1 OR Status = 4) AND Datum < '" + datum + "'");
 
                 // From here on, categories, recipients and Daten are only copied, so the source
                 // keeps its own rows.
@@ -478,6 +478,9 @@ namespace Mibelix.Banco.Archiv
                 }
                 n = CopyData(nConn, "SELECT * FROM SammelAufträge", "SammelAufträge", " WHERE (Status = 1 OR Status = 4) AND Datum < '" + dt + "' and Datum > '" + stBis + "'");
 
+                // From here on, categories and recipients are only copied, so the source keeps
+                // its own rows.
+                Global.gEntfern = false;
                 Global.SetProgress(90, "Kategorien kopieren");
                 // Categories and recipients are replaced completely, so the archive matches the
                 // current lists.
