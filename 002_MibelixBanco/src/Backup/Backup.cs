@@ -870,15 +870,16 @@ namespace Mibelix.Banco.Backup
                 mAnz = 0;
                 for (int x = 0; x < rs.RecordCount; x++)
                 {
-                    sTemp = Path.GetFileName(rs.GetValue("Auszug"));
+                    sTemp = Path.GetDirectoryName(rs.GetValue("Auszug"));
                     // Rows are sorted, so comparing with the previous value skips repeated
                     // entries.
                     if (sTemp != sPath && sTemp != sAuszugOld)
                     {
-                        nCount += CopyDirectoryFiles(sPath, sTemp, "*.sta","");
-                        nCount += CopyDirectoryFiles(sPath, sTemp, "*.pdf","");
+                        nCount = CopyDirectoryFiles(sTemp, sTo, "*.sta","");
+                        nCount = CopyDirectoryFiles(sTemp, sTo, "*.pdf","");
                         sAuszugOld = sTemp;
                     }
+                    rs.MoveNext();
                 }
 
                 return nCount;
