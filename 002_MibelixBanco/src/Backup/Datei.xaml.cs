@@ -181,7 +181,7 @@ namespace Mibelix.Banco.Backup
                     // the folder text from the box is put in front of the file name, otherwise
                     // File is used alone.
                     if (mbBoBackupPath)
-                        Global.gDateiname = sSicherung + pAutoRestore.File;
+                        Global.gDateiname = System.IO.Path.Combine(sSicherung, pAutoRestore.File);
                     else
                         Global.gDateiname = pAutoRestore.File;
                 }
@@ -619,9 +619,12 @@ namespace Mibelix.Banco.Backup
                     Global.gSaveAllData = true;
                     Global.gSaveAllUsers = true;
                 }
-                // This joins folder and name, which fits AddFiles rows, where Path holds the
-                // folder.
-                Global.gDateiname = pAutoRestore.Path + "\\" + pAutoRestore.File;
+                // AddFiles rows hold the folder in Path, which is joined with the name; server
+                // rows already hold the full name in Path.
+                if (System.IO.Path.GetFileName(pAutoRestore.Path) == pAutoRestore.File)
+                    Global.gDateiname = pAutoRestore.Path;
+                else
+                    Global.gDateiname = pAutoRestore.Path + "\\" + pAutoRestore.File;
             }
         }
 
