@@ -168,7 +168,7 @@ namespace Mibelix.Banco.Backup
         {
           // In move mode the buttons pick the side, and this one returns to Umzug_Backup. Both
           // move sides leave gSaveAllData true.
-          if (Global.gModus == eModus.Umzug_Restore)
+          if (Global.gModus == eModus.Umzug_Restore || Global.gModus == eModus.Umzug_Backup)
             {
               Global.gModus = eModus.Umzug_Backup;
               Global.gSaveAllData = true;
