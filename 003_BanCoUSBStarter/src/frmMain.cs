@@ -710,13 +710,13 @@ namespace BanCo_USBStarter
 		/// <param name="bWait">Soll gewartet werden bis Prozess geschlossen ist.</param>
 		private void StartProcess(string ExePath, string Datei, string Args, bool bWait)
 		{
-			// Any start failure, such as a missing exe, is swallowed without a log entry, and the
+			// Any start failure, such as a missing exe, is logged and shown, and the
 			// caller continues as if it had started.
 			try
 			{
 				System.Diagnostics.Process prc = new System.Diagnostics.Process();
 				DoLog("StartProcess - Args=" + Args);
-				prc.StartInfo.UseShellExecute = false;
+				prc.StartInfo.UseShellExecute = true;
 				prc.StartInfo.WorkingDirectory = ExePath;
 				prc.StartInfo.FileName = Datei;
 
@@ -729,8 +729,10 @@ namespace BanCo_USBStarter
 					prc.WaitForExit();
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
+				DoLog("Fehler: StartProcess: " + ExePath + Datei + " : " + ex.ToString());
+				MessageBox.Show(ex.Message, "StartProcess");
 			}
 			return;
 		}
