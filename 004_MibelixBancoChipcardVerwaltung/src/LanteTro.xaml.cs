@@ -332,7 +332,7 @@ namespace Mibelix.Banco.ChipcardVerwaltung
                         case eVersion.EBICS_Light:
                             {
                                 // Anzeige der zugehörigen Schlüssel
-                                grdDaten.SetRowDataAsObject(i - 1, SetRDHKeyInfo(1));
+                                grdDaten.SetRowDataAsObject(i - 1, SetRDHKeyInfo(i));
                                 break;
                             }
                     }
@@ -502,6 +502,8 @@ namespace Mibelix.Banco.ChipcardVerwaltung
         {
             int i = grdDaten.Row;
             KeyStatus keyStatus = (KeyStatus)grdDaten.GetRowDataAsObject(i);
+            // A blank row past the last user has no key status.
+            if (keyStatus == null) return;
 
             lblSigKey.Content = keyStatus.SignKeyPresent ? "Signier-Schlüssel vorhanden" : "Signier-Schlüssel nicht vorhanden";
             lblChKey.Content = keyStatus.CryptKeyPresent ? "Chiffrier-Schlüssel vorhanden" : "Chiffrier-Schlüssel nicht vorhanden";
@@ -628,7 +630,12 @@ namespace Mibelix.Banco.ChipcardVerwaltung
         private void btnDelete_Click(object sender, RoutedEventArgs e)
         {
             // grdDaten.Row indexes lUsers directly, which holds only filled slots; a blank row
-            // past the end would be out of range.
+            // past the end has no entry.
+            if (grdDaten.Row >= lUsers.Count)
+            {
+                MessageBox.Show("Benutzer Nr. " + (grdDaten.Row + 1) + " existiert nicht. Löschen nicht möglich!", "Benutzer löschen");
+                return;
+            }
             MibelixUser mibelixUser = lUsers[grdDaten.Row];
             // Only the last user can be deleted, so slots stay contiguous.
             if (mibelixUser.UserInd < lUsers.Count)
@@ -659,9 +666,9 @@ namespace Mibelix.Banco.ChipcardVerwaltung
 
                 if (mReader.Chipcard.DeleteUser(mibelixUser) == Chipcard.Global.OK)
                 {
-                    // The reader is rebuilt without reconnecting, then ReadCard reads the card
+                    // The reader is rebuilt and reconnected, then ReadCard reads the card
                     // again.
-                    ResetWindow(false);
+                    ResetWindow(true);
                     ReadCard();
                 }
                 else
