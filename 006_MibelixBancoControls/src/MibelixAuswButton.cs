@@ -174,9 +174,9 @@ namespace Mibelix.Banco.Controls
                 _Btn.rb.IsChecked = (bool)e.NewValue;
                 // The handler reads neither sender nor e, so null arguments are accepted. With
                 // true the call returns at once because the radio button is already checked; with
-                // false it checks the button again, swaps in the selected picture and raises
-                // ButtonClick.
-                _Btn.UserControl_MouseDown(null, null);
+                // false it is not called, so the radio button stays unchecked.
+                if ((bool)e.NewValue)
+                    _Btn.UserControl_MouseDown(null, null);
             }
             catch { }
         }
