@@ -72,10 +72,11 @@ namespace Mibelix.Banco.Controls
                 grdData.Visibility = System.Windows.Visibility.Hidden;
             else
                 grdKats.Visibility = System.Windows.Visibility.Hidden;
-            // Variants count as booking lists when their enum name contains "Umsätze" after the
-            // first character. This check is repeated in UpdateAuswertung, RedoAuswertung, Row, ID
-            // and Rows, so renaming an enum member changes which path it takes.
-            if (mAuswData.Variante.ToString().IndexOf("Umsätze") > 0)
+            // Variants count as booking lists when their enum name contains "Umsätze" or
+            // "Umsaetze" after the first character. This check is repeated in UpdateAuswertung,
+            // RedoAuswertung, Row, ID and Rows, so renaming an enum member changes which path it
+            // takes.
+            if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
             {
                 _isUms = true;
                 grdKats.GridDblClicked += KatsGridClicked;
@@ -233,7 +234,7 @@ namespace Mibelix.Banco.Controls
             grdData.AuswertungData = mAuswData;
             mChart = chart;
             mDT = dt;
-            if (mAuswData.Variante.ToString().IndexOf("Umsätze") > 0)
+            if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
             {
                 _isUms = true;
                 ShowAuswertungUms();
@@ -654,7 +655,7 @@ namespace Mibelix.Banco.Controls
             if (ausw.Result == "OK")
             {
                 mAuswData.IsDirty = false;
-                if (mAuswData.Variante.ToString().IndexOf("Umsätze") > 0)
+                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
                 {
                     ShowAuswertungUms();
                 }
@@ -904,14 +905,15 @@ namespace Mibelix.Banco.Controls
         {
             if (grdGraph.Visibility == System.Windows.Visibility.Visible)
             {
-                // The menu is shared, so each ShowPopup call adds another Click handler to the
-                // same items, and one click may then raise PopupClick more than once.
+                // The menu is shared, so this page's Click handler is removed before it is added
+                // again, and one click raises PopupClick only once.
                 this.imgAuswertung.ContextMenu = ctx;
                 for (int i = 0; i < imgAuswertung.ContextMenu.Items.Count; i++)
                 {
                     try
                     {
                         MenuItem ctxMenu = imgAuswertung.ContextMenu.Items[i] as MenuItem;
+                        ctxMenu.Click -= new RoutedEventHandler(Popup_Clicked);
                         ctxMenu.Click += new RoutedEventHandler(Popup_Clicked);
                     }
                     catch { }
@@ -1135,7 +1137,7 @@ namespace Mibelix.Banco.Controls
         {
             get
             {
-                if (mAuswData.Variante.ToString().IndexOf("Umsätze") > 0)
+                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
                     return grdKats.Row;
                 else
                     return grdDetails.Row;
@@ -1146,7 +1148,7 @@ namespace Mibelix.Banco.Controls
         {
             get
             {
-                if (mAuswData.Variante.ToString().IndexOf("Umsätze") > 0)
+                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
                     return grdKats.GetRowData(grdKats.Row);
                 else
                     return grdDetails.GetRowData(grdDetails.Row);
@@ -1162,7 +1164,7 @@ namespace Mibelix.Banco.Controls
             get
             {
                 int iRet = 0;
-                if (mAuswData.Variante.ToString().IndexOf("Umsätze") > 0)
+                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
                 {
                     for (int i = 0; i < grdKats.Rows; i++)
                     {
