@@ -786,9 +786,9 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            // For example, on 15 March: 15 February minus 14 days gives 1
+                            // For example, on 15 March: 1 March moved back one month gives 1
                             // February, and 15 March minus 15 days gives the last day of February.
-                            mFrom = d.AddMonths(-1).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-1);
                             mTo = d.AddDays(-d.Day);
                         }
                         mBereich = eBereich.letzter_Monat;
@@ -801,10 +801,10 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-2).AddDays(-d.Day + 1);
-                            // For example, on 15 March: from 1 January (15 January minus 14 days)
-                            // to 31 January (15 February minus 15 days).
-                            mTo = d.AddMonths(-1).AddDays(-d.Day);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-2);
+                            // For example, on 15 March: from 1 January (1 March back two months)
+                            // to 31 January (1 March back one month, minus one day).
+                            mTo = d.AddDays(-d.Day + 1).AddMonths(-1).AddDays(-1);
                         }
                         mBereich = eBereich.vorletzter_Monat;
                         break;
@@ -828,7 +828,7 @@ namespace Mibelix.Banco.Controls
                             // months back without CurrentMonth. For example, for "letzte 3 Monate"
                             // on 15 March without CurrentMonth: from 1 December to the last day of
                             // February. With CurrentMonth: from 1 January to 15 March.
-                            mFrom = d.AddMonths(-(1 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(1 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -852,7 +852,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(2 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(2 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -873,7 +873,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(3 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(3 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -894,7 +894,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(5 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(5 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -915,7 +915,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(8 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(8 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -936,7 +936,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(11 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(11 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -957,7 +957,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(12 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(12 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -978,7 +978,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(17 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(17 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -999,7 +999,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(23 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(23 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -1020,7 +1020,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(35 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(35 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
@@ -1041,7 +1041,7 @@ namespace Mibelix.Banco.Controls
                         }
                         else
                         {
-                            mFrom = d.AddMonths(-(47 + monthUnit)).AddDays(-d.Day + 1);
+                            mFrom = d.AddDays(-d.Day + 1).AddMonths(-(47 + monthUnit));
                             if (bAktuellerMonat)
                                 mTo = d;
                             else
