@@ -91,9 +91,9 @@ namespace Mibelix.Banco.Controls
         private void dtMonth_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             rbMonth.IsChecked = true;
-            if (mbLoaded)
+            if (mbLoaded && dtMonth.SelectedDate.HasValue)
             {
-                // SelectedDate is read without a null check.
+                // SelectedDate is read only once a month has been chosen.
                 DateTime first = dtMonth.SelectedDate.Value;
                 // Subtracting Day-1 days gives the first of the month, e.g. 17.03 becomes 01.03.
                 dtVon.SelectedDate = first.Date.AddDays(-first.Day + 1);
@@ -107,7 +107,7 @@ namespace Mibelix.Banco.Controls
 
         private void dtDay_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mbLoaded)
+            if (mbLoaded && dtDay.SelectedDate.HasValue)
             {
                 _von = dtDay.SelectedDate.Value;
                 _bis = _von;
@@ -117,7 +117,7 @@ namespace Mibelix.Banco.Controls
 
         private void dtVon_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mbLoaded)
+            if (mbLoaded && dtVon.SelectedDate.HasValue)
             {
                 _von = dtVon.SelectedDate.Value;
                 // Caption uses the current _bis, so it reflects whichever end was set last.
@@ -127,7 +127,7 @@ namespace Mibelix.Banco.Controls
 
         private void dtBis_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mbLoaded)
+            if (mbLoaded && dtBis.SelectedDate.HasValue)
             {
                 _bis = dtBis.SelectedDate.Value;
                 mBereich = _von.ToString("dd.MM.yyyy") + " - " + _bis.ToString("dd.MM.yyyy");
