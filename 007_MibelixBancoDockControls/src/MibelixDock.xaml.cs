@@ -87,15 +87,15 @@ namespace Mibelix.Banco.DockControls
                 var OrderedElements = Items.Where(el => el.State != DockState.Hidden).OrderBy(itm => itm.Align).ThenBy(itm2 => itm2.Pos);
                 int Rows = 0;
                 int Pos = 0;
-                int RemainItems = Items.Count;
+                int RemainItems = OrderedElements.Count();
                 MibelixDockItem PrevElement = null;
                 foreach (MibelixDockItem el in OrderedElements)
                 {
                     Pos++;  // Position des Dialogs im Grid
                     el.Pos = Pos;
                     RemainItems--;
-                    // RemainItems counts down from Items.Count, which includes hidden items, so
-                    // LastElement is true only when no item is hidden.
+                    // RemainItems counts down from the number of visible items, so LastElement is
+                    // true for the last visible row.
                     AddRow(ref Rows, el, (RemainItems == 0));
                     AddElement(mDock, el);
                     // A splitter goes only between two resizable neighbours, and never on the
