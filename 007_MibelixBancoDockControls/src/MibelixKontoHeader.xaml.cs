@@ -112,14 +112,15 @@ namespace Mibelix.Banco.DockControls {
 
             Point pos = bdMain.PointToScreen(new Point(0, 0));
 
-            // The window height is raised to at least 130 so the heights below stay positive. For
-            // example, 130 gives a border of 80, a panel of 60 and a list of 42.
+            // The window height is raised to at least 130 and the list height is kept at zero or
+            // more, so the heights below never go negative. For example, 130 gives a border of 80,
+            // a panel of 60 and a list of 0.
             if (mWinHeight < 130) mWinHeight = 130;
 
             double newheight = mWinHeight - 50;
 
             spDrop.Height = newheight - 20;
-            lstKonten.Height = newheight - 88;
+            lstKonten.Height = Math.Max(0, newheight - 88);
 
             bdDrop.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 
