@@ -175,13 +175,16 @@ namespace Mibelix.Banco.DockControls
         {
             set
             {
+                bool suppress = false;
                 if (value == mKontoID)
                 {
                     mNoEvent = true;
+                    suppress = true;
                 }
                 else if (mKontoID == 0 && value == mLastKontoID)
                 {
                     mNoEvent = true;
+                    suppress = true;
                 }
 
                 if (value == 0 && mKontoID != 0)
@@ -192,6 +195,10 @@ namespace Mibelix.Banco.DockControls
                 mKontoID = value;
 
                 SelectItem();
+                if (suppress)
+                {
+                    mNoEvent = false;
+                }
             }
             get
             {
@@ -286,7 +293,12 @@ namespace Mibelix.Banco.DockControls
                     else if (info.Selected)
                     {
                         info.Selected = false;
-                        if (lstKonten.SelectedItem == info) lstKonten.SelectedItem = null;
+                        if (lstKonten.SelectedItem == info)
+                        {
+                            bool noEvent = mNoEvent;
+                            lstKonten.SelectedItem = null;
+                            mNoEvent = noEvent;
+                        }
                     }
                 }
             }
