@@ -325,7 +325,7 @@ namespace Mibelix.Banco.DockControls
             }
         }
         /// <summary>
-        /// Returns false only while no popup border has ever been built.
+        /// Returns false while no popup border has ever been built or no sub items exist.
         /// </summary>
         private bool InitBorder()
         {
@@ -399,7 +399,7 @@ namespace Mibelix.Banco.DockControls
                 }
             }       
 
-            if (borderPopup == null) return false;
+            if (borderPopup == null || mChildren.Count == 0) return false;
 
             // An unbounded measure yields the popup's natural size, which is used for the upward
             // offset and the animation target width.
