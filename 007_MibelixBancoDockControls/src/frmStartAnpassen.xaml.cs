@@ -176,6 +176,7 @@ namespace Mibelix.Banco.DockControls
             {
                 case 1:
                     pSetzeElement("Konten", nr++, DockAlign.Left, 10);
+                    if (!((bool)chkDaten2.IsChecked)) pSetzeElementSichtbar("Daten2", false);
                     if (((bool)chkGrafik.IsChecked)) pSetzeElement("Grafik", nr++, DockAlign.Left, 10);
                     else pSetzeElementSichtbar("Grafik", false);
                     if (((bool)chkZahl.IsChecked)) pSetzeElement("Zahlung", nr++, DockAlign.Right, 10);
