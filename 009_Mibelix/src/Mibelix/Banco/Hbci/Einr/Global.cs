@@ -76,6 +76,11 @@ namespace Mibelix.Banco.Hbci.Einr
         static private bool mbRetry = false;
 
         /// <summary>
+        /// True when BankDatenInTabelle added a new record rather than overwriting an existing one.
+        /// </summary>
+        static private bool mbNeu = false;
+
+        /// <summary>
         /// Fetches the bank parameter data and, on success, evaluates it through GetParameter.
         /// </summary>
         public static bool HoleBPD()
@@ -361,9 +366,9 @@ namespace Mibelix.Banco.Hbci.Einr
                 }
                 else
                 {
-                    // Deletes the record with BankId even when it was an existing access that the
-                    // user chose to overwrite.
-                    Db.Execute("DELETE FROM BankDaten WHERE ID = " + BankId);
+                    // Deletes the record with BankId only when it was newly added; an existing
+                    // access that the user chose to overwrite is kept.
+                    if (mbNeu) Db.Execute("DELETE FROM BankDaten WHERE ID = " + BankId);
                     // FalschElement is only changed when the send layer reported an element number
                     // above 0.
                     if (vErrorElement > 0) FalschElement = (HbElementTyp)vErrorElement;
@@ -433,6 +438,7 @@ namespace Mibelix.Banco.Hbci.Einr
             try
             {
                 RecordSet rsBank = new RecordSet();
+                mbNeu = false;
                 if (SucheBank(Benutzer, BLZ, rsBank))
                 {
                     BankId = rsBank.GetLong("ID");
@@ -446,6 +452,7 @@ namespace Mibelix.Banco.Hbci.Einr
                         {
                             // Neuen Zugang aus der Kopie des Alten erstellen
                             rsBank.AddNew();
+                            mbNeu = true;
                             // For a medium change with matching user and BLZ a new row is added
                             // instead of changing the old access, which ConvertKonten needs to
                             // move accounts.
@@ -466,6 +473,7 @@ namespace Mibelix.Banco.Hbci.Einr
                 else
                 {
                     rsBank.AddNew();
+                    mbNeu = true;
                     BankId = FindLastID("BankDaten", Db) + 1;
                     rsBank.SetLong("ID", BankId);
                 }
