@@ -125,8 +125,9 @@ namespace Mibelix.Banco.Hbci.Einr
             Global.OldBankId = BankID;
             Global.ChangeMedium = false;
             Global.Profil = true;
-            // Profilwechsel leaves AddMedium as it was, so it carries over from an earlier
+            // AddMedium is cleared so it does not carry over from an earlier
             // MediumAdd call in the same process.
+            Global.AddMedium = false;
             Global.ProfilAuto = true;
             Global.ProfilText = text;
 
