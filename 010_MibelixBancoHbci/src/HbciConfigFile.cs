@@ -33,9 +33,9 @@ namespace Mibelix.Banco.Hbci
                     bool kidFound = false;
                     while ((line = sr.ReadLine()) != null && (!kidFound))
                     {
-                        // Matching uses Contains, so a user ID that is a substring of another
-                        // user's line can match that line; the first matching line wins.
-                        if (line.Contains(benutzerkennung))
+                        // Matching compares the user column before the first colon; the first
+                        // matching line wins.
+                        if (line.Split(':')[0].Trim() == benutzerkennung)
                         {
                             kidFound = true;
                             int index = line.IndexOf(":");
@@ -77,7 +77,7 @@ namespace Mibelix.Banco.Hbci
                     bool kidFound = false;
                     while ((line = sr.ReadLine()) != null && (!kidFound))
                     {
-                        if (line.Contains(benutzerkennung))
+                        if (line.Split(':')[0].Trim() == benutzerkennung)
                         {
                             kidFound = true;
                             int index = line.IndexOf(":");
@@ -112,7 +112,7 @@ namespace Mibelix.Banco.Hbci
                     // replaced.
                     while ((origKIDLine = sr.ReadLine()) != null)
                     {
-                        if (origKIDLine.Contains(benutzerkennung))
+                        if (origKIDLine.Split(':')[0].Trim() == benutzerkennung)
                         {
                             kidFound = true;
                             int index = origKIDLine.IndexOf(":");
@@ -179,7 +179,7 @@ namespace Mibelix.Banco.Hbci
 
                     while ((origKIDLine = sr.ReadLine()) != null)
                     {
-                        if (origKIDLine.Contains(benutzerkennung))
+                        if (origKIDLine.Split(':')[0].Trim() == benutzerkennung)
                         {
                             kidFound = true;
                             int index = origKIDLine.IndexOf(":");
@@ -435,8 +435,8 @@ namespace Mibelix.Banco.Hbci
         }
 
         /// <summary>
-        /// The incremented value is only changed in memory, not saved, and GetSigIDNode reloads the
-        /// file, so the increment is lost unless another Save runs before the next lookup.
+        /// The incremented value is saved right away, since GetSigIDNode reloads the file on every
+        /// lookup.
         /// </summary>
         public static void IncrementSigID(string BLZ, string Benutzer)
         {
@@ -446,6 +446,7 @@ namespace Mibelix.Banco.Hbci
                 int i = int.Parse(node.Value);
                 i++;
                 node.Value = i.ToString();
+                Save();
             }
             catch (Exception ex)
             {
