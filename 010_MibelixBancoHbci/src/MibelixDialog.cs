@@ -492,10 +492,10 @@ namespace Mibelix.Banco.Hbci
             if (!AddedAuftrag)
             {
                 // When no order was added through SendAuftrag, a statement request sitting at
-                // index 2 (after the init at 0 and one other at 1) always receives the reply,
-                // whatever the message number. Otherwise the reply goes to the order at
+                // index 2 (after the init at 0 and one other at 1) receives the replies from
+                // message number 3 on. Otherwise the reply goes to the order at
                 // NachrichtenNr - 1.
-                if (this.m_Auftraege.Count > 2 && this.m_Auftraege[2].GVCode == GVCodes.Kontoauszug)
+                if (this.m_Auftraege.Count > 2 && this.m_Auftraege[2].GVCode == GVCodes.Kontoauszug && SendData.NachrichtenNr > 2)
                 {
                     auftr = m_Auftraege[2];
                 }
@@ -800,6 +800,8 @@ namespace Mibelix.Banco.Hbci
 
             //Kreditinstitutscodeprüfung
             Log.Add("Empfangene Nachricht auswerten");
+            // The flag is cleared once per HIRMG, before its codes are checked.
+            SendData.DialogEnde = false;
             foreach (MibelixStatusElement e in statusSeg.Elemente)
             {
                 Log.ValueNachricht("","HIRMG:" + e.Code + ":" + e.Text + ":" + e.Params);
@@ -881,9 +883,6 @@ namespace Mibelix.Banco.Hbci
                 {
                     SendData.DialogEnde = true;
                 }
-                // This runs unconditionally after the check above, so DialogEnde is always false
-                // when the loop finishes, even after code 100 or 9800.
-                SendData.DialogEnde = false;
 
                 
             }
@@ -921,8 +920,7 @@ namespace Mibelix.Banco.Hbci
                         Log.Add("Code 3040 Parameter Aufsetzpunkt: " + e.Params);
                         // For statement requests, the MT940 and MT942 data of this part are
                         // buffered in the dialog fields and the restart point is stored globally
-                        // for the follow-up request. ParseUmsaetze has already added this data to
-                        // the order, so it ends up in the buffer as well.
+                        // for the follow-up request.
                         if (Auftr.GVCode == GVCodes.Kontoauszug)
                         {
                             foreach (MibelixSegment msg in Auftr.AntwortNachricht.Segmente)
@@ -1060,15 +1058,13 @@ namespace Mibelix.Banco.Hbci
         }
         private void ParseUmsaetze(MibelixAuftrag Auftr, MibelixSegment seg)
         {
-            // The new part is added to the dialog buffers and the whole buffer is moved onto the
-            // order, then the buffers are emptied. Data buffered earlier by code 3040 therefore
-            // goes to the next HIKAZ.
+            // Only the new part is added to the order, then the dialog buffers are emptied.
             string _mt940new = seg.GetBinaryValue(Elements.BinaerSegment_BIN);
             string _mt942new = seg.GetBinaryValue(Elements.BinaerSegment_BIN_2);
             _mt940 += _mt940new;
             _mt942 += _mt942new;
-            Auftr.mt940 += _mt940;
-            Auftr.mt942 += _mt942;
+            Auftr.mt940 += _mt940new;
+            Auftr.mt942 += _mt942new;
             _mt940 = "";
             _mt942 = "";
         }
@@ -1184,7 +1180,7 @@ namespace Mibelix.Banco.Hbci
                     if (!AddedAuftrag)
                     {
                         Log.Add("!AddedAuftrag");
-                        if (m_Auftraege.Count > 2 && m_Auftraege[2].GVCode == GVCodes.Kontoauszug)
+                        if (m_Auftraege.Count > 2 && m_Auftraege[2].GVCode == GVCodes.Kontoauszug && SendData.NachrichtenNr > 2)
                         {
                             Log.Add("[2] HKKAZ");
                             SendAuftrag = m_Auftraege[2];
@@ -1278,10 +1274,9 @@ namespace Mibelix.Banco.Hbci
                         Log.Read("", msg);
                         SocketRead.Clear();
                         Info("Nachricht auswerten");
-                        // ParseResponse receives only the bytes of this last read, not the
-                        // buffered message in msg. In PIN/TAN mode those bytes are what gets
-                        // decrypted.
-                        ParseResponse(data);
+                        // ParseResponse receives the bytes of the whole buffered message in msg.
+                        // In PIN/TAN mode those bytes are what gets decrypted.
+                        ParseResponse(Encoding.GetEncoding("iso-8859-1").GetBytes(msg));
 
                         // NachrichtenNr is still the number of the message just answered, so 1
                         // means the dialog initialisation reply.
