@@ -275,11 +275,10 @@ namespace Mibelix.Banco.Hbci
       if (String.IsNullOrEmpty(Zugang.URL))
         Error.AddError("Fehlerhafte URL", 9999);
 
-      // SendFinished fires Finished while Status still holds its old value. Handlers therefore see
-      // the Error status only after this call returns.
-      SendFinished();
-
+      // Status is set to Error before SendFinished fires Finished, so handlers see the Error status.
       Status = MibelixDialogStatus.Error;
+
+      SendFinished();
 
       Log.Error(source + ": " + description);
 
@@ -343,8 +342,8 @@ namespace Mibelix.Banco.Hbci
       {
         Info("Nachricht empfangen: " + data.Length.ToString() + " Bytes");
 
-        // Raw bytes and their ISO-8859-1 text are kept side by side. The byte list is reset only
-        // in SocketSend, while the text buffer is cleared once a message is complete.
+        // Raw bytes and their ISO-8859-1 text are kept side by side. The byte list is reset before
+        // each send, while the text buffer is cleared once a message is complete.
         if (bytesReceived == null)
           bytesReceived = new List<byte>(data);
         else
@@ -692,7 +691,8 @@ namespace Mibelix.Banco.Hbci
 
     private void SocketSendDatei()
     {
-      // When a socket already exists but is not connected, nothing is sent and no error is raised.
+      // When a socket already exists but is not connected, it reconnects and Sock_OnConnect sends.
+      bytesReceived = null;
       if (sock != null)
       {
         if (sock.Connected())
@@ -700,6 +700,8 @@ namespace Mibelix.Banco.Hbci
           Log.AddSend(AuftragAktuell.Text + " (#" + SendData.NachrichtenNr.ToString() + ") gesendet", System.Text.Encoding.GetEncoding("iso-8859-1").GetString(byteArrayToSend));
           sock.Send(byteArrayToSend);
         }
+        else
+          sock.Connect();
       }
       else
       {
