@@ -27,9 +27,9 @@ namespace Mibelix.Banco.Hbci
             // GetHKTANVersion raises anything lower to 6.
             int hktanversion = GetHKTANVersion(bpd, TANVerfahren);
 
-            // The segment version field is always set to 4, whatever version was resolved above.
-            // The resolved version only decides whether the v6 fields are filled.
-            S.SetValue(Elements.SegVersion, 4);
+            // The segment version field carries the resolved version when the v6 fields are filled,
+            // otherwise 4.
+            S.SetValue(Elements.SegVersion, (hktanversion >= 6 && bpd.NeedSCAHKTAN6orHigher) ? hktanversion : 4);
 
             if (hktanversion >= 6 && bpd.NeedSCAHKTAN6orHigher)
             {
