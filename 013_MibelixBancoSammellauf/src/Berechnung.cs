@@ -64,6 +64,7 @@ namespace Mibelix.Banco.Sammellauf
                             rSam.SetLong("ZahlID", rZahl.GetLong("ID"));
                             // If the recipient is not found, the item is written without account,
                             // bank code and name.
+                            rEmpf.MoveFirst();
                             rEmpf.Find("ID", rZahl.GetValue("EmpfID"));
                             if (!rEmpf.EOF)
                             {
@@ -88,7 +89,7 @@ namespace Mibelix.Banco.Sammellauf
                             // MultiPayNachSend holds the same advance logic for after sending.
                             if (!Global.IsOnline)
                             {
-                                if (rZahl.GetLong("Turnus") != 0)
+                                if (rZahl.GetLong("Turnus") > 0)
                                 {
                                     // Moves NextTermin past the execution date. For example, a
                                     // monthly payment due on 15 Jan with an execution date of 20
@@ -104,7 +105,7 @@ namespace Mibelix.Banco.Sammellauf
                                     rZahl.SetValue("NextTermin", dNxt.ConvDate2Hbci());
                                     // Flag 2 marks the payment as finished once its next date
                                     // would fall after the last allowed date; a payment with
-                                    // Turnus 0 is finished straight away. Both selection runs only
+                                    // Turnus 0 or below is finished straight away. Both selection runs only
                                     // pick rows with Flags = 0.
                                     if (dNxt > dLetztmalig && dLetztmalig > DateTime.MinValue)
                                         rZahl.SetLong("Flags", 2);
@@ -166,8 +167,9 @@ namespace Mibelix.Banco.Sammellauf
                 else
                     sTyp = "HKDMC";
 
-                // Only commits inside the loop, once per sequence group that saved. If nothing is
-                // saved, or an exception is thrown, the transaction stays open.
+                // Commits once per sequence group that saved, then opens the next transaction,
+                // which is committed after the loop. If an exception is thrown, the transaction
+                // stays open.
                 Global.gDB.BeginTrans();
                 RecordSet rZahl = new RecordSet("Select * from Zahlungen where Typ = " + ((int)AuftragTyp.AuftragsTyp.Lastschrift).ToString(), Global.gDB);
                 RecordSet rEmpf = new RecordSet("Select * from Empfänger", Global.gDB);
@@ -202,6 +204,7 @@ namespace Mibelix.Banco.Sammellauf
                                     // Slots 1 and 2 keep values from earlier recipients until they
                                     // are set again.
                                     Mndt[0] = "";
+                                    rEmpf.MoveFirst();
                                     rEmpf.Find("ID", rZahl.GetValue("EmpfID"));
                                     if (!rEmpf.EOF)
                                     {
@@ -258,7 +261,7 @@ namespace Mibelix.Banco.Sammellauf
                                         rZahl.SetValue("Zuletzt", sZuletzt);
                                         if (!Global.IsOnline)
                                         {
-                                            if (rZahl.GetLong("Turnus") != 0)
+                                            if (rZahl.GetLong("Turnus") > 0)
                                             {
                                                 DateTime dNxt = GetNextZahlungTermin(rZahl.GetValue("NextTermin").ConvHbci2Date(), rZahl.GetLong("Turnus"), dZuletzt);
 
@@ -287,9 +290,11 @@ namespace Mibelix.Banco.Sammellauf
                             rZahl.Update();
                             Global.gDB.CommitTrans();
                             UpdateSammelDetails(iSamID);
+                            Global.gDB.BeginTrans();
                         }
                     }
                 }
+                Global.gDB.CommitTrans();
                 Global.StopProgress();
 
                 rZahl.Close();
@@ -521,7 +526,7 @@ namespace Mibelix.Banco.Sammellauf
                         // after dVon, the result is DateTime.Now whenever iTurnus is positive.
                         default:
                             dNext = dVon;
-                            break;
+                            return dRet;
                     }
                     // Monthly example: 31 Jan plus 1 month gives 28 or 29 Feb, and the following
                     // steps continue from that shorter day.

@@ -3129,11 +3129,9 @@ namespace Mibelix.Banco.Exe
                     case 52:
                         retDate = retDate.AddDays(7);
                         break;
-                    // Unknown positive values reset retDate to dVon every pass, and because
-                    // retDate <= dVon the loop never ends (for example 999).
+                    // Unknown values (for example 999) end at once with the current time.
                     default:
-                        retDate = dVon;
-                        break;
+                        return dDate;
                 }
                 if (iTurnus > 0)
                 {
