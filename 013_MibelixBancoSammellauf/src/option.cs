@@ -39,8 +39,8 @@ namespace Mibelix.Banco.Sammellauf
                 if (rbExport.IsChecked== true && (chkOverwrite.IsChecked == false))
                 {
                     if (!FileExists()) return (false);
-                    Global.gXMLName = txtDatei.Text;
                 }
+                if (rbExport.IsChecked == true) Global.gXMLName = txtDatei.Text;
 
                 // Set before the run starts. The page's result is the run's result.
                 Global.bSaveXML = (rbExport.IsChecked == true ? true : false);
