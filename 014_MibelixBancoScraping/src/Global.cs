@@ -34,7 +34,7 @@ namespace Mibelix.Banco.Scraping
         // Utility für FocusElement input und keyboard type
         public static void DoSendKeys(string keys)
         {
-            string toSend = Regex.Replace(keys, "[+^%~()]", "{$0}");
+            string toSend = Regex.Replace(keys, "[+^%~(){}\\[\\]]", "{$0}");
             // With Caps Lock on, it is toggled off first so the typed text keeps its case;
             // SendWait makes sure the toggle and text go out together.
             if (Control.IsKeyLocked(Keys.CapsLock))
