@@ -41,7 +41,7 @@ namespace Mibelix.Banco.Scraping
             }
 
             // A trailing "S" marks a debit and turns into a leading minus.
-            if (nodeInnerText.ToUpper().Contains("S"))
+            if (nodeInnerText.Contains("S"))
             {
                 string dummy = "-" + (nodeInnerText.Replace("S", ""));
                 nodeInnerText = dummy;
@@ -137,7 +137,7 @@ namespace Mibelix.Banco.Scraping
             // unchanged.
             if (String.IsNullOrEmpty(ums.Betrag))
             {
-                if (nodeInnerText.ToUpper().Contains("S"))
+                if (nodeInnerText.Contains("S"))
                 {
                     string dummy = "-" + (nodeInnerText.Replace("S", ""));
                     nodeInnerText = dummy;
