@@ -35,6 +35,10 @@ namespace Mibelix.Banco.Scraping
                 web = frm.Browser;
                 Global.isFailed = true;
                 startID = "";
+                schritt = 0;
+                retryUserName = 6;
+                IsAdacTANDialog = false;
+                WaitForTAN = false;
 
                 // With no end date the range runs up to today, in the same dd.MM.yyyy form as
                 // VonDatum.
@@ -192,15 +196,20 @@ namespace Mibelix.Banco.Scraping
             {
                 if (back)
                 {
-                    schritt--;
+                    if (schritt > 0)
+                    {
+                        schritt--;
+                    }
                 }
                 else
                 {
-                    if (!last)
+                    if (!last && schritt < Global.formElements.Count - 1)
                     {               // don't count last scrape
                         schritt++;
                     }
                 }
+                // A step that succeeded on the last element has already moved schritt past it.
+                if (schritt >= Global.formElements.Count) return;
                 pScrapeAdac(out bool stopTimer);
                 return;
             }
@@ -338,8 +347,9 @@ namespace Mibelix.Banco.Scraping
                     return;
 
                 case "umsätze":
-                    // Stays on this step until the list or the empty view is found.
-                    if (!ParseUmsaetze())
+                    // Stays on this step until the list or the empty view is found, or the
+                    // retries run out.
+                    if (!ParseUmsaetze() && timerRetry > 0)
                     {
                         Log.Write("  Element " + type + " nicht gefunden - warten Retry = " + timerRetry);
                         return;             // wait - Umsatzliste not yet loaded
