@@ -113,7 +113,7 @@ namespace Mibelix.Banco.Scraping
             }
 
             // No scraping step runs while a TAN dialog is open.
-            if (!IsTanDialog)
+            if (!IsTanDialog && e.Url == web.Url)
                 if (this.DoScrape != null) DoScrape(false);
 
             // Any URL containing "logout", in any case, closes the form. Single-step debug keeps
