@@ -62,10 +62,10 @@ namespace Mibelix.Banco.Hbci
                         // Binary codierter Inhalt: Wert wird angegeben als @(Länge)@(Daten)
                         int p = Value.Substring(1).IndexOf('@');
                         // p counts from the character after the first '@', so p is the number of
-                        // length digits. Example: "@5@Hallo" gives p = 1, which fails p > 1, so
-                        // one-digit lengths come back framed; "@10@0123456789" gives p = 2, len
+                        // length digits. Example: "@5@Hallo" gives p = 1, len 5, and 8 - 1 - 2 = 5;
+                        // "@10@0123456789" gives p = 2, len
                         // 10, and 14 - 2 - 2 = 10, so the frame is stripped.
-                        if (p > 1 && p < 12)
+                        if (p > 0 && p < 12)
                         {
                             int len = Int32.Parse(Value.Substring(1, p));
                             // A declared length that does not match the real data length leaves
