@@ -349,7 +349,7 @@ namespace Mibelix.Banco.Hbci {
 					TANVrf.TANMaxLen = el.SubElemente[it + 4].IntValue;
 					if (el.SubElemente[it + 5].IntValue == 2) TANVrf.TANAlphaNum = true;
 					TANVrf.Name = el.SubElemente[it + 6].Value;
-					TANVrf.RetMaxLen = el.SubElemente[it+3].IntValue;
+					TANVrf.RetMaxLen = el.SubElemente[it + 10].IntValue;
 					TANVrf.Text = el.SubElemente[it + 9].Value;
 					if(seg.Version > 3) {
                         it++;
