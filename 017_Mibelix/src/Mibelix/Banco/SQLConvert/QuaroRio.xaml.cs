@@ -83,6 +83,8 @@ namespace Mibelix.Banco.SQLConvert
         }
         private void Init()
         {
+            Global.gResult = 0;
+            Global.gsResult = "";
             this.Owner = wiz.Owner;
             wiz.BtnCloseClicked += new EventHandler(OnWizardCloseClick);
             wiz.BtnForwardClicked += new EventHandler(OnWizardForwardClick);
