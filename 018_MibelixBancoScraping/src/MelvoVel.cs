@@ -355,6 +355,10 @@ namespace Mibelix.Banco.Scraping
 
                     ret = true;
                 }
+                else
+                {
+                    mError.Code = errCodes.Critical;
+                }
 
                 mScrape.Progress -= Ssc_Progress;
 
