@@ -66,9 +66,9 @@ namespace Mibelix.Banco.ScrapingNeu
 
 
         // 02.03.2022 Bei Amazon: "100.00S" statt "S 100.00 EUR"
-        if (nodeInnerText.ToUpper().Contains("S"))
+        if (nodeInnerText.Contains("S"))
           {
-            string minuszahl = "-" + nodeInnerText.Replace("S", "");
+            string minuszahl = "-" + nodeInnerText.Replace("S", "").Replace("-", "");
                 nodeInnerText = minuszahl;
           }
 
@@ -190,7 +190,7 @@ namespace Mibelix.Banco.ScrapingNeu
             {
 
                 // 02.03.2022 Amazon-KK: hat ein S, wenn Betrag negativ 
-                if (nodeInnerText.ToUpper().Contains("S"))
+                if (nodeInnerText.Contains("S"))
                 {
                     string minuszahl = "-" + nodeInnerText.Replace("S", "");
                     nodeInnerText = minuszahl;
