@@ -18,7 +18,7 @@ namespace Mibelix.Banco.ScrapingNeu
 
         /// <summary>
         /// Each row is expected to hold five fields, indexed as in the comment below. A row with
-        /// two to four fields throws IndexOutOfRange, and this method does not catch it.
+        /// fewer fields is logged and skipped.
         /// </summary>
         protected override void ReadUmsFromJson(string json)
         {
@@ -32,7 +32,7 @@ namespace Mibelix.Banco.ScrapingNeu
 
             foreach (List<string> item in items)
             {   // 0 = Valuta, 1 = Buchungsdatum, 2 = Verwendungszweck, 3 = Betrag, 4 = Waehrung
-                if (item.Count > 1)
+                if (item.Count > 4)
                 {
                     MibelixUmsatz umsatz = new MibelixUmsatz();
                     umsatz.VWZ.SetText(1, item[2]);
