@@ -40,8 +40,7 @@ namespace Mibelix.Banco.ScrapingNeu
                 {
                     Log.Add("ReadUmsFromJson: item.Count = " + item.Count);
 
-                    // The check admits rows with three fields, but item[3] is read as well, so
-                    // such a row throws. The catch below then stops processing the remaining rows.
+                    // A row with three fields has no status.
                     if (item.Count > 2)
                     {
                         MibelixUmsatz umsatz = new MibelixUmsatz();
@@ -59,9 +58,10 @@ namespace Mibelix.Banco.ScrapingNeu
                             betrag = MibelixProcs.Left(betrag, pos);
                         }
                         Procs.GetAmount(betrag, ref umsatz);
-                        umsatz.VWZ.Add(item[2] + "\t" + item[3]);
+                        string status = item.Count > 3 ? item[3] : "";
+                        umsatz.VWZ.Add(item[2] + "\t" + status);
 
-                        if (item[3].ToLower() == "vorgemerkt")
+                        if (status.ToLower() == "vorgemerkt")
                         {
                             umsatz.Vorgemerkt = true;
                             Log.Add("ReadUmsFromJson: Vorgemerkter Umsatz nicht übernehmen: " + umsatz.Buchungsdatum + " " + umsatz.Betrag.Wert);
