@@ -53,6 +53,11 @@ namespace Mibelix.Banco.Update
         /// </summary>
         private void mSock_Complete()
         {
+            if (mUpgrade == null)
+            {
+                return;
+            }
+
             AddText("Download erfolgreich beendet");
             prgBar.Value = 100;
             lblPercent.Content = "100 %";
@@ -99,6 +104,7 @@ namespace Mibelix.Banco.Update
         private void EvriVanPage_Closing(object sender, CancelEventArgs e)
         {
             mUpgrade = null;
+            if (mSock != null) mSock.CancelDownload();
         }
 
         private void AddText(string Text)

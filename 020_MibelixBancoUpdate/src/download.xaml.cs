@@ -47,6 +47,11 @@ namespace Mibelix.Banco.Update
 
         private void mSock_Complete()
         {
+            if (mUpdate == null)
+            {
+                return;
+            }
+
             AddText("Download erfolgreich beendet");
             prgBar.Value = 100;
             lblPercent.Content = "100 %";
@@ -98,6 +103,7 @@ namespace Mibelix.Banco.Update
         private void EvriVanPage_Closing(object sender, CancelEventArgs e)
         {
             mUpdate = null;
+            if (mSock != null) mSock.CancelDownload();
         }
 
         private void AddText(string Text)
