@@ -57,15 +57,30 @@ namespace Mibelix.Banco.Update
 
         private bool IsUpdateAvailable()
         {
-            // Both comparisons are culture-aware string comparisons, so dates and versions must
-            // sort correctly as text. An update is offered only when the published date sorts
+            // Dates are compared as culture-aware strings and must sort correctly as text; versions
+            // are compared component by component. An update is offered only when the published date sorts
             // after the local one and the local version is at least MinVersion.
-            if ((string.Compare(mUpdateDate, mLocalDate) > 0) && (string.Compare(mLocalVersion, mMinVersion) >= 0))
+            if ((string.Compare(mUpdateDate, mLocalDate) > 0) && (CompareVersion(mLocalVersion, mMinVersion) >= 0))
             {
                 return true;
             }
 
             return false;
+        }
+
+        private static int CompareVersion(string a, string b)
+        {
+            string[] pa = (a ?? "").Split('.');
+            string[] pb = (b ?? "").Split('.');
+            for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+            {
+                string sa = i < pa.Length ? pa[i] : "0";
+                string sb = i < pb.Length ? pb[i] : "0";
+                int na, nb;
+                int c = (int.TryParse(sa, out na) && int.TryParse(sb, out nb)) ? na.CompareTo(nb) : string.Compare(sa, sb);
+                if (c != 0) return c;
+            }
+            return 0;
         }
 
         public bool IsVersionToOld
@@ -74,7 +89,7 @@ namespace Mibelix.Banco.Update
             {
                 // This is the same date test with the opposite version test, so it is true only
                 // when CheckUpdate is false because the version is below the minimum.
-                if ((string.Compare(mUpdateDate, mLocalDate) > 0) && (string.Compare(mLocalVersion, mMinVersion) < 0))
+                if ((string.Compare(mUpdateDate, mLocalDate) > 0) && (CompareVersion(mLocalVersion, mMinVersion) < 0))
                 {
                     return true;
                 }
