@@ -436,9 +436,8 @@ namespace ConvertTo8
 
                     rsUser.SetLong("UserId", ID);
                     rsUser.SetValue("Name", NameBenutzer);
-                    // Pfad stores the absolute DbNew; only the ini path is stored relative to the
-                    // new root.
-                    rsUser.SetValue("Pfad", DbNew);
+                    // Pfad and the ini path are both stored relative to the new root.
+                    rsUser.SetValue("Pfad", DbNewDb);
                     rsUser.SetValue("INIDatei", IniNewDb);
                     rsUser.SetBool("Aktiv", rsOld.GetBool("Aktiv"));
 
