@@ -961,7 +961,7 @@ namespace Mibelix.Banco.Support
                 if (bInteg)
                     s += "   - Windows Authentifizierung";
                 else
-                    s += "   - Intergrated Security";
+                    s += "   - SQL-Server Authentifizierung";
                 
                 return s;
             }
@@ -1187,6 +1187,7 @@ namespace Mibelix.Banco.Support
                         }
                         
                         WriteText(sr.ReadToEnd());
+                        sr.Dispose();
                     }
                     else
                         WriteText(Environment.NewLine + sS + " nicht gefunden");
