@@ -199,7 +199,7 @@ namespace Mibelix.Banco.Grids
 
         private void imgMove_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
     }
 }
