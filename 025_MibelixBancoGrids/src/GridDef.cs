@@ -233,6 +233,7 @@ namespace Mibelix.Banco.Grids {
 		int AddChildren(IList<RowDef> srce, Int32 rowStart, Int32 level) {
 			Int32 lvl = 0;
 			Int32 children = 0;
+			Int32 childs = 0;
 			AuswDataRow dr;
 			for (Int32 row = rowStart + 1; row < _ausw.cData.Rows.Count; row++) {
 				dr = _ausw.cData.Rows[row];
@@ -244,12 +245,16 @@ namespace Mibelix.Banco.Grids {
 					for (int col = 0; col < _dt.Columns.Count; col++) {
 						rd.Cells.Add(new clsCell(dr.Cells[col].ToString()));
 					}
-					children += AddChildren(rd.Children, row, lvl);
-					if (children > 0) {
-						row += children;
+					children++;
+					childs = AddChildren(rd.Children, row, lvl);
+					if (childs > 0) {
+						row += childs;
+						children += childs;
 						rd.IsExpanded = _bExpanded;
 					}
 					srce.Add(rd);
+				} else {
+					break;
 				}
 			}
 			return children;
