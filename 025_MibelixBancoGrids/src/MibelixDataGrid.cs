@@ -562,12 +562,13 @@ namespace Mibelix.Banco.Grids
          }
 
          // bAfterSorted is set in aGrid_Sorting. The sort WPF just applied is replaced by a
-         // descending sort on the clicked column plus "Auszug" descending as a tie-breaker, and
-         // the flag is reset so this happens once per click.
+         // sort on the clicked column in the chosen direction plus "Auszug" descending as a
+         // tie-breaker, and the flag is reset so this happens once per click.
          if (bAfterSorted)
          {
             mGrid.Items.SortDescriptions.Clear();
-            SortDescription sc = new SortDescription(mCol.SortMemberPath, ListSortDirection.Descending);
+            ListSortDirection sd = mbColSortAsc ? ListSortDirection.Ascending : ListSortDirection.Descending;
+            SortDescription sc = new SortDescription(mCol.SortMemberPath, sd);
             mGrid.Items.SortDescriptions.Add(sc);
             SortDescription sc2 = new SortDescription("Auszug", ListSortDirection.Descending);
             mGrid.Items.SortDescriptions.Add(sc2);
@@ -575,7 +576,7 @@ namespace Mibelix.Banco.Grids
             {
                gc.SortDirection = null;
             }
-            mCol.SortDirection = ListSortDirection.Descending;
+            mCol.SortDirection = sd;
             bAfterSorted = false;
          }
 
@@ -601,7 +602,7 @@ namespace Mibelix.Banco.Grids
          if (!mbCBCol && mKey != eModus.Depot.ToString())
             return;
 
-         DataGridTextColumn gc = sender as DataGridTextColumn;
+         DataGridColumn gc = sender as DataGridColumn;
 
          // The floating combo box is a separate control drawn over the grid, so its width is
          // copied from the column it covers.
@@ -1121,13 +1122,17 @@ namespace Mibelix.Banco.Grids
          mEditRow = mRow;
          mEditCol = aGrid.CurrentColumn.DisplayIndex;
 
-         // For saved evaluations and depot rows, rows whose RowData ID is below 1 are not edited
-         // and raise no before-edit event. The separate Depot branch below is never reached,
+         // For saved evaluations and depot rows, rows whose RowData ID is below 1 raise no
+         // before-edit event; rows without an ID (0) are not edited, while start evaluations
+         // (negative IDs) can be renamed. The separate Depot branch below is never reached,
          // because this condition already covers it.
          if (Modus == eModus.Ausw_Gespeichert || Modus == eModus.Depot)
          {
             if (GetRowData(mRow) < 1)
+            {
+               e.Cancel = GetRowData(mRow) == 0;
                return;
+            }
             mEditTextOld = GetText(mRow, aGrid.CurrentColumn.DisplayIndex);
          }
          else if (Modus == eModus.Depot)
@@ -1770,6 +1775,8 @@ namespace Mibelix.Banco.Grids
       /// </summary>
       private bool? GetMouseTargetRow(Visual theTarget, GetDDPosition position)
       {
+         if (theTarget == null)
+            return null;
          Rect rect = VisualTreeHelper.GetDescendantBounds(theTarget);
          Point point = position((IInputElement)theTarget);
          if (rect.Contains(point))
