@@ -510,10 +510,16 @@ namespace Mibelix.Banco.Grids
 
             if (bSumme)
             {
-                // Unlike the other row printers, this count includes Status, Legende and checkbox
-                // columns as long as they are visible.
+                // Like the other row printers, this count skips Status, Legende and checkbox
+                // columns.
                 foreach (DataGridColumn dgc in _mSorted)
                 {
+                    if (dgc.Header.ToString() == "Status")
+                        continue;
+                    if (dgc.Header.ToString() == "Legende")
+                        continue;
+                    if (dgc.ToString().IndexOf("CheckBoxColumn") > -1)
+                        continue;
                     if (dgc.Visibility == Visibility.Visible)
                     {
                         ColPlus += 1;
@@ -530,6 +536,12 @@ namespace Mibelix.Banco.Grids
                 ColPlus = 0;
                 foreach (DataGridColumn dgc in _mSorted)
                 {
+                    if (dgc.Header.ToString() == "Status")
+                        continue;
+                    if (dgc.Header.ToString() == "Legende")
+                        continue;
+                    if (dgc.ToString().IndexOf("CheckBoxColumn") > -1)
+                        continue;
                     if (dgc.Visibility == Visibility.Visible)
                     {
 // Für jede Spalte den String ermitteln
@@ -1166,7 +1178,7 @@ namespace Mibelix.Banco.Grids
                 {
 // Zeile vom Grid übertragen
                     TableRow tbRow = tb.Rows.Add();
-                    PrintUmsRow(ref tbRow, i, ref dSumme, Saldo);
+                    PrintUmsRow(ref tbRow, (mTable == null ? i : (mGrid.Items[i] as MibelixUmsatz).RowNumber), ref dSumme, Saldo);
                 }
             }
             else
@@ -1175,7 +1187,7 @@ namespace Mibelix.Banco.Grids
                 {
 // Zeile vom Grid übertragen
                     TableRow tbRow = tb.Rows.Add();
-                    PrintUmsRow(ref tbRow, i, ref dSumme, Saldo);
+                    PrintUmsRow(ref tbRow, (mTable == null ? i : (mGrid.Items[i] as MibelixUmsatz).RowNumber), ref dSumme, Saldo);
                 }
             }
             PrintUmsSums(ref tb, dSumme);
@@ -1426,6 +1438,9 @@ namespace Mibelix.Banco.Grids
                 bool bsonder = false;           // Für Sonderdruck, früher auch Zeilen, jetzt nur noch Spaltenweise.
                 int actrow = 0;
 
+                // Column 0 plus at least one data column per page, so c always advances.
+                if (ColsPerPage < 2)
+                    ColsPerPage = 2;
                 // ColsPerPage is limited to the data column count so the first table is not built
                 // wider than the data.
                 if (ColsPerPage > maxcol)
@@ -1799,14 +1814,14 @@ namespace Mibelix.Banco.Grids
                 if (Global.gModus == MibelixGridBase.eModus.Rechnungen)
                 {
                     RowDef r = mGrid.Items[row] as RowDef;
-                    if (mColFlags[col]== 1)
+                    if (mColFlags[_mSorted.IndexOf(dgc)]== 1)
                         rText = Procs.MibelixProcs.ConvHbci2DateString(t1.Text);
                     else
                         rText = t1.Text;
                 }
                 else
                 {
-                    if (mColFlags[col] == 1)
+                    if (mColFlags[_mSorted.IndexOf(dgc)] == 1)
                         rText = Procs.MibelixProcs.ConvHbci2DateString(t1.Text);
                     else
                         rText = t1.Text;
