@@ -1106,7 +1106,7 @@ namespace Mibelix.Banco.Grids
         {
             string sRow = mTable.Rows[row][mTable.Columns.Count - 2].ToString();
             DataGridRow dgr_c = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(row);
-            DataRowView cmbDRV = dgr_c.Item as DataRowView;
+            DataRowView cmbDRV = dgr_c != null ? dgr_c.Item as DataRowView : null;
             int iRow = 0;
             if (int.TryParse(sRow, out iRow)) return iRow - 1;
             else
@@ -1421,11 +1421,11 @@ namespace Mibelix.Banco.Grids
             if (mTable.DefaultView.ToTable().Columns[col].DataType == typeof(decimal))
             {
                 if (MibelixProcs.BetragWert(sText) != 0)
-                    mTable.DefaultView.ToTable().Rows[row][col] = sText;
-                else mTable.DefaultView.ToTable().Rows[row][col] = 0;
+                    mTable.DefaultView[row].Row[col] = sText;
+                else mTable.DefaultView[row].Row[col] = 0;
             }
             else
-                mTable.DefaultView.ToTable().Rows[row][col] = sText;
+                mTable.DefaultView[row].Row[col] = sText;
         }
 
 
@@ -1941,6 +1941,11 @@ namespace Mibelix.Banco.Grids
                 {
                     IList sel = mGrid.SelectedItems;
                     int row = 0;
+                    if (mGridTyp == eGridTyp.UmsGrid_Detail)
+                    {
+                        foreach (MibelixUmsatz ums in sel) ret.Add(ums.ID);
+                        return ret;
+                    }
                     int iData = (mbInit) ? mTable.Columns.Count - 1 : 0;
 
                     if (mGridTyp == eGridTyp.HierarchieGrid)
@@ -2367,7 +2372,7 @@ namespace Mibelix.Banco.Grids
         {
             get
             {
-                if (mGrid != null) return mGrid.HeadersVisibility == DataGridHeadersVisibility.None;
+                if (mGrid != null) return mGrid.HeadersVisibility != DataGridHeadersVisibility.None;
                 return true;
             }
             set
@@ -4550,7 +4555,7 @@ namespace Mibelix.Banco.Grids
                     if (sText.IndexOf(Text) > -1)
                     {
                         mSucheRow = row + 1;
-                        mSucheCol = col + 1;
+                        mSucheCol = 0;
                         mGrid.SelectedItem = ums;
                         mGrid.ScrollIntoView(ums);
                         DataGridRow dgr = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(row);
