@@ -440,6 +440,8 @@ namespace Mibelix.Banco.Grids
       CanUserSortColumns = false;
 
       GridTable gt = LoadColumns();
+      if (gt == null)
+        return;
 
       if (bNewItemSource)
       {
@@ -449,7 +451,6 @@ namespace Mibelix.Banco.Grids
         }
       }
 
-      // gt is read even when LoadColumns returned null, unlike in the mode-based Init.
       foreach (GridColumn column in gt.Columns)
       {
         mTable.Columns.Add(column.Name, typeof(String));
@@ -1026,6 +1027,23 @@ namespace Mibelix.Banco.Grids
             rdListSort = rdListTmp.OrderBy(si => decimal.Parse(si.Cells[index].cell)).ThenBy(si => decimal.Parse(si.Cells[index - 1].cell)).ToList();
           else
             rdListSort = rdListTmp.OrderByDescending(si => decimal.Parse(si.Cells[index].cell)).ThenByDescending(si => decimal.Parse(si.Cells[index-1].cell)).ToList();
+        }
+        else if (bNumeric)
+        {
+          try
+          {
+            if (mbColSortAsc)
+              rdListSort = rdListTmp.OrderBy(d => double.Parse(d.Cells[index].cell)).ToList();
+            else
+              rdListSort = rdListTmp.OrderByDescending(d => double.Parse(d.Cells[index].cell)).ToList();
+          }
+          catch
+          {
+            if (mbColSortAsc)
+              rdListSort = rdListTmp.OrderBy(si => si.Cells[index].cell).ToList();
+            else
+              rdListSort = rdListTmp.OrderByDescending(si => si.Cells[index].cell).ToList();
+          }
         }
         else
         {
