@@ -4559,7 +4559,8 @@ namespace Mibelix.Banco.Grids
                         mGrid.SelectedItem = ums;
                         mGrid.ScrollIntoView(ums);
                         DataGridRow dgr = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(row);
-                        dgr.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        if (dgr != null)
+                            dgr.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         return true;
                     }
                 }
@@ -4609,7 +4610,8 @@ namespace Mibelix.Banco.Grids
                         mGrid.SelectedItem = item;
                         mGrid.ScrollIntoView(item);
                         DataGridRow dgr = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(row);
-                        dgr.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                        if (dgr != null)
+                            dgr.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                         return true;
                     }
                 }
@@ -4632,7 +4634,8 @@ namespace Mibelix.Banco.Grids
                                 mGrid.SelectedItem = item;
                                 mGrid.ScrollIntoView(item);
                                 DataGridRow dgr = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(row);
-                                dgr.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                                if (dgr != null)
+                                    dgr.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                                 return true;
                             }
                         }

@@ -384,7 +384,7 @@ namespace Mibelix.Banco.Grids
 
                 _konten.Clear();
 
-                // While a column sort is active, mKontoliste has already been ordered by
+                // During SortHandler's rebuild, mKontoliste has already been ordered by
                 // SortHandler (group first), so it is not re-sorted by group here.
                 if (!_mSorting)
                     if (bGruppeNeu)
@@ -733,7 +733,7 @@ namespace Mibelix.Banco.Grids
         /// <summary>
         /// Toggles direction from the column's current state, but sorts the source list rather than
         /// the view, always by group first so subtotal rows stay correct, and then rebuilds via
-        /// AddKonten. e.Handled is not set, so DataGrid may also sort its view.
+        /// AddKonten. e.Handled is set, so DataGrid does not also sort its view.
         /// </summary>
         private void SortHandler(object sender, DataGridSortingEventArgs e)
         {
@@ -775,7 +775,7 @@ namespace Mibelix.Banco.Grids
             {
                 if (direction == ListSortDirection.Ascending)
                 {
-                    List<KontoDaten> list = mKontoliste.OrderBy(si => si.Gruppe).ThenBy(si => si.Saldo).ToList();
+                    List<KontoDaten> list = mKontoliste.OrderBy(si => si.Gruppe).ThenBy(si => MibelixProcs.BetragWert(si.Saldo)).ToList();
                     mKontoliste = list;
                 }
                 else
@@ -787,8 +787,11 @@ namespace Mibelix.Banco.Grids
                     mKontoliste = list;
                 }
             }
+            e.Column.SortDirection = direction;
+            e.Handled = true;
             _mSorting = true;
             AddKonten();
+            _mSorting = false;
             aGrid.Items.Refresh();
         }
         /// <summary>
@@ -1325,7 +1328,8 @@ namespace Mibelix.Banco.Grids
                     mGrid.ScrollIntoView(item);
                     // The container may be null if the row is not yet realised after scrolling.
                     DataGridRow row = (DataGridRow)mGrid.ItemContainerGenerator.ContainerFromIndex(i);
-                    row.MoveFocus(new System.Windows.Input.TraversalRequest(System.Windows.Input.FocusNavigationDirection.Next));
+                    if (row != null)
+                        row.MoveFocus(new System.Windows.Input.TraversalRequest(System.Windows.Input.FocusNavigationDirection.Next));
                     return true;
                 }
             }
