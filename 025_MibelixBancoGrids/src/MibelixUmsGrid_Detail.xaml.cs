@@ -1403,7 +1403,7 @@ namespace Mibelix.Banco.Grids {
                 // The previous main recordset is closed and replaced, except during a search,
                 // where the caller owns mRS.
                 if (mRS != null) mRS.Close();
-                mRS = rs;
+                mRS = new RecordSet(mSQLUms, mDB);
             }
             Global.gEinnahmen = 0d;
             Global.gAusgaben = 0d;
@@ -2003,8 +2003,17 @@ namespace Mibelix.Banco.Grids {
                             if (ums.KatName.ToUpper().Contains(mSuche.Text))
                                 bFound = true;
                             if ((ums.EditStatus & 2) == 2) {
-                                if ("(SPLITBUCHUNG)".Contains(mSuche.Text))
+                                if ("(SPLITBUCHUNG)".Contains(mSuche.Text)) {
+                                    ums.RowNumber = newRowNumber++;
+                                    if (bSaldo) {
+                                        if (ums.Betrag < 0)
+                                            Global.gAusgaben += ums.Betrag;
+                                        else
+                                            Global.gEinnahmen += ums.Betrag;
+                                    }
+                                    _umsaetze.Add(ums);
                                     return true;//immer anzeigen
+                                }
                             }
                         }
                         break;
@@ -3527,8 +3536,10 @@ namespace Mibelix.Banco.Grids {
                             int BuchungsID = ums.UmbID;
                             ums.UmbID = 0;
                             mDB.Execute("Update Umsätze set UmbID = 0 where ID = " + ums.ID.ToString());
-                            mRS.SetLong("UmbID", 0);
-                            mRS.Update();
+                            if (!mbSuche) {
+                                mRS.SetLong("UmbID", 0);
+                                mRS.Update();
+                            }
                             using (RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE ID = " + BuchungsID.ToString(), mRS.Conn)) {
                                 rs.MoveFirst();
                                 if (!rs.EOF) {
@@ -3557,8 +3568,10 @@ namespace Mibelix.Banco.Grids {
                     if (ums.UmbID != 0) {
                         ums.UmbID = 0;
                         mDB.Execute("Update Umsätze set UmbID = 0 where ID = " + ums.ID.ToString());
-                        mRS.SetLong("UmbID", 0);
-                        mRS.Update();
+                        if (!mbSuche) {
+                            mRS.SetLong("UmbID", 0);
+                            mRS.Update();
+                        }
                         MessageBox.Show("Die gegenbuchung wurde gelöscht", "Gegenbuchung löschen");
                     }
                 }
