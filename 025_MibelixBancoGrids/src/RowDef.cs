@@ -150,9 +150,9 @@ namespace Mibelix.Banco.Grids {
 				} else {
 					if (_isExpanded != value) {
 						_isExpanded = value;
-						if (_isExpanded.Value) {
+						if (_isExpanded == true) {
 							if (RowExpanding != null) RowExpanding(this);
-						} else {
+						} else if (_isExpanded == false) {
 							if (RowCollapsing != null) RowCollapsing(this);
 						}
 					}
