@@ -146,9 +146,11 @@ namespace Mibelix.Banco.Grids
 
       private void grdKonten_PreviewMouseUp(object sender, MouseButtonEventArgs e)
       {
-         // A mouse-up anywhere on the selected row flips its box; SelectedIndex is -1 when no row
+         // A mouse-up on a grid row flips the selected row's box; SelectedIndex is -1 when no row
          // is selected.
-         if (this.grdKonten.SelectedIndex > -1)
+         DependencyObject src = e.OriginalSource as DependencyObject;
+         DataGridRow row = src == null ? null : ItemsControl.ContainerFromElement(this.grdKonten, src) as DataGridRow;
+         if (row != null && this.grdKonten.SelectedIndex > -1)
          {
             clsKto KD = (clsKto)this.grdKonten.Items[this.grdKonten.SelectedIndex];
             KD.isChecked = !KD.isChecked;
