@@ -78,6 +78,7 @@ namespace Mibelix.Banco.Grids
                case Key.F3:
                case Key.F:
                   btnSuche_Click(null, null);
+                  e.Handled = true;
                   break;
             }
          }
