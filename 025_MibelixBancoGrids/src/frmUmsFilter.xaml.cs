@@ -25,6 +25,8 @@ namespace Mibelix.Banco.Grids
         public frmUmsFilter()
         {
             InitializeComponent();
+            mSuche = new MibelixUmsSuche();
+            mKontoliste = new List<KontoDaten>();
             Init();
         }
 
@@ -229,11 +231,11 @@ namespace Mibelix.Banco.Grids
                     else if (mSuche.optBereich == 1)
                     {
                         // Requires a date in the picker, since .Value throws on null. For example,
-                        // 15 March gives Von 1 March and Bis 15 April minus 15 days, which is 31
+                        // 15 March gives Von 1 March and Bis 1 April minus one day, which is 31
                         // March.
                         DateTime von = dtMonth.SelectedDate.Value;
                         mSuche.Von = new DateTime(von.Year, von.Month, 1);
-                        mSuche.Bis = von.AddMonths(1).AddDays(-von.Day);
+                        mSuche.Bis = mSuche.Von.AddMonths(1).AddDays(-1);
                     }
                     else if (mSuche.optBereich == 2)
                     {
@@ -331,7 +333,7 @@ namespace Mibelix.Banco.Grids
             }
             else
             {
-                cm.Items.Add(AddMenuItem("rote Markierung", "mark_1", color: 13153286));
+                cm.Items.Add(AddMenuItem("blaue Markierung", "mark_1", color: 13153286));
                 cm.Items.Add(AddMenuItem("rote Markierung", "mark_4", color: 3158271));
                 cm.Items.Add(AddMenuItem("grüne Markierung", "mark_5", color: 2413604));
                 cm.Items.Add(AddMenuItem("gelbe Markierung", "mark_6", color: 4253182));
@@ -458,7 +460,7 @@ namespace Mibelix.Banco.Grids
 
         private void dtMonth_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mSuche != null && mbLoaded)
+            if (mSuche != null && mbLoaded && dtMonth.SelectedDate.HasValue)
             {
                 // Mirrors the month into the from–to pickers as its first and last day. Their
                 // handlers then update mSuche.Von and Bis.
@@ -470,7 +472,7 @@ namespace Mibelix.Banco.Grids
 
         private void dtDay_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mSuche != null && mbLoaded)
+            if (mSuche != null && mbLoaded && dtDay.SelectedDate.HasValue)
             {
                 mSuche.Von = dtDay.SelectedDate.Value;
                 mSuche.Bis = mSuche.Von;
@@ -479,13 +481,13 @@ namespace Mibelix.Banco.Grids
 
         private void dtVon_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mSuche != null && mbLoaded)
+            if (mSuche != null && mbLoaded && dtVon.SelectedDate.HasValue)
                 mSuche.Von = dtVon.SelectedDate.Value;
         }
 
         private void dtBis_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (mSuche != null && mbLoaded)
+            if (mSuche != null && mbLoaded && dtBis.SelectedDate.HasValue)
                 mSuche.Bis = dtBis.SelectedDate.Value;
         }
 
