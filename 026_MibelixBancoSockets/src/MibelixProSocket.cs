@@ -325,10 +325,6 @@ namespace Mibelix.Banco.Sockets
                     m_wc.CancelAsync();
                 }
             }
-            else
-            {
-                m_wc.CancelAsync();
-            }
         }
 
         private void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -734,6 +730,7 @@ namespace Mibelix.Banco.Sockets
 
                 if (bytesRead == 0)
                 {
+                    Disconnect();
                     return;
                 }
 
