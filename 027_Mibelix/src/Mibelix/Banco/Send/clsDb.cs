@@ -562,6 +562,7 @@ namespace Mibelix.Banco.Send
                         , MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No) == MessageBoxResult.Yes)
                     {
                         Modus = DateiModus;
+                        Global.Hb.User.SecModus = Modus;
                         rsBank.SetLong("Sicherheitsmodus", (int)Modus);
                         rsBank.Update();
                         return true;
