@@ -59,6 +59,7 @@ namespace Mibelix.Banco.Send
                 do
                 {
                     Global.LastErrorCode = 0;
+                    Global.Hb.User.LetPin = true;
                     Log.Out("--- Erst-Einrichtung ---");
                     Global.Connected = true;
                     if (Global.Hb.User.SecModus == HbSecModus.HB_HBCI_PIN_TAN)
@@ -170,19 +171,9 @@ namespace Mibelix.Banco.Send
                                    + "Es wurde automatisch folgendes TAN-Verfahren gewählt:" + Global.Hb.User.TANVerfahren + System.Environment.NewLine
                                    + "Der Online-Vorgang wird nun erneut durchgeführt.", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                 {
-                    if (Global.Hb.Sync(0))
-                    {
-                        clsParams.HbCheckParamUpdate(Global.BankId, true);
-                        Log.Out("Sendevorgang erfolgreich beendet");
-                        isOk = true;
-                    }
-                    else
-                    {
-                        // Only the general error message is shown, unless FalscheDaten already
-                        // handled the flagged element.
-                        if (!FalscheDaten(mFalschElement))
-                            Global.Hb.Fehler.Show("Fehler bei der Synchronisierung:");
-                    }
+                    // The whole chain is run again: sync, TAN method, optional PIN change and
+                    // fetching the account list.
+                    isOk = HbciFirstInitPinTan();
                 }
             }
             else
