@@ -834,7 +834,11 @@ namespace Mibelix.Banco.Send
                     case 4:
                     case 5:
                     case 6:
+                    case 7:
+                    case 8:
                     case 9:
+                    case 10:
+                    case 11:
                     case 12:
                         time = time.AddMonths(iTurnus);
                         break;
