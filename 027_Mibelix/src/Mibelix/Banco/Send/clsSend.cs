@@ -126,9 +126,11 @@ namespace Mibelix.Banco.Send
                         }
                         else
                         { //HBCI/EBICS-Konto           
-                            // bMultiMedium is reassigned by every call. It is true only when the
-                            // group just created has more than one security medium.
-                            AddBankToSend(konto, iAnzAuftr, dZahl, dLast, out bMultiMedium, bNurAbrufe);
+                            // bMultiMedium collects the result of every call. It becomes true once
+                            // any group created has more than one security medium.
+                            bool bMultiMed;
+                            AddBankToSend(konto, iAnzAuftr, dZahl, dLast, out bMultiMed, bNurAbrufe);
+                            bMultiMedium |= bMultiMed;
                         }
                         if (sendBank != null)
                         {
@@ -369,7 +371,7 @@ namespace Mibelix.Banco.Send
             for (int j = 0; j < Global.BankSend.Count; j++)
             {
                 sendBank = Global.BankSend.Items[j];
-                if (sendBank.BankID == konto.BankID  &&  sendBank.Modus == HbSecModus.SEC_SSC)
+                if (sendBank.BankID == -konto.KontoID  &&  sendBank.Modus == HbSecModus.SEC_SSC)
                 {
                     bFound = true;
                     break;
