@@ -1557,7 +1557,7 @@ namespace Mibelix.Banco.Send
 			{
 				// The version string loses its dots before comparing. For example, "3.0" becomes
 				// 300.
-				int hbciver = MibelixProcs.StringToInt(version.Replace(".", ""));
+				int hbciver = MibelixProcs.StringToInt(version.Replace(".", "").PadRight(3, '0'));
 				if ((url == Bank.URL) && (hbciver <= Bank.HBCIVersion))
 				{
 					MessageBox.Show(one + "Ihre Zugangs-Daten sind aktuell. Bitte prüfen Sie Ihre" +
