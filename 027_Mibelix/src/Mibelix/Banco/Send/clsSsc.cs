@@ -117,6 +117,7 @@ namespace Mibelix.Banco.Send
                 while (!rsAuftr.EOF)
                 {
                     bSend = true;
+                    bDelete = false;
                     satz++;
                     string sKennung = rsAuftr.GetValue("Kennung");
                     // Statement requests carry the date range; it is kept in DatumVon/DatumBis so
@@ -150,8 +151,8 @@ namespace Mibelix.Banco.Send
                         {
                             Log.Add("SSCSend: DKKKS/HKSAL löschen");
                             rsAuftr.Delete(true);
-                            // After Delete the cursor is not advanced; once bDelete is set it
-                            // stays set, so MoveNext is skipped for every later record too.
+                            // After Delete the cursor is not advanced; bDelete is reset for each
+                            // record, so MoveNext is skipped only for this one.
                             bDelete = true;
                         }
                     }
