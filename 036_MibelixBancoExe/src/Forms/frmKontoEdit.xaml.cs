@@ -405,7 +405,7 @@ namespace Mibelix.Banco.Exe.Forms
                 // XML über HKKAZ abfragen?
                 if (tabAbfrage.chkCamt.IsChecked.Value)
                 { // ja --> delete 16. bit
-                    j = j & 65519;
+                    j = j & ~16;
                 }
                 else
                 { // nein --> set 16. bit

@@ -1215,7 +1215,7 @@ namespace Mibelix.Banco.Exe.Tabs
                         else
                         {
                             //  auf 64-Bit zurücksetzen
-                            iFlags = iFlags & (0xFFFF & ~((int)Flags.BenutzerKIDBankWert));
+                            iFlags = iFlags & ~((int)Flags.BenutzerKIDBankWert);
                         }
                         rs.SetLong("Flags", iFlags);
                         rs.Update();

@@ -77,9 +77,9 @@ namespace Mibelix.Banco.Send
 				{
 					if (clsDb.SucheBankByID(Global.BankId, rs))
 					{
-						// The mask also drops every bit above the lowest 16, so a Flags value of
-						// 0x10000 becomes 0.
-						rs.SetLong("Flags", rs.GetLong("Flags") & (0xFFFF & ~ (long) eBankflags.NoKontoUpdate));
+						// The mask clears only the NoKontoUpdate bit and keeps every other bit of
+						// Flags.
+						rs.SetLong("Flags", rs.GetLong("Flags") & ~ (long) eBankflags.NoKontoUpdate);
 						rs.Update();
 						rs.Close();
 					} //if
