@@ -76,8 +76,8 @@ namespace Mibelix.Banco.Send
 		} //cmdSync_Click
 		
 		/// <summary>
-		/// Fills one grid row per medium across all answers of Request[1]. The medium class is
-		/// always read from the first answer at index n1, the other fields from answer dx.
+		/// Fills one grid row per medium across all answers of Request[1]. The medium class and
+		/// the other fields are read from answer dx at index n1.
 		/// </summary>
 		private void zeigeDaten()
 		{
@@ -118,7 +118,7 @@ namespace Mibelix.Banco.Send
 					while (n1 < 20)
 					{
 						// TAN-Medium-Klasse
-							n = 1;
+							n = dx;
 							segment = request.get_Antwort(ref n);
 							strTyp = segment.get_ValueMulti("TANMediumListe", "TANMediumKlasse", n1, 0);
 							if (string.IsNullOrEmpty(strTyp)) break;
