@@ -143,6 +143,7 @@ namespace Mibelix.Banco.Send
 				// choice.
 				spBez.Visibility = Visibility.Hidden;
 				cmdAbruf.Visibility = Visibility.Hidden;
+				mSelectedVerfahren = "";
 				int rbNr = Mibelix.Banco.Procs.MibelixProcs.StringToInt(rbTag);
 				// Numbers below 900 are not recorded, so OK keeps asking for a choice.
 				if (rbNr >= 900)
