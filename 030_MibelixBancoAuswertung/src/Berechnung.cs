@@ -577,7 +577,7 @@ namespace Mibelix.Banco.Auswertung {
 							// wider filter, so MovePrevious reaches the booking before the range.
 							Global.rsUms.Find("ID", sID);
 							Global.rsUms.MovePrevious();
-							if (Global.rsUms.GetValue("SaldoVor") == "") dVon = 0; else dVon = MibelixProcs.BetragWert(Global.rsUms.GetValue("SaldoNach")) * dumrechnungsKurs;
+							if (Global.rsUms.GetValue("SaldoNach") == "") dVon = 0; else dVon = MibelixProcs.BetragWert(Global.rsUms.GetValue("SaldoNach")) * dumrechnungsKurs;
 						} else {
 							// If the account's first booking lies after vonStart, the account had
 							// no balance at the range start, so the start value is 0.
@@ -585,11 +585,11 @@ namespace Mibelix.Banco.Auswertung {
 							if (dFirstUmsatzDate > vonStart) dVon = 0; else dVon = MibelixProcs.BetragWert(Global.rsUms.GetValue("SaldoVor")) * dumrechnungsKurs;
 						}
 						bNext = true;
-						iCol = 0;
+						iCol = 1;
 						while (bNext) {
 							if (Global.Cancel) return DoCancel();
 							SetProgress(iCur * 100 / iTotal, "Ergebnis berechnen");
-							if (iKtoInd < 1) rowKtoHead.Add(new AuswDataCell(iCol++, Global.Zeitabschnitt(von, iInterval), 0, false, true));
+							if (iKtoInd < 1) rowKtoHead.Add(new AuswDataCell(iCol, Global.Zeitabschnitt(von, iInterval), 0, false, true));
 							sFilter = "KontoID = " + iKnt.ToString() + " AND Buchungsdatum >= " + MibelixProcs.ConvDate2Hbci(von) +
 								" AND Buchungsdatum <= " + MibelixProcs.ConvDate2Hbci(bis);
 							Global.rsUms.Filter(sFilter);
@@ -652,7 +652,7 @@ namespace Mibelix.Banco.Auswertung {
 						while (bNext) {
 							if (Global.Cancel) return DoCancel();
 							SetProgress(iCur++ * 100 / iTotal, "Ergebnis berechnen");
-							if (iKtoInd < 1) rowKtoHead.Add(new AuswDataCell(iCol++, Global.Zeitabschnitt(von, iInterval), 0, false, true));
+							if (iKtoInd < 1) rowKtoHead.Add(new AuswDataCell(iCol, Global.Zeitabschnitt(von, iInterval), 0, false, true));
 							// The same rounded balance fills every period of this account.
 							AuswDataCell cell = new AuswDataCell(iCol++, "", Math.Round(dVon, 2), true, false, "", iKnt);
 							cell.SQL = sSQL + sFilter;
@@ -1075,17 +1075,14 @@ namespace Mibelix.Banco.Auswertung {
 				if (Global.rsUms != null && Global.rsUms.State() > 0) Global.rsUms.Close();
 				Global.rsUms = new Db.RecordSet(sSQL[iCol], Global.gDB);
 				Global.rsUms.MoveFirst();
-				// The first record decides the source: normal bookings, or the split records if
-				// that record has EditStatus bit 2.
+				// Normal bookings are read first, then the split records. Records with EditStatus
+				// bit 2 are skipped in SetEmpfValues.
 				if (!Global.rsUms.EOF) {
-					if ((Global.rsUms.GetLong("Editstatus") & 2) != 2) {
-						SetEmpfValues(Global.rsUms, iCol, EmpfWerte, bEmpfUms, sEmpfFilter);
-					} else {
-						if (Global.rsZus != null && Global.rsZus.State() > 0) Global.rsZus.Close();
-						Global.rsZus = new Db.RecordSet(sSQLZus[iCol], Global.gDB);
-						SetEmpfValues(Global.rsZus, iCol, EmpfWerte, bEmpfUms, sEmpfFilter);
-					}
+					SetEmpfValues(Global.rsUms, iCol, EmpfWerte, bEmpfUms, sEmpfFilter);
 				}
+				if (Global.rsZus != null && Global.rsZus.State() > 0) Global.rsZus.Close();
+				Global.rsZus = new Db.RecordSet(sSQLZus[iCol], Global.gDB);
+				SetEmpfValues(Global.rsZus, iCol, EmpfWerte, bEmpfUms, sEmpfFilter);
 
 				iCol++;
 				if (++iCount >= iIntervals) break;
@@ -1202,6 +1199,10 @@ namespace Mibelix.Banco.Auswertung {
 			string sUmsUp;
 
 			while (!rs.EOF) {
+				if ((rs.GetLong("EditStatus") & 2) == 2) {
+					rs.MoveNext();
+					continue;
+				}
 				dUmsatz = MibelixProcs.BetragWert(rs.GetValue("Betrag"));
 				sUms = rs.GetValue("Name").Replace("\t", " ");
 				sUmsUp = sUms.ToUpper();
@@ -1511,13 +1512,13 @@ namespace Mibelix.Banco.Auswertung {
 					if (dayOfWeek == firstDayOfWeek) von = bis.AddDays(-6);
 					else {
 						while (dayOfWeek != firstDayOfWeek) {
-							datLast = von.AddDays(datumLast--);
+							datLast = bis.AddDays(datumLast--);
 							dayOfWeek = calendar.GetDayOfWeek(datLast);
 							// The backward search is bounded to about one week.
 							if (datumLast < -7) break;
 						}
+						von = datLast;
 					}
-					von = datLast;
 					break;
 				default: // quartals
 					switch (bis.Month) {
