@@ -411,7 +411,7 @@ namespace Mibelix.Banco.Auswertung
             if (Global.gModus == Global.eModus.ChangeStart || Global.gModus == Global.eModus.Change)
             {
                 z.dtVon.DisplayDateStart = Global.GetFirstDateForKonto(Global.gAusw.KontoID);
-                z.dtBis.DisplayDateStart = z.dtVon.DisplayDate;
+                z.dtBis.DisplayDateStart = z.dtVon.DisplayDateStart;
             }
             else
             {
