@@ -269,7 +269,7 @@ static bool RenewStartAuswertung(string sData, string sSQL, string sKey, DateTim
 		if(Global.gAusw.Variante==Global.eVariante.KategorieVergleich)
 			aLetzteBerechnung = arg[arg.Count() - 4].Trim();
 		if (aLetzteBerechnung == "Durchschnitt" || aLetzteBerechnung=="Summe")
-			aLetzteBerechnung = arg[arg.Count() - 3].Trim();
+			aLetzteBerechnung = arg[arg.Count() - (Global.gAusw.Variante == Global.eVariante.KategorieVergleich ? 5 : 3)].Trim();
 		int iLastRow = -1;
 		foreach (string a in arg)
 		{
@@ -534,7 +534,7 @@ static bool RenewStartAuswertung(string sData, string sSQL, string sKey, DateTim
 				// This gives the first of the month eleven months back. For example, today
 				// 2024-03-15 gives 2023-04-01, so the range covers twelve calendar months
 				// including the current one.
-				dVon = dBis.AddMonths(-iMonthsData + 1).AddDays(-dBis.Day + 1);
+				dVon = new DateTime(dBis.Year, dBis.Month, 1).AddMonths(-iMonthsData + 1);
 				Global.gAusw.dVon = dVon;
 				Global.gAusw.dBis = dBis;
 				Global.gAusw.Bereich = "letzte 12 Monate";
