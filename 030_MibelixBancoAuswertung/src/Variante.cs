@@ -109,6 +109,8 @@ namespace Mibelix.Banco.Auswertung
                 Global.gfrmAusw.vo.chkNoSaldo.Visibility = eV == Global.eVariante.KategorieVergleich ? Visibility.Visible : Visibility.Hidden;
             }
 
+            if (Global.gfrmAusw == null) return;
+
             if (eV == Global.eVariante.Kontostand)
             {
                 Global.gfrmAusw.k.FillKontoGrid();
