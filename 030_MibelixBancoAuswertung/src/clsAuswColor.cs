@@ -187,7 +187,7 @@ namespace Mibelix.Banco.Auswertung
                 }
             }
             Color cp = new();
-            cp = Color.FromArgb(iBlue, iGreen, iRed);
+            cp = Color.FromArgb(iRed, iGreen, iBlue);
             return cp;
         }
         /// <summary>
