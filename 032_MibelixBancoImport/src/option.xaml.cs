@@ -240,6 +240,7 @@ namespace Mibelix.Banco.Import
                     dtAm.SelectedDate = dDate;
                     if (sLasTyp != "")
                     {
+                        rbLas.IsChecked = true;
                         rbLas_Click(null, null);
                         // Maps the SEPA debit type to a combo index: COR1 → 2, B2B → 1, anything
                         // else → 0 (Basis).
