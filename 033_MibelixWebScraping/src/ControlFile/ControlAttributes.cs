@@ -52,6 +52,7 @@ namespace Mibelix.WebScraping.ControlFile
 			// Without this return, ReadNode on an empty element would consume following content.
 			if (reader.IsEmptyElement)	// do nothing
 			{
+				reader.Read();
 				return;
 			}
 
@@ -75,9 +76,8 @@ namespace Mibelix.WebScraping.ControlFile
 		{
 			foreach (var kvp in this)
 			{
-				// Written as XML attributes, although ReadXml reads child elements, so output is
-				// not read back in the same shape.
-				writer.WriteAttributeString(kvp.Key, kvp.Value.Value);
+				// Written as child elements, matching the shape ReadXml reads back.
+				writer.WriteElementString(kvp.Key, kvp.Value.Value);
 			}
 		}
 
