@@ -134,11 +134,11 @@ namespace Mibelix.WebScraping.Scraping
 				{
 					result = m.Groups["amount"].Value;
 
-					// Tests the whole text, not the match, so any "verbraucht" on the page negates
-					// the amount. A match that already has a sign becomes e.g. "--5,00 EUR".
-					if (str.ContainsIgnoreCase("verbraucht"))
+					// An amount matched right after "verbraucht" is negated unless it already
+					// carries a minus sign.
+					if (m.Value.ContainsIgnoreCase("verbraucht") && !result.StartsWith("-"))
 					{
-						result = "-" + result;
+						result = "-" + result.TrimStart('+');
 
 					}
 					
@@ -510,9 +510,8 @@ namespace Mibelix.WebScraping.Scraping
 
 		private HtmlNode? GetTableHeaderRow(HtmlNode table)
 		{
-			// The path starts with "//", so this searches the whole document, not only the given
-			// table.
-			var result = table.SelectSingleNode("//thead/tr");
+			// Searches only the header section of the given table.
+			var result = table.SelectSingleNode("./thead/tr");
 			return result;
 		}
 
