@@ -35,9 +35,8 @@ namespace Mibelix.WebScraping.Scraping
 
 		public static string GetScript_SetInputValue(string xpath, string propertyName, string value)
 		{
-			// Only the value is JavaScript-encoded. The xpath and property name go in as they are,
-			// so a single quote in them ends the string literal.
-			var result = $"setInputValue('{xpath}', '{propertyName}', '{HttpUtility.JavaScriptStringEncode(value)}'); ";
+			// The xpath, property name and value are JavaScript-encoded.
+			var result = $"setInputValue('{HttpUtility.JavaScriptStringEncode(xpath)}', '{HttpUtility.JavaScriptStringEncode(propertyName)}', '{HttpUtility.JavaScriptStringEncode(value)}'); ";
 
 			return result;
 		}
@@ -51,7 +50,7 @@ namespace Mibelix.WebScraping.Scraping
 		{
 			// The value is emitted as a bare JS boolean, not a string, to the same setInputValue
 			// function.
-			var result = $"setInputValue('{xpath}', '{propertyName}', {value.ToString().ToLower()}); ";
+			var result = $"setInputValue('{HttpUtility.JavaScriptStringEncode(xpath)}', '{HttpUtility.JavaScriptStringEncode(propertyName)}', {value.ToString().ToLower()}); ";
 
 			return result;
 		}
@@ -75,21 +74,21 @@ namespace Mibelix.WebScraping.Scraping
 				value = Regex.Replace(value, pattern, "*");
 			}
 
-			var result = $"setSelectValue('{xpath}', '{propertyName}', '{HttpUtility.JavaScriptStringEncode(value)}'); ";
+			var result = $"setSelectValue('{HttpUtility.JavaScriptStringEncode(xpath)}', '{HttpUtility.JavaScriptStringEncode(propertyName)}', '{HttpUtility.JavaScriptStringEncode(value)}'); ";
 
 			return result;
 		}
 
 		public static string GetScript_SetClick(string xpath)
 		{
-			var result = $"setClick('{xpath}'); ";
+			var result = $"setClick('{HttpUtility.JavaScriptStringEncode(xpath)}'); ";
 
 			return result;
 		}
 
 		public static string GetScript_NavigateFromLinkUrl(string elementXpath)
 		{
-			var result = $"navigateFromLinkUrl('{elementXpath}'); ";
+			var result = $"navigateFromLinkUrl('{HttpUtility.JavaScriptStringEncode(elementXpath)}'); ";
 
 			return result;
 		}
