@@ -13,6 +13,7 @@ namespace Mibelix.Banco.Login
   public partial class UserDat : EvriVanPage
   {
     private int mUserID = 0;
+    private bool mDbOk = false;
 
     public UserDat()
     {
@@ -99,7 +100,7 @@ namespace Mibelix.Banco.Login
         File.Delete(txtDb.Text);
       }
       this.NeueDatenbank();
-      return true;
+      return this.mDbOk;
     }
 
     private void txtUserPwd_PasswordChanged(object sender, RoutedEventArgs e)
@@ -109,6 +110,7 @@ namespace Mibelix.Banco.Login
     private void NeueDatenbank()
     {
       // AppFolderPath is joined without a separator, so the setting has to end with one.
+      this.mDbOk=false;
       var dbEmpty=MibelixOption.GetSetting(MibelixOption.mibelixSettings.AppFolderPath)+"HbLeer.new";
       if(!File.Exists(dbEmpty))
       {
@@ -121,6 +123,7 @@ namespace Mibelix.Banco.Login
       if(Procs.ChangePassword(txtDb.Text, txtPwd.Password, chkPwdReset.IsChecked.Value, txtUser.Text))
       {
         Procs.AddUser(this.mUserID, txtUser.Text.Trim(), txtDb.Text, txtOpt.Text);
+        this.mDbOk=true;
       }
     }
     private void cmdDb_Click(object sender, RoutedEventArgs e)
