@@ -121,10 +121,11 @@ namespace Mibelix.Banco.Exe.DemoDaten
                 // GläubigerID and Freistell each take the next value in that order.
                 datenID = clsDb.FindLastID("Daten");
 
-                Pr.Text = "Auswertungen erzeugen";
-                // Runs before GiroKonto adds its row to rsKonten, and reads the Konten table
-                // through its own record set.
-                SaveDemoAuswertung(KontoID, ref datenID);
+                // The two report rows keep the next two datenID values, but are written once the
+                // account rows exist.
+                Int32 AuswDatenID = datenID;
+                Int32 AuswKontoID = KontoID;
+                datenID += 2;
 
                 Pr.Text = "KIM erzeugen";
                 KIM(BankID, ref datenID);
@@ -179,6 +180,11 @@ namespace Mibelix.Banco.Exe.DemoDaten
 
                 rsKonten.Update();
                 rsKonten.Close();
+
+                Pr.Text = "Auswertungen erzeugen";
+                // Runs after rsKonten has written the account rows, and reads the Konten table
+                // through its own record set.
+                SaveDemoAuswertung(AuswKontoID, ref AuswDatenID);
 
                 rsUms.Update();
                 rsUms.Close();
