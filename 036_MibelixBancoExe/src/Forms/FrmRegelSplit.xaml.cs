@@ -97,6 +97,7 @@ namespace Mibelix.Banco.Exe.Forms {
             sSel += "EditStatus <> 0 order by BuchungsID";
             // Only the first row whose BuchungsID matches is remembered. A hit clears bSuch, so
             // later rows are not compared.
+            mBuchRow = -1;
             bool bSuch = !string.IsNullOrEmpty(mBuchungsID);
             using (RecordSet rsUms = new RecordSet(sSel, User.Db)){
                 grdDaten.Init(MibelixGridBase.eModus.Split_Ums);
