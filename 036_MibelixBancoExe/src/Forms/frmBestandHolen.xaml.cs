@@ -114,8 +114,8 @@ namespace Mibelix.Banco.Exe.Forms
                         // end date shown then falls back to today.
                         if (rs.GetValue("DatumVon") == "")
                         {
-                            optAlle.IsChecked = true;
                             dtpBis.SelectedDate = DateTime.Today;
+                            optAlle.IsChecked = true;
                         }
                         else
                         {
@@ -289,8 +289,7 @@ namespace Mibelix.Banco.Exe.Forms
             // Das Datum auf Gültigkeit prüfen
             if (Modus == eModus.Ums)
             {
-                // Only the explicit from/to choice uses both pickers; an empty picker skips this
-                // check.
+                // Only the explicit from/to choice uses both pickers; both must hold a date.
                 if (optVonBis.IsChecked.Value)
                 {
                     if (dtpVon.SelectedDate.HasValue && dtpBis.SelectedDate.HasValue)
@@ -302,6 +301,12 @@ namespace Mibelix.Banco.Exe.Forms
                                         "Sie dies.", "Datum ungültig");
                             return;
                         }
+                    }
+                    else
+                    {
+                        System.Windows.MessageBox.Show("Bitte geben Sie ein Datum bei 'von' " +
+                                    "und bei 'bis' an.", "Datum ungültig");
+                        return;
                     }
                 }
             }
