@@ -99,7 +99,7 @@ namespace Mibelix.Banco.Exe.Forms
 			case 2:
 				this.EnableAnpassung(true);
 				num2 = 3;
-				num3 = 4;
+				num3 = 3;
 				break;
 			case 3:
 				this.EnableAnpassung(true);
