@@ -59,6 +59,7 @@ namespace Mibelix.Banco.Exe.Forms
 				s = MibelixOption.MsgBox("Möchten Sie die markierten Farben löschen?", "Löschen", MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
 				if (s == MessageBoxResult.Yes)
 				{
+					SaveFarben();
 					for (i = 0; i < m; i++)
 					{
 						f = lstFarben.SelectedItems[i] as MibelixFarbe;
@@ -118,6 +119,7 @@ namespace Mibelix.Banco.Exe.Forms
 				r.SetValue("Name", f.FarbName);
 				r.Update();
 				r.Close();
+				SaveFarben();
 				
 				LeseFarben();
 				zeigeFarben();
@@ -174,7 +176,7 @@ namespace Mibelix.Banco.Exe.Forms
 			else if (ID < 0)
 			{
 				ID = System.Math.Abs(ID);
-				r = new RecordSet("SELECT * FROM Farben WHERE Ref = " + ID, User.Db);
+				r = new RecordSet("SELECT * FROM Farben WHERE Typ = " + 1 + " AND Ref = " + ID, User.Db);
 			}
 			
 			return r;
