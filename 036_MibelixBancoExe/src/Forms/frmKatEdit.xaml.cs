@@ -68,7 +68,7 @@ namespace Mibelix.Banco.Exe.Forms
         }
         else
         {
-          if (KategorieExistiert(txtKategorie.Text, Kat.ParentID)) return;
+          if (KategorieExistiert(txtKategorie.Text, Kat.ID)) return;
           tmpRS = new RecordSet("SELECT * FROM Kategorien WHERE ID = 0", User.Db);
           tmpRS.AddNew();
           var newID = clsDb.FindLastID("Kategorien") + 1;
