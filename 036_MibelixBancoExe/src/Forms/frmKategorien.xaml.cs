@@ -576,7 +576,11 @@ namespace Mibelix.Banco.Exe.Forms
                     EndProgress();
 
                     // ID 0 matches no category, so after the refresh nothing is selected.
+                    mSelKat = null;
+                    grdRegeln.Clear();
+                    grdRegeln.Visibility = Visibility.Hidden;
                     RefreshKats(0);
+                    zeigeRegeln();
                 }
             }
         }
