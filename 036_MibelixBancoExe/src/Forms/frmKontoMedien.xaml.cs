@@ -398,7 +398,8 @@ namespace Mibelix.Banco.Exe.Forms
         private void CboMedien_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Choosing a medium in the list also selects the existing-medium option.
-            this.optAlt.IsChecked = true;
+            if (cboMedien.SelectedItem is clsMedium)
+                this.optAlt.IsChecked = true;
         }
     }
 }
