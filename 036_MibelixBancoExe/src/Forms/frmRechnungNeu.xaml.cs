@@ -380,7 +380,7 @@ namespace Mibelix.Banco.Exe.Forms
                     rs.SetLong("ZahlID", lastZahlID);
                     rs.SetLong("EmpfID", empfID);
                     // Index 0 is the placeholder "keine Zuordnung".
-                    if (cboKonto.SelectedIndex == 0)
+                    if (cboKonto.SelectedIndex <= 0)
                         rs.SetLong("KontoID", 0);
                     else
                         rs.SetLong("KontoID", ((KontoDaten)cboKonto.SelectedItem).KontoID);
