@@ -102,6 +102,8 @@ namespace Mibelix.Banco.Exe.Forms
                         mLogin.UserLocal(MibelixLogin.UserMode.Lesen, ref msLocal, "");
                     }
                     zeigeBenutzer();
+                    if (grdBenutzer.Rows > 0)
+                        SelectBenutzer((int)grdBenutzer.GetRowData(0));
                 }
             }
         }
@@ -241,6 +243,8 @@ namespace Mibelix.Banco.Exe.Forms
                         var sContent = System.IO.File.ReadAllText(f.FileName);
                         if (mRechte.ParseRights(sContent))
                         {
+                            SetzeKontoIDs(mRechte);
+                            AddKontoName();
                             this.ZeigeRechte();
                             this.mReEdit = true;
                             MibelixOption.MsgBox("Rechte erfolgreich importiert");
@@ -538,11 +542,11 @@ namespace Mibelix.Banco.Exe.Forms
 
         private string SplitPwdAndRechte(string pwdandrechte, ref string Rechte)
         {
-            // Stored value is password, a NUL character, then the rights string. With n == 0
-            // (empty password) or no separator, "" is returned and Rechte keeps its prior value,
+            // Stored value is password, a NUL character, then the rights string. With no
+            // separator, "" is returned and Rechte keeps its prior value,
             // so callers must pass a preset default.
             int n = pwdandrechte.IndexOf('\0');
-            if (n > 0)
+            if (n >= 0)
             {
                 Rechte = pwdandrechte.Substring(n + 1);
                 return pwdandrechte.Substring(0, n);
