@@ -69,6 +69,8 @@ namespace Mibelix.Banco.Exe.Forms
             mTyp = 4;
             mbSplitVorlage = true;
             mSplitKonto = KontoID;
+            mKontoID = KontoID;
+            mBuchungsID = BuchungsID;
         }
         /// <summary>
         /// Änderung oder Neueingabe der Regeln
@@ -498,7 +500,8 @@ namespace Mibelix.Banco.Exe.Forms
         private void ShowSplitRegel()
         {
 
-            using (RecordSet rs = new RecordSet("select * from Umsätze where ID = " + mID.ToString(), User.Db))
+            using (RecordSet rs = (mID > 0 ? new RecordSet("select * from Umsätze where ID = " + mID.ToString(), User.Db)
+                                           : new RecordSet("select * from Umsätze where KontoID = @p0 and BuchungsID = @p1", User.Db, mSplitKonto, mBuchungsID)))
             {
                 rs.MoveFirst();
                 if (!rs.EOF)
@@ -885,10 +888,12 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void grdKat_GridClicked(int Row, int ID)
         {
+            // ID must belong to an existing category, otherwise nothing is chosen and the
+            // overlay stays open.
+            if (User.Kategorien.ItemById(ID) == null)
+                return;
             mKatID = ID;
             spKat.Visibility = Visibility.Collapsed;
-            // ID must belong to an existing category, otherwise ItemById returns null and .Name
-            // throws.
             txtRegel.Text = User.Kategorien.ItemById(mKatID).Name;
         }
 
