@@ -3083,6 +3083,8 @@ namespace Mibelix.Banco.Exe
                         iWr++;
                     i++;
                 }
+                if (IDs.Count == 1 && iWr == 0)
+                    return;
                 string s = "Die Datei '" + sFile + "' wurde erfolgreich erstellt";
                 if (IDs.Count > 1) s = "Es wurde " + iWr.ToString() + " von " + IDs.Count + " Dateien erfolgreich erstellt";
                 System.Windows.MessageBox.Show(s, "Sammelauftrag exportieren");

@@ -145,6 +145,9 @@ namespace Mibelix.Banco.Exe.Forms
                         anzahl++;
                 }
 
+                if (mIDs.Count == 1 && anzahl == 0)
+                    return false;
+
                 // sDatei holds the last file name written. For several IDs the count message
                 // replaces this text.
                 string sMeldung = "Die Datei '" + sDatei + "' wurde erfolgreich erstellt";
