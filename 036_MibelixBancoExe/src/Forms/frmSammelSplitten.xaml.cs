@@ -94,7 +94,7 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void ZeigeSammelAuftraege()
         {
-            string sSQL = "SELECT * FROM SammelAufträge WHERE [Typ] = 0 OR  [Typ] = 16";
+            string sSQL = "SELECT * FROM SammelAufträge WHERE ([Typ] = 0 OR  [Typ] = 16)";
             // This is the lower bound of the date window despite its name. The upper bound is
             // mBuchungsdatum itself.
             DateTime DatBis = mBuchungsdatum.AddDays(-10);
