@@ -113,9 +113,10 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void ShowData()
         {
+            RecordSet rs = null;
             try
             {
-                RecordSet rs = new RecordSet("Select * from SammelEinzel where ID = " + mEinzelID.ToString(), User.Db);
+                rs = new RecordSet("Select * from SammelEinzel where ID = " + mEinzelID.ToString(), User.Db);
                 rs.MoveFirst();
                 if (!rs.EOF)
                 {
@@ -132,12 +133,22 @@ namespace Mibelix.Banco.Exe.Forms
                     mibelixZahl.TextSchl = rs.GetValue("TextSchl");
                     mibelixZahl.Notiz = rs.GetValue("Zusatz");
                 }
-                rs.Close();
                 // Snapshot of the fields as loaded. CheckChanged compares the control against it
                 // to detect unsaved edits, and this also runs when no row was found.
                 mData = new clsEinzel(mibelixZahl);
+                mibelixZahl.IsEnabled = true;
             }
-            catch { }
+            catch (Exception ex)
+            {
+                mibelixZahl.Clear(true);
+                mData = null;
+                mibelixZahl.IsEnabled = false;
+                MessageBox.Show(MB_FEHLER + ex.Message, "ShowData: Laden");
+            }
+            finally
+            {
+                if (rs != null) rs.Close();
+            }
         }
         #endregion
 
