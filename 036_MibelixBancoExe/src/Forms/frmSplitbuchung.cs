@@ -66,11 +66,11 @@ namespace Mibelix.Banco.Exe.Forms
                 double rest = RestBetrag(alt);
                 SetRS();
                 MibelixZahl.Clear(true);
-                MibelixZahl.Betrag = MibelixProcs.Betrag2String(rest);
+                MibelixZahl.Betrag = MibelixProcs.Betrag2String(Math.Abs(rest));
                 {
-                    // The remainder sign is read the opposite way from Neu, since RestBetrag
-                    // subtracts the signed entry from Betrag.
-                    if (rest < 0.0) { optEinnahme.IsChecked = true; } else { optAusgabe.IsChecked = true; };
+                    // The remainder sign is read the same way as in Neu, since RestBetrag
+                    // also gives Betrag minus the new split total.
+                    if (rest > 0.0) { optEinnahme.IsChecked = true; } else { optAusgabe.IsChecked = true; };
                 }
                 Result = true;
             }
@@ -298,7 +298,8 @@ namespace Mibelix.Banco.Exe.Forms
         /// </summary>
         private double RestBetrag(double Alt)
         {
-            double Wert = Gesamt + MibelixProcs.BetragWert(MibelixZahl.Betrag);
+            // The entry is unsigned; as in SetRS, the expense choice gives it its sign.
+            double Wert = Gesamt + (optAusgabe.IsChecked == true ? -1 : 1) * MibelixProcs.BetragWert(MibelixZahl.Betrag);
             // Alt of zero means no previous amount to take out, as for a row not yet counted in
             // Gesamt.
             if (Alt != 0.0) Wert = Math.Round(Wert - Alt, 3);
@@ -454,7 +455,7 @@ namespace Mibelix.Banco.Exe.Forms
                         if (FindRSToRow() == true)
                         {
                             string wert = mrsUmsZusatz.GetValue("Betrag");
-                            MibelixZahl.Betrag = wert;
+                            MibelixZahl.Betrag = MibelixProcs.Betrag2String(Math.Abs(MibelixProcs.BetragWert(wert)));
                             if (MibelixProcs.BetragWert(wert) < 0.0) { optAusgabe.IsChecked = true; } else { optEinnahme.IsChecked = true; }
                             MibelixZahl.EmpfName = clsDb.DbSplitWert(mrsUmsZusatz.GetValue("Name"), 1);
                             MibelixZahl.Vwz = mrsUmsZusatz.GetValue("Vwz");
