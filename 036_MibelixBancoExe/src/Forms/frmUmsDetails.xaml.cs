@@ -242,8 +242,9 @@ namespace Mibelix.Banco.Exe.Forms
                 txtBic.Text = mrsUms.GetValue("BLZ_Konto");
                 txtIban.Text = clsSepa.FormatIBAN(mrsUms.GetValue("KontoNummer"));
                 // Kept in a field so that DoSetChanges writes the current category back; mKostenID
-                // is not loaded here and stays at its last value, 0 at first.
+                // likewise holds the current cost centre.
                 mKategorieID = (int)mrsUms.GetLong("Kategorie");
+                mKostenID = (int)mrsUms.GetLong("Kostenstelle");
                 txtKategorie.Text = User.Kategorien.NameByID(mKategorieID);
                 txtKosten.Text = User.Kostenstellen.NameById(mrsUms.GetLong("Kostenstelle"));
                 // Tabs in Name become spaces for display only; Vwz tabs become line breaks,
@@ -286,7 +287,7 @@ namespace Mibelix.Banco.Exe.Forms
                 txtIban.IsReadOnly = false;
             }
             clsGrid.GridFillUmsDetails(grdDetails, mrsUms, Offene, false);
-            if (mrsUms.GetValue("Name_Original") != "" || mrsUms.GetValue("Vwz_Original") != "")
+            if ((mrsUms.GetValue("Name_Original") != "" || mrsUms.GetValue("Vwz_Original") != "") && !Offene && !User.Archiv)
                 cmdUndo.IsEnabled = true;
             else
             {
@@ -451,11 +452,11 @@ namespace Mibelix.Banco.Exe.Forms
                     // Cleared before writing so that the zeigeDaten call at the end, and any later
                     // CheckChanged, see no pending changes even if a step below throws.
                     mbChanged = false;
-                    if (User.Konten.ItemByID(KontoID).KontoTyp == mibelixKontoTyp.Online)
+                    if (User.Konten.ItemByID(KontoID)?.IsOnlineKonto != true)
                     {
                         BuchID = (int)mrsUms.GetLong("ID");
                         OldValue = mrsUms.GetValue("Betrag");
-                        NewValue = txtBetrag.Text;
+                        NewValue = MibelixProcs.FormatBetrag(txtBetrag.Text);
                         mrsUms.SetValue("Betrag", NewValue);
                         OldDatum = mrsUms.GetValue("Buchungsdatum");
                         NewDatum = MibelixProcs.ConvDate2Hbci(dtpDatum.SelectedDate.Value);
@@ -487,7 +488,7 @@ namespace Mibelix.Banco.Exe.Forms
                                 if ((mrsUms.GetLong("EditStatus") & 0x02) == 0x02) MoveSplit(NewDatum, oldBuchID, newBuchID);
                             }
                         }
-                        mrsUms.SetValue("KontoNummer", txtIban.Text);
+                        mrsUms.SetValue("KontoNummer", txtIban.Text.Replace(" ", ""));
                         mrsUms.SetValue("BLZ_Konto", txtBic.Text);
                     }
                     else
@@ -524,7 +525,7 @@ namespace Mibelix.Banco.Exe.Forms
                     mrsUms.SetValue("Notiz", txtNotiz.Text);
                     mrsUms.Update();
                     //jetzt noch gucken, ob es Saldenänderungen gibt
-                    if (User.Konten.ItemByID(KontoID).KontoTyp == mibelixKontoTyp.Online)
+                    if (User.Konten.ItemByID(KontoID)?.IsOnlineKonto != true)
                         if (NewValue != OldValue || NewDatum != OldDatum)
                         {
                             // Balances are recomputed from the earlier of the two dates, because
