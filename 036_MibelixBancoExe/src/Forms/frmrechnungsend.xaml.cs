@@ -105,9 +105,9 @@ namespace Mibelix.Banco.Exe.Forms
                 }
             }
             // ist SEPA-Sammelüberweisung erlaubt?
-            if (_Einzel)
+            if (!_Einzel)
             {
-                if (!clsGVs.HbGVErlaubt("HKCCS", false, _kd.KontoID))
+                if (!clsGVs.HbGVErlaubt("HKCCM", false, _kd.KontoID))
                 {
                     System.Windows.MessageBox.Show("Das gewählte Konto unterstützt keine SEPA-Sammelüberweisungen.\r\n\r\nBitte ein anderes Konto wählen", "Fällige Rechnungen ausführen");
                     return false;
@@ -277,7 +277,10 @@ namespace Mibelix.Banco.Exe.Forms
                     {
                         string str = "Es wurden " + rs.RecordCount + " nicht zugeordnete Einzelaufträge gefunden. Möchten Sie diese zu einem Sammelauftrag hinzufügen?";
                         if (System.Windows.MessageBox.Show(clsSammel.MB_FEHLER + str, "Fällige Rechnungen ausführen: Sammel", System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
-                            SaveToTempSammel();
+                        {
+                            if (!SaveToTempSammel())
+                                return 0;
+                        }
                         else
                             return 0;
                     }
