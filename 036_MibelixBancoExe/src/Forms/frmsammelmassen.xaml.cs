@@ -395,9 +395,11 @@ namespace Mibelix.Banco.Exe.Forms
             {
                 if (clsSammel.gbChangeAll)
                 {
-                    // In change-all mode the search covers every Zahlungen row, with no Flags
-                    // condition.
-                    var rs = new RecordSet("Select * from Zahlungen" , User.Db);
+                    // Change-all skips the payments in history and the deleted ones, as the plain
+                    // replace path does.
+                    var rs = new RecordSet("Select * from Zahlungen where Flags <> " +
+                        (int)MibelixDbInfo.MultiPayFlags.Historie + " and Flags <> " +
+                        (int)MibelixDbInfo.MultiPayFlags.Gelöscht, User.Db);
                     rs.MoveFirst();
                     while (!rs.EOF)
                     {
