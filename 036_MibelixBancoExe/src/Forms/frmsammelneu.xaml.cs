@@ -92,8 +92,8 @@ namespace Mibelix.Banco.Exe.Forms
                {
                     var Rst = new RecordSet("Select * from Sammelaufträge where ID = "+mSammelID, User.Db);
                     Rst.MoveFirst();
-                    if(Rst.EOF)
-                         cboKonto.SelectedIndex = Rst.GetLong("KontoID");
+                    if(!Rst.EOF)
+                         cboKonto.SelectKontoWithID(Rst.GetLong("KontoID"));
                     else 
                          cboKonto.SelectedIndex = 0;
                }
@@ -338,9 +338,9 @@ namespace Mibelix.Banco.Exe.Forms
 
           private void cboKonto_SelectionChanged(object sender, SelectionChangedEventArgs e)
           {
-               // With no active account the first entry is forced, and mKontoID is not taken over
-               // on this path.
-               if (User.AktivKontoId == 0)
+               // With no active account and no selection the first entry is forced; the change
+               // this raises then takes over mKontoID.
+               if (User.AktivKontoId == 0 && cboKonto.SelectedIndex < 0)
                {
                     if (cboKonto.Items.Count > 0)
                          cboKonto.SelectedIndex = 0;
@@ -405,7 +405,7 @@ namespace Mibelix.Banco.Exe.Forms
                }
 
                // Datum muss in der Zukunft liegen
-               int ad = (int)dtAm.SelectedDate.Value.ToOADate();
+               int ad = dtAm.SelectedDate.HasValue ? (int)dtAm.SelectedDate.Value.ToOADate() : 0;
                int td = (int)DateTime.Today.ToOADate();
                if (!rbSofort.IsChecked.Value && ad <= td)
                {
