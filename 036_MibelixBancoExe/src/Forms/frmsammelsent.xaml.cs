@@ -383,7 +383,9 @@ namespace Mibelix.Banco.Exe.Forms
                 List<int> lstRows = grdDetails.SelectedRows;
                 if (lstRows.Count < 1) return;
 
-                RecordSet rs = new RecordSet("Select * from SammelEinzel where SammelID = " + mSammelID.ToString(), User.Db);
+                List<int> lstQuellen = new List<int>(grdDaten.SelectedRows);
+                if (!lstQuellen.Contains(mSammelID)) lstQuellen.Add(mSammelID);
+                RecordSet rs = new RecordSet("Select * from SammelEinzel where SammelID in (" + String.Join(",", lstQuellen.ConvertAll(q => "@p" + lstQuellen.IndexOf(q))) + ")", User.Db, lstQuellen.ConvertAll(q => (object)q).ToArray());
                 rs.MoveFirst();
                 if (rs.EOF) return;
 
@@ -422,8 +424,14 @@ namespace Mibelix.Banco.Exe.Forms
                     // recalculated.
                     if (mModus == clsSammel.eSammelSentModus.Open)
                     {
-                        clsSammel.UpdateSammelDetails(mSammelID);
-                        UpdateSammelGrid();
+                        int nAltSammelID = mSammelID;
+                        foreach (int nQuelle in lstQuellen)
+                        {
+                            mSammelID = nQuelle;
+                            clsSammel.UpdateSammelDetails(mSammelID);
+                            UpdateSammelGrid();
+                        }
+                        mSammelID = nAltSammelID;
                     }
                     clsSammel.UpdateSammelDetails(clsSammel.gAktSammelID);
                     if (pg != null) pg.UpdateSammel();
@@ -560,7 +568,9 @@ namespace Mibelix.Banco.Exe.Forms
 
         private void DruckEinzel(DruckOptionen opt)
         {
-            // For single-order printing, the current batch row becomes clsSammel.gAktSammelID.
+            // For single-order printing, the current batch row becomes clsSammel.gAktSammelID
+            // while printing.
+            int nAktSammelID = clsSammel.gAktSammelID;
             clsSammel.gAktSammelID = grdDaten.GetRowData(grdDaten.Row);
             List<int> lstRows = new List<int>();
             if (opt.Bereich == DruckBereich.Alle)
@@ -573,9 +583,16 @@ namespace Mibelix.Banco.Exe.Forms
             else
                 lstRows = grdDetails.SelectedRows;
 
-            // For single-order printing, the transfer flag follows cboFilter index 0, not cboTyp.
-            clsSammel.bGutschrift = cboFilter.SelectedIndex == 0;
-            clsSammel.DruckEinzel(grdDetails, opt, lstRows);
+            // For single-order printing, the transfer flag follows cboTyp index 0.
+            clsSammel.bGutschrift = cboTyp.SelectedIndex == 0;
+            try
+            {
+                clsSammel.DruckEinzel(grdDetails, opt, lstRows);
+            }
+            finally
+            {
+                clsSammel.gAktSammelID = nAktSammelID;
+            }
         }
 
         private void ScreibeXML()
