@@ -856,8 +856,8 @@ namespace Mibelix.Banco.Exe
 		{
 			if (mCancelLoad == false)
 			{
-				// PageClosing may refuse, for example while an edit is open; then the window
-				// closes anyway unless Programmende returns false.
+				// PageClosing may refuse, for example while an edit is open; then the close is
+				// cancelled, as it is when Programmende returns false.
 				if (Global.CurrentPage.PageClosing())
 				{
 					// A running evaluation is only told to stop here; it is not waited for.
@@ -872,6 +872,10 @@ namespace Mibelix.Banco.Exe
 					{
 						e.Cancel = true;
 					}
+				}
+				else
+				{
+					e.Cancel = true;
 				}
 			}
 		}
@@ -1028,10 +1032,11 @@ namespace Mibelix.Banco.Exe
 					clsCounter.AddFuncCount("ARC");
 					if (Path.GetExtension(archivName) == ".aba")
 					{
-						// On this path the database that was closed above is not opened again.
+						// On this path the database that was closed above is opened again after the message.
 						MibelixOption.MsgBox(
 							"Dieses Archiv ist in einem älteren Format (aus Version 6 oder früher) und kann nicht mehr geöffnet werden" + Environment.NewLine +
 							"Das Archiv kann mit Version 7 geöffnet und in das neue Format konvertiert werden.");
+						User.OpenDb();
 						return;
 					}
 					else if (Path.GetExtension(archivName) == ".aba7" || Path.GetExtension(archivName) == ".aba8")
