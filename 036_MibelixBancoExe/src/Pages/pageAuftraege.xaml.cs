@@ -279,7 +279,7 @@ namespace Mibelix.Banco.Exe.Pages
                         dock.Items[1].Title = "Details des markierten Auftrags";
                         zeigeCmdStatus();
                         tbUnten.Button("status").IsEnabled = true;
-                        tbUnten.Button("edit").IsEnabled = true;
+                        tbUnten.Button("edit").IsEnabled = !mbAlteAufträge;
                         // This reads the current row of mrsDaten, which sucheAuftrag has just
                         // positioned on the marked order.
                         if (mrsDaten.GetLong("SammelID") != 0)
