@@ -37,9 +37,9 @@ namespace Mibelix.Banco.Exe.Pages
         {
             // The page is only built and registered in Global.pageAusw while no evaluation is
             // open. Otherwise only the tab of clsAuswertung.gAktAusw is selected.
+            InitializeComponent();
             if (clsAuswertung.gListAusw.Count == 0)
             {
-                InitializeComponent();
                 Init();
                 Global.pageAusw = this;
             }
@@ -230,7 +230,7 @@ namespace Mibelix.Banco.Exe.Pages
         /// </summary>
         void grdAfterEdit(int row, int col, string sNewName)
         {
-            int id = grdGespAusw.GetRowData(row);
+            int id = Math.Abs(grdGespAusw.GetRowData(row));
 
             using (RecordSet rs = new RecordSet("Select * from Daten where ID = " + id.ToString(), User.Db))
             {
@@ -685,7 +685,7 @@ namespace Mibelix.Banco.Exe.Pages
             TabItem ti = new TabItem();
             MibelixAuswPage ap = new MibelixAuswPage(mChart, ausw.Data, ausw.AuswertungData, Index, User.Konten, User.Kategorien);
             ap.DB = User.Db;
-            ap.AuswertungChanged += new MibelixAuswPage.AuswertungChangedEventHandler(AuswertungChanged);
+            ap.AuswertungChanged += (idx, tip) => AuswertungChanged(tcAusw.Items.IndexOf(ti), tip);
             ap.ShowUmsDetails += new MibelixAuswPage.ShowUmsDetailsEventHandler(ShowUmsDetails);
             ap.Popup += new MibelixAuswPage.PopupDel(ShowAuswertungPopup);
             ap.PopupClick += new MibelixAuswPage.PopupClickEvent(PopupClick);
@@ -740,8 +740,7 @@ namespace Mibelix.Banco.Exe.Pages
         }
 
         /// <summary>
-        /// Index is the one the page was created with. After a close it may differ from the
-        /// button's current position.
+        /// Index is the tab's current position, which is also the button's current position.
         /// </summary>
         private void AuswertungChanged(int Index, string ToolTip)
         {
@@ -817,10 +816,13 @@ namespace Mibelix.Banco.Exe.Pages
             string sMessage = grdGespAusw.GetText(row, 0);
             if (MessageBox.Show("Möchten Sie die Auswertung mit Name '" + sMessage + "' wirklich löschen?", "Gespeicherte Auswertung löschen", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
-                // Only the first selected row is deleted, while the confirmation shows the name of
-                // the current row.
-                int id = Math.Abs(lstIDs[0]);
-                User.Db.Execute("Delete from Daten where ID = " + id.ToString());
+                // Every selected row is deleted, while the confirmation shows the name of the
+                // current row.
+                for (int i = 0; i < lstIDs.Count; i++)
+                {
+                    int id = Math.Abs(lstIDs[i]);
+                    User.Db.Execute("Delete from Daten where ID = " + id.ToString());
+                }
                 ZeigeGespAuswertungen();
             }
         }
@@ -942,10 +944,11 @@ namespace Mibelix.Banco.Exe.Pages
                 }
                 else
                 {
-                    // Always returns true for a new evaluation, even when the save was cancelled.
+                    // Returns false for a new evaluation when the save was cancelled.
                     // Only a successful save clears IsDirty.
-                    if (SaveNewAuswertung(!bStandard)) mAktAuswData.IsDirty = false;
-                    return true;
+                    bool bSaved = SaveNewAuswertung(!bStandard);
+                    if (bSaved) mAktAuswData.IsDirty = false;
+                    return bSaved;
                 }
             }
         }
@@ -1012,9 +1015,9 @@ namespace Mibelix.Banco.Exe.Pages
 
             frmAuswSave frm = new frmAuswSave();
             frm.ShowDialog();
-            // The dialog result is only checked for having a value, not for being true. Option 0
+            // The dialog result must be true to continue. Option 0
             // means overwrite under the current name.
-            if (!frm.DialogResult.HasValue) return false;
+            if (frm.DialogResult != true) return false;
             else
             {
                 bool bOverwrite = (frm.Option == 0);
