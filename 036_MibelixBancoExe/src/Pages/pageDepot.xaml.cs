@@ -666,9 +666,10 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void Abfrage()
         {
-            // Only Depot accounts send a holdings request; for other account types this starts
+            // Depot and Sammel accounts send a holdings request; for other account types this starts
             // editing the name of the current row.
-            if (User.Konten.ItemByID(User.AktivKontoId).KontoTyp == mibelixKontoTyp.mibelixDepot)
+            if (User.Konten.ItemByID(User.AktivKontoId).KontoTyp == mibelixKontoTyp.mibelixDepot ||
+                User.Konten.ItemByID(User.AktivKontoId).KontoTyp == mibelixKontoTyp.mibelixSammel)
             {
                 if (bErlaubt == true)
                 {
@@ -848,7 +849,7 @@ namespace Mibelix.Banco.Exe.Pages
                         // order book.
                         string skurs = grdDaten.GetText(grdDaten.Row, "Kurspreis");
                         rs.SetValue("Anzahl", clsDepot.CBetrag2StrDepot(wert, 3));
-                        rs.SetValue("Kaufpreis", clsDepot.CBetrag2StrDepot(preis / wert, 3));
+                        rs.SetValue("Kaufpreis", clsDepot.CBetrag2StrDepot(wert != 0 ? preis / wert : 0, 3));
                         if (rs.GetValue("Waehrung") == "%")
                             rs.SetValue("Saldo", clsDepot.CBetrag2StrDepot(wert * clsDepot.BetragWertDepot(skurs) / 100, 3));
                         else
