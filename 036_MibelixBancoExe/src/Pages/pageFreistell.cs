@@ -249,6 +249,8 @@ public partial class pageFreistell : MibelixPageBase {
     this.txtBetrag.Text = "";
     this.txtInstitut.Text = "";
     this.txtNotiz.Text = "";
+    this.dtpVon.SelectedDate = null;
+    this.dtpBis.SelectedDate = null;
     this.mbEdit = false;
     // Clearing edit mode and the selection makes the next save append a new row.
     this.grdDaten.Row = -1;
