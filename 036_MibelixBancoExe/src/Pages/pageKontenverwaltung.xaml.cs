@@ -267,7 +267,7 @@ namespace Mibelix.Banco.Exe.Pages
                 // Maps the stored Nr to an index into cbItems: Nr 3 selects index 2 ("3"), any
                 // negative Nr selects the last entry ("inaktiv"), and 0 or a number past the list
                 // falls back to index 0.
-                if (Nr > 0 && Nr <= cbItems.Length)
+                if (Nr > 0 && Nr < cbItems.Length)
                     Nr -= 1;
                 else if (Nr < 0)
                     Nr = cbItems.Length - 1;
