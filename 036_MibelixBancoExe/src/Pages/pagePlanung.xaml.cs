@@ -630,11 +630,11 @@ namespace Mibelix.Banco.Exe.Pages
 
             mKategorie = rsBestand.GetLong("Kategorie");
             txtKategorie.Text = User.Kategorien.NameByID(mKategorie);
-            // AbgleichTage 0 is skipped, so "an beliebigem Termin" stays as it was set when
-            // cboTage was refilled. Values not in the list, for example -1 on a repeating
-            // schedule, also leave the current choice.
+            // AbgleichTage 0 is looked up only for the one-time schedule, the only one offering
+            // it. Values not in the list, for example -1 on a repeating
+            // schedule, leave the current choice.
             long tage = rsBestand.GetLong("AbgleichTage");
-            if (tage != 0)
+            if (tage != 0 || cboDA.SelectedIndex == 1)
             {
                 // cboTage is only searched while visible, meaning a schedule other than "ohne
                 // Termin" was selected above.
@@ -1020,10 +1020,9 @@ namespace Mibelix.Banco.Exe.Pages
                 rsBestand.SetValue("Abgleich", Abgleich);
 
 
-                // The start date is converted before the schedule choice is checked, so dtpTermin
-                // must hold a date even when "ohne Termin" later blanks it; an empty picker would
-                // throw on the cast here.
-                ausfDatum = MibelixProcs.ConvDate2Hbci((DateTime)dtpTermin.SelectedDate);
+                // The start date is converted before the schedule choice is checked; an empty
+                // picker gives an empty date, which "ohne Termin" stores anyway.
+                ausfDatum = dtpTermin.SelectedDate.HasValue ? MibelixProcs.ConvDate2Hbci(dtpTermin.SelectedDate.Value) : "";
                 if (cboDA.SelectedIndex == 0)
                 {
                     // Index 0 ("ohne Termin") stores an empty AusfDatum; zeigeDetailDaten maps an
@@ -1088,6 +1087,12 @@ namespace Mibelix.Banco.Exe.Pages
 
                 MessageBox.Show("Bitte wählen Sie einen gültigen Turns (einmalig, monatlich...) bei 'Betrag fällig'.", "Turnus wählen");
                 cboDA.Focus();
+                return false;
+            }
+            else if (cboDA.SelectedIndex > 0 && !dtpTermin.SelectedDate.HasValue)
+            {
+                MibelixOption.MsgBox("Bitte wählen Sie ein Datum bei 'Betrag fällig'.");
+                dtpTermin.Focus();
                 return false;
             }
             else
