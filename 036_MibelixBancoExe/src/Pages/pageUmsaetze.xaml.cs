@@ -386,7 +386,7 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void zeigeUmsVorschau()
         {
-            if (mbShowVorschau)
+            if (mbShowVorschau && User.AktivKonto != null)
             {
                 double ein, aus;
                 // The preview starts from the account's stored balance and projects forward from
@@ -1239,17 +1239,17 @@ namespace Mibelix.Banco.Exe.Pages
                 {
                     case UmsVorData.etyp.Bestand:
                         Db.RecordSet rs = new Db.RecordSet();
-                        // Both the lookup and the edit call use rowData as the Bestand or order
+                        // Both the lookup and the edit call use the entry's ID as the Bestand
                         // ID.
-                        if (clsDb.sucheBestand(rowData, rs))
+                        if (clsDb.sucheBestand(UmsVor.ID, rs))
                         {
-                            if (rs.GetLong("Typ") < 32) clsPages.ZahlungEdit(User.AktivKontoId, rowData, 0);
-                            else clsPages.PlanungEdit(User.AktivKontoId, rowData);
+                            if (rs.GetLong("Typ") < 32) clsPages.ZahlungEdit(User.AktivKontoId, UmsVor.ID, 0);
+                            else clsPages.PlanungEdit(User.AktivKontoId, UmsVor.ID);
                             rs.Close();
                         }
                         break;
                     case UmsVorData.etyp.Auftrag:
-                        clsPages.ZahlungEdit(User.AktivKontoId, 0, rowData);
+                        clsPages.ZahlungEdit(User.AktivKontoId, 0, UmsVor.ID);
                         break;
                 }
             }
