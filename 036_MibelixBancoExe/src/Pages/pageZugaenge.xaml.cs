@@ -249,6 +249,8 @@ namespace Mibelix.Banco.Exe.Pages
                 daten.KontoID = KontoID;
                 daten.BankID = BankID;
                 daten.KontoTyp = (mibelixKontoTyp)rsKonten.GetLong("KontoTyp");
+                RecordSet rsBank = new RecordSet();
+                if (clsDb.SucheBankByID(BankID, rsBank) == true) daten.Modus = (HbSecModus)rsBank.GetLong("SicherheitsModus");
                 grdDaten.SetRowData(Row, -KontoID);
                 grdDaten.SetRowDataAsObject(-KontoID, daten);
 
