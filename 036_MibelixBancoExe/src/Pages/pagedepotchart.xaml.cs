@@ -273,7 +273,7 @@ namespace Mibelix.Banco.Exe.Pages
               for (int index = 0; index < Global.Comm.Aktien.Count; ++index)
               {
                 aktie = Global.Comm.Aktien.Item(index);
-                if (aktie.WKN == wkn || aktie.ISIN == isin || aktie.Name == name)
+                if ((!string.IsNullOrEmpty(wkn) && aktie.WKN == wkn) || (!string.IsNullOrEmpty(isin) && aktie.ISIN == isin) || (!string.IsNullOrEmpty(name) && aktie.Name == name))
                 {
                   // Dots become commas before formatting, which assumes the stored price uses a
                   // dot as its decimal separator.
@@ -357,7 +357,14 @@ namespace Mibelix.Banco.Exe.Pages
       int aktieIndex = 0;
       int kursZeile = 0;
       bool found = false;
+      List<int> aktienRows = this.lKursRows;
       DataTable kurseHeader = this.GetKurseHeader();
+      List<clsAktie> spaltenAktien = new List<clsAktie>();
+      foreach (int headerRow in this.lKursRows)
+      {
+        int position = aktienRows.IndexOf(headerRow);
+        spaltenAktien.Add(position > -1 && position < this.lAktien.Count ? this.lAktien[position] : (clsAktie) null);
+      }
       this.grdKurs.Clear();
       this.grdKurs.Init(kurseHeader, true);
       this.grdKurs.Modus = Mibelix.Banco.Grids.MibelixGridBase.eModus.DepotChart;
@@ -379,9 +386,14 @@ namespace Mibelix.Banco.Exe.Pages
         startIndices.Add(20991231);
         if (aktieIndex >= this.lKursRows.Count)
           break;
-        if (aktieIndex >= this.lAktien.Count)
+        if (aktieIndex >= spaltenAktien.Count)
           break;
-        aktie = this.lAktien[aktieIndex];
+        aktie = spaltenAktien[aktieIndex];
+        if (aktie == null)
+        {
+          ++aktieIndex;
+          continue;
+        }
         wkn = this.grdDaten.GetText(kursRow, "WKN");
         row = this.grdDaten.GetRowFromText(wkn, "WKN");
         // Prices are scanned newest to oldest. In-range dates are collected once each. The first
@@ -423,14 +435,19 @@ namespace Mibelix.Banco.Exe.Pages
         datumText = date.ToString();
         this.grdKurs.Rows = this.grdKurs.Rows + 1;
         this.grdKurs.SetText(kursZeile, 0, datumText);
-        foreach (clsAktie current in this.lAktien)
+        foreach (clsAktie current in spaltenAktien)
         {
           if (column - 1 >= startIndices.Count)
             break;
+          if (current == null)
+          {
+            ++column;
+            continue;
+          }
           found = false;
           // The forward search resumes from the last matched index. This works because both the
-          // dates and each security's prices are in ascending order. startIndices and lAktien are
-          // matched by position (column - 1), so both must be built in the same row order.
+          // dates and each security's prices are in ascending order. startIndices and spaltenAktien
+          // are matched by position (column - 1), so both follow the header column order.
           for (int kursIndex = startIndices[column - 1]; kursIndex < current.KursCount; ++kursIndex)
           {
             if (current.Kurs(kursIndex).Datum == datumText)
@@ -477,7 +494,7 @@ namespace Mibelix.Banco.Exe.Pages
           for (int index = 0; index < Global.Comm.Aktien.Count; ++index)
           {
             aktie = Global.Comm.Aktien.Item(index);
-            if (aktie.WKN == wkn || aktie.ISIN == isin || aktie.Name == name)
+            if ((!string.IsNullOrEmpty(wkn) && aktie.WKN == wkn) || (!string.IsNullOrEmpty(isin) && aktie.ISIN == isin) || (!string.IsNullOrEmpty(name) && aktie.Name == name))
             {
               for (int kursIndex = aktie.KursCount - 1; kursIndex > -1; --kursIndex)
               {
@@ -644,7 +661,7 @@ namespace Mibelix.Banco.Exe.Pages
       int index = 0;
       while (index < Global.Comm.Aktien.Count)
       {
-        if (Global.Comm.Aktien.Item(index).WKN == wkn || Global.Comm.Aktien.Item(index).ISIN == isin)
+        if ((!string.IsNullOrEmpty(wkn) && Global.Comm.Aktien.Item(index).WKN == wkn) || (!string.IsNullOrEmpty(isin) && Global.Comm.Aktien.Item(index).ISIN == isin))
           return Global.Comm.Aktien.Item(index).ID;
         ++index;
       }
@@ -814,7 +831,7 @@ namespace Mibelix.Banco.Exe.Pages
           for (int aktieIndex = 0; aktieIndex < Global.Comm.Aktien.Count; ++aktieIndex)
           {
             aktie = Global.Comm.Aktien.Item(aktieIndex);
-            if (aktie.WKN == wkn || aktie.ISIN == isin || aktie.Name == name)
+            if ((!string.IsNullOrEmpty(wkn) && aktie.WKN == wkn) || (!string.IsNullOrEmpty(isin) && aktie.ISIN == isin) || (!string.IsNullOrEmpty(name) && aktie.Name == name))
             {
               startIndex = 0;
               endIndex = aktie.KursCount - 1;
@@ -855,19 +872,22 @@ namespace Mibelix.Banco.Exe.Pages
                 }
               }
               // This handles the case where no price interval was found. It reads the second
-              // price, index 1, so a security needs at least two prices here. If that price lies
-              // after the From date, it becomes the start. Otherwise the row gets the marker
-              // -99999999 and the search for this row ends.
+              // price, index 1; a security with fewer than two prices ends the search for this
+              // row. If that price lies after the From date, it becomes the start. Otherwise the
+              // row gets the marker -99999999 and the search for this row ends.
               if (anzahl == 0)
               {
-                if (int.TryParse(aktie.Kurs(1).Datum, out datum))
+                if (aktie.KursCount > 1 && int.TryParse(aktie.Kurs(1).Datum, out datum))
                 {
                   if (datum > datumVon)
                   {
                     anzahl = 1;
                     startIndex = 1;
                     if (this.grdDaten.GetBool(row, "+"))
+                    {
                       this.lAktien.Add(aktie);
+                      this.lKursRows.Add(row);
+                    }
                   }
                   else
                   {
@@ -1105,9 +1125,9 @@ namespace Mibelix.Banco.Exe.Pages
       if (System.Windows.MessageBox.Show("Möchten Sie diesen Eintrag wirklich löschen?", "Löschen", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
         return;
       Global.Comm.Aktien.ReadDB();
-      // The absolute value of the selected row's data is passed, so a temporary row's -1 becomes
-      // 1.
-      Global.Comm.Aktien.DeleteFromDB(Math.Abs(this.grdDaten.GetRowData(this.grdDaten.Row)));
+      // Only non-negative row data is passed; a temporary row's -1 has no database record.
+      if (this.grdDaten.GetRowData(this.grdDaten.Row) >= 0)
+        Global.Comm.Aktien.DeleteFromDB(this.grdDaten.GetRowData(this.grdDaten.Row));
       this.grdDaten.RemoveRowWithID(this.grdDaten.GetRowData(this.grdDaten.Row));
       this.tbUnten.Button("delete").IsEnabled = false;
       this.FillDepotGrid();
@@ -1136,13 +1156,20 @@ namespace Mibelix.Banco.Exe.Pages
         }
       }
       if (Global.Comm.Aktien.Count <= 0)
+      {
+        Global.Comm.Aktien.ReadDB();
         return;
+      }
       // The fetch writes prices to the database. Afterwards the collection is reloaded from there
       // before the grid is rebuilt.
       Global.Comm.Aktien.WriteDB = true;
       Global.Comm.Modus = gardaRiaModus.cmmStockQuotes;
       if (!clsComm.CommGetNewWPK())
+      {
+        Global.Comm.Aktien.Clear();
+        Global.Comm.Aktien.ReadDB();
         return;
+      }
       Global.Comm.Aktien.Clear();
       Global.Comm.Aktien.ReadDB();
       // mAbruf is set while the grid refills. This stops bereich_SelectionChanged from recomputing
