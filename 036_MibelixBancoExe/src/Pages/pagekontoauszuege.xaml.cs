@@ -540,7 +540,7 @@ namespace Mibelix.Banco.Exe.Pages
                 menu.AddSeparator();
             }
 
-            if (User.AktivKonto.KontoTyp == mibelixKontoTyp.kteGirokonto)
+            if (User.AktivKonto != null && User.AktivKonto.KontoTyp == mibelixKontoTyp.kteGirokonto)
             {
                 if (clsGVs.HbGVErlaubt("HKEKA"))
                 {
