@@ -868,7 +868,7 @@ namespace Mibelix.Banco.Exe.Pages
 		}
 
 		/// <summary>
-		/// Compares the count shown in the current row with the bank's limit from the BPD and
+		/// Compares the count of each marked batch with the bank's limit from the BPD and
 		/// offers to split. It returns false whenever the caller should not go on sending. verbose
 		/// is the menu-driven split, which always asks to split and never offers to send anyway.
 		/// </summary>
@@ -901,13 +901,15 @@ namespace Mibelix.Banco.Exe.Pages
 				List<int> selectedRows = grdDaten.SelectedRows;
 				foreach (int item in selectedRows)
 				{
-					// The count comes from the current row only, so every marked batch is judged
-					// by it. For example, with a limit of 1000 and 1500 in the current row, all
-					// marked batches count as too large.
-					if (maxEinzel < anzahlAuftraege)
+					// Each marked batch is judged by its own count from the database.
+					using (RecordSet rsAnzahl = new RecordSet("Select * from SammelAufträge where ID = @p0", User.Db, item))
 					{
-						anzahlZuGross++;
-						zuAufteilen.Add(item);
+						rsAnzahl.MoveFirst();
+						if (!rsAnzahl.EOF && maxEinzel < rsAnzahl.GetLong("Anzahl"))
+						{
+							anzahlZuGross++;
+							zuAufteilen.Add(item);
+						}
 					}
 				}
 				if (anzahlZuGross > 0)
@@ -1117,7 +1119,7 @@ namespace Mibelix.Banco.Exe.Pages
 					bChanged = ZahlungErfassen(bGut);
 					break;
 				case "Rechnung":
-					FaelligeRechnungen();
+					bChanged = FaelligeRechnungen();
 					break;
 				case "MultiPay":
 					bChanged = MultiPay(mbNew, bGut);
@@ -1471,7 +1473,7 @@ namespace Mibelix.Banco.Exe.Pages
 			int alteSammelID = clsSammel.gAktSammelID;
 			if (sID < 0)
 			{
-				frmSammelNeu frmSammelNeu = new frmSammelNeu(bGut: true);
+				frmSammelNeu frmSammelNeu = new frmSammelNeu(IsGutschrift(alteSammelID));
 				frmSammelNeu.ShowDialog();
 				if (frmSammelNeu.DialogResult.Value)
 				{
