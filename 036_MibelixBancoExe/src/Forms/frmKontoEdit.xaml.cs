@@ -536,7 +536,7 @@ namespace Mibelix.Banco.Exe.Forms
                     if (tabZugang.cboTANVerf.SelectedIndex > -1)
                     {
                         string sTAN;
-                        sTAN = tabZugang.cboTANVerf.Text.Substring(0, 3);
+                        sTAN = tabZugang.cboTANVerf.Text.Length < 3 ? tabZugang.cboTANVerf.Text : tabZugang.cboTANVerf.Text.Substring(0, 3);
                         rsBank.SetValue("TANVerfahren", sTAN);
 
                         rsBank.SetValue("TANMediumBez", tabZugang.txtTANMediumBez.Text);

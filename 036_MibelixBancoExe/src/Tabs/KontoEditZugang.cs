@@ -916,8 +916,8 @@ namespace Mibelix.Banco.Exe.Tabs
 
             if (txtTANMediumBez.Text == "")
             {
-                // Substring(0, 3) needs at least three characters in the combo text.
-                string sTAN = this.cboTANVerf.Text.Substring(0, 3);
+                // A combo text shorter than three characters gives an empty procedure number.
+                string sTAN = this.cboTANVerf.Text.Length < 3 ? "" : this.cboTANVerf.Text.Substring(0, 3);
                 LoadBpd();
                 anTanVerfahren = mBpd.TANVerfByNumber(sTAN);
                 if (anTanVerfahren != null)
@@ -1034,7 +1034,7 @@ namespace Mibelix.Banco.Exe.Tabs
             {
                 rs = new RecordSet("SELECT * FROM BankDaten WHERE ID = " + Zugang.BankID.ToString(), User.Db);
                 // Only the three-digit number is stored, not the display text.
-                string strTANVerf = cboTANVerf.Text.Substring(0, 3);
+                string strTANVerf = cboTANVerf.Text.Length < 3 ? cboTANVerf.Text : cboTANVerf.Text.Substring(0, 3);
                 rs.SetValue("TANVerfahren", strTANVerf);
                 rs.SetValue("TANMediumBez", txtTANMediumBez.Text);
                 rs.Update();
