@@ -35,8 +35,7 @@ namespace Mibelix.Banco.Exe
             }
         }
         /// <summary>
-        /// The security is queued on the given Comm instance, but the send and the result check use
-        /// Global.Comm.
+        /// The security is queued, sent and checked on the given Comm instance.
         /// </summary>
         public static bool CommGetWPK(GardaRia Comm, string wkn = "", string isin = "", string Name = "")
         {
@@ -44,8 +43,8 @@ namespace Mibelix.Banco.Exe
             Comm.Aktien.WriteDB = true;
             Comm.Modus = gardaRiaModus.AlleInfo_1;
             // Blocks until Send returns; only Result Ok counts as success.
-            Global.Comm.Send();
-            if (Global.Comm.Result == gardaRiaResult.Ok)
+            Comm.Send();
+            if (Comm.Result == gardaRiaResult.Ok)
             {
                 return true;
             }
