@@ -894,11 +894,10 @@ namespace Mibelix.Banco.Exe
                 }
             }
 
-            // The in-memory account object is always taken from the active account, even when a
-            // different KontoID was recalculated.
-            User.Konten.ItemByID(User.AktivKontoId).Saldo = MibelixProcs.FormatBetragOut(dsaldo);
-            User.Konten.ItemByID(User.AktivKontoId).SaldoStand = MibelixProcs.ConvHbci2DateString(MibelixProcs.TodayHbci());
-            User.Konten.ItemByID(User.AktivKontoId).SaldoZeit = (MibelixProcs.ConvHbci2Time(MibelixProcs.NowHbci())).ToString("HH:mm");
+            // The in-memory account object of the recalculated KontoID is updated as well.
+            User.Konten.ItemByID(KontoID).Saldo = MibelixProcs.FormatBetragOut(dsaldo);
+            User.Konten.ItemByID(KontoID).SaldoStand = MibelixProcs.ConvHbci2DateString(MibelixProcs.TodayHbci());
+            User.Konten.ItemByID(KontoID).SaldoZeit = (MibelixProcs.ConvHbci2Time(MibelixProcs.NowHbci())).ToString("HH:mm");
 
             clsPages.Refresh(MibelixOption.mibelixPages.p_Depot);
 
@@ -939,9 +938,8 @@ namespace Mibelix.Banco.Exe
 
                             if (wknIsinTemp == wknIsin)
                             {
-                                // The old quantity is set to `anz` itself, so for a buy mNewStk
-                                // always ends up 0 and leads to the delete prompt.
-                                mOldstk = anz;
+                                // The old quantity is read from the holding.
+                                mOldstk = BetragWertDepot(rs.GetValue(clsDepot.DEP_COL_ANZ));
 
                                 if (rs.GetValue("Waehrung") == "EUR")
                                     mOldSdo = BetragWertDepot(rs.GetValue(clsDepot.DEP_COL_SDO));
@@ -953,7 +951,7 @@ namespace Mibelix.Banco.Exe
                                     mNewStk = mOldstk - anz;
 
                                     if (rs.GetValue("Waehrung") == "EUR")
-                                        mOldSdot -= menge;
+                                        mOldSdot = mOldSdo - menge;
                                     else
                                     {
                                         if (mNewStk == 0)
@@ -968,7 +966,7 @@ namespace Mibelix.Banco.Exe
                                     mNewStk = mOldstk + anz;
 
                                     if (rs.GetValue("Waehrung") == "EUR")
-                                        mOldSdot += menge;
+                                        mOldSdot = mOldSdo + menge;
                                     else
                                         mOldSdot += BetragWertDepot(rs.GetValue(clsDepot.DEP_COL_SDO)) + menge;
                                 }
