@@ -1076,8 +1076,6 @@ namespace Mibelix.Banco.Exe {
                         AuftrID= AuftrID + 1;
                     }
                     SetAuftrBaseData(rs, "HKDBS", KontoID);
-                    rs.Update();
-                    rs.Close();
                 }
             } catch (Exception x) {
                 MessageBox.Show(x.Message, "Add DBS");
