@@ -847,7 +847,7 @@ namespace Mibelix.Banco.Exe
                 case "HIDAB":
                     typ = "Dauerauftrag";
                     buf = "r ";
-                    wennDaten = "ab " + ConvHbci2DateString(rsDetails.GetValue("Erstmals") + " " + clsHbSubs.HbDATurnusText(rsDetails.GetValue("ZeitEinheit"), rsDetails.GetLong("Turnus")));
+                    wennDaten = "ab " + ConvHbci2DateString(rsDetails.GetValue("Erstmals")) + " " + clsHbSubs.HbDATurnusText(rsDetails.GetValue("ZeitEinheit"), rsDetails.GetLong("Turnus"));
                     break;
                 case "HITUB":
                     buf = " ";
@@ -1133,7 +1133,7 @@ namespace Mibelix.Banco.Exe
                     AddGridRow(grdDetails, "Gebühr", FormatBetragOut(rsUms.GetValue("Gebuehr")));
                     AddGridRow(grdDetails, "Netto-Betrag", FormatBetragOut(rsUms.GetValue("Netto")));
                     AddGridRow(grdDetails, "Transaktionscode", rsUms.GetValue("Primanota"));
-                    AddGridRow(grdDetails, "TimeStamp", rsUms.GetValue("Referenz" + rsUms.GetValue("BankReferenz")).Trim());
+                    AddGridRow(grdDetails, "TimeStamp", (rsUms.GetValue("Referenz") + rsUms.GetValue("BankReferenz")).Trim());
                 }
                 else
                 {
