@@ -184,10 +184,12 @@ namespace Mibelix.Banco.Exe
                                 else
                                 {
                                     Log.Add("   DANextTermin " + MibelixProcs.ConvDate2String(dtMerker));
-                                    // Recurring manual orders move on to their next date. If the
-                                    // user deletes the order at its last date, the out value stops
-                                    // MoveNext.
+                                    // Recurring manual orders move on to their next date and the
+                                    // same row is checked again, so each missed date gets its order.
+                                    // A deleted order, or one whose date did not move, goes on to
+                                    // the next row.
                                     DANextTermin(rsBestand, out ErhebenweisungenManuell);
+                                    if (rsBestand.GetValue("AusfDatum") == AusfDatum) ErhebenweisungenManuell = true;
                                 }
                             }
                         }
@@ -218,10 +220,9 @@ namespace Mibelix.Banco.Exe
                         string kennung = rsSammel.GetValue("Kennung");
                         if (kennung == clsGVs.mcCodeHKDME | kennung == clsGVs.mcCodeHKBME | kennung == clsGVs.mcCodeHKDMC)
                         {
-                            // For SEPA collective debits the sequence is read from the AuftragsID
-                            // column here. WriteRemindDatei reads it from Sequenz, so the two lead
-                            // times may differ.
-                            string Seq = rsSammel.GetValue("AuftragsID");
+                            // For SEPA collective debits the sequence is read from the Sequenz
+                            // column here, as in WriteRemindDatei, so both use the same lead time.
+                            string Seq = rsSammel.GetValue("Sequenz");
                             dtMerker = clsSepa.SEPAGetManuellVorlaufDatum(dtMerker, kennung, Seq);
                         }
 
