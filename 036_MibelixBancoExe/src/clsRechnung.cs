@@ -347,7 +347,7 @@ namespace Mibelix.Banco.Exe
         /// </summary>
         public static void DoMarkierung(int Key, MibelixHierarchieGrid grdDaten)
         {
-            DateTime datStart = DateTime.Now;
+            DateTime datStart = DateTime.Today;
             DateTime datEnd = DateTime.Now;
             DateTime datAct = DateTime.Now;
             int iPlus = 0;
@@ -418,9 +418,9 @@ namespace Mibelix.Banco.Exe
                         }
                         else
                         {
-                            // datStart and datEnd carry the current time of day, so a date parsed
-                            // without time is compared against that time; a date equal to today
-                            // may fall before datStart.
+                            // datStart starts at midnight and datEnd carries the current time of
+                            // day, so a date parsed without time that equals the start day still
+                            // falls within the range.
                             if (datAct >= datStart && datAct <= datEnd)
                                 RowList.Add(i);
                         }
@@ -639,7 +639,7 @@ namespace Mibelix.Banco.Exe
         /// </summary>
         public static bool UpdateRechnung(int ID)
         {
-            int iPlus = -1;
+            int iPlus = int.MinValue;
             bool bRet = false;
 
             try
@@ -692,7 +692,7 @@ namespace Mibelix.Banco.Exe
                                 rs1.MoveFirst();
                                 if (!rs1.EOF)
                                 {
-                                    if (iPlus > -1)
+                                    if (iPlus != int.MinValue)
                                         rs1.SetValue("SkontoDatum", MibelixProcs.ConvDate2Hbci(datSkontoDatum));
                                     rs1.SetValue("Faellig", MibelixProcs.ConvDate2Hbci(datTarget));
                                     rs1.Update();
@@ -761,10 +761,9 @@ namespace Mibelix.Banco.Exe
                             iZahlInOut = MibelixProcs.StringToInt(rs.GetValue("Faellig"));
 
 
-                            // ItemByID is dereferenced without a check, so an invoice whose
-                            // account is missing throws here and ends the whole check in the
-                            // catch.
-                            Log.Add("CheckFaelligeRechnungen: sKontodatum = " + iSKontoInbOut + ": Fälligkeit = " + iZahlInOut + ": Konto = " + User.Konten.ItemByID(iKtosID).KontoName);
+                            // An invoice whose account is missing is logged with an empty
+                            // account name.
+                            Log.Add("CheckFaelligeRechnungen: sKontodatum = " + iSKontoInbOut + ": Fälligkeit = " + iZahlInOut + ": Konto = " + (User.Konten.ItemByID(iKtosID) != null ? User.Konten.ItemByID(iKtosID).KontoName : ""));
 
                             // Skonto vorhanden ?
                             if (MibelixProcs.BetragWert(rs.GetValue("Skonto")) != 0)
