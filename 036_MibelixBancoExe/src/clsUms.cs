@@ -272,7 +272,7 @@ namespace Mibelix.Banco.Exe
                     dBestand = NextTermin(dBestand, sZeit, turnus, false).Value;
                     break;
                   }
-                  else if (dBestand < dUms)
+                  else if (dBestand < dUms && turnus > 0)
                   {
                     DateTime? temp = NextTermin(dBestand, sZeit, turnus);
                     if (!temp.HasValue) break;
