@@ -263,6 +263,11 @@ namespace Mibelix.Banco.Exe
                         else
                             x = x.AddDays(1);
                     }
+                    // A holiday step may land on a weekend, which is skipped in the same direction.
+                    if (x.DayOfWeek == DayOfWeek.Sunday)
+                        x = x.AddDays(dir == 1 ? 1 : -2);
+                    else if (x.DayOfWeek == DayOfWeek.Saturday)
+                        x = x.AddDays(dir == 1 ? 2 : -1);
                     // Worked example: Datum = Wednesday 10 January, Vorlauf = -3. The date steps
                     // back to Tue 9, Mon 8, then Sun 7, which becomes Fri 5. The result is Friday
                     // 5 January.
