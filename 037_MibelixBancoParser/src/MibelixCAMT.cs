@@ -159,8 +159,13 @@ namespace Mibelix.Banco.Parser
                     else
                         ParseCAMT052(xE, ums);
 
-                    // Reads the first record this block added; if the block added none, the index
-                    // is past the end and the catch returns false for the whole input.
+                    // Reads the first record this block added; a block that added none is
+                    // skipped and the next block is read.
+                    if (m_Umsaetze.Count <= anbegin)
+                    {
+                        CAMT = GetNextXMLBlock(sCAMT);
+                        continue;
+                    }
                     camtUms.Name = m_Umsaetze[anbegin].Name.GetAll('\t');
                     camtUms.IBAN = m_Umsaetze[anbegin].Konto.IBAN;
                     camtUms.BIC = m_Umsaetze[anbegin].Konto.BIC;
@@ -281,6 +286,7 @@ namespace Mibelix.Banco.Parser
             bool bSaldoFinal = false;
             bool bDKB = false;
 
+            sSaldoEnd = "";
             ums.Ref = "NONREF";
             try
             {
@@ -444,6 +450,7 @@ namespace Mibelix.Banco.Parser
             string sBetrag = "";
             string sbuchungsdatum = "";
             string swertstellungsdatum = "";
+            bool bAndererKonto = false;
             // This local hides the class field of the same name, so camt.053 end balances never
             // reach SaldoNach in doParseCAMTUms.
             string sSaldoEnd = "";
@@ -461,15 +468,18 @@ namespace Mibelix.Banco.Parser
                 foreach (XElement element in xE.Descendants())
                 {
                     sDebit = element.Name.LocalName;
+                    if (bAndererKonto && element.Name.LocalName != "Acct")
+                        continue;
                     switch (element.Name.LocalName)
                     {
                         case "Acct":
                             GetKonto(element, ref IBAN, ref BIC, ref sWaehrung);
+                            bAndererKonto = false;
                             if (!string.IsNullOrEmpty(_IBAN))
                             {
                                 if (_IBAN != IBAN)
                                 {
-                                    return true;
+                                    bAndererKonto = true;
                                 }
                             }
                             break;
@@ -1126,7 +1136,6 @@ namespace Mibelix.Banco.Parser
                         sNameDebitor = clsGlobal.GetInnerText(kind, "Dbtr", "Nm");
                         sNameDebitorUltim = clsGlobal.GetInnerText(kind, "UltmtDbtr", "Nm");
                         sIBANDebitor = clsGlobal.GetInnerText(kind, "DbtrAcct", "Id", "IBAN");
-                        // "DbtrAgtFinInstnId" is passed as one element name, as it stands.
                         sBICDebitor = clsGlobal.GetInnerText(kind, "DbtrAgtFinInstnId", "BIC");
 
                         sNameKreditor = clsGlobal.GetInnerText(kind, "Cdtr", "Nm");
@@ -1137,6 +1146,11 @@ namespace Mibelix.Banco.Parser
                         sGlaubiger = clsGlobal.GetInnerText(kind, "Cdtr", "Id", "PrvtId", "Othr", "Id");
                         if (sGlaubiger == "")
                             sGlaubiger = clsGlobal.GetInnerText(kind, "Dbtr", "Id", "PrvtId", "Othr", "Id");
+                        break;
+
+                    case "RltdAgts":
+                        sBICDebitor = clsGlobal.GetInnerText(kind, "DbtrAgt", "FinInstnId", "BIC");
+                        sBICKreditor = clsGlobal.GetInnerText(kind, "CdtrAgt", "FinInstnId", "BIC");
                         break;
 
                     case "Refs":
@@ -1920,11 +1934,16 @@ namespace Mibelix.Banco.Parser
                         }
 
                         screditid = rs.GetValue("GläubigerID").Trim();
-                        // Looks up the Cdtr element written above; with an ID but no name it is
-                        // null and the exception goes to the caller's catch.
+                        // Looks up the Cdtr element written above; with an ID but no name an
+                        // empty one is added.
                         if (screditid != "")
                         {
                             XElement cdtr = rltdPties.Element(xNSCamt + "Cdtr");
+                            if (cdtr == null)
+                            {
+                                cdtr = new XElement(xNSCamt + "Cdtr");
+                                rltdPties.Add(cdtr);
+                            }
                             cdtr.Add(clsGlobal.CreateElement(xNSCamt, "Id", "PrvtId", "Othr", "Id", screditid));
 
                         }
@@ -2053,9 +2072,9 @@ namespace Mibelix.Banco.Parser
 
         void GetKonto(XElement element, ref string IBAN, ref string BIC, ref string sWaeh)
         {
-            if (IBAN == "") IBAN = clsGlobal.GetInnerText(element, "IBAN");
-            if (BIC == "") BIC = clsGlobal.GetInnerText(element, "BIC");
-            if (sWaeh == "") sWaeh = clsGlobal.GetInnerText(element, "Ccy");
+            IBAN = clsGlobal.GetInnerText(element, "IBAN");
+            BIC = clsGlobal.GetInnerText(element, "BIC");
+            sWaeh = clsGlobal.GetInnerText(element, "Ccy");
 
             // The fallback below runs only when no IBAN was found in the account element.
             if (!string.IsNullOrEmpty(IBAN)) return;
