@@ -222,10 +222,9 @@ namespace Mibelix.Banco.Parser
                         rs.SetValue("Waehrung", cDep.Waehrung);
                         if (cDep.Count > 0)
                         {
-                            // Item(1) is the second sub-balance; with exactly one entry this
-                            // throws.
-                            rs.SetValue("Qualifier", cDep.Item(1).Qualifier);
-                            rs.SetLong("Saldo_Code", cDep.Item(1).Code);
+                            // Item(0) is the first sub-balance.
+                            rs.SetValue("Qualifier", cDep.Item(0).Qualifier);
+                            rs.SetLong("Saldo_Code", cDep.Item(0).Code);
                         }
                     }
                     else
@@ -290,8 +289,8 @@ namespace Mibelix.Banco.Parser
                     rsDepot.SetValue("Waehrung", cDep.Waehrung);
                     if (cDep.Count > 0)
                     {
-                        rsDepot.SetValue("Qualifier", cDep.Item(1).Qualifier);
-                        rsDepot.SetLong("Saldo_Code", cDep.Item(1).Code);
+                        rsDepot.SetValue("Qualifier", cDep.Item(0).Qualifier);
+                        rsDepot.SetLong("Saldo_Code", cDep.Item(0).Code);
                     }
                 }
                 else
