@@ -271,11 +271,11 @@ namespace Mibelix.Banco.Parser
                         break;
                     case "InstrForCdtrAgt":
                         string sValue = GetInnerText(el, "Cd");
-                        // Position decides the meaning. The first InstrForCdtrAgt in a transaction
-                        // fills Weisungsschluessel1 (CHQB → 02, HOLD → 04). Every later one fills
+                        // The code decides the meaning. A CHQB or HOLD InstrForCdtrAgt fills
+                        // Weisungsschluessel1 (CHQB → 02, HOLD → 04). Every other one fills
                         // Weisungsschluessel2 (PHOB → 09, TELB → 10) plus Zusatz. This mirrors
                         // SetWeisungsschluessel, which writes the CHQB/HOLD element first.
-                        if (!bFirstAttr)
+                        if (sValue == "CHQB" || sValue == "HOLD")
                         {
                             if (sValue == "CHQB")
                                 mAuftrag.ZahlungsartCls.Weisungsschluessel1 = "02";
