@@ -55,8 +55,8 @@ namespace Mibelix.Banco.Parser
             if (sKat.Substring(0, 1) == "\"")
             {
                 iQuote = sKat.IndexOf("\"", 1);
-                // If the quote closes at the last character, Substring(iQuote + 1, 1) throws.
-                if (iQuote > 0)
+                // If the quote closes at the last character, the default separator is kept.
+                if (iQuote > 0 && iQuote + 1 < sKat.Length)
                     c = sKat.Substring(iQuote + 1, 1);
             }
             else
