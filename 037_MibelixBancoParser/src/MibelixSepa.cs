@@ -27,8 +27,8 @@ namespace Mibelix.Banco.Parser
         private int mIndex = 0;
         private List<MibelixAuftrag>[] m_Auftraege;
         /// <summary>
-        /// This is set by GenerateXMLSammel and never reset here. After one batch export, later
-        /// GenerateXML calls on the same instance still write batch headers and BtchBookg values.
+        /// This is set by GenerateXMLSammel and cleared by GenerateXML, so a later single export on
+        /// the same instance writes no batch headers or batch BtchBookg values.
         /// </summary>
         private bool mbSammel = false;
         private bool mbIPZ = false;
@@ -181,6 +181,8 @@ namespace Mibelix.Banco.Parser
 
         public string GenerateXML(mibelixXMLFormat Format, mibelixXMLVersion Version)
         {
+            mbSammel = false;
+            mbIPZ = false;
             xmlFormat = Format;
             xmlVersion = Version;
             // Umlauts are only kept for versions newer than anlage_3_2_6, because the comparison
