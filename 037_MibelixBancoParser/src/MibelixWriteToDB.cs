@@ -41,7 +41,7 @@ namespace Mibelix.Banco.Parser
     /// </summary>
     private static bool mRegelAbgleich = true;
     /// <summary>
-    /// Set only by the bool overload and never reset here, so it carries over into later calls.
+    /// Set only by the bool overload for one call and then put back to false.
     /// While it is true, matching keeps the incoming Status, and the 1822 balance rebuild is
     /// skipped.
     /// </summary>
@@ -63,11 +63,12 @@ namespace Mibelix.Banco.Parser
     public static bool WriteToDatabase(int KontoID, List<MibelixUmsatz> m_UmsIn, Mibelix.Banco.Db.Connection db, CallbackDelegate callback, bool Regelabgleich,bool IsImport)
     {
       // Both flags must be set before the call because the shared pipeline reads them from static
-      // fields. Only mRegelAbgleich is put back afterwards.
+      // fields. Both are put back afterwards.
       mRegelAbgleich = Regelabgleich;
       mIsImport = IsImport;
       bool bRet = MibelixWriteToDB.WriteToDatabase(KontoID, m_UmsIn, db, callback, "");
       mRegelAbgleich = true;
+      mIsImport = false;
       return bRet;
     }
 
@@ -880,24 +881,24 @@ namespace Mibelix.Banco.Parser
               str = ums.VWZ.GetNext();
               if (str.Length > 7)
               {
-                // The split takes the part before the first "/" as the account and keeps the "/"
-                // at the start of the bank code part.
+                // The split takes the part between the label and the next "/" as the account and
+                // the part after that "/" as the bank code.
                 if (str.Substring(0, 7) == "KTO/BLZ") // Bsp: KTO / BLZ 123456 / 50010111
                 {
-                  iPos = str.IndexOf("/");
+                  iPos = str.IndexOf("/", 7);
                   if (iPos > -1)
                   {
-                    ums.GegenKonto.Nummer = str.Substring(0, iPos);
-                    ums.GegenKonto.BLZ = str.Substring(iPos);
+                    ums.GegenKonto.Nummer = str.Substring(7, iPos - 7).Trim();
+                    ums.GegenKonto.BLZ = str.Substring(iPos + 1).Trim();
                   }
                 }
                 else if (str.Substring(0, 7) == "SB-UEB.") //Bsp.: SB-UEB. 520044 50010048
                 {
-                  iPos = str.IndexOf(" ");
+                  iPos = str.IndexOf(" ", 8);
                   if (iPos > -1)
                   {
-                    ums.GegenKonto.Nummer = str.Substring(0, iPos);
-                    ums.GegenKonto.BLZ = str.Substring(iPos);
+                    ums.GegenKonto.Nummer = str.Substring(7, iPos - 7).Trim();
+                    ums.GegenKonto.BLZ = str.Substring(iPos + 1).Trim();
                   }
                 }
               }
@@ -1132,9 +1133,8 @@ namespace Mibelix.Banco.Parser
           {
             Logger.WriteLog("  in 1822 Umsätze gefunden");
             string oBID = rs.GetValue("BuchungsID");
-            // This tests the new transaction's EditStatus, read before the stored EditStatus is
-            // copied below, so it depends on what the source sets.
-            bool isSplitted = (ums.EditStatus & (long)mibelixUmsatz.eEditStatus.HatSplittBuchungen) == (long)mibelixUmsatz.eEditStatus.HatSplittBuchungen;
+            // This tests the stored row's EditStatus, so split bookings saved earlier are found.
+            bool isSplitted = (rs.GetLong("EditStatus") & (long)mibelixUmsatz.eEditStatus.HatSplittBuchungen) == (long)mibelixUmsatz.eEditStatus.HatSplittBuchungen;
             if (ums.BuchungsID != oBID & isSplitted) //geänderter Code muss auch für Splittbuchungen aktualisiert werden
             {
               m_DB.Execute("Update UmsZusatz set BuchungsID = '" + SqlText(ums.BuchungsID) + "' where BuchungsID = '" + SqlText(oBID) + "' and KontoID = " + mKontoID.ToString());
@@ -1214,11 +1214,7 @@ namespace Mibelix.Banco.Parser
               else
               {
                 Logger.WriteLog("Parser: SucheUmsOffen CompareKontoBLZ Not OK  ");
-                // An amount match with a different counter account still uses up and deletes the
-                // item and counts as found. The loop stops only in this branch.
-                rs.Delete(true); //muss vor Update in mdb
-                bRet = true;
-                break;
+                // An amount match with a different counter account is not a match; the item is kept.
               }
             }
             else Logger.WriteLog("Parser: SucheUmsOffen IBAN/BIC leer ");
