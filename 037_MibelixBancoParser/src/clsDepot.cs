@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Parser
             List<string> _WKNs = new List<string>();
             List<string> _ISINs = new List<string>();
             int depid = 0;
-            int Index = 1;
+            int Index = 0;
 
             Logger.WriteLog("Depot: WriteToDatabase - Start");
             Logger.WriteLog("für Konto " + KontoID.ToString());
@@ -59,9 +59,8 @@ namespace Mibelix.Banco.Parser
             {
                 foreach (MibelixDepotdaten cDep in this.mDepotdatem)
                 {
-                    // Index stays at 1 for every holding in this loop, because it is only
-                    // incremented after the loop ends. Each lookup therefore compares against list
-                    // entry 0 only.
+                    // Index is the position of the current holding in the list, so each lookup
+                    // compares against the earlier list entries only.
                     depid = DepotExists(Index, cDep.WKN, cDep.ISIN, KontoID, Db);
 
                     _WKNs.Add(cDep.WKN);
@@ -81,9 +80,9 @@ namespace Mibelix.Banco.Parser
                         if (depid > 0) UpdateDepot(cDep, null, depid, 0, Db);
                         else InsertDepot(cDep, null, KontoID, _WKNs.Count - 1, 0, Db);
                     }
+                    Index++;
                 }
 
-                Index++;
 
                 // The account balance is written to the first Depot row of the account, and only
                 // when its KontoTyp is K_Depot. When the account has no rows, nothing is written.
@@ -205,10 +204,9 @@ namespace Mibelix.Banco.Parser
 
                         if (cDep.Count > 0)
                         {
-                            // Item(1) is used after only checking Count > 0. With exactly one
-                            // entry, what Item(1) returns depends on MibelixDepotdaten.
-                            rs.SetValue("Qualifier", cDep.Item(1).Qualifier);
-                            rs.SetLong("Saldo_Code", cDep.Item(1).Code);
+                            // Item(0) is the first sub-balance.
+                            rs.SetValue("Qualifier", cDep.Item(0).Qualifier);
+                            rs.SetLong("Saldo_Code", cDep.Item(0).Code);
                         }
 
                     }
@@ -289,8 +287,8 @@ namespace Mibelix.Banco.Parser
 
                     if (cDep.Count > 0)
                     {
-                        rs.SetValue("Qualifier", cDep.Item(1).Qualifier);
-                        rs.SetLong("Saldo_Code", cDep.Item(1).Code);
+                        rs.SetValue("Qualifier", cDep.Item(0).Qualifier);
+                        rs.SetLong("Saldo_Code", cDep.Item(0).Code);
                     }
                 }
                 else
