@@ -151,6 +151,7 @@ namespace Mibelix.Banco.CardReader
             // from an earlier run never pair with the new grid rows.
             Global.glReader.Clear();
             Global.glReader = new List<PeldaVio>();
+            grdReaders.Items.Clear();
             if (Global.gProtokoll == Global.eProtokoll.ctapi)
                 return this.DoAutoErkennungCTAPI();
             else
@@ -247,6 +248,8 @@ namespace Mibelix.Banco.CardReader
                                 if (!Global.gAktReader.IsConnected())
                                 {
                                     Global.WriteLog("AutoErkennung-CT-API", "IsConnected", "False");
+                                    Alfctapi.FreeCTAPITreiber();
+                                    Global.gAktReader.Dispose();
                                     continue;
                                 }
                                 aktLeser.isSecurePIN = Global.gAktReader.HasSPE();
