@@ -71,6 +71,10 @@ namespace Mibelix.Banco.CardReader
                 MessageBox.Show(ex.Message, "Protokoll");
                 return false;
             }
+            finally
+            {
+                Global.gAktReader = null;
+            }
 
             // Clears the detection grid so the next detection run starts empty and its rows stay
             // aligned with glReader.
