@@ -628,6 +628,11 @@ namespace Mibelix.Banco.WpfControls
                                 int empfId = rs.GetLong("ID");
                                 rs2 = new RecordSet("SELECT * FROM Zahlungen WHERE EmpfId = " + empfId +
                                     " AND Typ = 0", mDataSource);
+                                if (rs2.EOF)
+                                {
+                                    rs2.Close();
+                                    rs2 = null;
+                                }
                             }
                         }
                         else if (mAutoComplete == eAutoCompleteModus.Kat)
