@@ -219,9 +219,9 @@ namespace Mibelix.Banco.WpfControls
                 }
                 else
                 {
-                    // Incoming amounts keep only digits and separators. A point with no comma is
-                    // taken as the decimal sign: "12.50" becomes "12,50".
-                    var s = Regex.Replace(value, @"[^0-9.,]", string.Empty);
+                    // Incoming amounts keep only digits and separators, and in the offline form also the minus
+                    // sign. A point with no comma is taken as the decimal sign: "12.50" becomes "12,50".
+                    var s = Regex.Replace(value, txtBetrag.Offline ? @"[^0-9.,\-]" : @"[^0-9.,]", string.Empty);
                     if (s.Contains('.') && !s.Contains(','))
                     {
                         s = s.Replace('.', ',');
@@ -1636,8 +1636,9 @@ namespace Mibelix.Banco.WpfControls
                         // empty.
                         ausland.txtAusEmpfStr.Text = "";
                         ausland.txtAusEmpfOrt.Text = "";
-                        DTAZV = rs.GetValue("Memo");
-                        if (!String.IsNullOrWhiteSpace(DTAZV))
+                        string sMemo = rs.GetValue("Memo");
+                        DTAZV = sMemo;
+                        if (!String.IsNullOrWhiteSpace(sMemo))
                         {
                             blAusland = true;
                             if (mModus != MibelixZahlModus.Ausland)
