@@ -173,6 +173,10 @@ namespace Mibelix.Banco.WpfControls
                     // it.
                     mGID.Items.Remove(gid);
                     mGID.Save(mDb);
+                    lvGIDs.SelectedItem = null;
+                    lvGIDs.Items.Refresh();
+                    txtMultiID.Text = "";
+                    txtBezeichnung.Text = "";
                 }
             }
         }
