@@ -42,6 +42,8 @@ namespace Mibelix.Banco.WpfControls
             CheckWeisung(chk06, ref nr);
             CheckWeisung(chk07, ref nr);
             CheckWeisung(chk09, ref nr);
+            for (; nr < Global.AuslandWeisung.Length; nr++)
+                Global.AuslandWeisung[nr] = "00";
 
             Global.AuslandZusatz = txtZusatz.Text;
 
