@@ -819,8 +819,14 @@ namespace Mibelix.Banco.NetClient
 			BankToSend.BankID = BankID;
 
 			EbicsContact contact = EbicsLeseKontakt(BankToSend);
+			if (contact == null) return;
 
 			IEbicsSecurityMedium Sicherheitsmedium = EbicsGetSecMedium(contact, BankToSend);
+			if (Sicherheitsmedium == null)
+			{
+				Log.Add("  secMedium == null: EXIT");
+				return;
+			}
 			contact.AdoptSecurityMedium(Sicherheitsmedium);
 			EbicsAdmin.GenerateUserKeysIniLetter(contact);
 		}
@@ -2999,7 +3005,10 @@ namespace Mibelix.Banco.NetClient
                                 break;
 
                             case "HKCSE": // SEPA-Einzel-Terminüberweisung
-                                bSuccess = bSuccess && EbicsSendSEPASingle(rs, contact, Konto, secMedium, "Termin-Überweisung senden", Kennung);
+                                if (UserSave.CanSendAuftrag(rs, true))
+                                {
+                                    bSuccess = bSuccess && EbicsSendSEPASingle(rs, contact, Konto, secMedium, "Termin-Überweisung senden", Kennung);
+                                }
                                 break;
 
                             case "HKDSE": // SEPA-Einzel-Lastschrift

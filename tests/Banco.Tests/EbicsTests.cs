@@ -115,8 +115,11 @@ namespace Banco.Tests
         }
 
         [Fact]
-        public void UeberweisungPerEbicsWirdBeiDerBankGebucht()
+        public void UeberweisungPerEbicsWirdBeiDerBankGebucht() => OptionTests.ImWpf(UeberweisungGebucht);     // the send path's four-eyes check names WPF's MessageBox
+
+        static void UeberweisungGebucht()
         {
+            new EbicsTests();
             string bank = SendTests.NeueBank();
             var db = NeueDb(bank, "HKCSE", Ueberweisung);
             Assert.True(Sende(db));
@@ -133,8 +136,11 @@ namespace Banco.Tests
         }
 
         [Fact]
-        public void SchluesselDenDieBankNieBekamWirdAbgelehnt()
+        public void SchluesselDenDieBankNieBekamWirdAbgelehnt() => OptionTests.ImWpf(SchluesselAbgelehnt);
+
+        static void SchluesselAbgelehnt()
         {
+            new EbicsTests();
             string bank = SendTests.NeueBank();
             var db = NeueDb(bank, "HKCSE", Ueberweisung);
             // a new key file with the same PIN in place of the one sent with INI/HIA
