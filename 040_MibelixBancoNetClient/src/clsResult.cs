@@ -37,6 +37,7 @@ namespace Mibelix.Banco.NetClient
             catch(Exception ex)
             {
                 Log.Add("EbicsResultBKA:Catch: " + ex.ToString());
+                throw;
             }
         }
         /// <summary>
