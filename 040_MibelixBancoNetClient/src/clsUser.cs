@@ -61,6 +61,7 @@ namespace Mibelix.Banco.NetClient {
                         this.Pfad = home_int;
                         this.UserName = userName_int;
                         lb_login = true;
+                        mbLoggedIn = true;
                     }
                     return lb_login;
                 } catch (Exception ex) {
@@ -74,6 +75,7 @@ namespace Mibelix.Banco.NetClient {
             // Calling this before Login has created the login object throws a
             // NullReferenceException.
             this.login.Disconnect();
+            mbLoggedIn = false;
         }
         
     }
