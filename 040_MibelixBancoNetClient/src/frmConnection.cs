@@ -262,7 +262,8 @@ namespace Mibelix.Banco.NetClient {
                 }
                 
                 // Exit code 0 on success and 1 otherwise, for callers that run this as a process.
-                if (mBanken.Success)
+                bool success = mBanken != null && mBanken.Success;
+                if (success)
                     System.Environment.ExitCode = 0;
                 else
                     System.Environment.ExitCode = 1;
@@ -270,7 +271,7 @@ namespace Mibelix.Banco.NetClient {
                 // dialog is gone.
                 Close();
                 if (this.SendFinished != null) {
-                    this.SendFinished(mBanken.Success);
+                    this.SendFinished(success);
                 }
                 // The next job must provide or create a new clsBanken.
                 mBanken = null;
