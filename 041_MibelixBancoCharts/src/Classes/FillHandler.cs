@@ -1165,10 +1165,9 @@ public class FillHandler
                 }
                 if (maxX > maxi)
                 {
-                    // This loop starts at maxi, the series' own last x, and stops before maxX.
-                    // With maxi 2030 and maxX 2032 it appends 2030 and 2031, so 2030 appears twice
-                    // and 2032 is not added.
-                    for (int i = maxi; i < maxX; i++)
+                    // This loop starts after maxi, the series' own last x, and includes maxX.
+                    // With maxi 2030 and maxX 2032 it appends 2031 and 2032.
+                    for (int i = maxi + 1; i <= maxX; i++)
                     {
                         DataPoint newDP = new DataPoint(i, 0);
                         newDP.AxisLabel = i.ToString();
@@ -1300,8 +1299,11 @@ public class FillHandler
                 }
             }
         }
-        // This legend's name is fixed, so calling this twice on a chart whose legends were not
-        // cleared adds a second legend with the same name.
+        // This legend's name is fixed, so a legend with that name left by an earlier call is
+        // removed before the new one is added.
+        Legend old = chart.Legends.FindByName("Bezeichnungen:");
+        if (old != null)
+            chart.Legends.Remove(old);
         Legend l = new Legend("Bezeichnungen:");
         l.Docking = Docking.Bottom;
         foreach (string b in bezeichnungen)
