@@ -130,6 +130,7 @@ namespace Mibelix.Banco.Charts.Controls
             set
             {
                 // The cast accepts any int, including one with no EnumChartStyles member.
+                var tmpPrevStyle = _chartStyle;
                 _chartStyle = (EnumChartStyles)value;
 
                 if (_chartStyle == EnumChartStyles.TorteExplodierenderKreis)
@@ -137,6 +138,7 @@ namespace Mibelix.Banco.Charts.Controls
                     if (chart.Series.Count > 1)
                     {
                         MessageBox.Show("Beim gewähltem Chartstyle darf nur eine DataSeria übergeben werden.");
+                        _chartStyle = tmpPrevStyle;
                         return;
                     }
 
