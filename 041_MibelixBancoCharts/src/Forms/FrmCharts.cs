@@ -183,6 +183,7 @@ namespace Mibelix.Banco.Charts.Forms {
 
     public bool WithoutGradient {
       set {
+        _withoutGradient = value;
         if (_fillHdl != null) {
           _fillHdl.withoutGradient = value;
         }
@@ -960,8 +961,8 @@ namespace Mibelix.Banco.Charts.Forms {
     /// square from x 200 to 600.
     /// </summary>
     private Bitmap doClipping(Bitmap bmp, int dpiX, int dpiY) {
-      int _12cmAsPixelX    = ((dpiX/ 100)*300);    // DpiX/DpiY gehen von 100%  aus, bei 150% wird um diesen
-      int _6cmAsPixelY     = ((dpiY/ 100)*300);    // Faktor von 150% d.h. 1/2 von 100% größer gerechnet
+      int _12cmAsPixelX    = (int)((dpiX/ 100f)*300);    // DpiX/DpiY gehen von 100%  aus, bei 150% wird um diesen
+      int _6cmAsPixelY     = (int)((dpiY/ 100f)*300);    // Faktor von 150% d.h. 1/2 von 100% größer gerechnet
       Bitmap retValue      = new Bitmap(_12cmAsPixelX, _6cmAsPixelY);            // 12x6 cm
       int middle           = bmp.Width/ 2;
       Rectangle rect       = new Rectangle( middle-(bmp.Height/2), 0, bmp.Height, bmp.Height );
@@ -1444,7 +1445,7 @@ namespace Mibelix.Banco.Charts.Forms {
 
       if (checkFirstYear()) {
         strText             = "Zusatzinformationen:";
-        for (int i = 0; i < _dcZusatzInfos.getList().Count; i++) {
+        for (int i = 0; _dcZusatzInfos != null && i < _dcZusatzInfos.getList().Count; i++) {
           DataItemYearZusatzinfos item = _dcZusatzInfos.getList()[i];
           strText             += "\n";
           strText     += "[" + item.Year.ToString() + "] ";
