@@ -320,4 +320,32 @@ public class MainTests
         db.Close();
         File.Delete(path);
     }
+
+    // Wiederkehrende Rechnung (pageRechnung, frmSammelRechnung → clsRechnung.UpdateRechnung; nennt MessageBox, darum
+    // in ImWpf): die Fälligkeit rückt einen Monat weiter, das Skontodatum 7 Tage davor rückt mit.
+    [Fact]
+    public void Rechnung_Wiederkehrend_SkontodatumRuecktMit() => OptionTests.ImWpf(RechnungWeiter);
+
+    private static void RechnungWeiter()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        db.Execute("INSERT INTO Zahlungen (ID, KontoID, Turnus, NextTermin, Erstmals) VALUES (1, 1, 1, '20250115', '20250115')");
+        db.Execute("INSERT INTO Rechnungen (ID, KontoID, ZahlID, Status, Faellig, Skonto, SkontoDatum) VALUES (1, 1, 1, 0, '20250115', '3,00', '20250108')");
+        Assert.True((bool)Rufe("clsRechnung", "UpdateRechnung", 1));
+        var rs = new RecordSet("SELECT * FROM Rechnungen WHERE ID = 1", db);
+        Assert.Equal("20250215", rs.GetValue("Faellig"));
+        Assert.Equal("20250208", rs.GetValue("SkontoDatum"));
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
+    // Lastschrift aus dem Bestand (clsManuell.CheckManuellAuftraege → clsSepa.SEPAGetManuellVorlaufDatum): drei Arbeitstage
+    // vor Donnerstag, 4.1.2024, treffen Neujahr (Montag); spätester Einreichungstag ist der Freitag davor, kein Sonntag.
+    [Fact]
+    public void Lastschrift_Vorlauf_UeberNeujahr_AufFreitag()
+    {
+        Assert.Equal(new DateTime(2023, 12, 29), Rufe("clsSepa", "SEPAGetManuellVorlaufDatum", new DateTime(2024, 1, 4), "HKDSE", "RCUR"));
+    }
 }
