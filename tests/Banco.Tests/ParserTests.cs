@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
@@ -140,6 +141,38 @@ namespace Banco.Tests
             Assert.Equal("19,99", rs.GetValue("Betrag"));
             Assert.Equal("Max Mustermann", rs.GetValue("Name"));
             Assert.Equal("439,99", new RecordSet("SELECT * FROM Konten WHERE ID = 1", db).GetValue("Saldo"));
+            db.Close();
+        }
+
+        [Fact]
+        public void CAMT053_mit_IBAN_liest_das_Konto_hinter_einem_fremden_Auszug()
+        {
+            // EBICS C53 liefert die Auszüge aller Konten in einem Block; hier steht ein fremdes Konto vor dem gesuchten.
+            string fremd = "<Stmt><Id>S0</Id><Acct><Id><IBAN>DE12500105170648489890</IBAN></Id><Ccy>EUR</Ccy></Acct>" +
+                "<Ntry><Amt Ccy=\"EUR\">5.00</Amt><CdtDbtInd>DBIT</CdtDbtInd><BookgDt><Dt>2024-02-01</Dt></BookgDt>" +
+                "<NtryDtls><TxDtls><RmtInf><Ustrd>Fremd</Ustrd></RmtInf></TxDtls></NtryDtls></Ntry></Stmt>";
+            MibelixCAMT camt = new MibelixCAMT(CAMT053.Replace("<Stmt><Id>S1</Id>", fremd + "<Stmt><Id>S1</Id>"), "DE89370400440532013000");
+            Assert.Equal(new[] { "-80,00", "19,99" }, camt.Umsaetze.Select(u => u.Betrag.Wert));
+            Assert.All(camt.Umsaetze, u => Assert.Equal("DE89370400440532013000", u.Konto.IBAN));
+        }
+
+        [Fact]
+        public void Offener_Posten_mit_anderem_Gegenkonto_bleibt_stehen()
+        {
+            Connection db = NeueDb();
+            // gleicher Betrag wie die Lastschrift der Stadtwerke, aber an ein anderes Konto
+            RecordSet rsOffen = new RecordSet("SELECT * FROM OffeneUmsätze WHERE ID = 0", db);
+            rsOffen.AddNew();
+            rsOffen.SetLong("ID", 1);
+            rsOffen.SetLong("KontoID", 1);
+            rsOffen.SetLong("Typ", 0);
+            rsOffen.SetValue("Betrag", "-80,00");
+            rsOffen.SetValue("Name", "Wohnbau eG");
+            rsOffen.SetValue("KontoNummer", "DE12500105170648489890");
+            rsOffen.Update();
+
+            Assert.True(MibelixWriteToDB.WriteToDatabase(1, CAMT053, true, db, Callback));
+            Assert.Equal(1, new RecordSet("SELECT * FROM OffeneUmsätze WHERE KontoID = 1", db).RecordCount);
             db.Close();
         }
 
