@@ -225,5 +225,18 @@ namespace Banco.Tests
                 Assert.DoesNotContain("GET /banking/umsaetze", site.Anfragen);
             }
         }
+
+        /// <summary>The balance as the job's parser reads it from the page (033 HtmlParser, called by MibelixWebScraper.ParseResult):
+        /// a credit balance stays positive although "verbraucht" stands elsewhere on the page; an amount after "verbraucht" that
+        /// already carries its minus keeps it once.</summary>
+        [Fact]
+        public void TheBalanceIsNegativeOnlyWhenItIsTheAmountAfterVerbraucht()
+        {
+            Type parser = Banco.GetType("Mibelix.WebScraping.Scraping.HtmlParser");
+            Func<string, string> saldo = html => (string)Newtonsoft.Json.Linq.JArray.Parse(((HtmlResult)parser.GetMethod("ParseResult", new[] { typeof(string), typeof(ResultDataType) })
+                .Invoke(Activator.CreateInstance(parser, true), new object[] { html, ResultDataType.Balance })).Data)[0];
+            Assert.Equal("1.234,56 EUR", saldo("<div>Saldo: <span>1.234,56 EUR</span></div><p>Ihr Verfügungsrahmen ist noch nicht verbraucht.</p>"));
+            Assert.Equal("-50,00 EUR", saldo("<div>Kreditkarte: verbraucht -50,00 EUR</div>"));
+        }
     }
 }
