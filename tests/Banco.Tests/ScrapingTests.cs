@@ -213,6 +213,21 @@ namespace Banco.Tests
             }
         }
 
+        /// <summary>
+        /// 019 Scrape_LBB reads the rows [Buchungsdatum, Betrag, Text, Status]; a row without status is a booking too, and
+        /// the rows after it are read as well.
+        /// </summary>
+        [Fact]
+        public void LbbRowWithoutStatusIsReadWithTheRowsAfterIt()
+        {
+            var umsaetze = new List<MibelixUmsatz>();
+            Global.GetProperty("Umsaetze").SetValue(null, umsaetze);
+            object lbb = Activator.CreateInstance(Banco.GetType("Mibelix.Banco.ScrapingNeu.Scrape_LBB"), true);
+            lbb.GetType().GetMethod("ReadUmsFromJson", Alle).Invoke(lbb, new object[] {
+                "[[\"03.11.2026\",\"-45,20\",\"REWE Markt Berlin\"],[\"15.11.2026\",\"500,00\",\"Ausgleich\",\"gebucht\"]]" });
+            Assert.Equal(new[] { "20261103 -45,20", "20261115 500,00" }, umsaetze.Select(u => u.Buchungsdatum + " " + u.Betrag.Wert));
+        }
+
         [Fact]
         public void AWrongPinLeavesTheLoginPageAndEndsTheRunWithPageNotRecognized()
         {
