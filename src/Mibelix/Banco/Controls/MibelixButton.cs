@@ -1,0 +1,30 @@
+using System.Windows.Controls;
+using System.Windows;
+using System;
+using System.Windows.Media;
+
+namespace Mibelix.Banco.Controls
+{
+    /// <summary>
+    /// Button with the shared font and fixed size, styled from the library's style dictionary.
+    /// </summary>
+    public class MibelixButton : Button
+    {
+        public MibelixButton()
+        {
+            this.FontSize = (double)AldaTraettings.FONT_SIZE;
+            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.Height = (double)AldaTraettings.BUTTON_HEIGHT;
+            this.Width = (double)AldaTraettings.BUTTON_WIDTH;
+
+            ResourceDictionary dict = new ResourceDictionary();
+            // Pack-relative URI into this library; the style must be named ButtonStyle.
+            dict.Source = new Uri("/Mibelix.Banco;component/src/Mibelix/Banco/Controls/Resources/MibelixBanCoStyles.xaml", UriKind.Relative);
+            this.Resources.MergedDictionaries.Add(dict);
+            // FindResource throws if the key is missing from the merged dictionary.
+            this.Style = this.FindResource("ButtonStyle") as Style;
+
+            this.IsTabStop = true;
+        }
+      }
+}
