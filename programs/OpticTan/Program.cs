@@ -27,7 +27,7 @@ namespace OpticTan
             while (teile.Count < 5) teile.Add("");
 
             // no user logged in: the flicker settings (interval, orientation, size) of a new user
-            MibelixOption.Serializer = new Mibelix.Banco.Serialize.RalleTor();
+            MibelixOption.Serializer = new Mibelix.Banco.Serialize.MibelixSerializer();
             Application.EnableVisualStyles();
             MibelixOpticControl ctl = new MibelixOpticControl { Dock = DockStyle.Fill };
             Form frm = new Form { Text = "chipTAN optisch", ClientSize = ctl.Size };

@@ -869,7 +869,7 @@ namespace ConvertTo8
                     // the old ini keep whatever ReadIniValue or the defaults below give them.
                     File.Copy(BanCo8.FixDaten + "Options.aop8", aopNew);
 
-                    var ser = new RalleTor(aopNew);
+                    var ser = new MibelixSerializer(aopNew);
 
                     Settings setting = ser.CurUser.Option.Setting;
                     var flag = ser.CurUser.Option.Flag;
@@ -1100,7 +1100,7 @@ namespace ConvertTo8
         }
 
 
-        private void ConvertStartseite(string IniOld, RalleTor ser)
+        private void ConvertStartseite(string IniOld, MibelixSerializer ser)
         {
             try
             {

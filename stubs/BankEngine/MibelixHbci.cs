@@ -466,7 +466,7 @@ namespace EvviDex
     /// up in the program, else the one attached. The bank-user records (EF_BNK) are read without the PIN.</summary>
     public class HbCard
     {
-        readonly Mibelix.Banco.Chipcard.PeldaVio mLeser = new Mibelix.Banco.Chipcard.PeldaVio();
+        readonly Mibelix.Banco.Chipcard.MibelixCardReader mLeser = new Mibelix.Banco.Chipcard.MibelixCardReader();
         readonly MibelixHbci Hb;
         internal HbCard(MibelixHbci hb) { Hb = hb; }
         public bool Installed() { var ser = Mibelix.Banco.Option.MibelixOption.Serializer; return mLeser.IsInstalled(ref ser, false); }

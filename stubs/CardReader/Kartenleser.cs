@@ -157,7 +157,7 @@ namespace Mibelix.Banco.Chipcard
         }
     }
 
-    /// <summary>The PC/SC reader access (iCard of PeldaVio).</summary>
+    /// <summary>The PC/SC reader access (iCard of MibelixCardReader).</summary>
     public class MibelixICard
     {
         public bool Connected { get; private set; }

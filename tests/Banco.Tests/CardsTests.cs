@@ -14,7 +14,7 @@ namespace Banco.Tests
         public CardsTests()
         {
             // every test with a new card: the card-reader stand-in keeps its card in CardReader/Karte.xml beside the library
-            string karte = Path.Combine(Path.GetDirectoryName(typeof(PeldaVio).Assembly.Location), "CardReader", "Karte.xml");
+            string karte = Path.Combine(Path.GetDirectoryName(typeof(MibelixCardReader).Assembly.Location), "CardReader", "Karte.xml");
             if (File.Exists(karte)) File.Delete(karte);
         }
 
@@ -26,8 +26,8 @@ namespace Banco.Tests
             try
             {
                 Assert.True(CardReaderGlobal.TestCTAPIReader());
-                Assert.Contains(CardReaderGlobal.gReader, new PeldaVio().iCard.ListReaders());
-                PeldaVio reader = new PeldaVio();
+                Assert.Contains(CardReaderGlobal.gReader, new MibelixCardReader().iCard.ListReaders());
+                MibelixCardReader reader = new MibelixCardReader();
                 reader.iCard.Connect(CardReaderGlobal.gReader, SHARE.SHARED, PROTOCOL.Tx);
                 Assert.True(reader.IsConnected());
             }
@@ -38,7 +38,7 @@ namespace Banco.Tests
         [Fact]
         public void PinAendern_MitFalscherAlterPin_WirdAbgelehnt()
         {
-            PeldaVio reader = new PeldaVio();
+            MibelixCardReader reader = new MibelixCardReader();
             reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SCARD_SHARE_SHARED, PROTOCOL.SCARD_PROTOCOL_Tx);
             reader.Session.pin = "99999";
             Assert.False(reader.Chipcard.ChangePIN("54321"));
@@ -56,7 +56,7 @@ namespace Banco.Tests
         [Fact]
         public void Entsperren_MitFalscherPuk_NenntDiePuk()
         {
-            PeldaVio reader = new PeldaVio();
+            MibelixCardReader reader = new MibelixCardReader();
             reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SHARED, PROTOCOL.Tx);
             Assert.False(reader.Chipcard.ResetRetryCounter("54321", "87654321"));
             Assert.StartsWith("Die PUK ist falsch", reader.GetError());
@@ -65,8 +65,8 @@ namespace Banco.Tests
         [Fact]
         public void ChipkarteImAssistenten_ZeigtDieZugaengeAus004_AuchNachNeustart()
         {
-            // 004 (LanteTro.CreateUser) writes an access to the card
-            PeldaVio reader = new PeldaVio();
+            // 004 (frmChipcardVerwaltung.CreateUser) writes an access to the card
+            MibelixCardReader reader = new MibelixCardReader();
             reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SHARED, PROTOCOL.Tx);
             reader.Session.pin = "12345";
             Assert.Equal(0, reader.Chipcard.CreateUser(new MibelixUser { Benutzerkennung = "muster", BankName = "Stand-in Bank", IPAdresse = "127.0.0.1", BLZ = "10020030", Land = "280" }));
@@ -84,7 +84,7 @@ namespace Banco.Tests
         /// <summary>As 009 Medium.ReadChipcard/ReadChipUser: reader installed, card type, number of accesses, the first one.</summary>
         static void LeseChipkarte()
         {
-            MibelixOption.Serializer = new RalleTor();
+            MibelixOption.Serializer = new MibelixSerializer();
             var hb = new EvviDex.MibelixHbci();
             string benutzer = "", url = "", name = "", bankName = "", blz = "", cardNr = "";
             string karte = hb.Card.Installed() + " " + hb.Card.GetType() + " " + hb.Card.GetUserCount();
@@ -98,8 +98,8 @@ namespace Banco.Tests
         [Fact]
         public void ChipkarteAlsMedium_PinDerKarteZaehlt_OhneKarteFehlerDesLesers()
         {
-            MibelixOption.Serializer = new RalleTor();
-            PeldaVio reader = new PeldaVio();
+            MibelixOption.Serializer = new MibelixSerializer();
+            MibelixCardReader reader = new MibelixCardReader();
             reader.iCard.Connect(reader.iCard.ListReaders()[0], SHARE.SHARED, PROTOCOL.Tx);
             reader.Session.pin = "12345";
             Assert.Equal(0, reader.Chipcard.CreateUser(new MibelixUser { Benutzerkennung = "muster", BankName = "Stand-in Bank", BLZ = "10020030", Land = "280" }));
@@ -113,7 +113,7 @@ namespace Banco.Tests
             Assert.Equal("2002: Die PIN ist falsch. Verbleibende Versuche: 2", hb.Fehler.Text);
             hb.User.PIN = "54321";
             Assert.True(hb.Sync(0), hb.Fehler.Text);
-            var gesteckt = typeof(PeldaVio).Assembly.GetType("Mibelix.Banco.Chipcard.Kartenleser").GetField("KarteGesteckt");
+            var gesteckt = typeof(MibelixCardReader).Assembly.GetType("Mibelix.Banco.Chipcard.Kartenleser").GetField("KarteGesteckt");
             gesteckt.SetValue(null, false);
             try
             {

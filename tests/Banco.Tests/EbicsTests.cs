@@ -36,7 +36,7 @@ namespace Banco.Tests
             Directory.CreateDirectory(ordner);
             typeof(MibelixOption).GetField("mPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
                 new MibelixPaths { Root = ordner, AllUser = ordner, CurUser = ordner, FixData = ordner });
-            MibelixOption.Serializer = new RalleTor();
+            MibelixOption.Serializer = new MibelixSerializer();
             MibelixOption.Serializer.CurUser = new CurrentUser();
         }
 

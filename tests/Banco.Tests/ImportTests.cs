@@ -19,7 +19,7 @@ public class ImportTests
     public ImportTests()
     {
         Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-        MibelixOption.Serializer = new RalleTor();
+        MibelixOption.Serializer = new MibelixSerializer();
         MibelixOption.Serializer.CurUser = new CurrentUser();
     }
 

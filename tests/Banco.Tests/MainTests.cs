@@ -180,7 +180,7 @@ public class MainTests
         File.Delete(path);
     }
 
-    // Sammellauf (pageWiederkehrend → 013 ZendeTia; Berechnung.SaveSammelGutschrift zeigt bei Fehlern eine MessageBox und lädt
+    // Sammellauf (pageWiederkehrend → 013 frmSammellauf; Berechnung.SaveSammelGutschrift zeigt bei Fehlern eine MessageBox und lädt
     // unter Mono nicht): der neue Sammelauftrag und seine Posten, wie SaveNewSammel und SaveSammelGutschrift sie schreiben, jeder
     // Posten mit seiner Zahlung (ZahlID, darüber zeigt pageWiederkehrend den Verlauf); pageWiederkehrend stellt ihn mit
     // clsSammel.AuftragEinfügen in die Aufträge.

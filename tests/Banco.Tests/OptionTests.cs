@@ -37,9 +37,9 @@ public class OptionTests
     public void Einstellung_und_Flag_geschrieben_und_gelesen()
     {
         string d = TempPfade();
-        // Unter Mono kein WPF: RalleTor liest/schreibt die Datei nicht (MessageBox, DataGridLengthUnitType);
+        // Unter Mono kein WPF: MibelixSerializer liest/schreibt die Datei nicht (MessageBox, DataGridLengthUnitType);
         // die Einstellungen des Benutzers (CurrentUser) sind dieselben, die Serializer.Write speichert.
-        var ser = new Mibelix.Banco.Serialize.RalleTor();
+        var ser = new Mibelix.Banco.Serialize.MibelixSerializer();
         MibelixOption.Serializer = ser;
         MibelixOption.SetSetting(MibelixOption.mibelixSettings.PdfPath, d + "Auszuege");       // Feld der Settings
         MibelixOption.SetSetting(MibelixOption.mibelixSettings.AutoAbrufModus, "2");           // ohne eigenes Feld
@@ -82,7 +82,7 @@ public class OptionTests
     public void Automatische_Datensicherung_angehakt_laeuft_beim_Abmelden()
     {
         TempPfade();
-        var ser = new Mibelix.Banco.Serialize.RalleTor();
+        var ser = new Mibelix.Banco.Serialize.MibelixSerializer();
         MibelixOption.Serializer = ser;
         ser.CurUser.Option.Flag.BackupAutoAsk = true;                                           // Frage noch nicht gestellt
         MibelixOption.SetFlag(MibelixOption.mibelixFlags.BackupAuto, true);                     // Seite Datensicherung: angehakt
@@ -182,8 +182,8 @@ public class OptionTests
         Assert.False((bool)suche.Invoke(null, new object[] { pinTan, "99999999", null, null }));
     }
 
-    // Unter Mono fehlt PresentationFramework: RalleTor nennt MessageBox, GridColumn DataGridLengthUnitType. In einer
-    // eigenen AppDomain gibt ein hier erzeugtes PresentationFramework diese Typen, so laufen RalleTor und XmlSerializer selbst.
+    // Unter Mono fehlt PresentationFramework: MibelixSerializer nennt MessageBox, GridColumn DataGridLengthUnitType. In einer
+    // eigenen AppDomain gibt ein hier erzeugtes PresentationFramework diese Typen, so laufen MibelixSerializer und XmlSerializer selbst.
     private static Assembly mWpf;
     private static Assembly Wpf(object sender, ResolveEventArgs a)
     {
@@ -241,7 +241,7 @@ public class OptionTests
     {
         string d = TempPfade();
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "Options.aop8"), d + "Options.aop8");
-        GridTable gt = new RalleTor(MibelixOption.GetSetting(MibelixOption.mibelixSettings.MibelixOptionsPath) + "Options.aop8").Grid("Umsätze");
+        GridTable gt = new MibelixSerializer(MibelixOption.GetSetting(MibelixOption.mibelixSettings.MibelixOptionsPath) + "Options.aop8").Grid("Umsätze");
         Assert.Equal(new[] { "Buchung", "Descending" }, new[] { gt.SortCol, gt.SortDirection });
         Assert.Equal(new[] { "Expand", "Flags" }, gt.Columns.FindAll(c => c.Name == "").ConvertAll(c => c.Binding));
         foreach (string kopf in new[] { "Buchung", "Name", "Verwendungszweck", "Betrag", "Saldo", "Gebühr", "Kategorie", "Notiz" })
@@ -253,7 +253,7 @@ public class OptionTests
     {
         string datei = TempPfade() + "BanCo001.aop8";
         MibelixOption.SettingsFile = datei;                                                     // MibelixLogin: LoginUser
-        RalleTor ser = MibelixOption.Serializer;
+        MibelixSerializer ser = MibelixOption.Serializer;
         Assert.Equal(6, ser.DockBars("Uebersicht").Count);                                      // neuer Benutzer: Startseite aus FixData.dat
         ser.DockBar("Uebersicht", "Grafik").State = 2;                                          // frmStartAnpassen
         var gt = new GridTable { Name = "Umsaetze", SortCol = "Datum", SortDirection = "Descending" };
@@ -305,14 +305,14 @@ public class OptionTests
     {
         string aopNew = TempPfade() + "Erika.aop8";
         File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FixData", "Options.aop8"), aopNew);
-        var ser = new RalleTor(aopNew);
+        var ser = new MibelixSerializer(aopNew);
         System.Collections.Generic.List<DockBar> bars = ser.DockBars("Uebersicht");
         Assert.Equal(new[] { "Konten", "Grafik", "Zahlung", "Daten1", "Hinweise", "Daten2" }, bars.ConvertAll(b => b.Key));
         DockBar konten = bars.Find(b => b.Key == "Konten");                                     // DockElement: Start5Konten=3:2:1:450
         konten.Pos = 3; konten.Align = 1; konten.State = 0; konten.Height = 15;
         ser.Write();
 
-        ser = new RalleTor(aopNew);
+        ser = new MibelixSerializer(aopNew);
         konten = ser.DockBar("Uebersicht", "Konten");
         Assert.Equal(new double[] { 3, 15 }, new[] { konten.Pos, konten.Height });              // Vorlage: Pos 1, Höhe 10
         Assert.NotNull(ser.Grid("Umsätze"));

@@ -45,7 +45,7 @@ namespace Banco.Tests
         {
             // Das Programm läuft deutsch (Beträge mit Komma); angemeldeter Benutzer mit Standard-Optionen.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            MibelixOption.Serializer = new RalleTor();
+            MibelixOption.Serializer = new MibelixSerializer();
             MibelixOption.Serializer.CurUser = new CurrentUser();
         }
 

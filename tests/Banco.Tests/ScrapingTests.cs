@@ -52,10 +52,10 @@ namespace Banco.Tests
 
     /// <summary>
     /// The 019 DKB job against the stand-in bank site and control-file service (stubs/BankSite), down to the user's database.
-    /// Under Mono the path 027 clsSsc.SSCSendNeu → MelvoVel.Send → Scrape_DKB.DoUmsaetze → SSCResultNeu cannot be compiled:
-    /// SSCSendNeu and MelvoVel.pDoUmsaetze name MessageBox, MelvoVel.Send/Init and SSCResultNeu MibelixOption.MsgBox
+    /// Under Mono the path 027 clsSsc.SSCSendNeu → MibelixBanco.Send → Scrape_DKB.DoUmsaetze → SSCResultNeu cannot be compiled:
+    /// SSCSendNeu and MibelixBanco.pDoUmsaetze name MessageBox, MibelixBanco.Send/Init and SSCResultNeu MibelixOption.MsgBox
     /// (MessageBoxResult), ScrapeBaseClass.DoUmsaetze/StartScrapingByForm/LoadControlFile and the page/download/completed
-    /// handlers its window ConnWin. So the test sets 019's Global as MelvoVel.InitScraping and clsSsc do, runs Scrape_DKB through
+    /// handlers its window ConnWin. So the test sets 019's Global as MibelixBanco.InitScraping and clsSsc do, runs Scrape_DKB through
     /// StartScrapingByForm's steps (its own scraper wiring, settings, data source values, result handler → ReadUmsFromJson) and
     /// hands Global.Umsaetze and the balance to 037 MibelixWriteToDB as SSCResultNeu does.
     /// </summary>
@@ -82,7 +82,7 @@ namespace Banco.Tests
             // Paths and settings as OptionTests set them under Mono (no WPF for reading the settings files).
             typeof(MibelixOption).GetField("mPaths", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
                 new MibelixPaths { Root = ordner, AllUser = ordner, CurUser = ordner, FixData = ordner });
-            MibelixOption.Serializer = new Mibelix.Banco.Serialize.RalleTor();
+            MibelixOption.Serializer = new Mibelix.Banco.Serialize.MibelixSerializer();
             MibelixOption.WriteIni("Scraping", "URL", site.Url);
             return ordner;
         }
@@ -91,7 +91,7 @@ namespace Banco.Tests
         {
             string ordner = Einrichten(site);
 
-            // clsSsc.SSCSendNeu (Zugang), MelvoVel.InitScraping (dates, balance) and ScrapeBaseClass.DoUmsaetze (paths, list)
+            // clsSsc.SSCSendNeu (Zugang), MibelixBanco.InitScraping (dates, balance) and ScrapeBaseClass.DoUmsaetze (paths, list)
             Global.GetField("Zugang").SetValue(null, new MibelixZugang { Username = "mustermann", Password = pin, BLZ = "12030000", AccountNr = Karte, Iban = "" });
             Global.GetField("VonDatum").SetValue(null, "01.11.2026");
             Global.GetField("BisDatum").SetValue(null, "30.11.2026");
@@ -175,7 +175,7 @@ namespace Banco.Tests
         }
 
         /// <summary>
-        /// 014's older DKB path (027 clsSsc.SendDKB → MelvoVel.SendDkb → MibelixScraper.DoUmsaetze). DoUmsaetze and LoadXml
+        /// 014's older DKB path (027 clsSsc.SendDKB → MibelixBanco.SendDkb → MibelixScraper.DoUmsaetze). DoUmsaetze and LoadXml
         /// name the WPF MessageBox, so the steps are read from the stand-in's htmlnodes script as LoadXml reads them and the
         /// script counts as loaded; pDoUmsaetzeBrowser then drives frmBrowser and 014's Scrape_DKB over the WebBrowser
         /// stand-in (WinForms: needs an X display, Xvfb in CI).

@@ -48,7 +48,7 @@ namespace Banco.Tests
         public SendTests()
         {
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-            MibelixOption.Serializer = new RalleTor();
+            MibelixOption.Serializer = new MibelixSerializer();
             MibelixOption.Serializer.CurUser = new CurrentUser();
         }
 
@@ -327,10 +327,10 @@ namespace Banco.Tests
 
         /// <summary>A new card in the stand-in reader with records of these users of the bank, written as 004 writes them, and
         /// the access's medium the chip card.</summary>
-        Mibelix.Banco.Chipcard.PeldaVio ChipKarte(params string[] benutzer)
+        Mibelix.Banco.Chipcard.MibelixCardReader ChipKarte(params string[] benutzer)
         {
             File.Delete(Path.Combine(Path.GetDirectoryName(typeof(MibelixHbci).Assembly.Location), "CardReader", "Karte.xml"));
-            var reader = new Mibelix.Banco.Chipcard.PeldaVio();
+            var reader = new Mibelix.Banco.Chipcard.MibelixCardReader();
             reader.iCard.Connect(reader.iCard.ListReaders()[0], Mibelix.Banco.Chipcard.SHARE.SHARED, Mibelix.Banco.Chipcard.PROTOCOL.Tx);
             reader.Session.pin = "12345";
             foreach (string b in benutzer)

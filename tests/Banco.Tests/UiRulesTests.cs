@@ -59,7 +59,7 @@ namespace Banco.Tests
             db.Close();
         }
 
-        // Bank-code completion (039 MibelixText in the payment form, 004 LanteTro): 036 Global.Init copies FixData/blz.ai8
+        // Bank-code completion (039 MibelixText in the payment form, 004 frmChipcardVerwaltung): 036 Global.Init copies FixData/blz.ai8
         // to the all-users folder, the form opens the copy without a key; a typed start of a bank code brings the bank.
         [Fact]
         public void BankleitzahlWirdAusDerBlzDatenbankVervollstaendigt()

@@ -11,7 +11,7 @@ using Mibelix.Banco.Secure;
 
 namespace Mibelix.Banco.Archiv
 {
-    public partial class Archives : EvriVanPage
+    public partial class Archives : MibelixWizardPage
     {
         #region private Members
         /// <summary>

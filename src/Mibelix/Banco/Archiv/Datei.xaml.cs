@@ -15,7 +15,7 @@ namespace Mibelix.Banco.Archiv
     /// <summary>
     /// Interaktionslogik für Datei.xaml
     /// </summary>
-    public partial class Datei : EvriVanPage
+    public partial class Datei : MibelixWizardPage
     {
 
         public Datei()

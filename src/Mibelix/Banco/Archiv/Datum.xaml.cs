@@ -12,7 +12,7 @@ namespace Mibelix.Banco.Archiv
     /// <summary>
     /// Interaktionslogik für Datum.xaml
     /// </summary>
-    public partial class Datum : EvriVanPage
+    public partial class Datum : MibelixWizardPage
     {
 
         public Datum()

@@ -70,7 +70,7 @@ namespace Mibelix.Banco.Archiv
         public static string gDefaultExtension= "";
         public static string gFilter= "";
         public static string gPassword= "";
-        public static PririNo gfrm;
+        public static MibelixNetArchiv gfrm;
         public static eModus gModus;		// Modus für den Archiv-Dialog
         /// <summary>
         /// When set, CopyData deletes the rows it copied from gDB.

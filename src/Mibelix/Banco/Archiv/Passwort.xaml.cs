@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Archiv
     /// <summary>
     /// Interaktionslogik für Passwort.xaml
     /// </summary>
-    public partial class Passwort : EvriVanPage
+    public partial class Passwort : MibelixWizardPage
     {
 
         public Passwort()

@@ -14,7 +14,7 @@ namespace Mibelix.Banco.Archiv
     /// <summary>
     /// Interaktionslogik für Vorschau.xaml
     /// </summary>
-    public partial class Vorschau : EvriVanPage
+    public partial class Vorschau : MibelixWizardPage
     {
         #region Construktor
         public Vorschau()

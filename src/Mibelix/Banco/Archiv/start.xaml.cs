@@ -4,7 +4,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Mibelix.Banco.Archiv
 {
-    public partial class Start : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Start : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Start()
         {

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Auswertung
     /// Wizard page of the selection: the categories (with the pseudo categories 0 income and -1 expenses
     /// without category, -2 transfers) or the payees to evaluate, and the cost centre.
     /// </summary>
-    public partial class Auswahl : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Auswahl : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         List<clsCheckView> mListe = new List<clsCheckView>();
 

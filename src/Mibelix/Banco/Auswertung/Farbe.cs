@@ -25,7 +25,7 @@ namespace Mibelix.Banco.Auswertung
         readonly List<Eintrag> mListe = new List<Eintrag>();
         readonly ListBox lst = new ListBox();
 
-        public EvriVan SetWizard { set { if (value != null) Owner = value.Owner; } }
+        public MibelixWizard SetWizard { set { if (value != null) Owner = value.Owner; } }
 
         public Farbe()
         {

@@ -42,7 +42,7 @@ namespace Mibelix.Banco.Auswertung
         public const string COL_MEAN = "Durchschnitt";
 
         static object mfrmAusw;             // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
-        public static BraneRel gfrmAusw { get { return (BraneRel)mfrmAusw; } set { mfrmAusw = value; } }
+        public static frmAuswertung gfrmAusw { get { return (frmAuswertung)mfrmAusw; } set { mfrmAusw = value; } }
         public static AuswData gAusw = null;
 
         public static  eVariante gVariante = eVariante.EinAus;
@@ -88,7 +88,7 @@ namespace Mibelix.Banco.Auswertung
 
 #region var auswertung
 
-        // The names from Auswahl on are those that BraneRel, the main program, the controls and the grids
+        // The names from Auswahl on are those that frmAuswertung, the main program, the controls and the grids
         // test for; Berechnung computes none of them.
         public enum eVariante { EinAus, Kontostand, KategorieVergleich, KategorieUmsätze, EmpfängerVergleich, 
           EmpfängerUmsätze, Suche, Umsätze, KategorieEmpfänger, EmpfängerKategorie, Ein, Aus, Auswahl, UmsatzkategorieVergleich,
@@ -402,7 +402,7 @@ namespace Mibelix.Banco.Auswertung
                 string sColor = "FFFFFF";
                 Int32 iTmp = 0;
 
-                Serialize.RalleTor s = MibelixOption.Serializer;
+                Serialize.MibelixSerializer s = MibelixOption.Serializer;
                 if (s != null)
                 {
                     sColor = s.Colors.Farben.GetColorAsHex(Serialize.BanCoColors.eColors.ChartBkg);

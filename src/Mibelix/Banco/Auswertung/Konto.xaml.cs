@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Auswertung
     /// Wizard page of the accounts. All accounts ticked gives KontoID -1, one account its ID, several 0;
     /// the ticked accounts go to Global.gAusw.Konten.
     /// </summary>
-    public partial class Konto : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Konto : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public class KontoZeile
         {

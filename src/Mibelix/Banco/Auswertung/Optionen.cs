@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Auswertung
     /// <summary>
     /// Interaktionslogik für Optionen.xaml
     /// </summary>
-    public partial class Optionen : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Optionen : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Optionen()
         {

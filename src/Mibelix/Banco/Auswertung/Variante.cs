@@ -6,7 +6,7 @@ namespace Mibelix.Banco.Auswertung
     /// <summary>
     /// Interaktionslogik für Variante.xaml
     /// </summary>
-    public partial class Variante : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Variante : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         /// <summary>
         /// Set when the account grid was last filled for a balance report, so the grid is refilled

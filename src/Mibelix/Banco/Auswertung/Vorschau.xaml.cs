@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Auswertung
     /// <summary>
     /// Interaction logic for Vorschau.xaml
     /// </summary>
-    public partial class Vorschau : EvriVanPage
+    public partial class Vorschau : MibelixWizardPage
     {
         private bool mLoad = false;
         private bool _ZeigeChart = true;

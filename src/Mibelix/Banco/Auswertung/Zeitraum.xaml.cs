@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Auswertung
     /// Wizard page of the period: a named range (ctlBereich) or from-to dates, and the column
     /// interval (Darstellung 1 = month, 3 = quarter, 12 = year, 52 = week, 365 = day).
     /// </summary>
-    public partial class Zeitraum : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Zeitraum : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Zeitraum()
         {

@@ -161,7 +161,7 @@ namespace Mibelix.Banco.Auswertung
                 // that cannot be parsed gives (254,155,49).
                 if (Global.gModus == Global.eModus.ChangeStart || Global.gModus == Global.eModus.Start)
                 {
-                    RalleTor s = MibelixOption.Serializer;
+                    MibelixSerializer s = MibelixOption.Serializer;
                     if (s != null)
                     {
                         try

@@ -206,7 +206,7 @@ namespace Mibelix.Banco.Backup
                     sFilename = Path.GetDirectoryName(Global.gDateiname) + "\\" + Path.GetFileNameWithoutExtension(Global.gDateiname) + "_";
                     sExt = Path.GetExtension(Global.gDateiname);
                     sDBTo = "";
-                    RalleTor cls = new RalleTor();
+                    MibelixSerializer cls = new MibelixSerializer();
                     Global.gProgress = new Banco.Option.MibelixProgress("Datensicherung", "Fortschritt");
                     Global.gProgress.MinWidth = Global.gfrmBackup.Width - 200;
                     Global.gProgress.Show();
@@ -227,7 +227,7 @@ namespace Mibelix.Banco.Backup
                             {
                                 // Each user's own settings file is loaded so the last-backup date
                                 // can be stored per user.
-                                cls = new RalleTor(rs.GetValue("INIDatei"));
+                                cls = new MibelixSerializer(rs.GetValue("INIDatei"));
                                 sDBTo = sFilename + sUserName.Replace(" ", "") + sExt;
                                 WriteProgress("Benutzer: " + sUserName);
                                 WriteProgress("Datenbank wird kopiert", false, false);
@@ -350,7 +350,7 @@ namespace Mibelix.Banco.Backup
             {
                 string sFrom = "";
 
-                RalleTor cls = new RalleTor();
+                MibelixSerializer cls = new MibelixSerializer();
                 // The folder and zip names are added directly to gDateiname, so it is expected to
                 // end with a path separator.
                 string sMyPath = Path.GetFullPath(Global.gDateiname);
@@ -417,7 +417,7 @@ namespace Mibelix.Banco.Backup
 
                     c.INIFile = Global.GetFullPath(c.INIFile);
 
-                    cls = new RalleTor(c.INIFile);
+                    cls = new MibelixSerializer(c.INIFile);
                     WriteProgress(Environment.NewLine + "Daten des Benutzers '" + c.Benutzer + "'");
                     
                     //Optionenverzeichnis einrichten

@@ -5,7 +5,7 @@ namespace Mibelix.Banco.Backup
     /// <summary>
     /// Seite Benutzer: Liste der Benutzer aus Userdat8.udb (Sicherung aller Benutzer)
     /// </summary>
-    public partial class Benutzer : EvriVanPage
+    public partial class Benutzer : MibelixWizardPage
     {
         public Benutzer() { InitializeComponent(); }
 

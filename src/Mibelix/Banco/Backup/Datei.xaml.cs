@@ -16,7 +16,7 @@ namespace Mibelix.Banco.Backup
     /// <summary>
     /// Interaktionslogik für Datei.xaml
     /// </summary>
-    public partial class Datei : EvriVanPage
+    public partial class Datei : MibelixWizardPage
     {
         private bool mbBoBackupPath = false;
 

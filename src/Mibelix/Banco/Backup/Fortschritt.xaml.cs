@@ -6,7 +6,7 @@ namespace Mibelix.Banco.Backup
     /// <summary>
     /// Seite Fortschritt: Protokoll der Sicherung
     /// </summary>
-    public partial class Fortschritt : EvriVanPage
+    public partial class Fortschritt : MibelixWizardPage
     {
         public Fortschritt() { InitializeComponent(); }
 

@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Backup
     /// <summary>
     /// Seite Vorschau: zeigt, was gesichert bzw. wiederhergestellt wird; "Weiter" führt es aus
     /// </summary>
-    public partial class Vorschau : EvriVanPage
+    public partial class Vorschau : MibelixWizardPage
     {
         public Vorschau() { InitializeComponent(); }
 

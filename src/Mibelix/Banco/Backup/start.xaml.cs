@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Backup
 	/// <summary>
 	/// Interaktionslogik für start.xaml
 	/// </summary>
-	public partial class Start : EvriVanPage
+	public partial class Start : MibelixWizardPage
 	 {
 
 		/// <summary>

@@ -11,7 +11,7 @@ using Mibelix.Banco.Chipcard;
 
 namespace Mibelix.Banco.CardReader
 {
-    public partial class AutoErkennung : EvriVanPage
+    public partial class AutoErkennung : MibelixWizardPage
     {
         /// <summary>
         /// Set from the progress window's Canceled flag during detection. Once true, it stays true,
@@ -150,7 +150,7 @@ namespace Mibelix.Banco.CardReader
             // glReader is emptied and replaced before either detection path runs, so stale readers
             // from an earlier run never pair with the new grid rows.
             Global.glReader.Clear();
-            Global.glReader = new List<PeldaVio>();
+            Global.glReader = new List<MibelixCardReader>();
             grdReaders.Items.Clear();
             if (Global.gProtokoll == Global.eProtokoll.ctapi)
                 return this.DoAutoErkennungCTAPI();
@@ -174,7 +174,7 @@ namespace Mibelix.Banco.CardReader
 
                 NewProgress("Kartenleser für BanCo einrichten", "", false);
                 Global.WriteLog("AutoErkennung-CTAPI", "Start", "");
-                Global.gAktReader = new PeldaVio();
+                Global.gAktReader = new MibelixCardReader();
 
                 int maxDrivers = 0;
                 int curDrivers = 1;
@@ -223,7 +223,7 @@ namespace Mibelix.Banco.CardReader
                         Global.WriteLog("AutoErkennung-CTAPI - 1", "Treiber", file);
                         // A fresh reader object is made per driver because the previous one is
                         // disposed at the end of each iteration.
-                        Global.gAktReader = new PeldaVio();
+                        Global.gAktReader = new MibelixCardReader();
 
                         path = file;
                         sTreiber = path;
@@ -320,7 +320,7 @@ namespace Mibelix.Banco.CardReader
             {
                 Global.WriteLog("AutoErkennung-PC/SC", "Start", "");
 
-                using (Global.gAktReader = new PeldaVio())
+                using (Global.gAktReader = new MibelixCardReader())
                 {
                     Global.gAktReader.iCard.Connect(Global.gReader, SHARE.SHARED, PROTOCOL.Tx);
                     if (!Global.gAktReader.IsConnected())

@@ -15,12 +15,12 @@ namespace Mibelix.Banco.CardReader
         // held as object, so this class also loads where WPF cannot (the tests under Mono)
         private static object mfrm;
         public static MibelixCTInstall gfrm { get { return (MibelixCTInstall)mfrm; } set { mfrm = value; } }
-        public static RalleTor mSerializer;
+        public static MibelixSerializer mSerializer;
         public static eProtokoll gProtokoll = eProtokoll.pcsc;
-        public static List<PeldaVio> glReader = new List<PeldaVio>();
+        public static List<MibelixCardReader> glReader = new List<MibelixCardReader>();
         public static string[] gReaders;
         public static string gReader = "";
-        public static PeldaVio gAktReader;
+        public static MibelixCardReader gAktReader;
         public static string gDriver = "";
         public static string gTime1 = "";
         public static string gTime2 = "";

@@ -8,7 +8,7 @@ namespace Mibelix.Banco.CardReader
     /// <summary>
     /// Manuelle Einrichtung, wenn die Erkennung keinen Leser fand: CT-API-Treiber und Port wählen und prüfen.
     /// </summary>
-    public class Manuel : EvriVanPage
+    public class Manuel : MibelixWizardPage
     {
         private readonly TextBox txtDriver = new TextBox { Margin = new Thickness(5) };
         private readonly TextBox txtPort = new TextBox { Margin = new Thickness(5), Width = 40, Text = "1", HorizontalAlignment = HorizontalAlignment.Left };

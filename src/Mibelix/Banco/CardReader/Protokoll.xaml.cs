@@ -10,7 +10,7 @@ namespace Mibelix.Banco.CardReader
     /// <summary>
     /// Interaction logic for Protokoll.xaml
     /// </summary>
-    public partial class Protokoll : EvriVanPage
+    public partial class Protokoll : MibelixWizardPage
     {
         public Protokoll()
         {
@@ -58,7 +58,7 @@ namespace Mibelix.Banco.CardReader
                 if (Global.gAktReader != null)
                     Global.gAktReader.CloseConnection();
 
-                using (Global.gAktReader = new PeldaVio())
+                using (Global.gAktReader = new MibelixCardReader())
                 {
                     Global.gAktReader.iCard.Connect(Global.gReader, SHARE.SHARED, PROTOCOL.Tx);
                     if (Global.gAktReader.IsConnected())
@@ -111,7 +111,7 @@ namespace Mibelix.Banco.CardReader
 
             // The reader object is only used to enumerate readers. It is then set to null so no
             // disposed object stays in gAktReader.
-            using (Global.gAktReader = new PeldaVio())
+            using (Global.gAktReader = new MibelixCardReader())
             {
                 Global.gReaders = Global.gAktReader.iCard.ListReaders();
                 Global.gAktReader.iCard.Disconnect(DISCONNECT.LEAVE);

@@ -8,7 +8,7 @@ namespace Mibelix.Banco.CardReader
     /// <summary>
     /// Interaction logic for Start.xaml
     /// </summary>
-    public partial class Start : EvriVanPage
+    public partial class Start : MibelixWizardPage
     {
         public Start()
         {

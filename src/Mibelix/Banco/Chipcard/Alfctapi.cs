@@ -104,7 +104,7 @@ namespace Mibelix.Banco.Chipcard
             // the library and cannot be called once it is unloaded.
             Close_CT();
             if (hDLL != -1) FreeLibrary(hDLL);
-            LormeZo.ResetGlobals();
+            Globals.ResetGlobals();
         }
 
 
@@ -142,7 +142,7 @@ namespace Mibelix.Banco.Chipcard
                     // session's open state.
                     if (pCT_Close((ushort)Global.gSession.ctn) == 0)
                     {
-                        LormeZo.ResetGlobals();
+                        Globals.ResetGlobals();
                         return 1;
                     }
                     else

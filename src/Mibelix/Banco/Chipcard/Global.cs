@@ -26,7 +26,7 @@ namespace Mibelix.Banco.Chipcard
         }
     }
 
-    public static class LormeZo
+    public static class Globals
     {
         /// <summary>Vergisst die Sitzung mit dem Kartenterminal (nach CT_close bzw. Freigabe des Treibers).</summary>
         public static void ResetGlobals()

@@ -469,7 +469,7 @@ namespace Mibelix.Banco.Comm
     #region allgemeine Verarbeitung
     void NachrichtAuswerten(byte[] data)
     {
-      Hbci.PeldaLia seg = new Hbci.PeldaLia(System.Text.Encoding.UTF8.GetString(data), true);
+      Hbci.HbciSegment seg = new Hbci.HbciSegment(System.Text.Encoding.UTF8.GetString(data), true);
       Log.Add("Receive: " + seg.Elemente[0].Value);
       if (seg.Elemente.Count > 0 && seg.Elemente[0].SubElemente.Count > 2)
       {
@@ -547,7 +547,7 @@ namespace Mibelix.Banco.Comm
       }
     }
 
-    void VerarbeiteAIDAT(Hbci.PeldaLia seg)
+    void VerarbeiteAIDAT(Hbci.HbciSegment seg)
     {
       mConnWin.AppendText("Datum: " + seg.ToString());
     }

@@ -110,7 +110,7 @@ namespace Mibelix.Banco.Comm
         {
             // Only the first element of the segment is used, and it needs more than 2
             // sub-elements.
-            PeldaLia seg = new PeldaLia(data, true);
+            HbciSegment seg = new HbciSegment(data, true);
             if (seg.Elemente.Count > 0)
             {
                 if (seg.Elemente[0].SubElemente.Count > 2)

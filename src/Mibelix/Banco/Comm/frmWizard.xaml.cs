@@ -80,7 +80,7 @@ namespace Mibelix.Banco.Comm
         if (Global.Mode != WizMode.PrgStart && comm.User.State >= gardaRiaState.RegBasis)
         {
           Global.Mode = WizMode.Upgrade;
-          wiz.Modus = EvriVan.eModus.Freigeschaltet;
+          wiz.Modus = MibelixWizard.eModus.Freigeschaltet;
         }
 
         // At program start an unregistered user may already be registered on the server. If so,
@@ -110,7 +110,7 @@ namespace Mibelix.Banco.Comm
 
         if (comm.User.State == gardaRiaState.RegBasis)
         {
-          wiz.Modus = EvriVan.eModus.Basis;
+          wiz.Modus = MibelixWizard.eModus.Basis;
         }
       }
 

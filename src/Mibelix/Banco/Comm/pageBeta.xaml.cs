@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaction logic for pageBeta.xaml
     /// </summary>
-    public partial class pageBeta : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class pageBeta : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         private Mibelix.Banco.Option.MibelixOption.mibelixFunctions mFunct = 0;
 

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaktionslogik für pageDaten.xaml
     /// </summary>
-    public partial class pageDaten : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class pageDaten : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Wizard mWiz = null;
         private UserDaten mUser = null;

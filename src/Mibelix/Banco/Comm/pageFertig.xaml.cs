@@ -8,7 +8,7 @@ namespace Mibelix.Banco.Comm
   /// <summary>
   /// Interaction logic for pageFertig.xaml
   /// </summary>
-  public partial class pageFertig : EvriVanPage
+  public partial class pageFertig : MibelixWizardPage
   {
     private UserDaten mUser = null;
 

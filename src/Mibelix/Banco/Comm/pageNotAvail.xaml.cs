@@ -8,7 +8,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaction logic for pageNotAvail.xaml
     /// </summary>
-    public partial class pageNotAvail : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class pageNotAvail : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         private Mibelix.Banco.Option.MibelixOption.mibelixFunctions mFunct = 0;
         UserDaten mUser = null;

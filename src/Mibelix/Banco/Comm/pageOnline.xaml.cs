@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaction logic for pageOnline.xaml
     /// </summary>
-    public partial class pageOnline : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class pageOnline : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         UserDaten mUser = null;
         public GardaRia mComm = null;

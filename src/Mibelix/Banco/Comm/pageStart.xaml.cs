@@ -10,7 +10,7 @@ using Mibelix.Banco.Procs;
 
 namespace Mibelix.Banco.Comm
 {
-	public partial class pageStart : EvriVanPage
+	public partial class pageStart : MibelixWizardPage
 	{
 		UserDaten mUser = null;
 		public Wizard mWiz = null;

@@ -12,7 +12,7 @@ namespace Mibelix.Banco.Comm
   /// <summary>
   /// Interaction logic for pageVersion.xaml
   /// </summary>
-  public partial class pageVersion : EvriVanPage
+  public partial class pageVersion : MibelixWizardPage
   {
     public GardaRia mComm = null;
     public Wizard mWiz = null;

@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaction logic for pageZahlung.xaml
     /// </summary>
-    public partial class pageZahlung : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class pageZahlung : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         UserDaten mUser = null;
 

@@ -12,7 +12,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaktionslogik für pageKey.xaml
     /// </summary>
-    public partial class pageKey : EvriVanPage
+    public partial class pageKey : MibelixWizardPage
     {
         public Wizard mWiz = null;
         private UserDaten mUser = null;

@@ -13,7 +13,7 @@ namespace Mibelix.Banco.Comm
     /// <summary>
     /// Interaktionslogik für pageOptionen.xaml
     /// </summary>
-    public partial class pageOptionen : EvriVanPage
+    public partial class pageOptionen : MibelixWizardPage
     {
         private UserDaten mUser = null;
 

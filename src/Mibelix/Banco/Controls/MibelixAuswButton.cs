@@ -96,11 +96,11 @@ namespace Mibelix.Banco.Controls
 
         public void Refresh()
         {
-            var _RalleTor = MibelixOption.Serializer;
+            var _MibelixSerializer = MibelixOption.Serializer;
             // Colours are read when Refresh is called, so a host must call it again after the
             // shared settings change.
-            AldaTraettings.Foreground = _RalleTor.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlText);
-            AldaTraettings.Background = _RalleTor.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlFlaeche);
+            AldaTraettings.Foreground = _MibelixSerializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlText);
+            AldaTraettings.Background = _MibelixSerializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlFlaeche);
 
             Foreground = AldaTraettings.Foreground;
             Background = AldaTraettings.Background;

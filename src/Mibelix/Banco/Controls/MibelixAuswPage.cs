@@ -140,7 +140,7 @@ namespace Mibelix.Banco.Controls
             {
                 string sColor = "FFFFFF";
                 uint ivon16 = 0;
-                RalleTor icoser = MibelixOption.Serializer;
+                MibelixSerializer icoser = MibelixOption.Serializer;
                 if (icoser != null)
                 {
                     sColor = icoser.Colors.Farben.GetColorAsHex(BanCoColors.eColors.eBackground);
@@ -221,7 +221,7 @@ namespace Mibelix.Banco.Controls
 
         public void ShowColors()
         {
-            var ausw = new Mibelix.Banco.Auswertung.BraneRel("Farbe");
+            var ausw = new Mibelix.Banco.Auswertung.frmAuswertung("Farbe");
             if (ausw.Result == "OK")
             {
                 ReshowChart();
@@ -651,7 +651,7 @@ namespace Mibelix.Banco.Controls
             mbDoEvents = false;
             mAuswData.AktMonth = (bool)chkMonth.IsChecked;
             SetNewData();
-            Mibelix.Banco.Auswertung.BraneRel ausw = new Mibelix.Banco.Auswertung.BraneRel(mAuswData, mChart, mDB);
+            Mibelix.Banco.Auswertung.frmAuswertung ausw = new Mibelix.Banco.Auswertung.frmAuswertung(mAuswData, mChart, mDB);
             if (ausw.Result == "OK")
             {
                 mAuswData.IsDirty = false;

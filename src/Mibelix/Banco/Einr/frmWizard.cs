@@ -17,7 +17,7 @@ namespace Mibelix.Banco.Einr
     /// </summary>
     public class frmWizard : Window
     {
-        readonly EvriVan wiz = new EvriVan();
+        readonly MibelixWizard wiz = new MibelixWizard();
 
         public frmWizard()
         {
@@ -37,7 +37,7 @@ namespace Mibelix.Banco.Einr
         }
 
         /// <summary>A page made of label/field rows.</summary>
-        abstract class Seite : EvriVanPage
+        abstract class Seite : MibelixWizardPage
         {
             protected readonly StackPanel Zeilen = new StackPanel { Margin = new Thickness(20) };
             protected Seite(string text) { Content = Zeilen; Zeilen.Children.Add(new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 12) }); }
@@ -55,8 +55,8 @@ namespace Mibelix.Banco.Einr
         class pageVerfahren : Seite
         {
             readonly RadioButton[] rb = new RadioButton[4];
-            readonly EvriVan wiz;
-            public pageVerfahren(EvriVan w) : base("Bitte wählen Sie das Sicherheitsverfahren Ihres Bankzugangs.")
+            readonly MibelixWizard wiz;
+            public pageVerfahren(MibelixWizard w) : base("Bitte wählen Sie das Sicherheitsverfahren Ihres Bankzugangs.")
             {
                 wiz = w;
                 string[] t = { "PIN/TAN", "Chipkarte", "Neue Schlüsseldatei", "Vorhandene Schlüsseldatei" };

@@ -164,7 +164,7 @@ namespace Mibelix.Banco.Exe
             {
                 Log.Add("EXIT: ctIsCardInserted");
 
-                PeldaVio CR = new PeldaVio();
+                MibelixCardReader CR = new MibelixCardReader();
                 if (CR.IsCardInserted())
                 {
                     Log.Add("EXIT: CardIsInserted");

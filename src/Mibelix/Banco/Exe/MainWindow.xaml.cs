@@ -1017,10 +1017,10 @@ namespace Mibelix.Banco.Exe
 					// The working database is closed while the archive dialog runs and is opened
 					// again on every path that does not switch to the archive.
 					User.Db.Close();
-					PririNo pririNo = new PririNo(User.DbPath);
-					pririNo.ShowDialog();
-					String archivName = pririNo.Result;
-					pririNo.Close();
+					MibelixNetArchiv mibelixNetArchiv = new MibelixNetArchiv(User.DbPath);
+					mibelixNetArchiv.ShowDialog();
+					String archivName = mibelixNetArchiv.Result;
+					mibelixNetArchiv.Close();
 
 					// A result shorter than 6 characters is treated as a cancelled dialog.
 					if (archivName.Length < 6)
@@ -1167,7 +1167,7 @@ namespace Mibelix.Banco.Exe
 				savedUser = clsUserSave.AuftrSetSavedUser(User.UserName, "", true, false);
 			}
 
-			var import = new ElleRa(User.Db, "", User.Konten, savedUser);
+			var import = new frmImport(User.Db, "", User.Konten, savedUser);
 			if (Global.Comm.User.EMail == "kunde2@mail.example" || Global.Comm.User.EMail == "kunde3@mail.example")
 			{
 				import.DepotOrderbuchImport = true;
@@ -1206,7 +1206,7 @@ namespace Mibelix.Banco.Exe
 
 				if (!String.IsNullOrEmpty(newConnection))
 				{
-					QuaroRio convert = new QuaroRio(User.Db, newConnection);
+					MibelixNetSQLConvert convert = new MibelixNetSQLConvert(User.Db, newConnection);
 					convert.ShowDialog();
 					int result = convert.Result;
 					convert.Close();

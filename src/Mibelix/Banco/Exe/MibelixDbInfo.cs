@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Exe
         /// <summary>Zahlungen.Flags (wie clsSammel.FLAG_MP_OLD/FLAG_MP_DEL).</summary>
         public enum MultiPayFlags { Historie = 2, Gelöscht = 3 }
 
-        /// <summary>Art des Sammelauftrags für den Sammellauf (ZendeTia).</summary>
+        /// <summary>Art des Sammelauftrags für den Sammellauf (frmSammellauf).</summary>
         public enum Sammeltyp { Gutschrift = 1, Lastschrift = 2 }
 
         /// <summary>Sammelaufträge.Status eines gesendeten und danach gelöschten Auftrags (0 offen, 1 gesendet).</summary>

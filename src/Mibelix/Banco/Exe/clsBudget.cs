@@ -477,7 +477,7 @@ namespace Mibelix.Banco.Exe
         /// month slots are filled from the grid and index 13 holds the current year, the same "year
         /// last" layout that GetInduviduelMonths readers expect.
         /// </summary>
-        public static string GetIndividuell(BraneRel ausw, long KatID)
+        public static string GetIndividuell(frmAuswertung ausw, long KatID)
         {
             int row;
             int colQuery = 0, year = 0;

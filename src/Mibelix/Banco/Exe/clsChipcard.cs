@@ -17,7 +17,7 @@ namespace Mibelix.Banco.Exe
         }
         public static void Verwaltung(Window owner)
         {
-            LanteTro chipVerwaltung = new LanteTro(false);
+            frmChipcardVerwaltung chipVerwaltung = new frmChipcardVerwaltung(false);
             // GetWindow resolves the top-level window holding owner, so an element inside a window
             // can be passed as owner.
             chipVerwaltung.Owner = Window.GetWindow(owner);

@@ -2503,7 +2503,7 @@ namespace Mibelix.Banco.Exe
             bool bMan = false;
             int cnt = 0;
             List<System.Windows.Controls.DataGridColumn> lstCol = grid.Grid.Columns.OrderBy(si => si.DisplayIndex).ToList();
-            RalleTor ser = MibelixOption.Serializer;
+            MibelixSerializer ser = MibelixOption.Serializer;
             GridTable gt = ser.Grid("SammelEinzel");
             ColumnFlags fl = new ColumnFlags();
             foreach (GridColumn gs in gt.Columns)
@@ -3271,7 +3271,7 @@ namespace Mibelix.Banco.Exe
                     if (MibelixOption.MsgBox("Es sind wiederkehrende Zahlungen fällig. Möchten Sie den Sammellauf jetzt starten?",
                         "MIBELIX-BanCo 8", MessageBoxButton.YesNo, MibelixOption.mibelixFlags.NeinButtonActivated_MBX) == MessageBoxResult.Yes)
                     {
-                        ZendeTia f = new ZendeTia(User.Db, 1, (int)clsSammel.MOD_SAMMELLAUF_CHECKSTART, 0, "", 0);
+                        frmSammellauf f = new frmSammellauf(User.Db, 1, (int)clsSammel.MOD_SAMMELLAUF_CHECKSTART, 0, "", 0);
                         f.ShowDialog();
 
                         if (f.Result == "OK")

@@ -94,7 +94,7 @@ namespace Mibelix.Banco.Grids
                 tb.AutoRowHeight = true;
 // Gridspalten in sortierter Reihenfolge in Liste lesen
                 _mSorted = mGrid.Columns.OrderBy(si => si.DisplayIndex).ToList();
-                RalleTor ser = MibelixOption.Serializer;
+                MibelixSerializer ser = MibelixOption.Serializer;
                 mFarbig = ser.CurUser.Option.Flag.DruckBetrFarbig;
                 // GetPrintTable reads _mSorted and mFarbig, so both must be set before this call.
                 tb = GetPrintTable(pd, opt.Bereich == DruckBereich.Markierung, Summe);             // Tabelle im Block erzeugen
@@ -947,7 +947,7 @@ namespace Mibelix.Banco.Grids
                 if (Footer.Length != 0)
                     PrintFooter(pd, Footer);   // drucken
 
-                RalleTor ser = MibelixOption.Serializer;
+                MibelixSerializer ser = MibelixOption.Serializer;
                 mFarbig = ser.CurUser.Option.Flag.DruckBetrFarbig;
 
                 Block bl = pd.NewBlock("Tabelle", "1");

@@ -141,7 +141,7 @@ namespace Mibelix.Banco.Grids
         public List<Mibelix.Banco.Serialize.GridColumn> lColumns;
         public List<int> lColumnsSearch;
         public RecordSet mRS;
-        public RalleTor Serialiser;
+        public MibelixSerializer Serialiser;
         public GridTable mGridTable;
         public DataTable mTable;
         public DataGrid mGrid;
@@ -2472,7 +2472,7 @@ namespace Mibelix.Banco.Grids
                 string sFile = sPath + "Options.aop8";
                 if (File.Exists(sFile))
                 {
-                    RalleTor Ser = new RalleTor(sFile);
+                    MibelixSerializer Ser = new MibelixSerializer(sFile);
                     GridTable gt = Ser.Grid(mKey);
                     if (gt != null)
                     {

@@ -28,7 +28,7 @@ namespace Mibelix.Banco.Hbci {
 		public string SicherheitsKlasse { get; set; }
 		public string SepaPainDescriptor { get; set; }
 
-		public List<PeldaLia> Segmente { get { return m_Segmente; } }
+		public List<HbciSegment> Segmente { get { return m_Segmente; } }
 		public List<MibelixTANVerfahren> TANVerfahren { get { return m_TANVerf; } }
 
 		public MibelixSicherheitsverfahren SicherheitsVerfahren { get { return m_SicherheitsVerfahren; } }
@@ -52,16 +52,16 @@ namespace Mibelix.Banco.Hbci {
 		/// </summary>
 		public string GetValue(string kennung, Elements element, SubElements subelement) {
 			string bg = "";
-			PeldaLia seg=null;
-			foreach(PeldaLia s in m_Segmente) {
+			HbciSegment seg=null;
+			foreach(HbciSegment s in m_Segmente) {
 				if (s.Kennung == kennung) { seg = s; bg = seg.GetValue(element, subelement); }
 			}
 			return bg;
 		}
 		public string GetValue(string kennung, Elements element) {
 			string bg = "";
-			PeldaLia seg = null;
-			foreach (PeldaLia s in m_Segmente) {
+			HbciSegment seg = null;
+			foreach (HbciSegment s in m_Segmente) {
 				if (s.Kennung == kennung) { seg = s; bg = seg.GetValue(element); }
 			}
 			return bg;
@@ -73,7 +73,7 @@ namespace Mibelix.Banco.Hbci {
 		/// </summary>
 		public void Refresh(bool NeedToParseTAN, bool NeedToParsePPD) {
 			try {
-				foreach (PeldaLia seg in m_Segmente) {
+				foreach (HbciSegment seg in m_Segmente) {
 					switch (seg.Kennung) {
 						case "HIBPA":
 							BPDVersion = MibelixProcs.StringToInt(seg.GetValue(Elements.BPDVersion));
@@ -180,13 +180,13 @@ namespace Mibelix.Banco.Hbci {
 
 		bool m_NeedRefresh = false;
 
-		readonly List<PeldaLia> m_Segmente = new List<PeldaLia>();
+		readonly List<HbciSegment> m_Segmente = new List<HbciSegment>();
 		readonly List<MibelixTANVerfahren> m_TANVerf = new List<MibelixTANVerfahren>();
 		readonly List<MibelixMobilFunkprovider> m_MobilfunkProvider = new List<MibelixMobilFunkprovider>();
 		MibelixSicherheitsverfahren m_SicherheitsVerfahren = new MibelixSicherheitsverfahren();
 		GVListe m_GVs = new GVListe();
 
-		public void AddSegment(PeldaLia seg) {
+		public void AddSegment(HbciSegment seg) {
 			m_NeedRefresh = true;
 			m_Segmente.Add(seg);
 		}
@@ -197,7 +197,7 @@ namespace Mibelix.Banco.Hbci {
 		/// </summary>
 		public string ToString() {
 			System.Text.StringBuilder sb = new StringBuilder();
-			foreach(PeldaLia sg in m_Segmente) {
+			foreach(HbciSegment sg in m_Segmente) {
 				sb.Append(sg.Generate() + "\r\n");
 			}
 			return sb.ToString();
@@ -246,7 +246,7 @@ namespace Mibelix.Banco.Hbci {
 				if (!string.IsNullOrEmpty(s)) {
                     // Lines starting with "KSID" are left out of the segment list.
                     if (!s.StartsWith("KSID")) {
-						PeldaLia seg = new PeldaLia(s, true);
+						HbciSegment seg = new HbciSegment(s, true);
 						m_Segmente.Add(seg);
 					}
 				}
@@ -275,7 +275,7 @@ namespace Mibelix.Banco.Hbci {
 			}
 			return "";
 		}
-		void WerteAusHIPPDS(PeldaLia seg) {
+		void WerteAusHIPPDS(HbciSegment seg) {
 			try {
 				if (m_MobilfunkProvider != null) {
 					m_MobilfunkProvider.Clear();
@@ -324,7 +324,7 @@ namespace Mibelix.Banco.Hbci {
 			}
 		}
 
-		void WerteAusHITANS(PeldaLia seg) {
+		void WerteAusHITANS(HbciSegment seg) {
 			try {
 				MibelixElement el = seg.GetElement(Elements.Parameter);
 				Xml.HbciSyntaxElement SyntaxMeta = seg.GVSyntax.GetHbciSyntaxElement(seg.Version, Elements.Parameter.ToString());

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Interaktionslogik für Datei.xaml
     /// </summary>
-    public partial class Datei : EvriVanPage
+    public partial class Datei : MibelixWizardPage
     {
         private string mFiles = "";
         //--------------------------------------------------------------------------
@@ -421,7 +421,7 @@ namespace Mibelix.Banco.Import
             chkImportSammelToOne.IsEnabled = bChecked;
             txtInfo.IsEnabled = chkImportSammelToOne.IsEnabled;
             // The guard skips the page change when gfrmImport is null.
-            if (Global.gfrmImport != null) Global.gfrmImport.AddRemovePage((int)ElleRa.Pages.Info, bChecked);
+            if (Global.gfrmImport != null) Global.gfrmImport.AddRemovePage((int)frmImport.Pages.Info, bChecked);
         }
         //--------------------------------------------------------------------------
         /// <summary>

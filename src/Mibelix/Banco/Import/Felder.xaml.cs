@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Seite Felder: Zuordnung der CSV-Spalten zu den Feldern von Hand (wenn die Kopfzeile nicht erkannt wurde)
     /// </summary>
-    public partial class Felder : EvriVanPage
+    public partial class Felder : MibelixWizardPage
     {
         // Feld der Seite → Name in Import.xml (der erste Name dort steht für die Spalte)
         private static readonly string[][] mFelder =

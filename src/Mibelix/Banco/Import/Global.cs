@@ -113,7 +113,7 @@ namespace Mibelix.Banco.Import
         //***** Utilities *******
         // Fenster (WPF) in einer eigenen Klasse: so lädt Global auch ohne WPF (Tests unter Mono)
         private static class Fenster { public static object frm, prg; }
-        public static ElleRa gfrmImport { get { return (ElleRa)Fenster.frm; } set { Fenster.frm = value; } }
+        public static frmImport gfrmImport { get { return (frmImport)Fenster.frm; } set { Fenster.frm = value; } }
         public static bool FensterOffen() { return Fenster.frm != null; }
 
 

@@ -5,7 +5,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Seite Info: Ergebnis und Protokoll des Imports; "Neuer Import" beginnt wieder auf der Startseite
     /// </summary>
-    public partial class Info : EvriVanPage
+    public partial class Info : MibelixWizardPage
     {
         public Info()
         {

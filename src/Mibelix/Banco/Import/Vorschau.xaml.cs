@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Import
     /// Seite Vorschau: die eingelesenen Zeilen; abgewählte werden nicht übernommen.
     /// Wo Vorschau die letzte Seite vor Info ist (Empfänger, Mandate, Kategorien, OPOS, Depot), wird hier übernommen.
     /// </summary>
-    public partial class Vorschau : EvriVanPage
+    public partial class Vorschau : MibelixWizardPage
     {
         public Vorschau()
         {

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Import des Formats
     /// </summary>
-    public partial class Format : EvriVanPage
+    public partial class Format : MibelixWizardPage
     {
         /// <summary>
         /// Wizard page that chooses the file format. Each format radio records the format and the

@@ -29,7 +29,7 @@ namespace Mibelix.Banco.Import
 
             // The serializer supplies the frame color; the toolbar takes the same background so
             // the bottom row blends into the window.
-            RalleTor serializer = (RalleTor)MibelixOption.Serializer;
+            MibelixSerializer serializer = (MibelixSerializer)MibelixOption.Serializer;
             this.Background = serializer.Colors.Farben.GetColor(BanCoColors.eColors.Rahmen);
             tbUnten.Background = this.Background;
             // The second argument of each button is the key passed to tbUnten_Click, so it must

@@ -12,7 +12,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Import des Kontos
     /// </summary>
-    public partial class Konto : EvriVanPage
+    public partial class Konto : MibelixWizardPage
     {
         /// <summary>
         /// Wizard page that chooses the target account: either a fixed account from the combo box

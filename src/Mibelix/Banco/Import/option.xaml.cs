@@ -21,7 +21,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Interaktionslogik für Option.xaml
     /// </summary>
-    public partial class Option : EvriVanPage
+    public partial class Option : MibelixWizardPage
     {
         public Option()
         {

@@ -13,7 +13,7 @@ namespace Mibelix.Banco.Import
     /// <summary>
     /// Interaction logic for Start.xaml
     /// </summary>
-    public partial class Start : EvriVanPage
+    public partial class Start : MibelixWizardPage
     {
         /// <summary>
         /// First wizard page, where the user chooses what to import. Each choice stores the import

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Login
   /// <summary>
   /// Interaction logic for NeuUser.xaml
   /// </summary>
-  public partial class NeuUser : EvriVanPage
+  public partial class NeuUser : MibelixWizardPage
   {
     public NeuUser()
     {

@@ -8,7 +8,7 @@ using Mibelix.Banco.Wizard;
 namespace Mibelix.Banco.Login
 {
     /// <summary>Erste Seite beim ersten Start: Musterkunde, neue Datenbank oder vorhandene Daten</summary>
-    public class Start : EvriVanPage
+    public class Start : MibelixWizardPage
     {
         public RadioButton optDemo = new RadioButton { Content = "Mit Musterdaten ansehen (Musterkunde)", Margin = new Thickness(0, 5, 0, 5) };
         public RadioButton optNeu = new RadioButton { Content = "Neuen Benutzer mit neuer Datenbank anlegen", Margin = new Thickness(0, 5, 0, 5) };
@@ -39,7 +39,7 @@ namespace Mibelix.Banco.Login
     }
 
     /// <summary>Vorhandene Datenbank (z. B. aus einer Datensicherung) einem neuen Benutzer zuordnen</summary>
-    public class Pfade : EvriVanPage
+    public class Pfade : MibelixWizardPage
     {
         readonly TextBox txtUser = new TextBox();
         readonly TextBox txtDb = new TextBox();
@@ -101,7 +101,7 @@ namespace Mibelix.Banco.Login
     }
 
     /// <summary>Zeigt den Benutzer, dessen Daten übernommen werden</summary>
-    public class Users : EvriVanPage
+    public class Users : MibelixWizardPage
     {
         readonly TextBlock tbUser = new TextBlock { Margin = new Thickness(10) };
         UserData mUser;

@@ -13,7 +13,7 @@ namespace Mibelix.Banco.Login
   /// <summary>
   /// Interaction logic for DatenAlt.xaml
   /// </summary>
-  public partial class DatenAlt : EvriVanPage
+  public partial class DatenAlt : MibelixWizardPage
   {
     public DatenAlt()
     {

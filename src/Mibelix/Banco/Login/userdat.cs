@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Login
   /// <summary>
   /// Interaction logic for UserDat.xaml
   /// </summary>
-  public partial class UserDat : EvriVanPage
+  public partial class UserDat : MibelixWizardPage
   {
     private int mUserID = 0;
     private bool mDbOk = false;

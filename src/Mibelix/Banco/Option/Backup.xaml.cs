@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Option {
     /// <summary>
     /// Interaktionslogik für Backup.xaml
     /// </summary>
-    public partial class Backup : EvriVanPage {
+    public partial class Backup : MibelixWizardPage {
         /// <summary>
         /// The page reads its stored settings once, here, through ShowOptions; the Expert setter
         /// rebuilds it later.

@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Option {
     /// <summary>
     /// Interaktionslogik für Drucken.xaml
     /// </summary>
-    public partial class Drucken : EvriVanPage {
+    public partial class Drucken : MibelixWizardPage {
         public Drucken(Boolean Expert) {
             InitializeComponent();
             mExpert = Expert;

@@ -31,15 +31,15 @@ namespace Mibelix.Banco.Option
             var umsatz = new Umsatz(expert);
             var pfade = new Pfade();
             var reset = new Reset();
-            var seiten = new List<Tuple<string, EvriVanPage, Grid, Action>>
+            var seiten = new List<Tuple<string, MibelixWizardPage, Grid, Action>>
             {
-                Tuple.Create("Datensicherung", (EvriVanPage)backup, backup.GetGrid(), (Action)backup.SaveOptions),
-                Tuple.Create("Online", (EvriVanPage)online, online.GetGrid(), (Action)online.SaveOptions),
-                Tuple.Create("Zahlung", (EvriVanPage)zahlung, zahlung.GetGrid(), (Action)zahlung.SaveOptions),
-                Tuple.Create("Drucken", (EvriVanPage)drucken, drucken.GetGrid(), (Action)drucken.SaveOptions),
-                Tuple.Create("Umsätze", (EvriVanPage)umsatz, umsatz.GetGrid(), (Action)umsatz.SaveOptions),
-                Tuple.Create("Pfade", (EvriVanPage)pfade, pfade.GetGrid(), (Action)pfade.SaveOptions),
-                Tuple.Create("Zurücksetzen", (EvriVanPage)reset, reset.GetGrid(), (Action)null),
+                Tuple.Create("Datensicherung", (MibelixWizardPage)backup, backup.GetGrid(), (Action)backup.SaveOptions),
+                Tuple.Create("Online", (MibelixWizardPage)online, online.GetGrid(), (Action)online.SaveOptions),
+                Tuple.Create("Zahlung", (MibelixWizardPage)zahlung, zahlung.GetGrid(), (Action)zahlung.SaveOptions),
+                Tuple.Create("Drucken", (MibelixWizardPage)drucken, drucken.GetGrid(), (Action)drucken.SaveOptions),
+                Tuple.Create("Umsätze", (MibelixWizardPage)umsatz, umsatz.GetGrid(), (Action)umsatz.SaveOptions),
+                Tuple.Create("Pfade", (MibelixWizardPage)pfade, pfade.GetGrid(), (Action)pfade.SaveOptions),
+                Tuple.Create("Zurücksetzen", (MibelixWizardPage)reset, reset.GetGrid(), (Action)null),
             };
 
             var win = new Window { Title = "Optionen", Width = 760, Height = 560, WindowStartupLocation = WindowStartupLocation.CenterOwner };

@@ -28,7 +28,7 @@ namespace Mibelix.Banco.Option
         const string PROG_NAME = "MIBELIX-BanCo 8";
 
         static MibelixPaths mPaths;
-        static RalleTor mSerializer;
+        static MibelixSerializer mSerializer;
         static string mSettingsFile = "";
 
         static object mOwner;                 // als object gehalten: die Klasse lädt ohne WPF (Tests unter Mono)
@@ -53,12 +53,12 @@ namespace Mibelix.Banco.Option
         public static bool IsUSBVersion { get { return Paths.IsUSBVersion; } }
 
         /// <summary>Einstellungen aller Benutzer (AllUsers.au8) und - nach dem Setzen von SettingsFile - des Benutzers</summary>
-        public static RalleTor Serializer
+        public static MibelixSerializer Serializer
         {
             get
             {
                 if (mSerializer == null)
-                    mSerializer = new RalleTor(Paths.AllUser + "AllUsers.au8", Paths.FixData + "FixData.dat");
+                    mSerializer = new MibelixSerializer(Paths.AllUser + "AllUsers.au8", Paths.FixData + "FixData.dat");
                 return mSerializer;
             }
             set { mSerializer = value; }

@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Option {
     /// <summary>
     /// Interaktionslogik für Online.xaml
     /// </summary>
-    public partial class Online : EvriVanPage {
+    public partial class Online : MibelixWizardPage {
         private const String LOG = "MibelixBanCoProtokoll.txt";
 
         public Online(Boolean Expert) {

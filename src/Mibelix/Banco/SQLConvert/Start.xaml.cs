@@ -11,7 +11,7 @@ namespace Mibelix.Banco.SQLConvert
     /// <summary>
     /// Interaktionslogik für Start.xaml
     /// </summary>
-    public partial class Start : EvriVanPage
+    public partial class Start : MibelixWizardPage
     {
         public Start()
         {

@@ -15,7 +15,7 @@ namespace Mibelix.Banco.SQLConvert
     /// <summary>
     /// Interaktionslogik für Vorschau.xaml
     /// </summary>
-    public partial class Vorschau : EvriVanPage
+    public partial class Vorschau : MibelixWizardPage
     {
         public Vorschau()
         {

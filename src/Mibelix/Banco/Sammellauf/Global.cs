@@ -23,7 +23,7 @@ namespace Mibelix.Banco.Sammellauf
         public const int FLAG_MP_DEL = 3;
         //#####################################################################################################################################
         public static Connection gDB;
-        public static ZendeTia gfrm;
+        public static frmSammellauf gfrm;
         /// <summary>
         /// One list of payment IDs per debit sequence; transfer runs use only index 0. EmpfIDs is
         /// kept parallel to it.

@@ -9,7 +9,7 @@ using Microsoft.Win32;
 
 namespace Mibelix.Banco.Sammellauf
 {
-    public partial class Option : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Option : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Option()
         {

@@ -9,7 +9,7 @@ using Mibelix.Banco.Option;
 using Mibelix.Banco.Controls;
 namespace Mibelix.Banco.Sammellauf
 {
-    public partial class Start : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Start : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Start()
         {

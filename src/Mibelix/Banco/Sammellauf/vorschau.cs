@@ -118,7 +118,7 @@ namespace Mibelix.Banco.Sammellauf
         }
     }
 
-    public partial class Vorschau : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Vorschau : Mibelix.Banco.Wizard.MibelixWizardPage
     {
         public Vorschau()
         {

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.ScrapingNeu
 {
     // Kapselt das Webscraping für das Mibelix-Banco Programm
 
-    public partial class MelvoVel
+    public partial class MibelixBanco
     {
         private const string API_KEY = "YOUR-API-KEY";
 

@@ -512,7 +512,7 @@ namespace Mibelix.Banco.ScrapingNeu
             try
             {
                 Log.Add("ImportCSV");
-                Import.ElleRa import = new Import.ElleRa(importFile, "");
+                Import.frmImport import = new Import.frmImport(importFile, "");
 
                 if (!string.IsNullOrEmpty(import.SSCSaldo))
                 {

@@ -57,7 +57,7 @@ namespace Mibelix.Banco.Send
             Log.Out("Screenscaping-Verfahren");
             Log.Aktion(Bank.BankName);
 
-            MelvoVel ssc = new MelvoVel();
+            MibelixBanco ssc = new MibelixBanco();
             // Only Bank.Konten[0] is used; any further accounts of the bank are ignored on this
             // path.
             KontoDaten Konto = Global.Konten.ItemByID(Bank.Konten[0].KontoID);
@@ -208,7 +208,7 @@ namespace Mibelix.Banco.Send
             string DatumVon = ""; string DatumBis = "";
 
             Log.Add("SSCSend: SendDKB Start");
-            Mibelix.Banco.Scraping.MelvoVel ssc = new Mibelix.Banco.Scraping.MelvoVel();
+            Mibelix.Banco.Scraping.MibelixBanco ssc = new Mibelix.Banco.Scraping.MibelixBanco();
 
             RecordSet rs = new RecordSet();
             if (clsDb.SucheBankByID(Bank.BankID, rs))
@@ -321,7 +321,7 @@ namespace Mibelix.Banco.Send
         /****************************************************************************
          * SSC-Result
          ****************************************************************************/
-        private static void SSCResult(Mibelix.Banco.Scraping.MelvoVel ssc, int KontoID, ref bool bSaldo, string DatumBis)
+        private static void SSCResult(Mibelix.Banco.Scraping.MibelixBanco ssc, int KontoID, ref bool bSaldo, string DatumBis)
         {
             RecordSet rsKonto = new RecordSet();
 
@@ -382,7 +382,7 @@ namespace Mibelix.Banco.Send
         /****************************************************************************
          * SSC-Result Neu
          ****************************************************************************/
-        private static void SSCResultNeu(MelvoVel ssc, int KontoID, ref bool bSaldo, string DatumBis)
+        private static void SSCResultNeu(MibelixBanco ssc, int KontoID, ref bool bSaldo, string DatumBis)
         {
             RecordSet rsKonto = new RecordSet();
             string Saldo = ssc.Saldo.Wert;
@@ -435,7 +435,7 @@ namespace Mibelix.Banco.Send
         /****************************************************************************
          * SSC-Result DKB
          ****************************************************************************/
-        private static void DkbResult(Mibelix.Banco.Scraping.MelvoVel ssc, int Status)
+        private static void DkbResult(Mibelix.Banco.Scraping.MibelixBanco ssc, int Status)
         {
             RecordSet rs = new RecordSet();
 

@@ -3,7 +3,7 @@ namespace Mibelix.Banco.Serialize
     public class VersionNr
     {
         /// <summary>
-        /// The stored format number. SolroTix switches on it to choose an upgrade step.
+        /// The stored format number. SerializerUpdate switches on it to choose an upgrade step.
         /// </summary>
         public int Nummer { get; set; }
         public VersionNr() { }

@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Update
     /// <summary>
     /// Interaction logic for UpgradeDaten.xaml
     /// </summary>
-    public partial class UpgradeDaten : EvriVanPage
+    public partial class UpgradeDaten : MibelixWizardPage
     {
         private MibelixUpgrade mUpgrade;
 
@@ -62,7 +62,7 @@ namespace Mibelix.Banco.Update
             return true;
         }
 
-        private void EvriVanPage_Closing(object sender, CancelEventArgs e)
+        private void MibelixWizardPage_Closing(object sender, CancelEventArgs e)
         {
             // Once the page has closed, mUpgrade is null, so a later OnLoad ends in the catch
             // block.

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Update
     /// <summary>
     /// Interaction logic for UpgradeDownload.xaml
     /// </summary>
-    public partial class UpgradeDownload : EvriVanPage
+    public partial class UpgradeDownload : MibelixWizardPage
     {
         private MibelixUpgrade mUpgrade;
         private MibelixSocket mSock;
@@ -101,7 +101,7 @@ namespace Mibelix.Banco.Update
             return true;
         }
 
-        private void EvriVanPage_Closing(object sender, CancelEventArgs e)
+        private void MibelixWizardPage_Closing(object sender, CancelEventArgs e)
         {
             mUpgrade = null;
             if (mSock != null) mSock.CancelDownload();

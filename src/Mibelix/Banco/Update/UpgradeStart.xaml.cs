@@ -8,10 +8,10 @@ namespace Mibelix.Banco.Update
     /// <summary>
     /// Interaction logic for UpgradeStart.xaml
     /// </summary>
-    public partial class UpgradeStart : EvriVanPage
+    public partial class UpgradeStart : MibelixWizardPage
     {
         private MibelixUpgrade mUpgrade;
-        private EvriVan mWiz;
+        private MibelixWizard mWiz;
         /// <summary>
         /// Stays false while Init sets the initial selection, so that change is not saved back.
         /// </summary>
@@ -39,7 +39,7 @@ namespace Mibelix.Banco.Update
             return true;
         }
 
-        public void Init(EvriVan wiz, MibelixUpgrade upd)
+        public void Init(MibelixWizard wiz, MibelixUpgrade upd)
         {
             tbTitel.Text = "Die neue Version " + Option.MibelixOption.GetSetting(Option.MibelixOption.mibelixSettings.AppLong) + " " + upd.NewVersion + " ist verfügbar!";
             tbInfo.Text = upd.Info.Replace("\\", "\n");
@@ -54,7 +54,7 @@ namespace Mibelix.Banco.Update
 
         #endregion
 
-        private void EvriVanPage_Closing(object sender, CancelEventArgs e)
+        private void MibelixWizardPage_Closing(object sender, CancelEventArgs e)
         {
             mUpgrade = null;
         }

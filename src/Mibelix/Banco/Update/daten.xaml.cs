@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Update
     /// <summary>
     /// Interaktionslogik für daten.xaml
     /// </summary>
-    public partial class Daten : EvriVanPage
+    public partial class Daten : MibelixWizardPage
     {
         private clsUpdate mUpdate = null;
 
@@ -75,7 +75,7 @@ namespace Mibelix.Banco.Update
             return true;
         }
 
-        private void EvriVanPage_Closing(object sender, CancelEventArgs e)
+        private void MibelixWizardPage_Closing(object sender, CancelEventArgs e)
         {
             mUpdate = null;
 

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Update
     /// <summary>
     /// Interaktionslogik für download.xaml
     /// </summary>
-    public partial class Download : EvriVanPage
+    public partial class Download : MibelixWizardPage
     {
         private clsUpdate mUpdate = null;
         private MibelixSocket mSock = null;
@@ -100,7 +100,7 @@ namespace Mibelix.Banco.Update
             return true;
         }
 
-        private void EvriVanPage_Closing(object sender, CancelEventArgs e)
+        private void MibelixWizardPage_Closing(object sender, CancelEventArgs e)
         {
             mUpdate = null;
             if (mSock != null) mSock.CancelDownload();

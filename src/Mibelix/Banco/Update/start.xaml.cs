@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Update
     /// <summary>
     /// Interaktionslogik für start.xaml
     /// </summary>
-    public partial class Start : EvriVanPage
+    public partial class Start : MibelixWizardPage
     {
         private clsUpdate mUpdate = null;
         private MainWindow mWiz;
@@ -132,7 +132,7 @@ namespace Mibelix.Banco.Update
 
         }
 
-        private void EvriVanPage_Closing(object sender, CancelEventArgs e)
+        private void MibelixWizardPage_Closing(object sender, CancelEventArgs e)
         {
             mUpdate = null;
         }

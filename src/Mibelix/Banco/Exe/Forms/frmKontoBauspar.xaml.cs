@@ -24,8 +24,8 @@ namespace Mibelix.Banco.Exe.Forms
             using (RecordSet rs = new RecordSet("SELECT KontoInfos FROM Konten WHERE ID = @p0", User.Db, User.AktivKontoId))
                 foreach (clsBausparDaten d in clsBausparDaten.Lese(rs.EOF ? "" : rs.GetValue("KontoInfos")))
                 {
-                    Wizard.EvriVanPage seite = d.Art == clsBausparDaten.eArt.Kredit ? new Tabs.BausparKredit(d)
-                        : d.Art == clsBausparDaten.eArt.Darlehen ? new Tabs.BausparDarlehen(d) : (Wizard.EvriVanPage)new Tabs.BausparSpar(d);
+                    Wizard.MibelixWizardPage seite = d.Art == clsBausparDaten.eArt.Kredit ? new Tabs.BausparKredit(d)
+                        : d.Art == clsBausparDaten.eArt.Darlehen ? new Tabs.BausparDarlehen(d) : (Wizard.MibelixWizardPage)new Tabs.BausparSpar(d);
                     tabs.Items.Add(new System.Windows.Controls.TabItem { Header = d.Tarifname, Content = seite.GetGridChild() });
                 }
         }

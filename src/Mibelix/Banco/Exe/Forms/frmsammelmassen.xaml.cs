@@ -112,7 +112,7 @@ namespace Mibelix.Banco.Exe.Forms
         /// </summary>
         private void wiz_BtnForwardClicked(object sender, EventArgs e)
         {
-            Mibelix.Banco.Wizard.EvriVanPage p = wiz.GetPage();
+            Mibelix.Banco.Wizard.MibelixWizardPage p = wiz.GetPage();
             bool b = false;
 
             if (mModus == clsSammel.eSammelChangeModus.Sammel)

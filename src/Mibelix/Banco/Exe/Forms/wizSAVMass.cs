@@ -5,7 +5,7 @@ using Mibelix.Banco.Wizard;
 namespace Mibelix.Banco.Exe.Forms
 {
     /// <summary>Seite "Ersetzen" der Massenänderung: neuer Betrag (oder zu addieren) und Verwendungszweck.</summary>
-    public partial class wizMassenErsetzen : EvriVanPage
+    public partial class wizMassenErsetzen : MibelixWizardPage
     {
         public wizMassenErsetzen() { InitializeComponent(); }
         public string Betrag { get { return txtBetrag.Text.Trim(); } }
@@ -17,7 +17,7 @@ namespace Mibelix.Banco.Exe.Forms
     }
 
     /// <summary>Seite "Suchen &amp; ersetzen" der Massenänderung; frmSammelMassen liest die Felder.</summary>
-    public partial class wizSAVMassSuchen : EvriVanPage
+    public partial class wizSAVMassSuchen : MibelixWizardPage
     {
         public wizSAVMassSuchen() { InitializeComponent(); }
         public Grid GetGrid() { return grd; }
@@ -26,7 +26,7 @@ namespace Mibelix.Banco.Exe.Forms
     }
 
     /// <summary>Seite "Datum/Turnus" der Massenänderung wiederkehrender Zahlungen.</summary>
-    public partial class wizSAVMassDatum : EvriVanPage
+    public partial class wizSAVMassDatum : MibelixWizardPage
     {
         public wizSAVMassDatum() { InitializeComponent(); }
 
@@ -45,7 +45,7 @@ namespace Mibelix.Banco.Exe.Forms
     }
 
     /// <summary>Seite "Gruppen" der Massenänderung: Zahlungen mit passendem Verwendungszweck einer Gruppe zuordnen.</summary>
-    public partial class wizSAVMassGruppen : EvriVanPage
+    public partial class wizSAVMassGruppen : MibelixWizardPage
     {
         public wizSAVMassGruppen() { InitializeComponent(); }
 

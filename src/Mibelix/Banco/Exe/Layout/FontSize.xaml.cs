@@ -6,7 +6,7 @@ using Mibelix.Banco.Wizard;
 
 namespace Mibelix.Banco.Exe.Layout
 {
-    public partial class FontSize : EvriVanPage
+    public partial class FontSize : MibelixWizardPage
     {
         public FontSize()
         {

@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Exe.Layout
     /// <summary>
     /// Interaction logic for Tabellen.xaml
     /// </summary>
-    public partial class Tabellen : Wizard.EvriVanPage
+    public partial class Tabellen : Wizard.MibelixWizardPage
     {
         /// <summary>
         /// Wizard page for table row height, table font size and grid-line style.

@@ -12,7 +12,7 @@ namespace Mibelix.Banco.Exe.Layout
     /// <summary>
     /// Interaction logic for allgemein.xaml
     /// </summary>
-    public partial class Allgemein : Wizard.EvriVanPage
+    public partial class Allgemein : Wizard.MibelixWizardPage
     {
         /// <summary>
         /// mLayout is the name last picked in the combo; mUserLayoutExists records whether the user

@@ -8,7 +8,7 @@ namespace Mibelix.Banco.Exe.Layout
     /// <summary>
     /// Interaction logic for tabFarben.xaml
     /// </summary>
-    public partial class tabFarben : Wizard.EvriVanPage
+    public partial class tabFarben : Wizard.MibelixWizardPage
     {
         /// <summary>
         /// Wizard page holding one colour picker per interface, table and page colour of the

@@ -591,7 +591,7 @@ namespace Mibelix.Banco.Exe.Pages
         {
             try
             {
-                BraneRel frm = new BraneRel(User.Db, User.Konten);
+                frmAuswertung frm = new frmAuswertung(User.Db, User.Konten);
                 frm.ShowDialog();
 
                 string sResult = frm.Result;
@@ -609,7 +609,7 @@ namespace Mibelix.Banco.Exe.Pages
         /// Adds the dialog's evaluation, or switches to an identical one that is already open. Then
         /// it makes that evaluation current.
         /// </summary>
-        private void AddAuswertung(BraneRel ausw)
+        private void AddAuswertung(frmAuswertung ausw)
         {
             mChart = ausw.GetChart();
             mAktAuswData = ausw.AuswertungData;
@@ -632,7 +632,7 @@ namespace Mibelix.Banco.Exe.Pages
         /// Returns the 1-based position. An entry with equal VariantenString and AuswahlIDs is
         /// reused, and no new tab is made.
         /// </summary>
-        private int AddAuswertungToList(BraneRel ausw)
+        private int AddAuswertungToList(frmAuswertung ausw)
         {
             int i = 0;
             foreach (AuswData ad in clsAuswertung.gListAusw)
@@ -657,7 +657,7 @@ namespace Mibelix.Banco.Exe.Pages
             return i;
         }
 
-        private void AddAuswertungToToolBar(BraneRel ausw, int Index)
+        private void AddAuswertungToToolBar(frmAuswertung ausw, int Index)
         {
             MibelixButton btn = new MibelixButton();
             btn.Content = ausw.AuswertungData.Name;
@@ -680,7 +680,7 @@ namespace Mibelix.Banco.Exe.Pages
             SetButtonColor(Index);
         }
 
-        private void AddAuswertungToTabControl(BraneRel ausw, int Index)
+        private void AddAuswertungToTabControl(frmAuswertung ausw, int Index)
         {
             TabItem ti = new TabItem();
             MibelixAuswPage ap = new MibelixAuswPage(mChart, ausw.Data, ausw.AuswertungData, Index, User.Konten, User.Kategorien);
@@ -1070,7 +1070,7 @@ namespace Mibelix.Banco.Exe.Pages
         private bool SaveAuswertung(bool bStart, string sName)
         {
             // The save happens in this constructor, and its Result reports success.
-            BraneRel frm = new BraneRel(mAktAuswData, bStart, sName);
+            frmAuswertung frm = new frmAuswertung(mAktAuswData, bStart, sName);
             bool b = frm.Result == "OK";
             frm.Close();
 
@@ -1137,7 +1137,7 @@ namespace Mibelix.Banco.Exe.Pages
         {
             try
             {
-                BraneRel frm = new BraneRel(User.Db, "Load", ID);
+                frmAuswertung frm = new frmAuswertung(User.Db, "Load", ID);
                 string sResult = frm.Result;
 
                 if (sResult == "OK")
@@ -1174,7 +1174,7 @@ namespace Mibelix.Banco.Exe.Pages
                     if (!rs.EOF)
                     {
                         string s = rs.GetValue("Daten");
-                        BraneRel frm = new BraneRel(User.Db, s, ID);
+                        frmAuswertung frm = new frmAuswertung(User.Db, s, ID);
                         frm.ShowDialog();
 
                         string sResult = frm.Result;
@@ -1205,7 +1205,7 @@ namespace Mibelix.Banco.Exe.Pages
         {
             if (mAktAuswData == null) return;
             mName = mAktAuswData.Name;
-            BraneRel frm = new BraneRel(mAktAuswData, User.Db);
+            frmAuswertung frm = new frmAuswertung(mAktAuswData, User.Db);
             frm.ShowDialog();
             string sResult = frm.Result;
 

@@ -67,7 +67,7 @@ namespace Mibelix.Banco.Exe.Pages
 
         /// <summary>
         /// Das Soll aus Planung (clsBudget.GetSollWerte), das Ist aus der Kategorien-Auswertung im Budget-Modus
-        /// (BraneRel → clsLoad.LoadAuswertung); Summe je Zeile und Einnahmen/Ausgaben/Saldo je Monat rechnet clsBudget im Grid.
+        /// (frmAuswertung → clsLoad.LoadAuswertung); Summe je Zeile und Einnahmen/Ausgaben/Saldo je Monat rechnet clsBudget im Grid.
         /// </summary>
         private void ZeigeBudget()
         {
@@ -78,7 +78,7 @@ namespace Mibelix.Banco.Exe.Pages
             {
                 Mibelix.Banco.Auswertung.Global.gAusw = new AuswData { Variante = Mibelix.Banco.Auswertung.Global.eVariante.KategorieVergleich,
                     KontoID = -1, Darstellung = 1, dVon = von, dBis = von.AddYears(1).AddDays(-1), AuswahlIDs = new List<int>(soll.Keys) };
-                BraneRel ausw = new BraneRel(Mibelix.Banco.Auswertung.Global.GetDataFromParameters(false), true, User.Db, User.Konten);
+                frmAuswertung ausw = new frmAuswertung(Mibelix.Banco.Auswertung.Global.GetDataFromParameters(false), true, User.Db, User.Konten);
                 if (ausw.Result == "1") ist = ausw.DataTbl;
                 ausw.Budget = false;
             }

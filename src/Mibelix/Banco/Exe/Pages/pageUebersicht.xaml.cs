@@ -626,7 +626,7 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void GeneriereChart()
         {
-            BraneRel f = null;
+            frmAuswertung f = null;
 
             // beim ersten laden noch nicht vorhanden
             try
@@ -646,7 +646,7 @@ namespace Mibelix.Banco.Exe.Pages
                 mChart.ChartTypeAsInt = 0; // BFCKATEGORIE;
 
                 // hier muss das Control in der mitte gezeichnet werden ... Workaround
-                f = new BraneRel(User.Db, "LoadStart", mChart, 0);
+                f = new frmAuswertung(User.Db, "LoadStart", mChart, 0);
 
 
                 Log.Add("GeneriereChart: Visible = " + imgAuswertung.IsVisible);
@@ -1449,7 +1449,7 @@ namespace Mibelix.Banco.Exe.Pages
                         if ((MibelixOption.Rechte.HasRightAll(MibelixOption.mibelixRights.UmsatzAnzeigen))
                            && (MibelixOption.Rechte.HasRightAll(MibelixOption.mibelixRights.AnalyseNutzen)))
                         {
-                            BraneRel f = new BraneRel(User.Db, "ChangeStart", 0);
+                            frmAuswertung f = new frmAuswertung(User.Db, "ChangeStart", 0);
 
                             f.ShowDialog();
                             if (f.Result != "")

@@ -966,7 +966,7 @@ namespace Mibelix.Banco.Exe.Pages
         
         private void Import()
         {
-            Import.ElleRa i = new Import.ElleRa(User.Db, "multipay");
+            Import.frmImport i = new Import.frmImport(User.Db, "multipay");
             if (i.Result == 1)
                 ZeigeDaten();
         }
@@ -1121,7 +1121,7 @@ namespace Mibelix.Banco.Exe.Pages
         private void Sammellauf()
         {
             int Type = bGutschrift ? (int)MibelixDbInfo.Sammeltyp.Gutschrift : (int)MibelixDbInfo.Sammeltyp.Lastschrift;
-            ZendeTia Sammellauf = new ZendeTia(User.Db, Type, 2, 0, "", 0);
+            frmSammellauf Sammellauf = new frmSammellauf(User.Db, Type, 2, 0, "", 0);
             Sammellauf.ShowDialog();
             if (Sammellauf.Result == "OK")
             {

@@ -520,7 +520,7 @@ namespace Mibelix.Banco.Exe.Pages
       {
         string hexColor = "FFFFFF";
         int rgb = 0;
-        RalleTor serializer = MibelixOption.Serializer;
+        MibelixSerializer serializer = MibelixOption.Serializer;
         if (serializer != null)
         {
           hexColor = serializer.Colors.Farben.GetColorAsHex(Mibelix.Banco.Serialize.BanCoColors.eColors.StdBackground);

@@ -1592,9 +1592,9 @@ namespace Mibelix.Banco.Exe.Pages
 			{
 				kontoID = User.Konten.AktivKontoID;
 			}
-			ZendeTia zendeTia = new ZendeTia(User.Db, sammelModus, 1, clsSammel.gAktSammelID, sammelName, kontoID);
-			zendeTia.ShowDialog();
-			if (zendeTia.Result == "OK")
+			frmSammellauf sammellauf = new frmSammellauf(User.Db, sammelModus, 1, clsSammel.gAktSammelID, sammelName, kontoID);
+			sammellauf.ShowDialog();
+			if (sammellauf.Result == "OK")
 			{
 				clsSammel.UpdateSammelDetails(clsSammel.gAktSammelID);
 				Aktualisiere();

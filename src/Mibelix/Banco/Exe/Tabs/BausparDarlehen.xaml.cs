@@ -6,9 +6,9 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for BausparDarlehen.xaml
     /// </summary>
-    public partial class BausparDarlehen : EvriVanPage
+    public partial class BausparDarlehen : MibelixWizardPage
     {
-        EvriVan Wizard;
+        MibelixWizard Wizard;
 
         /// <summary>
         /// Detail page; the grid is filled once from the passed data at construction.

@@ -6,7 +6,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for BausparKredit.xaml
     /// </summary>
-    public partial class BausparKredit : EvriVanPage
+    public partial class BausparKredit : MibelixWizardPage
     {
         /// <summary>
         /// Detail page; the grid is filled once from the passed data at construction.

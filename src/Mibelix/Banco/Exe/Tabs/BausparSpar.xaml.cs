@@ -6,7 +6,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for BausparSpar.xaml
     /// </summary>
-    public partial class BausparSpar : EvriVanPage
+    public partial class BausparSpar : MibelixWizardPage
     {
         /// <summary>
         /// Detail page; the grid is filled once from the passed data at construction.

@@ -9,7 +9,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for BausparUebersicht.xaml
     /// </summary>
-    public partial class BausparUebersicht : EvriVanPage
+    public partial class BausparUebersicht : MibelixWizardPage
     {
         public BausparUebersicht()
         {

@@ -25,7 +25,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaktionslogik für KontoEditZugang.xaml
     /// </summary>
-    public partial class KontoEditZugang : EvriVanPage
+    public partial class KontoEditZugang : MibelixWizardPage
     {
         /// <summary>Bits von BankDaten.Flags (wie frmKontoEdit sie speichert)</summary>
         enum Flags { txtKontenAuto = 8, OpticChipTANUSB = 32, BenutzerKIDBankWert = 64 }

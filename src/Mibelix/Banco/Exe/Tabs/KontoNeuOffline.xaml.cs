@@ -14,7 +14,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaktionslogik für KontoNeuOffline.xaml
     /// </summary>
-    public partial class KontoNeuOffline : EvriVanPage
+    public partial class KontoNeuOffline : MibelixWizardPage
     {
         /// <summary>
         /// Set by KontoNeuOfflineTyp before this page is added. It picks the title and the KontoTyp

@@ -11,12 +11,12 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaktionslogik für KontoNeuOfflineTyp.xaml
     /// </summary>
-    public partial class KontoNeuOfflineTyp : EvriVanPage
+    public partial class KontoNeuOfflineTyp : MibelixWizardPage
     {
-        public EvriVan Wizard;
+        public MibelixWizard Wizard;
 
         #region NeuerTabs
-        public KontoNeuOfflineTyp(EvriVan wiz)
+        public KontoNeuOfflineTyp(MibelixWizard wiz)
         {
             InitializeComponent();
             Wizard = wiz;

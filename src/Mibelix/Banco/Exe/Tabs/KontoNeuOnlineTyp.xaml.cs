@@ -12,22 +12,22 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaktionslogik für KontoNeuOnlineTyp.xaml
     /// </summary>
-    public partial class KontoNeuOnlineTyp : EvriVanPage
+    public partial class KontoNeuOnlineTyp : MibelixWizardPage
     {
         /// <summary>
         /// May be null; the option handlers then leave the page list alone.
         /// </summary>
-        public EvriVan Wizard;
+        public MibelixWizard Wizard;
 
         /// <summary>
         /// Filled by ShowSupportedKonten. Banks are added to lstSscKonten in the same order as
         /// SupportedKonten.Items. Plausi relies on this to map the list index back to an account,
         /// so both must keep the same order.
         /// </summary>
-        MelvoVel mSsc;
+        MibelixBanco mSsc;
 
         #region NeuerTabs
-        public KontoNeuOnlineTyp(EvriVan wiz)
+        public KontoNeuOnlineTyp(MibelixWizard wiz)
         {
             InitializeComponent();
             Wizard = wiz;
@@ -113,7 +113,7 @@ namespace Mibelix.Banco.Exe.Tabs
             {
                 // A fresh instance on every load replaces the previous list, and the items are
                 // cleared so they are not added twice.
-                mSsc = new MelvoVel();
+                mSsc = new MibelixBanco();
                 int count = mSsc.SupportedKonten.Count;
                 lstSscKonten.Items.Clear();
 

@@ -14,7 +14,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for KontoNeuRechnung.xaml
     /// </summary>
-    public partial class KontoNeuRechnung : EvriVanPage
+    public partial class KontoNeuRechnung : MibelixWizardPage
     {
         #region NeuerTabs
         public KontoNeuRechnung()

@@ -9,11 +9,11 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Erste Seite von frmKontoNeu: Online- oder Offline-Konto; hängt die passende Typ-Seite an.
     /// </summary>
-    public partial class KontoNeuStart : EvriVanPage
+    public partial class KontoNeuStart : MibelixWizardPage
     {
-        public EvriVan Wizard;
+        public MibelixWizard Wizard;
 
-        public KontoNeuStart(EvriVan wiz)
+        public KontoNeuStart(MibelixWizard wiz)
         {
             InitializeComponent();
             Wizard = wiz;

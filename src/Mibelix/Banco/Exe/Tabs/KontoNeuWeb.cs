@@ -61,7 +61,7 @@ namespace Mibelix.Banco.Exe.Tabs
     }
 
     /// <summary>Seite "PayPal-Konto" von frmKontoNeu.</summary>
-    public partial class KontoNeuPayPal : EvriVanPage
+    public partial class KontoNeuPayPal : MibelixWizardPage
     {
         public KontoNeuPayPal()
         {
@@ -93,7 +93,7 @@ namespace Mibelix.Banco.Exe.Tabs
     }
 
     /// <summary>Seite "Screenscraping-Konto" von frmKontoNeu für die auf der Typ-Seite gewählte Bank.</summary>
-    public partial class KontoNeuSsc : EvriVanPage
+    public partial class KontoNeuSsc : MibelixWizardPage
     {
         public KontoNeuSsc()
         {

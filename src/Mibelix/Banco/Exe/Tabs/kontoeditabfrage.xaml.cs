@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for KontoEditAbfrage.xaml
     /// </summary>
-    public partial class KontoEditAbfrage : EvriVanPage
+    public partial class KontoEditAbfrage : MibelixWizardPage
     {
         public clsZugangsDaten Zugang;
 

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Exe.Tabs
     /// <summary>
     /// Interaction logic for KontoEditLimits.xaml
     /// </summary>
-    public partial class KontoEditLimits : EvriVanPage
+    public partial class KontoEditLimits : MibelixWizardPage
     {
         /// <summary>
         /// Page with no load or validation logic; OnLoad and Plausi always succeed.

@@ -14,11 +14,11 @@ using Microsoft.Win32;
 
 namespace Mibelix.Banco.Hbci.Einr
 {
-    public partial class Medium : Mibelix.Banco.Wizard.EvriVanPage
+    public partial class Medium : Mibelix.Banco.Wizard.MibelixWizardPage
     {
-        private Mibelix.Banco.Wizard.EvriVan mWiz;
+        private Mibelix.Banco.Wizard.MibelixWizard mWiz;
 
-        public Medium(Mibelix.Banco.Wizard.EvriVan wiz)
+        public Medium(Mibelix.Banco.Wizard.MibelixWizard wiz)
         {
             InitializeComponent();
             mWiz = wiz;
@@ -350,7 +350,7 @@ namespace Mibelix.Banco.Hbci.Einr
                         Hb.Card.CloseCT();
                         prg.Hide();
                         prg = null;
-                        LanteTro dlg = new LanteTro(ePrgModus.changePIN);
+                        frmChipcardVerwaltung dlg = new frmChipcardVerwaltung(ePrgModus.changePIN);
                         return false;
                     }
                 }
@@ -407,7 +407,7 @@ namespace Mibelix.Banco.Hbci.Einr
                     Hb.Card.CloseCT();
                     prg.Hide();
                     prg = null;
-                    LanteTro dlg = new LanteTro(ePrgModus.eingabeGeheim);
+                    frmChipcardVerwaltung dlg = new frmChipcardVerwaltung(ePrgModus.eingabeGeheim);
                 }
                 else if (UserCount < 0)
                 {
@@ -513,7 +513,7 @@ namespace Mibelix.Banco.Hbci.Einr
                 if (BankCount == 1 & Name == "")
                 {
                     Hb.Card.CloseCT();
-                    LanteTro dlg = new LanteTro(ePrgModus.eingabeGeheim);
+                    frmChipcardVerwaltung dlg = new frmChipcardVerwaltung(ePrgModus.eingabeGeheim);
                     return false;
                 }
                 // The text is chosen from ii, the rows actually shown, not from BankCount, so
@@ -657,7 +657,7 @@ namespace Mibelix.Banco.Hbci.Einr
                     Hb.Card.CloseCT();
                     prg.Hide();
                     prg = null;
-                    LanteTro dlg = new LanteTro(ePrgModus.changePIN);
+                    frmChipcardVerwaltung dlg = new frmChipcardVerwaltung(ePrgModus.changePIN);
                     return false;
                 }
             }

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Exe.Tabs.KontoEdit
     /// Seite "Konto-Daten" von frmKontoEdit: zeigt die Felder des Kontos; frmKontoEdit prüft und speichert sie.
     /// cboKontoTyp: Eintrag 0 = nicht gewählt, sonst Tag = mibelixKontoTyp; cboSort: letzter Eintrag = am Ende.
     /// </summary>
-    public partial class KontoEditKontoDaten : EvriVanPage
+    public partial class KontoEditKontoDaten : MibelixWizardPage
     {
         private static readonly object[][] Typen =
         {

@@ -7,7 +7,7 @@ namespace Mibelix.Banco.Exe.Tabs.KontoEdit
     /// Seite "PIN" von frmKontoEdit: die gespeicherte PIN (frmKontoEdit liest und schreibt pwdPin) und
     /// bei Chipkarte/Schlüsseldatei das Ändern der PIN des Mediums.
     /// </summary>
-    public partial class KontoEditPin : EvriVanPage
+    public partial class KontoEditPin : MibelixWizardPage
     {
         public clsZugangsDaten Zugang;
 

@@ -29,13 +29,13 @@ namespace Mibelix.Banco.Chipcard
     /// <summary>
     /// Der Kartenleser (PC/SC über iCard) mit der gesteckten Chipkarte
     /// </summary>
-    public class PeldaVio : IDisposable
+    public class MibelixCardReader : IDisposable
     {
         public MibelixICard iCard = new MibelixICard();
         public MibelixSession Session = new MibelixSession();
         public MibelixChipcard Chipcard;
 
-        public PeldaVio()
+        public MibelixCardReader()
         {
             Chipcard = new MibelixChipcard(this);
         }
@@ -73,7 +73,7 @@ namespace Mibelix.Banco.Chipcard
         /// Ist ein Standardleser eingerichtet und angeschlossen? Ohne Einrichtung wird ein einzelner angeschlossener
         /// Leser als Standardleser übernommen (und bei bSave gespeichert).
         /// </summary>
-        public bool IsInstalled(ref RalleTor ser, bool bSave)
+        public bool IsInstalled(ref MibelixSerializer ser, bool bSave)
         {
             Serialize.CardReader std = ser.AllUsers.Reader.StandardReader;
             string[] readers = iCard.ListReaders() ?? new string[0];
@@ -102,9 +102,9 @@ namespace Mibelix.Banco.Chipcard
             Tuple.Create(eVersion.Seccos, "D27600002548420200"),
             Tuple.Create(eVersion.DDV, "D27600002548420100"),
         };
-        private readonly PeldaVio mReader;
+        private readonly MibelixCardReader mReader;
 
-        public MibelixChipcard(PeldaVio reader) { mReader = reader; }
+        public MibelixChipcard(MibelixCardReader reader) { mReader = reader; }
 
         public void ClearError() { MibelixError.SetError(0, ""); }
 

@@ -1,6 +1,6 @@
 namespace Mibelix.Banco.Serialize
 {
-    public static class SolroTix
+    public static class SerializerUpdate
     {
         // swich the version nr
         public static void UpdateSerializer(ref AllUsers mibelixAllUsers, ref CurrentUser mibelixCurUser, ref MibelixColors mibelixColors)

@@ -9,7 +9,7 @@ using Mibelix.Banco.Db;
 
 namespace Mibelix.Banco.Sammellauf
 {
-    public partial class ZendeTia : System.Windows.Window
+    public partial class frmSammellauf : System.Windows.Window
     {
         /// <summary>
         /// The pages are public fields so that Option can reach the preview page through
@@ -19,14 +19,14 @@ namespace Mibelix.Banco.Sammellauf
         public Vorschau v = new Vorschau();
         public Option o = new Option();
 
-        public ZendeTia()
+        public frmSammellauf()
         {
             InitializeComponent();
 
             Init();
         }
 
-        public ZendeTia(Db.Connection db)
+        public frmSammellauf(Db.Connection db)
         {
             InitializeComponent();
 
@@ -39,7 +39,7 @@ namespace Mibelix.Banco.Sammellauf
         /// GutLas, Modus and the IDs go into Global before Init, because Init and the pages read
         /// them from there.
         /// </summary>
-        public ZendeTia(Db.Connection db, int GutLas, int Modus, int ID = 0, string sName = "", int KontoID = 0)
+        public frmSammellauf(Db.Connection db, int GutLas, int Modus, int ID = 0, string sName = "", int KontoID = 0)
         {
             InitializeComponent();
 

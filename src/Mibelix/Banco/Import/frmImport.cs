@@ -9,13 +9,13 @@ using Mibelix.Banco.WpfControls;
 using System.Windows.Documents;
 using System.Windows.Controls;
 
-using This = Mibelix.Banco.Import.ElleRa;
+using This = Mibelix.Banco.Import.frmImport;
 using System.Collections.Generic;
 using System.Windows;
 
 namespace Mibelix.Banco.Import
 {
-    public partial class ElleRa : Window
+    public partial class frmImport : Window
     {
         /// <summary>
         /// Seitennummern: nach Info (= Vorschau der Zahlungen, Seite 4) folgen Optionen und Info

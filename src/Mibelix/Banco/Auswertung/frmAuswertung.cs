@@ -11,7 +11,7 @@ namespace Mibelix.Banco.Auswertung
     /// <summary>
     /// Interaction logic for Auswertung.xaml
     /// </summary>
-    public partial class BraneRel : Window, IDisposable
+    public partial class frmAuswertung : Window, IDisposable
     {
         int mAuswID = 0;
 
@@ -23,7 +23,7 @@ namespace Mibelix.Banco.Auswertung
         public Zeitraum z;
 
         //*************************************************
-        public BraneRel()
+        public frmAuswertung()
         {
             InitializeComponent();
             //* 17.06.2021
@@ -36,7 +36,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(AuswData ausw, bool bStart, string Name)
+        public frmAuswertung(AuswData ausw, bool bStart, string Name)
         {
             InitializeComponent();
             Global.gAusw = ausw;
@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(Connection db)
+        public frmAuswertung(Connection db)
         {
             Global.gChart = new UCBanco7Chart();
             Global.gChart.ChartTypeAsInt = 0;
@@ -61,7 +61,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(Connection db, MibelixKonten konten)
+        public frmAuswertung(Connection db, MibelixKonten konten)
         {
             Global.gChart = new UCBanco7Chart();
             Global.gChart.ChartTypeAsInt = 0;
@@ -73,7 +73,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(Connection db, string sParam, int ID)
+        public frmAuswertung(Connection db, string sParam, int ID)
         {
             //* 17.06.2021
             Global.gbLoad = true;
@@ -85,7 +85,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(Connection db, string sParam, UCBanco7Chart mChart, int ID)
+        public frmAuswertung(Connection db, string sParam, UCBanco7Chart mChart, int ID)
         {
             //* 17.06.2021
             Global.gbLoad = true;
@@ -96,7 +96,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(Connection db, string sParam, UCBanco7Chart mChart, int ID, MibelixKonten konten)
+        public frmAuswertung(Connection db, string sParam, UCBanco7Chart mChart, int ID, MibelixKonten konten)
         {
             //* 17.06.2021
             Global.gbLoad = true;
@@ -108,7 +108,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(AuswData ausw, Connection db)
+        public frmAuswertung(AuswData ausw, Connection db)
         {
             //* 17.06.2021
             Global.gbLoad = false;
@@ -128,7 +128,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(string data, bool bBudget, Connection db, MibelixKonten konten)
+        public frmAuswertung(string data, bool bBudget, Connection db, MibelixKonten konten)
         {
             //* 17.06.2021
             Global.gbLoad = true;
@@ -146,7 +146,7 @@ namespace Mibelix.Banco.Auswertung
 
         // für Farben
         //*************************************************
-        public BraneRel(string farbe)
+        public frmAuswertung(string farbe)
         {
             Global.gResult = "";
             // Only the exact text "Farbe" opens the colour dialog; any other value just closes
@@ -172,7 +172,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(AuswData data, UCBanco7Chart mChart)
+        public frmAuswertung(AuswData data, UCBanco7Chart mChart)
         {
             //* 17.06.2021
             Global.gbLoad = true;
@@ -190,7 +190,7 @@ namespace Mibelix.Banco.Auswertung
         }
 
         //*************************************************
-        public BraneRel(AuswData data, UCBanco7Chart mChart, Connection Db)
+        public frmAuswertung(AuswData data, UCBanco7Chart mChart, Connection Db)
         {
             //* 17.06.2021
             Global.gbLoad = true;

@@ -19,9 +19,9 @@ using System.Windows.Media.Imaging;
 namespace Mibelix.Banco.Wizard
 {
     /// <summary>
-    /// Interaktionslogik für EvriVan.xaml
+    /// Interaktionslogik für MibelixWizard.xaml
     /// </summary>
-    public partial class EvriVan : UserControl, INotifyPropertyChanged
+    public partial class MibelixWizard : UserControl, INotifyPropertyChanged
     {
         #region Propertys
         public event PropertyChangedEventHandler PropertyChanged;
@@ -31,7 +31,7 @@ namespace Mibelix.Banco.Wizard
                 this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
-        public static readonly DependencyProperty ModusProperty = DependencyProperty.Register("Modus", typeof(eModus), typeof(EvriVan),
+        public static readonly DependencyProperty ModusProperty = DependencyProperty.Register("Modus", typeof(eModus), typeof(MibelixWizard),
             new PropertyMetadata(eModus.Wizard, new PropertyChangedCallback(OnModusChangedEvent)));
         public enum eModus
         {
@@ -54,7 +54,7 @@ namespace Mibelix.Banco.Wizard
         /// bRotate through OnRotateChangedEvent, so setting Rotate in code does not change the
         /// property value.
         /// </summary>
-        public static readonly DependencyProperty RotateProperty = DependencyProperty.Register("Rotate", typeof(bool), typeof(EvriVan),
+        public static readonly DependencyProperty RotateProperty = DependencyProperty.Register("Rotate", typeof(bool), typeof(MibelixWizard),
             new PropertyMetadata(false, new PropertyChangedCallback(OnRotateChangedEvent)));
 
         public bool bRotate;
@@ -67,7 +67,7 @@ namespace Mibelix.Banco.Wizard
             }
         }
 
-        public static readonly RoutedEvent SelectedEvent = EventManager.RegisterRoutedEvent("Selected", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(EvriVan));
+        public static readonly RoutedEvent SelectedEvent = EventManager.RegisterRoutedEvent("Selected", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MibelixWizard));
         // Provide CLR accessors for the event 
         public event RoutedEventHandler Selected
         {
@@ -105,11 +105,11 @@ namespace Mibelix.Banco.Wizard
         /// Kept in step with tab.Items: lstPages[i] is the page shown in tab i, and every add or
         /// remove must change both at the same index.
         /// </summary>
-        List<EvriVanPage> lstPages;
+        List<MibelixWizardPage> lstPages;
         int iPage = 0;
         #endregion
 
-        public EvriVan()
+        public MibelixWizard()
         {
             try
             {
@@ -133,7 +133,7 @@ namespace Mibelix.Banco.Wizard
                 {
                 }
 
-                lstPages = new List<EvriVanPage>();
+                lstPages = new List<MibelixWizardPage>();
                 btnBack.Click += OnbtnBackClicked;
                 btnForward.Click += OnbtnForwardClicked;
                 btnClose.Click += OnBtnCloseClicked;
@@ -263,11 +263,11 @@ namespace Mibelix.Banco.Wizard
             return dHeight;
         }
         /// <summary>
-        /// Registered for EvriVan only, so obj is always a EvriVan.
+        /// Registered for MibelixWizard only, so obj is always a MibelixWizard.
         /// </summary>
         private static void OnModusChangedEvent(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            var wizard = obj as EvriVan;
+            var wizard = obj as MibelixWizard;
             wizard.OnModusChanged();
         }
         /// <summary>
@@ -310,7 +310,7 @@ namespace Mibelix.Banco.Wizard
         }
         private static void OnRotateChangedEvent(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
-            var wizard = obj as EvriVan;
+            var wizard = obj as MibelixWizard;
             wizard.Rotate = (bool)e.NewValue;
         }
         private void OnRotateChanged()
@@ -361,7 +361,7 @@ namespace Mibelix.Banco.Wizard
             {
                 handler(this, e);
             }
-            EvriVanPage page = lstPages[iPage];
+            MibelixWizardPage page = lstPages[iPage];
             if (Modus == eModus.Freischaltung)
             {
                 // In this mode only a page titled "Version" shows the extra finish button.
@@ -442,7 +442,7 @@ namespace Mibelix.Banco.Wizard
                 // iPage may be -1 after the selection was cleared; see tab_SelectionChanged.
                 if (iPage < 0)
                     iPage = 0;
-                EvriVanPage page = lstPages[iPage];
+                MibelixWizardPage page = lstPages[iPage];
                 TabItem ti = new TabItem();
                 if (!page.Plausi()) return;
                 // Without Rotate the last page acts as finish; with Rotate it wraps to page 0.
@@ -607,7 +607,7 @@ namespace Mibelix.Banco.Wizard
             // current page to pass validation first.
             if(Modus==eModus.Freischaltung && btnFinish.Visibility==Visibility.Visible)
             {
-                EvriVanPage page = lstPages[iPage];
+                MibelixWizardPage page = lstPages[iPage];
                 if (!page.Plausi()) return;
             }
             EventHandler handler = BtnFinishClicked;
@@ -624,7 +624,7 @@ namespace Mibelix.Banco.Wizard
         private bool CheckPlausi()
         {
             int iPage = 0;
-            foreach (EvriVanPage page in lstPages)
+            foreach (MibelixWizardPage page in lstPages)
             {
                 if (!page.Plausi())
                 {
@@ -639,7 +639,7 @@ namespace Mibelix.Banco.Wizard
         /// Modus must be set before pages are added, since it decides here whether a new tab starts
         /// disabled.
         /// </summary>
-        public void AddPage(string sName, EvriVanPage page, string NextName = "")
+        public void AddPage(string sName, MibelixWizardPage page, string NextName = "")
         {
             // Names the last step reached, for the error message.
             string sFehler = "Start";
@@ -671,7 +671,7 @@ namespace Mibelix.Banco.Wizard
                 // through the forward button.
                 if (lstPages.Count == 1)
                 {
-                    EvriVanPage firstPage = lstPages[0];
+                    MibelixWizardPage firstPage = lstPages[0];
                     firstPage.OnLoad();
                 }
             }
@@ -685,7 +685,7 @@ namespace Mibelix.Banco.Wizard
         /// </summary>
         public void CloseAllPages()
         {
-            foreach (EvriVanPage page in lstPages)
+            foreach (MibelixWizardPage page in lstPages)
             {
                 page.Close();
             }
@@ -723,7 +723,7 @@ namespace Mibelix.Banco.Wizard
         /// <summary>
         /// Throws when iPage is -1 or past the last page.
         /// </summary>
-        public EvriVanPage GetPage()
+        public MibelixWizardPage GetPage()
         {
             return lstPages[this.iPage];
         }
@@ -907,7 +907,7 @@ namespace Mibelix.Banco.Wizard
         {
             try
             {
-                foreach (EvriVanPage page in lstPages)
+                foreach (MibelixWizardPage page in lstPages)
                 {
                     page.RemoveLogicalChild();
                     page.Close();
@@ -971,7 +971,7 @@ namespace Mibelix.Banco.Wizard
             // When a tab is picked by clicking, only tab 0 is checked for the "Version" page.
             if (Modus == eModus.Freischaltung && iPage == 0)
             {
-                EvriVanPage page = lstPages[iPage];
+                MibelixWizardPage page = lstPages[iPage];
                 if (page.Title == "Version")
                 {
                     btnForward.Content = "Freischalten";

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 
 namespace Mibelix.Banco.Wizard
 {
-    public abstract class EvriVanPage : Window
+    public abstract class MibelixWizardPage : Window
     {
         public event EventHandler BtnBackClicked;
         public event EventHandler BtnForwardClicked;
@@ -14,7 +14,7 @@ namespace Mibelix.Banco.Wizard
         /// <summary>
         /// Minimum size 780 by 500 applies to every derived page.
         /// </summary>
-        public EvriVanPage() : base()
+        public MibelixWizardPage() : base()
         {
             MinHeight = 500;
             MinWidth = 780;

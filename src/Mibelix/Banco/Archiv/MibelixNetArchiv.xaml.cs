@@ -14,7 +14,7 @@ namespace Mibelix.Banco.Archiv
     /// <summary>
     /// Interaktionslogik für MibelixNetArchiv.xaml
     /// </summary>
-    public partial class PririNo : Window
+    public partial class MibelixNetArchiv : Window
     {
         public Archives a = new Archives();
         public Datei d = new Datei();
@@ -28,7 +28,7 @@ namespace Mibelix.Banco.Archiv
         /// Opening without a file name leaves Global.gDBName as it is, so Init asks for a login
         /// only while it is still empty.
         /// </summary>
-        public PririNo()
+        public MibelixNetArchiv()
         {
             InitializeComponent();
             Global.gModus = Global.eModus.Mod_NewArchive;
@@ -39,7 +39,7 @@ namespace Mibelix.Banco.Archiv
         /// A name containing ".alfsql" after its first character marks the database as SQL Server;
         /// an index of 0 does not count.
         /// </summary>
-        public PririNo( string sDBFile)
+        public MibelixNetArchiv( string sDBFile)
         {
             InitializeComponent();
             Global.gModus = Global.eModus.Mod_NewArchive;

@@ -17,14 +17,14 @@ namespace Mibelix.Banco.Serialize
     ///<summary>
     ///Speichern der Dockbars im XML-Format
     ///</summary>
-    public class RalleTor
+    public class MibelixSerializer
     {
         #region ---------- SerializerVariables ----------
         //---Variablen---
         eSerializeModus Modus;                  //Aktueller Modus
         /// <summary>
         /// Version stamp written into CurrentUser.Version.Nummer; a loaded file with any other
-        /// number runs SolroTix.UpdateSerializer once, then gets this value.
+        /// number runs SerializerUpdate.UpdateSerializer once, then gets this value.
         /// </summary>
         public const int VERSION_NR = 800;      // aktuelle Versionsnummer der Serialisierung
 
@@ -41,9 +41,9 @@ namespace Mibelix.Banco.Serialize
 
         #region ---------- Constructors ----------------------
         /// <summary>
-        /// Options.CTORRalleTor
+        /// Options.CTORMibelixSerializer
         /// </summary>
-        public RalleTor()
+        public MibelixSerializer()
         {
         }
 
@@ -51,7 +51,7 @@ namespace Mibelix.Banco.Serialize
         ///<summary>
         ///CTOR wird zur Verwaltung der allUsers-Daten aufgerufen. Die Dateien werden aus den Programmpfad-Startparametern übergeben.
         ///</summary>
-        public RalleTor(string sAllUsersFile, string sFixDatallUsersFile)
+        public MibelixSerializer(string sAllUsersFile, string sFixDatallUsersFile)
         {
             // Template that ReadCurrentUser and ReadAllUsers copy over a damaged file, and the
             // source of default dock bars; empty means no defaults are looked up.
@@ -73,7 +73,7 @@ namespace Mibelix.Banco.Serialize
         ///CTOR wird zur Verwaltung der CurrentUser-Daten aufgerufen. Die Datei wird aus den Programmpfad-Startparametern übergeben.
         ///</summary>
         ///<param name="sOptFile">Name der Datei</param>
-        public RalleTor(string sOptFile)
+        public MibelixSerializer(string sOptFile)
         {
             mCurUserFile = sOptFile;
             Modus = eSerializeModus.CurUser;
@@ -90,7 +90,7 @@ namespace Mibelix.Banco.Serialize
         ///</summary>
         ///<param name="sOptFile">Name der Datei</param>
         ///<param name="eMod">eSerializeModus</param>
-        public RalleTor(string sOptFile, eSerializeModus eMod)  // Load/Save
+        public MibelixSerializer(string sOptFile, eSerializeModus eMod)  // Load/Save
         {
             Modus = eMod;
 
@@ -365,7 +365,7 @@ namespace Mibelix.Banco.Serialize
             {
                 // The updater may change all three objects; it runs before the stamp is set, so a
                 // failure leaves the old number in place and it is tried again next time.
-                SolroTix.UpdateSerializer(ref mibelixAllUsers, ref mibelixCurUser, ref mibelixColors);
+                SerializerUpdate.UpdateSerializer(ref mibelixAllUsers, ref mibelixCurUser, ref mibelixColors);
                 mibelixCurUser.Version.Nummer = VERSION_NR;
             }
         }

@@ -10,7 +10,7 @@ namespace Mibelix.Banco.Scraping
     /// Facade over MibelixScraper: resets state, asks for the PIN, maps scraped transactions into
     /// Parser.MibelixUmsatz and turns scraper errors into user messages.
     /// </summary>
-    public class MelvoVel
+    public class MibelixBanco
     {
         private clsError mError = new clsError();
         private clsSupportedKonten mKonten = new clsSupportedKonten();

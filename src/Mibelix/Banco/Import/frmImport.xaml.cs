@@ -10,34 +10,34 @@ using System.Windows;
 namespace Mibelix.Banco.Import
 {
     /// <summary>
-    /// Interaktionslogik für ellera.xaml
+    /// Interaktionslogik für frmImport.xaml
     /// </summary>
-    public partial class ElleRa : Window
+    public partial class frmImport : Window
     {
         /// <summary>
         /// Parameterless constructor only builds the visual tree; no globals are set and Init is
         /// not called, so the wizard has no pages.
         /// </summary>
-        public ElleRa()
+        public frmImport()
         {
             InitializeComponent();
         }
 
-        public ElleRa(Connection db)
+        public frmImport(Connection db)
         {
             InitializeComponent();
             Global.gDB = db;
             Init();
         }
 
-        public ElleRa(Connection db, string sOption, MibelixKonten Konten, string Signatur = "")
+        public frmImport(Connection db, string sOption, MibelixKonten Konten, string Signatur = "")
         {
             Global.gKonten = Konten;
             Global.gSignatur = Signatur;
 
             InitialiseImport(db, sOption);
         }
-        public ElleRa(Connection db, string sOption)
+        public frmImport(Connection db, string sOption)
         {
             InitialiseImport(db, sOption);
         }
@@ -46,7 +46,7 @@ namespace Mibelix.Banco.Import
         /// Screenscraping entry point: parses the file at once and closes, leaving the parsed
         /// transactions in Global.gUms for GetScreenscrapingUms.
         /// </summary>
-        public ElleRa(string sImportFile, string sKonto = "")
+        public frmImport(string sImportFile, string sKonto = "")
         {
             InitializeComponent();
             Global.gImport = Global.eImport.Screenscraping;

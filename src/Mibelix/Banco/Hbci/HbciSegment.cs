@@ -14,14 +14,14 @@ namespace Mibelix.Banco.Hbci {
 	/// One segment (e.g. of the BPD): "Kennung:Position:Version[:Bezug]+Element+Element…'" with the escape '?' and
 	/// binary parts "@length@…". Elemente[0] is the segment head.
 	/// </summary>
-	public class PeldaLia {
+	public class HbciSegment {
 		public string Kennung { get; set; } = "";
 		public int Position { get; set; }
 		public int Version { get; set; }
 		public List<MibelixElement> Elemente { get; } = new List<MibelixElement>();
 		public Xml.HbciSyntax GVSyntax => Xml.HbciSyntax.Fuer(Kennung);
 
-		public PeldaLia(string segment, bool bParse) {
+		public HbciSegment(string segment, bool bParse) {
 			if (segment.EndsWith("'") && !segment.EndsWith("?'")) segment = segment.Substring(0, segment.Length - 1);
 			int start = 0;
 			for (int i = 0; i <= segment.Length; i++) {
@@ -94,7 +94,7 @@ namespace Mibelix.Banco.Hbci {
 	/// <summary>The security methods the bank offers (HISHV: "J/N+RDH:1:2:10+DDV:1…").</summary>
 	public class MibelixSicherheitsverfahren {
 		public string VerfahrenString { get; private set; } = "";
-		public void ParseVerfahren(PeldaLia seg) {
+		public void ParseVerfahren(HbciSegment seg) {
 			VerfahrenString = string.Join(",", seg.Elemente.Skip(2).Select(e => e.Generate()));
 		}
 		/// <summary>RDH profiles 1/2/3/5/7/9/10, RAH 7/9/10 and DDV against the listed methods and profiles.</summary>

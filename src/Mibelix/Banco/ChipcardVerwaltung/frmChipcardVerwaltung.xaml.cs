@@ -13,13 +13,13 @@ using Mibelix.Banco.Serialize;
 
 namespace Mibelix.Banco.ChipcardVerwaltung
 {
-    public partial class LanteTro : Window
+    public partial class frmChipcardVerwaltung : Window
     {
-        private RalleTor mSerializer;
+        private MibelixSerializer mSerializer;
         private Serialize.CardReader stdReader;
         private eVersion mVersion;
         private Connection dbBLZ;
-        private PeldaVio mReader = null;
+        private MibelixCardReader mReader = null;
         private bool mbNotInstalled = true;
         private bool mAskTransportPIN = true;
         private string mPathAllUesrs = "";
@@ -27,14 +27,14 @@ namespace Mibelix.Banco.ChipcardVerwaltung
         private List<MibelixUser> lUsers = new List<MibelixUser>();
         #region Funktionen
 
-        public LanteTro()
+        public frmChipcardVerwaltung()
         {
             InitializeComponent();
 
             Global.gPrgModus = ePrgModus.Normal;
         }
 
-        public LanteTro(bool bSaveSerializer)
+        public frmChipcardVerwaltung(bool bSaveSerializer)
         {
             InitializeComponent();
 
@@ -42,7 +42,7 @@ namespace Mibelix.Banco.ChipcardVerwaltung
             Global.gPrgModus = ePrgModus.Normal;
         }
 
-        public LanteTro(ePrgModus modus)
+        public frmChipcardVerwaltung(ePrgModus modus)
         {
             InitializeComponent();
 
@@ -56,7 +56,7 @@ namespace Mibelix.Banco.ChipcardVerwaltung
 
         private void Init()
         {
-            mReader = new PeldaVio();
+            mReader = new MibelixCardReader();
             mSerializer = MibelixOption.Serializer;
             stdReader = mSerializer.AllUsers.Reader.StandardReader;
             grdDaten.Init(Grids.MibelixGridBase.eModus.Standard);
@@ -864,7 +864,7 @@ namespace Mibelix.Banco.ChipcardVerwaltung
 
             bool bPINPad = mReader.Session.UsePinPad;
 
-            mReader = new PeldaVio();
+            mReader = new MibelixCardReader();
             mReader.Session.UsePinPad = bPINPad;
             this.lblCard.Content = "Bitte warten, die Chipkarte wird gelesen";
 

@@ -13,25 +13,25 @@ namespace Mibelix.Banco.SQLConvert
     public static class Global
     {
         public static string pwdSql;
-        public static QuaroRio gfrm;
+        public static MibelixNetSQLConvert gfrm;
         public static Connection gDB = null;
         public static int gResult = 0;
         public static string gsResult = "";
     }
 
     /// <summary>
-    /// Interaktionslogik für QuaroRio.xaml
+    /// Interaktionslogik für MibelixNetSQLConvert.xaml
     /// </summary>
-    public partial class QuaroRio : Window
+    public partial class MibelixNetSQLConvert : Window
     {
         public Vorschau v = new Vorschau();
         public Start s = new Start();
-        public QuaroRio()
+        public MibelixNetSQLConvert()
         {
             InitializeComponent();
             Init();
         }
-        public QuaroRio(string sDBFile)
+        public MibelixNetSQLConvert(string sDBFile)
         {
             InitializeComponent();
             Init();
@@ -40,7 +40,7 @@ namespace Mibelix.Banco.SQLConvert
         /// Only this constructor sets the database and password that the conversion in Vorschau
         /// uses.
         /// </summary>
-        public QuaroRio(Connection db, string pwdSql)
+        public MibelixNetSQLConvert(Connection db, string pwdSql)
         {
             InitializeComponent();
             Global.gDB = db;
