@@ -624,7 +624,7 @@ namespace Mibelix.Banco.Exe.Forms
         /// </summary>
         private void ParseRights(string s)
         {
-            // Fehler #175 - Rechte neuer Benutzer neu anlegen für fehlende Konten
+            // Rechte neuer Benutzer neu anlegen für fehlende Konten
             mRechte.ParseRights(s);
             //IDs hinzufügen
             SetzeKontoIDs(mRechte);

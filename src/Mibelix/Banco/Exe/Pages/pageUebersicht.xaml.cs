@@ -1116,7 +1116,6 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void ZahlLeeren()
         {
-            // #895
             if (ZahlCheckChanged())
             {
                 mibelixZahl.Clear(true);
