@@ -54,7 +54,7 @@ namespace Mibelix.Banco.CardReader
                 return false;
             if (!Alfctapi.Transmit(1, 2, new byte[] { 0x20, 0x11, 0x00, 0x00, 0x00 }) || !Alfctapi.Transmit(1, 2, new byte[] { 0x20, 0x13, 0x00, 0x46, 0x00 }))
                 return false;
-            gReader = Encoding.ASCII.GetString(GardaRiaand.mibelixApdu.Data).Trim();
+            gReader = Encoding.ASCII.GetString(LetzteAntwort.mibelixApdu.Data).Trim();
             WriteLog("TestCTAPIReader", "Reader", gReader);
             return gReader != "";
         }

@@ -193,8 +193,8 @@ namespace Mibelix.Banco.Chipcard
                 Array.Copy(baRecieveBuff, baTemp, (int)uiRespLen);
                 // The parsed reply is stored in a shared static, so later code reads the last
                 // response from there, even when the status check fails.
-                GardaRiaand.mibelixApdu = new MIBELIXResponse(baTemp);
-                if (bCheckResponse && !MibelixError.CheckResponse(GardaRiaand.mibelixApdu))
+                LetzteAntwort.mibelixApdu = new MIBELIXResponse(baTemp);
+                if (bCheckResponse && !MibelixError.CheckResponse(LetzteAntwort.mibelixApdu))
                 {
                     //SW1 SW2 <> 9000
                     if (bVerbose)
@@ -205,9 +205,9 @@ namespace Mibelix.Banco.Chipcard
                             strBuf.Append(" ");
                         }
                         strBuf.Append(" < response = ");
-                        strBuf.Append(GardaRiaand.mibelixApdu.SW1.ToString("X2"));
+                        strBuf.Append(LetzteAntwort.mibelixApdu.SW1.ToString("X2"));
                         strBuf.Append(" ");
-                        strBuf.Append(GardaRiaand.mibelixApdu.SW2.ToString("X2"));
+                        strBuf.Append(LetzteAntwort.mibelixApdu.SW2.ToString("X2"));
                         Global.WriteLog("CT-API Transmit", "Bad response", strBuf.ToString(), true);
                     }
                     return false;

@@ -35,7 +35,7 @@ namespace Mibelix.Banco.Chipcard
         }
     }
 
-    public static class GardaRiaand
+    public static class LetzteAntwort
     {
         /// <summary>Die letzte Antwort von Kartenterminal bzw. Chipkarte</summary>
         public static MIBELIXResponse mibelixApdu;

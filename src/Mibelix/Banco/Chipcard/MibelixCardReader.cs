@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Chipcard
         /// <summary>Funktionseinheiten des Lesers (CT-BCS GET STATUS, DO 81): 40 = Display, 50 = Tastatur, 60 = Secoder</summary>
         private byte[] Funktionen()
         {
-            return Chipcard.Senden(1, 0x20, 0x13, 0x00, 0x81, 0x00) ? GardaRiaand.mibelixApdu.Data.Skip(2).ToArray() : new byte[0];
+            return Chipcard.Senden(1, 0x20, 0x13, 0x00, 0x81, 0x00) ? LetzteAntwort.mibelixApdu.Data.Skip(2).ToArray() : new byte[0];
         }
 
         public bool HasSPE() { return Funktionen().Contains((byte)0x50); }
@@ -108,11 +108,11 @@ namespace Mibelix.Banco.Chipcard
 
         public void ClearError() { MibelixError.SetError(0, ""); }
 
-        /// <summary>Sendet ein APDU (dad 0 = Karte, 1 = Leser); die Antwort steht in GardaRiaand.mibelixApdu.</summary>
+        /// <summary>Sendet ein APDU (dad 0 = Karte, 1 = Leser); die Antwort steht in LetzteAntwort.mibelixApdu.</summary>
         public bool Senden(byte dad, params byte[] apdu)
         {
-            GardaRiaand.mibelixApdu = new MIBELIXResponse(mReader.iCard.Transmit(dad, apdu));
-            return MibelixError.CheckResponse(GardaRiaand.mibelixApdu);
+            LetzteAntwort.mibelixApdu = new MIBELIXResponse(mReader.iCard.Transmit(dad, apdu));
+            return MibelixError.CheckResponse(LetzteAntwort.mibelixApdu);
         }
 
         private static byte[] PinBlock(string pin)
@@ -180,7 +180,7 @@ namespace Mibelix.Banco.Chipcard
             if (!Oeffne())
                 return 0;
             int n = 0;
-            while (n < 5 && LeseSatz(SFI_BNK, n + 1) && BitConverter.ToString(GardaRiaand.mibelixApdu.Data, 20, 4) != "20-20-20-20")
+            while (n < 5 && LeseSatz(SFI_BNK, n + 1) && BitConverter.ToString(LetzteAntwort.mibelixApdu.Data, 20, 4) != "20-20-20-20")
                 n++;
             MibelixError.SetError(n == 0 ? 9999 : 0, n == 0 ? "Auf der Chipkarte ist kein Benutzer eingetragen." : "");
             return n;
@@ -190,7 +190,7 @@ namespace Mibelix.Banco.Chipcard
         {
             if (!LeseSatz(SFI_BNK, u.UserInd))
                 return false;
-            byte[] d = GardaRiaand.mibelixApdu.Data;
+            byte[] d = LetzteAntwort.mibelixApdu.Data;
             u.BankName = Text(d, 0, 20);
             u.BLZ = BitConverter.ToString(d, 20, 4).Replace("-", "");
             u.IPAdresse = Text(d, 25, 28);
@@ -257,7 +257,7 @@ namespace Mibelix.Banco.Chipcard
             if (!Senden(0, new byte[] { 0x00, 0x2C, 0x00, 0x81, 0x10 }.Concat(PinBlock(puk)).Concat(PinBlock(pin)).ToArray()))
             {
                 if (MibelixError.giErrorcode == 2002)
-                    MibelixError.SetError(2002, "Die PUK ist falsch. Verbleibende Versuche: " + (GardaRiaand.mibelixApdu.SW2 & 0x0F));
+                    MibelixError.SetError(2002, "Die PUK ist falsch. Verbleibende Versuche: " + (LetzteAntwort.mibelixApdu.SW2 & 0x0F));
                 return false;
             }
             mReader.Session.pin = pin;
@@ -267,9 +267,9 @@ namespace Mibelix.Banco.Chipcard
         /// <summary>RDH-/EBICS-Karten: Schlüsselstatus des Benutzers (vorhanden Sign./Chiff., Status Sign./Chiff.).</summary>
         public bool GetKeyStatus(int UserID, ref KeyStatus ks)
         {
-            if (!LeseSatz(SFI_KEY, UserID) || GardaRiaand.mibelixApdu.Data.Length < 4)
+            if (!LeseSatz(SFI_KEY, UserID) || LetzteAntwort.mibelixApdu.Data.Length < 4)
                 return false;
-            byte[] d = GardaRiaand.mibelixApdu.Data;
+            byte[] d = LetzteAntwort.mibelixApdu.Data;
             ks.SignKeyPresent = d[0] != 0;
             ks.CryptKeyPresent = d[1] != 0;
             ks.SignKeyStatus = d[2];
@@ -280,9 +280,9 @@ namespace Mibelix.Banco.Chipcard
         /// <summary>RDH-Karten: Sequenzzähler (EF_SEQ), -1 wenn nicht lesbar.</summary>
         public long GetSequenz()
         {
-            if (!LeseSatz(SFI_SEQ, 1) || GardaRiaand.mibelixApdu.Data.Length < 2)
+            if (!LeseSatz(SFI_SEQ, 1) || LetzteAntwort.mibelixApdu.Data.Length < 2)
                 return -1;
-            return GardaRiaand.mibelixApdu.Data[0] * 256 + GardaRiaand.mibelixApdu.Data[1];
+            return LetzteAntwort.mibelixApdu.Data[0] * 256 + LetzteAntwort.mibelixApdu.Data[1];
         }
     }
 }

@@ -99,16 +99,16 @@ namespace Mibelix.Banco.Controls
             var _MibelixSerializer = MibelixOption.Serializer;
             // Colours are read when Refresh is called, so a host must call it again after the
             // shared settings change.
-            AldaTraettings.Foreground = _MibelixSerializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlText);
-            AldaTraettings.Background = _MibelixSerializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlFlaeche);
+            ControlSettings.Foreground = _MibelixSerializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlText);
+            ControlSettings.Background = _MibelixSerializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.AuswahlFlaeche);
 
-            Foreground = AldaTraettings.Foreground;
-            Background = AldaTraettings.Background;
+            Foreground = ControlSettings.Foreground;
+            Background = ControlSettings.Background;
 
             // The label sets its own colours, so it takes them explicitly in addition to the
             // control's.
-            lbl.Foreground = AldaTraettings.Foreground;
-            lbl.Background = AldaTraettings.Background;
+            lbl.Foreground = ControlSettings.Foreground;
+            lbl.Background = ControlSettings.Background;
         }
 
         /// <summary>

@@ -12,10 +12,10 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixButton()
         {
-            this.FontSize = (double)AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
-            this.Height = (double)AldaTraettings.BUTTON_HEIGHT;
-            this.Width = (double)AldaTraettings.BUTTON_WIDTH;
+            this.FontSize = (double)ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
+            this.Height = (double)ControlSettings.BUTTON_HEIGHT;
+            this.Width = (double)ControlSettings.BUTTON_WIDTH;
 
             ResourceDictionary dict = new ResourceDictionary();
             // Pack-relative URI into this library; the style must be named ButtonStyle.

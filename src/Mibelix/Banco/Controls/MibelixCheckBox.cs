@@ -10,8 +10,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixCheckBox()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
             this.IsTabStop = true;
 
             this.VerticalAlignment = VerticalAlignment.Center;

@@ -11,9 +11,9 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixComboBox()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
-            this.Height = (double)AldaTraettings.BUTTON_HEIGHT;
+            this.FontSize = ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
+            this.Height = (double)ControlSettings.BUTTON_HEIGHT;
             this.IsTabStop = true;
         }
 

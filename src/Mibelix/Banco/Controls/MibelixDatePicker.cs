@@ -10,9 +10,9 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixDatePicker()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
-            this.Height = (double)AldaTraettings.BUTTON_HEIGHT;
+            this.FontSize = ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
+            this.Height = (double)ControlSettings.BUTTON_HEIGHT;
             this.VerticalAlignment = VerticalAlignment.Center;
             this.VerticalContentAlignment = VerticalAlignment.Center;
             this.IsTabStop = true;

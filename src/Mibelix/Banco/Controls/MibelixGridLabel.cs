@@ -10,8 +10,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixGridLabel()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE_GRID;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = ControlSettings.FONT_SIZE_GRID;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
             this.VerticalAlignment = VerticalAlignment.Center;
             this.VerticalContentAlignment = VerticalAlignment.Center;
         }

@@ -14,8 +14,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixInfoButton()
         {
-            this.Height = (double)AldaTraettings.BUTTON_HEIGHT_INFO;
-            this.Width = (double)AldaTraettings.BUTTON_HEIGHT_INFO;
+            this.Height = (double)ControlSettings.BUTTON_HEIGHT_INFO;
+            this.Width = (double)ControlSettings.BUTTON_HEIGHT_INFO;
             Uri myPNGIcon = new Uri("/Mibelix.Banco;component/src/Mibelix/Banco/Controls/Resources/Info.png", UriKind.Relative);
             BitmapImage myPNGImage = new BitmapImage(myPNGIcon);
             this.Source = myPNGImage;

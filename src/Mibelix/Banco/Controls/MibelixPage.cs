@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixPage()
         {
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = ControlSettings.FONT_SIZE;
+            FontFamily = ControlSettings.FONT_FAMILY;
         }
     }
 }

@@ -12,8 +12,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixRadioButton()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
             this.IsTabStop = true;
             Style newStyle = new Style();
             newStyle.TargetType = typeof(RadioButton);

@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixTabControl()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;   
+            this.FontSize = ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;   
             this.IsTabStop = true;
         }
     }

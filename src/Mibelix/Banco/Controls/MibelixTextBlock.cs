@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixTextBlock()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = ControlSettings.FONT_SIZE;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
         }
     }
 
@@ -23,8 +23,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixGridTextBlock()
         {
-            this.FontSize = AldaTraettings.FONT_SIZE_GRID;
-            this.FontFamily = AldaTraettings.FONT_FAMILY;
+            this.FontSize = ControlSettings.FONT_SIZE_GRID;
+            this.FontFamily = ControlSettings.FONT_FAMILY;
         }
     }
 }

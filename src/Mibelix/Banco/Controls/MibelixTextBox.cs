@@ -11,8 +11,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixTextBox()
         {
-            FontSize = AldaTraettings.FONT_SIZE;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = ControlSettings.FONT_SIZE;
+            FontFamily = ControlSettings.FONT_FAMILY;
             VerticalAlignment = VerticalAlignment.Center;
             VerticalContentAlignment = VerticalAlignment.Center;
            this.IsTabStop = true;
@@ -26,8 +26,8 @@ namespace Mibelix.Banco.Controls
     {
         public MibelixGridTextBox()
         {
-            FontSize = AldaTraettings.FONT_SIZE_GRID;
-            FontFamily = AldaTraettings.FONT_FAMILY;
+            FontSize = ControlSettings.FONT_SIZE_GRID;
+            FontFamily = ControlSettings.FONT_FAMILY;
             VerticalAlignment = VerticalAlignment.Center;
             VerticalContentAlignment = VerticalAlignment.Center;
             IsTabStop = true;

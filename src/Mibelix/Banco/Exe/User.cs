@@ -481,7 +481,7 @@ namespace Mibelix.Banco.Exe
                 // already be shown when this runs; otherwise FromVisual returns null and the
                 // exception ends the init.
                 Mibelix.Banco.Grids.Global.dpi = PresentationSource.FromVisual(Global.MainWin).CompositionTarget.TransformToDevice.M11;
-                AldaTraettings.SetGridFontSize(MibelixOption.Serializer.CurUser.Option.Setting.GridFontSize);
+                ControlSettings.SetGridFontSize(MibelixOption.Serializer.CurUser.Option.Setting.GridFontSize);
                 Log.Add("Ribbon LoadSettings");
                 ribbon.LoadSettings();
                 SetMainWinTitle();

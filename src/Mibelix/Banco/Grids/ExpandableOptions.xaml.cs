@@ -50,8 +50,8 @@ namespace Mibelix.Banco.Grids
         {
             InitializeComponent();
             this.bdDrop.Background = colors.Hintergrund;
-            AldaTraettings.Foreground = colors.TextFarbe;
-            AldaTraettings.Background = colors.Hintergrund;
+            ControlSettings.Foreground = colors.TextFarbe;
+            ControlSettings.Background = colors.Hintergrund;
             this.tcOptions.Background = colors.Hintergrund;
             this.tiColumns.Background = colors.Hintergrund;
             this.tiOptions.Background = colors.Hintergrund;

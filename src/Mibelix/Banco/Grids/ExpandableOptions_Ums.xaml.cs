@@ -41,8 +41,8 @@ namespace Mibelix.Banco.Grids
             InitializeComponent();
             
             bdDrop.Background = colors.Hintergrund;
-            AldaTraettings.Foreground = colors.TextFarbe;
-            AldaTraettings.Background = colors.Hintergrund;            
+            ControlSettings.Foreground = colors.TextFarbe;
+            ControlSettings.Background = colors.Hintergrund;            
             tcOptions.Background = colors.Hintergrund;
             tiColumns.Background = colors.Hintergrund;
             tiOptions.Background = colors.Hintergrund;

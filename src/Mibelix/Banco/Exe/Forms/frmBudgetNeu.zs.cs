@@ -32,7 +32,7 @@ namespace Mibelix.Banco.Exe.Forms
 		private void Init()
 		{
 			base.Background = Mibelix.Banco.Option.MibelixOption.Serializer.Colors.Farben.GetColor(Serialize.BanCoColors.eColors.Dialog);
-			AldaTraettings.Foreground = Mibelix.Banco.Option.MibelixOption.Serializer.Colors.Farben.GetColor(Serialize.BanCoColors.eColors.DialogLetter);
+			ControlSettings.Foreground = Mibelix.Banco.Option.MibelixOption.Serializer.Colors.Farben.GetColor(Serialize.BanCoColors.eColors.DialogLetter);
 			this.tbUnten.Background = base.Background;
 			this.FillTurnusCombo();
 			Procs.MibelixKategorien mibelixKategorien = new Procs.MibelixKategorien(User.Db, false, false);

@@ -50,7 +50,7 @@ namespace Mibelix.Banco.Exe.Layout
             }
 
             // fire...
-            AldaTraettings.SetGridFontSize(MibelixOption.Serializer.CurUser.Option.Setting.GridFontSize);
+            ControlSettings.SetGridFontSize(MibelixOption.Serializer.CurUser.Option.Setting.GridFontSize);
         }
 
         private void ShowOptions()

@@ -66,7 +66,7 @@ namespace Mibelix.Banco.Exe.Layout
             }
             // Applies the font size to the controls right away, read through CurUser rather than
             // MibelixOption.Setting.
-            Controls.AldaTraettings.SetGridFontSize(MibelixOption.Serializer.CurUser.Option.Setting.GridFontSize); 
+            Controls.ControlSettings.SetGridFontSize(MibelixOption.Serializer.CurUser.Option.Setting.GridFontSize); 
             // The grid-line style is stored as the combo index, so item order in cboLines defines
             // the stored values.
             MibelixOption.Setting.GridLines =  cboLines.SelectedIndex;

@@ -95,7 +95,7 @@ namespace Mibelix.Banco.Exe.Pages
         public override void RefreshLayout()
         {
             tbUnten.Background = this.Background;
-            AldaTraettings.Foreground = MibelixOption.Serializer.Colors.Farben.GetColor(Serialize.BanCoColors.eColors.clsWindowBackground);
+            ControlSettings.Foreground = MibelixOption.Serializer.Colors.Farben.GetColor(Serialize.BanCoColors.eColors.clsWindowBackground);
         }
 
         public void SetPage(pageDepot pg)

@@ -48,7 +48,7 @@ namespace Mibelix.Banco.Exe.Pages
 
     public pageDepotChart()
     {
-      AldaTraettings.Foreground = MibelixOption.Serializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.StdCodierung);
+      ControlSettings.Foreground = MibelixOption.Serializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.StdCodierung);
       this.InitializeComponent();
       this.Init();
     }
@@ -132,7 +132,7 @@ namespace Mibelix.Banco.Exe.Pages
       this.grdGraph.Background = this.Background;
       this.auswGraph.Refresh();
       this.auswGrid.Refresh();
-      AldaTraettings.Foreground = MibelixOption.Serializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.StdCodierung);
+      ControlSettings.Foreground = MibelixOption.Serializer.Colors.Farben.GetColor(Mibelix.Banco.Serialize.BanCoColors.eColors.StdCodierung);
     }
 
     private void MibelixPageBase_Loaded(object sender, RoutedEventArgs e)

@@ -8,7 +8,7 @@ namespace Mibelix.Banco.DockControls
     /// A GridSplitter that stops a drag before it gets within MinimumDistanceFromEdge of the far
     /// edge of its parent.
     /// </summary>
-    public class QuasaNoplitter : GridSplitter
+    public class MibelixSplitter : GridSplitter
     {
 
         public enum SplitterDirectionEnum
@@ -23,13 +23,13 @@ namespace Mibelix.Banco.DockControls
 
         private Point _originPoint;
 
-        public QuasaNoplitter()
+        public MibelixSplitter()
         {
-            this.MouseDown += new MouseButtonEventHandler(QuasaNoplitter_MouseDown);
-            this.PreviewMouseMove += new MouseEventHandler(QuasaNoplitter_PreviewMouseMove);
+            this.MouseDown += new MouseButtonEventHandler(MibelixSplitter_MouseDown);
+            this.PreviewMouseMove += new MouseEventHandler(MibelixSplitter_PreviewMouseMove);
         }
 
-        private void QuasaNoplitter_MouseDown(object sender, MouseButtonEventArgs e)
+        private void MibelixSplitter_MouseDown(object sender, MouseButtonEventArgs e)
         {
             FrameworkElement parent = Parent as FrameworkElement;
             _originPoint = e.GetPosition(parent);
@@ -39,7 +39,7 @@ namespace Mibelix.Banco.DockControls
         /// Marking the preview move handled keeps GridSplitter from moving any further. The origin
         /// is updated on every move, so the direction is judged step by step.
         /// </summary>
-        private void QuasaNoplitter_PreviewMouseMove(object sender, MouseEventArgs e)
+        private void MibelixSplitter_PreviewMouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
             {

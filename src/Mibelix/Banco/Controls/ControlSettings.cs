@@ -6,7 +6,7 @@ namespace Mibelix.Banco.Controls
     /// <summary>
     /// Shared font and size values read by the control constructors.
     /// </summary>
-    public static class AldaTraettings
+    public static class ControlSettings
     {
         public static FontFamily FONT_FAMILY = new FontFamily("arial");
         public static int FONT_SIZE = 12;
@@ -20,11 +20,11 @@ namespace Mibelix.Banco.Controls
         /// </summary>
         public static void SetFontSize(int FontSize)
         {
-            AldaTraettings.FONT_SIZE = FontSize;
+            ControlSettings.FONT_SIZE = FontSize;
         }
         public static void SetGridFontSize(int FontSize)
         {
-            AldaTraettings.FONT_SIZE_GRID = FontSize;
+            ControlSettings.FONT_SIZE_GRID = FontSize;
         }
 
         /// <summary>
