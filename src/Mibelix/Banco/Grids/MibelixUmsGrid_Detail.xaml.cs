@@ -755,7 +755,7 @@ namespace Mibelix.Banco.Grids {
                 if (mSuche.Kategorie == 0)
                     strSQLands.Add("(Kategorie = -1 or Kategorie = 0)  ");
                 if (mSuche.NurUngelesen)
-                    strSQLands.Add("LeseStatus = " + ((int)1).ToString());
+                    strSQLands.Add("LeseStatus = 1");
                 string strSQL;
 
                 strSQL = "Select  * from Umsätze where ";
@@ -800,7 +800,7 @@ namespace Mibelix.Banco.Grids {
                     progressZus = Mibelix.Banco.Option.MibelixOption.Rechte.HasRight(Option.MibelixOption.mibelixRights.Saldo, rs.GetLong("KontoID"));
                     if (!CheckSearchCriteria(rs)) {
                         if ((rs.GetLong("EditStatus") & 2) == 2) {
-                            using (RecordSet rsZ = new RecordSet("SELECT * FROM UmsZusatz WHERE BuchungsID = '" + SqlQuote(rs.GetValue("BuchungsID")) + "' AND Typ = " + ((int)1).ToString() + " AND KontoID = " + rs.GetLong("KontoID").ToString(), mDB)) {
+                            using (RecordSet rsZ = new RecordSet("SELECT * FROM UmsZusatz WHERE BuchungsID = '" + SqlQuote(rs.GetValue("BuchungsID")) + "' AND Typ = 1 AND KontoID = " + rs.GetLong("KontoID").ToString(), mDB)) {
                                 rsZ.MoveFirst();
                                 while (!rsZ.EOF) {
                                     // When a booking does not match, its split entries (Typ 1 in
@@ -2776,10 +2776,10 @@ namespace Mibelix.Banco.Grids {
         }
 
         private void MarkUmsAsRead(MibelixUmsatz ums) {
-            mDB.Execute("Update Umsätze set LeseStatus = " + ((int)0).ToString() + " where ID = " + ums.ID.ToString());
+            mDB.Execute("Update Umsätze set LeseStatus = 0 where ID = " + ums.ID.ToString());
             ums.IsRead = 0;
             if (mbPayPalKonto && mPayPalShort) 
-                mDB.Execute("Update Umsätze set LeseStatus = " + ((int)0).ToString() + " where KontoID = " + ums.KontoID.ToString()+ " AND AuftID = -" + ums.ID.ToString());
+                mDB.Execute("Update Umsätze set LeseStatus = 0 where KontoID = " + ums.KontoID.ToString()+ " AND AuftID = -" + ums.ID.ToString());
         }
 
         private void MarkAllAsRead() {
@@ -2788,9 +2788,9 @@ namespace Mibelix.Banco.Grids {
             if (!mDB.BeginTrans()) return;
             foreach (MibelixUmsatz ums in _umsaetze) {
                 if (ums.IsRead == 1) {
-                    mDB.Execute("Update Umsätze set LeseStatus = " + ((int)0).ToString() + " where ID = " + ums.ID.ToString());
+                    mDB.Execute("Update Umsätze set LeseStatus = 0 where ID = " + ums.ID.ToString());
                     if (mbPayPalKonto && mPayPalShort)
-                        mDB.Execute("Update Umsätze set LeseStatus = " + ((int)0).ToString() + " where KontoID = " + ums.KontoID.ToString() + " AND AuftID = -" + ums.ID.ToString());
+                        mDB.Execute("Update Umsätze set LeseStatus = 0 where KontoID = " + ums.KontoID.ToString() + " AND AuftID = -" + ums.ID.ToString());
                 }
             }
             mDB.CommitTrans();
@@ -3592,12 +3592,12 @@ namespace Mibelix.Banco.Grids {
                 }
             }
             if (MessageBox.Show("Möchten Sie alle Umsätze des Kontos " + sKonto + " als gelesen markieren?" , "", MessageBoxButton.YesNo) == MessageBoxResult.Yes) {
-                int iNormal = (int)0;
+                int iNormal = 0;
                 mDB.BeginTrans();
                 // Rows with status 1 or 2 are set to read. The loop sets the value per row and
                 // calls Update once.
-                RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoId = " + mKontoID.ToString() + " AND(LeseStatus = " + ((int)1).ToString() +
-                                                    " OR LeseStatus = " + ((int)2).ToString() + ")", mDB);
+                RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoId = " + mKontoID.ToString() + " AND(LeseStatus = 1" +
+                                                    " OR LeseStatus = 2)", mDB);
                 rs.MoveFirst();
                 while (!rs.EOF) {
                     rs.SetLong("LeseStatus", iNormal);

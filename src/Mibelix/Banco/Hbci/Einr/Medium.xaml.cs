@@ -481,12 +481,12 @@ namespace Mibelix.Banco.Hbci.Einr
                         {
                             if (BankName.StartsWith("http://")) BankName = BankName.Substring(7);
 
-                            grdChipkarte.SetText(ii, (int)0, Name);
-                            grdChipkarte.SetText(ii, (int)1, Benutzer);
-                            grdChipkarte.SetText(ii, (int)2, Url);
-                            grdChipkarte.SetText(ii, (int)3, BankName);
-                            grdChipkarte.SetText(ii, (int)4, Blz);
-                            grdChipkarte.SetText(ii, (int)5, CardNr);
+                            grdChipkarte.SetText(ii, 0, Name);
+                            grdChipkarte.SetText(ii, 1, Benutzer);
+                            grdChipkarte.SetText(ii, 2, Url);
+                            grdChipkarte.SetText(ii, 3, BankName);
+                            grdChipkarte.SetText(ii, 4, Blz);
+                            grdChipkarte.SetText(ii, 5, CardNr);
                             ii += 1;
                             // ii counts filled rows, and stopping at BankCount keeps writes inside
                             // the rows sized by grdChipkarte.Rows.
@@ -542,11 +542,11 @@ namespace Mibelix.Banco.Hbci.Einr
                 // Reads the row that is currently selected; Plausi calls this when leaving the
                 // page, so the choice is taken over into Global at that point.
                 int i = grdChipkarte.Row;
-                Global.Benutzer = grdChipkarte.GetText(i, (int)0);
-                Global.BLZ = grdChipkarte.GetText(i, (int)1);
-                Global.URL = grdChipkarte.GetText(i, (int)3);
-                Global.KundenId = grdChipkarte.GetText(i, (int)5);
-                Global.CardNr = grdChipkarte.GetText(i, (int)4);
+                Global.Benutzer = grdChipkarte.GetText(i, 0);
+                Global.BLZ = grdChipkarte.GetText(i, 1);
+                Global.URL = grdChipkarte.GetText(i, 3);
+                Global.KundenId = grdChipkarte.GetText(i, 5);
+                Global.CardNr = grdChipkarte.GetText(i, 4);
                 return true;
             }
             catch (Exception ex)
