@@ -23,8 +23,6 @@ namespace Mibelix.Banco.Send
         /// </summary>
         public static int HbGVSammelauftrag(RecordSet rs, bool MakeHBCISegment, string AuftrKennung = "")
         {
-            int s;
-            int num2;
             RecordSet setEinzel = new RecordSet();
             RecordSet set;
             List<int> list = new List<int>();
@@ -35,8 +33,7 @@ namespace Mibelix.Banco.Send
             if (MakeHBCISegment)
             {
                 num3 = rs.GetLong("ID");
-                s = rs.GetLong("SammelID");
-                set = new RecordSet("SELECT * FROM Sammelaufträge WHERE ID = " + s, Global.Db);
+                set = new RecordSet("SELECT * FROM Sammelaufträge WHERE ID = " + rs.GetLong("SammelID"), Global.Db);
                 set.MoveFirst();
                 if (set.EOF)
                 {
@@ -100,33 +97,16 @@ namespace Mibelix.Banco.Send
                     // set2 is reused for every entry and closed after each successful lookup.
                     if (clsDb.SucheKontoByID(kontoID, set2))
                     {
-                        colText name = Global.Hb.Auftrag.Daten.Name;
-                        num2 = 1;
-                        string str3 = clsDb.DbSplitWert(set2.GetValue("Name"), 1);
-                        name[num2] = str3;
+                        Global.Hb.Auftrag.Daten.Name[1] = clsDb.DbSplitWert(set2.GetValue("Name"), 1);
                         clsSendHbci.FillAuftragsKonto(kontoID, Global.Hb.Auftrag.Daten.Konto);
                         Global.Hb.Auftrag.Daten.GegenKonto.Nummer = setEinzel.GetValue("Konto_Empf");
                         Global.Hb.Auftrag.Daten.GegenKonto.BLZ = setEinzel.GetValue("BLZ_Empf");
-                        clsBetrag betrag = Global.Hb.Auftrag.Daten.Betrag;
-                        str3 = setEinzel.GetValue("Betrag");
-                        betrag.Wert = str3;
-                        clsBetrag betrag2 = Global.Hb.Auftrag.Daten.Betrag;
-                        str3 = setEinzel.GetValue("Währung");
-                        betrag2.Währung = str3;
-                        colText name2 = Global.Hb.Auftrag.Daten.GegenName;
-                        num2 = 1;
-                        str3 = setEinzel.GetValue("Name");
-                        name2[num2] = str3;
-                        colText name3 = Global.Hb.Auftrag.Daten.GegenName;
-                        num2 = 2;
-                        str3 = "";
-                        name3[num2] = str3;
-                        colText vwz = Global.Hb.Auftrag.Daten.Vwz;
-                        num2 = 0;
-                        MibelixHbParse parser = Global.Hb.Parser;
+                        Global.Hb.Auftrag.Daten.Betrag.Wert = setEinzel.GetValue("Betrag");
+                        Global.Hb.Auftrag.Daten.Betrag.Währung = setEinzel.GetValue("Währung");
+                        Global.Hb.Auftrag.Daten.GegenName[1] = setEinzel.GetValue("Name");
+                        Global.Hb.Auftrag.Daten.GegenName[2] = "";
                         string text = setEinzel.GetValue("VWZ");
-                        str3 = parser.AutoText(ref text);
-                        vwz[num2] = str3;
+                        Global.Hb.Auftrag.Daten.Vwz[0] = Global.Hb.Parser.AutoText(ref text);
                         Global.Hb.Auftrag.Daten.TextSchl = setEinzel.GetLong("TextSchl");
                         Global.Hb.Auftrag.Daten.TextSchlStr = setEinzel.GetValue("TextSchl");
                         Global.Hb.Auftrag.Daten.PurposeCode = setEinzel.GetValue("TextSchl");
@@ -139,12 +119,11 @@ namespace Mibelix.Banco.Send
                         // first 10 characters of this sum are later stored in ZeitEinheit of the
                         // bulk header.
                         num4 += MibelixProcs.StringToDouble(Global.Hb.Auftrag.Daten.GegenKonto.Nummer);
-                        Sammel sammel = Global.Hb.Auftrag.Sammel;
-                        str3 = set.GetValue("Kennung");
+                        string str3 = set.GetValue("Kennung");
                         // The per-entry data in Global.Hb.Auftrag.Daten is overwritten on each
                         // pass, so Add must take over the current values before the next row is
                         // read.
-                        sammel.Add(ref str3);
+                        Global.Hb.Auftrag.Sammel.Add(ref str3);
                         set2.Close();
                     }
                 }
@@ -163,37 +142,22 @@ namespace Mibelix.Banco.Send
                 {
                     clsAuftragsDaten auftrag = Global.Hb.Auftrag.Sammel.Auftrag;
                     clsSendHbci.FillAuftragsKonto(kontoID, auftrag.Konto);
-                    clsBetrag betrag3 = auftrag.Betrag;
-                    string str4 = set.GetValue("Währung");
-                    betrag3.Währung = str4;
-                    clsBetrag betrag4 = auftrag.Betrag;
-                    str4 = set.GetValue("Betrag");
-                    betrag4.Wert = str4;
-                    colText name4 = auftrag.Name;
-                    num2 = 1;
-                    str4 = set.GetValue("Name");
-                    name4[num2] = str4;
+                    auftrag.Betrag.Währung = set.GetValue("Währung");
+                    auftrag.Betrag.Wert = set.GetValue("Betrag");
+                    auftrag.Name[1] = set.GetValue("Name");
                     // The header's Turnus field carries the number of entries (Anzahl), not a
                     // repeat interval.
-                    num2 = set.GetLong("Anzahl");
-                    auftrag.Turnus = num2.ToString();
+                    auftrag.Turnus = set.GetLong("Anzahl").ToString();
                     auftrag.Kennung = str2;
                     // For example, a sum of 12345678901 is stored as "1234567890".
                     auftrag.ZeitEinheit = MibelixProcs.Left(num4.ToString(), 10);
                     auftrag.AusfDatum = str;
                     auftrag.Sammel = true;
-                    string[] textArray1 = new string[] { "HbGVSammelAuftrag: ", str2, "/", auftrag.Turnus, "/", null };
-                    int index = 5;
-                    colText name5 = auftrag.Name;
-                    num2 = 1;
-                    textArray1[index] = name5[num2];
-                    Log.Add(string.Concat(textArray1));
-                    Sammel sammel2 = Global.Hb.Auftrag.Sammel;
-                    int iD = num3;
-                    str4 = set.GetValue("Kennung");
+                    Log.Add(string.Concat(new string[] { "HbGVSammelAuftrag: ", str2, "/", auftrag.Turnus, "/", auftrag.Name[1] }));
+                    string str4 = set.GetValue("Kennung");
                     // The row ID from rs (num3) is passed, not the bulk order ID. The Kennung
                     // passed here is the stored one, even when AuftrKennung overrode str2.
-                    return sammel2.SetIt(iD, ref str4);
+                    return Global.Hb.Auftrag.Sammel.SetIt(num3, ref str4);
                 }
                 return 0;
             }
@@ -217,19 +181,11 @@ namespace Mibelix.Banco.Send
             string painDesc = rs.GetValue("AuftragsID");
             clsAuftragsDaten dati = Global.Hb.Auftrag.Sammel.Auftrag;
             clsSendHbci.FillAuftragsKonto(KontoID, dati.Konto);
-            clsBetrag betrag = dati.Betrag;
-            string str5 = rs.GetValue("Währung");
-            betrag.Währung = str5;
-            clsBetrag betrag2 = dati.Betrag;
-            str5 = rs.GetValue("Betrag");
-            betrag2.Wert = str5;
-            colText name = dati.Name;
-            int index = 1;
-            str5 = rs.GetValue("Name");
-            name[index] = str5;
+            dati.Betrag.Währung = rs.GetValue("Währung");
+            dati.Betrag.Wert = rs.GetValue("Betrag");
+            dati.Name[1] = rs.GetValue("Name");
             // Turnus from the row is taken as the entry count of the header.
-            index = rs.GetLong("Turnus");
-            dati.Turnus = index.ToString();
+            dati.Turnus = rs.GetLong("Turnus").ToString();
             dati.Kennung = kennung;
             dati.Sammel = true;
             string[] textArray1 = new string[6];
@@ -238,22 +194,13 @@ namespace Mibelix.Banco.Send
             textArray1[2] = "/";
             textArray1[3] = dati.Turnus;
             textArray1[4] = "/";
-            string[] textArray2 = textArray1;
-            int num5 = 5;
-            colText name2 = dati.Name;
-            index = 1;
-            textArray2[num5] = name2[index];
+            textArray1[5] = dati.Name[1];
             Log.Add(string.Concat(textArray1));
             textArray1 = new string[] { "     PainDesc = ", painDesc };
             Log.Add(string.Concat(textArray1));
             textArray1 = new string[] { "     XML = ", MibelixProcs.Left(xml, 60), "..." };
             Log.Add(string.Concat(textArray1));
-            Sammel sammel = Global.Hb.Auftrag.Sammel;
-            int nextAuftrag = lID;
-            str5 = kennung;
-            string painDescr = painDesc;
-            string xMLStr = xml;
-            return sammel.SendDirekt(nextAuftrag, ref str5, ref painDescr, ref xMLStr);
+            return Global.Hb.Auftrag.Sammel.SendDirekt(lID, ref kennung, ref painDesc, ref xml);
         }
 
         /// <summary>
@@ -262,8 +209,6 @@ namespace Mibelix.Banco.Send
         /// </summary>
         public static int SepaEinzelSammelLast(int BankID, int KontoID, RecordSet rsAufträge)
         {
-            string str;
-            int index;
             Log.Add("SepaEinzelSammelLast");
             // Clears the bulk order first so that the check below can tell whether exactly this
             // one entry was added.
@@ -271,30 +216,16 @@ namespace Mibelix.Banco.Send
             string text = rsAufträge.GetValue("Kennung");
             Log.Add("SepaEinzelSammelLast: Kennung = " + text);
             Global.Hb.Auftrag.Daten.Kennung = text;
-            colText name = Global.Hb.Auftrag.Daten.Name;
-            index = 1;
-            str = Global.Konten.ItemByID(KontoID).Inhaber;
-            name[index] = str;
+            Global.Hb.Auftrag.Daten.Name[1] = Global.Konten.ItemByID(KontoID).Inhaber;
             clsSendHbci.FillAuftragsKonto(KontoID, Global.Hb.Auftrag.Daten.Konto);
             Global.Hb.Auftrag.Daten.GegenKonto.Nummer = rsAufträge.GetValue("EmpfKonto");
             Global.Hb.Auftrag.Daten.GegenKonto.BLZ = rsAufträge.GetValue("EmpfBLZ");
             Global.Hb.Auftrag.Daten.GegenKonto.Land = rsAufträge.GetValue("BankLand");
-            clsBetrag betrag = Global.Hb.Auftrag.Daten.Betrag;
-            str = rsAufträge.GetValue("betrag");
-            betrag.Wert = str;
-            clsBetrag betrag2 = Global.Hb.Auftrag.Daten.Betrag;
-            str = rsAufträge.GetValue("Währung");
-            betrag2.Währung = str;
-            colText gegenName = Global.Hb.Auftrag.Daten.GegenName;
-            index = 0;
-            str = rsAufträge.GetValue("Name");
-            gegenName[index] = str;
-            colText vwz = Global.Hb.Auftrag.Daten.Vwz;
-            index = 0;
-            MibelixHbParse parser = Global.Hb.Parser;
+            Global.Hb.Auftrag.Daten.Betrag.Wert = rsAufträge.GetValue("betrag");
+            Global.Hb.Auftrag.Daten.Betrag.Währung = rsAufträge.GetValue("Währung");
+            Global.Hb.Auftrag.Daten.GegenName[0] = rsAufträge.GetValue("Name");
             string str3 = rsAufträge.GetValue("VWZ");
-            str = parser.AutoText(ref str3);
-            vwz[index] = str;
+            Global.Hb.Auftrag.Daten.Vwz[0] = Global.Hb.Parser.AutoText(ref str3);
             Global.Hb.Auftrag.Daten.TextSchl = MibelixProcs.StringToInt(rsAufträge.GetValue("TextSchl"));
             Global.Hb.Auftrag.Daten.TextSchlStr = rsAufträge.GetValue("TextSchl");
             Global.Hb.Auftrag.Daten.GläubigerID = rsAufträge.GetValue("GläubigerID");
@@ -304,24 +235,10 @@ namespace Mibelix.Banco.Send
             // ZeitEinheit receives the single counterparty account number, matching the sum that
             // HbGVSammelauftrag builds over all entries.
             Global.Hb.Auftrag.Sammel.Auftrag.Kennung = text;
-            clsBetrag betrag3 = Global.Hb.Auftrag.Sammel.Auftrag.Betrag;
-            str = Global.Hb.Auftrag.Daten.Betrag.Wert;
-            betrag3.Wert = str;
-            clsBetrag betrag4 = Global.Hb.Auftrag.Sammel.Auftrag.Betrag;
-            str = Global.Hb.Auftrag.Daten.Betrag.Währung;
-            betrag4.Währung = str;
-            colText vwz2 = Global.Hb.Auftrag.Sammel.Auftrag.Vwz;
-            index = 0;
-            colText vwz3 = Global.Hb.Auftrag.Daten.Vwz;
-            int index2 = 0;
-            str = vwz3[index2];
-            vwz2[index] = str;
-            colText gegenName2 = Global.Hb.Auftrag.Sammel.Auftrag.GegenName;
-            index = 0;
-            colText gegenName3 = Global.Hb.Auftrag.Daten.GegenName;
-            index2 = 0;
-            str = gegenName3[index2];
-            gegenName2[index] = str;
+            Global.Hb.Auftrag.Sammel.Auftrag.Betrag.Wert = Global.Hb.Auftrag.Daten.Betrag.Wert;
+            Global.Hb.Auftrag.Sammel.Auftrag.Betrag.Währung = Global.Hb.Auftrag.Daten.Betrag.Währung;
+            Global.Hb.Auftrag.Sammel.Auftrag.Vwz[0] = Global.Hb.Auftrag.Daten.Vwz[0];
+            Global.Hb.Auftrag.Sammel.Auftrag.GegenName[0] = Global.Hb.Auftrag.Daten.GegenName[0];
             Global.Hb.Auftrag.Sammel.Auftrag.Konto.Nummer = Global.Hb.Auftrag.Daten.Konto.Nummer;
             Global.Hb.Auftrag.Sammel.Auftrag.Konto.BLZ = Global.Hb.Auftrag.Daten.Konto.BLZ;
             Global.Hb.Auftrag.Sammel.Auftrag.GegenKonto.Nummer = Global.Hb.Auftrag.Daten.GegenKonto.Nummer;
@@ -333,9 +250,8 @@ namespace Mibelix.Banco.Send
             Global.Hb.Auftrag.Sammel.Auftrag.AusfDatum = Global.Hb.Auftrag.Daten.AusfDatum;
             Global.Hb.Auftrag.Sammel.Auftrag.GläubigerID = Global.Hb.Auftrag.Daten.GläubigerID;
             clsSepa.SEPASetzeMandatsDaten(Global.Hb.Auftrag.Sammel.Auftrag, rsAufträge.GetValue("MandatsRef"));
-            Sammel sammel = Global.Hb.Auftrag.Sammel;
             string kennung = text;
-            sammel.Add(ref kennung);
+            Global.Hb.Auftrag.Sammel.Add(ref kennung);
             // Add leaves the count at 0 when the entry is not taken over; the message treats this
             // as the institute not supporting a single direct debit.
             if (Global.Hb.Auftrag.Sammel.Count != 1)
@@ -357,10 +273,7 @@ namespace Mibelix.Banco.Send
             {
                 text = "HKDME";
             }
-            Sammel sammel2 = Global.Hb.Auftrag.Sammel;
-            int sammelId = rsAufträge.GetLong("ID");
-            kennung = text;
-            return sammel2.SetIt(sammelId, ref kennung);
+            return Global.Hb.Auftrag.Sammel.SetIt(rsAufträge.GetLong("ID"), ref text);
         }
 
         /// <summary>
