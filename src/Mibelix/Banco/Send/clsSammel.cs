@@ -26,13 +26,13 @@ namespace Mibelix.Banco.Send
             RecordSet setEinzel = new RecordSet();
             RecordSet set;
             List<int> list = new List<int>();
-            int num = 0;
-            int num3 = 0;
-            string str = "";
-            double num4 = 0.0;
+            int anzahl = 0;
+            int auftragID = 0;
+            string ausfDatum = "";
+            double kontoSumme = 0.0;
             if (MakeHBCISegment)
             {
-                num3 = rs.GetLong("ID");
+                auftragID = rs.GetLong("ID");
                 set = new RecordSet("SELECT * FROM Sammelaufträge WHERE ID = " + rs.GetLong("SammelID"), Global.Db);
                 set.MoveFirst();
                 if (set.EOF)
@@ -44,15 +44,15 @@ namespace Mibelix.Banco.Send
             {
                 set = rs;
             }
-            string str2 = "";
+            string kennung = "";
             if (AuftrKennung != "")
             {
-                str2 = AuftrKennung;
-                Log.Add("HbGVSammelAuftrag: AuftrKennung = " + str2);
+                kennung = AuftrKennung;
+                Log.Add("HbGVSammelAuftrag: AuftrKennung = " + kennung);
             }
             else
             {
-                str2 = set.GetValue("Kennung");
+                kennung = set.GetValue("Kennung");
             }
             // IDs are collected first and each row is looked up again by ID below, so the entries
             // are added in ascending ID order.
@@ -70,28 +70,28 @@ namespace Mibelix.Banco.Send
             Global.Hb.Auftrag.Daten.RefNr = set.GetValue("RefNr");
             // Only these order types carry an execution date. A stored date that is not exactly 8
             // characters is dropped, so the bulk header gets an empty date.
-            if ((((str2 == "HKBME") || (str2 == "HKDME")) || (str2 == "HKCME")) || (str2 == "HKDMC"))
+            if ((((kennung == "HKBME") || (kennung == "HKDME")) || (kennung == "HKCME")) || (kennung == "HKDMC"))
             {
-                str = set.GetValue("AusfDatum");
-                if (str.Length == 8)
+                ausfDatum = set.GetValue("AusfDatum");
+                if (ausfDatum.Length == 8)
                 {
-                    Global.Hb.Auftrag.Daten.AusfDatum = str;
+                    Global.Hb.Auftrag.Daten.AusfDatum = ausfDatum;
                 }
                 else
                 {
-                    str = "";
+                    ausfDatum = "";
                 }
             }
             Global.Hb.Auftrag.Sammel.Clear();
             RecordSet set2 = new RecordSet();
-            // num counts every listed ID, including rows that Find misses or whose account lookup
+            // anzahl counts every listed ID, including rows that Find misses or whose account lookup
             // fails. The count check after the loop rejects the whole bulk order if any entry was
             // not added.
             for (int i = 0; i < list.Count; i++)
             {
                 setEinzel.MoveFirst();
                 setEinzel.Find("ID", list[i].ToString());
-                num++;
+                anzahl++;
                 if (!setEinzel.EOF)
                 {
                     // set2 is reused for every entry and closed after each successful lookup.
@@ -105,8 +105,8 @@ namespace Mibelix.Banco.Send
                         Global.Hb.Auftrag.Daten.Betrag.Währung = setEinzel.GetValue("Währung");
                         Global.Hb.Auftrag.Daten.GegenName[1] = setEinzel.GetValue("Name");
                         Global.Hb.Auftrag.Daten.GegenName[2] = "";
-                        string text = setEinzel.GetValue("VWZ");
-                        Global.Hb.Auftrag.Daten.Vwz[0] = Global.Hb.Parser.AutoText(ref text);
+                        string vwz = setEinzel.GetValue("VWZ");
+                        Global.Hb.Auftrag.Daten.Vwz[0] = Global.Hb.Parser.AutoText(ref vwz);
                         Global.Hb.Auftrag.Daten.TextSchl = setEinzel.GetLong("TextSchl");
                         Global.Hb.Auftrag.Daten.TextSchlStr = setEinzel.GetValue("TextSchl");
                         Global.Hb.Auftrag.Daten.PurposeCode = setEinzel.GetValue("TextSchl");
@@ -114,16 +114,16 @@ namespace Mibelix.Banco.Send
                         Global.Hb.Auftrag.Daten.SequenceTyp = set.GetValue("Sequenz");
                         Global.Hb.Auftrag.Daten.GläubigerID = set.GetValue("GläubigerID");
                         Global.Hb.Auftrag.Daten.EndToEndId = setEinzel.GetValue("EndToEndId");
-                        Global.Hb.Auftrag.Daten.Kennung = str2;
+                        Global.Hb.Auftrag.Daten.Kennung = kennung;
                         // Sums the numeric values of the counterparty account numbers. Up to the
                         // first 10 characters of this sum are later stored in ZeitEinheit of the
                         // bulk header.
-                        num4 += MibelixProcs.StringToDouble(Global.Hb.Auftrag.Daten.GegenKonto.Nummer);
-                        string str3 = set.GetValue("Kennung");
+                        kontoSumme += MibelixProcs.StringToDouble(Global.Hb.Auftrag.Daten.GegenKonto.Nummer);
+                        string gespeicherteKennung = set.GetValue("Kennung");
                         // The per-entry data in Global.Hb.Auftrag.Daten is overwritten on each
                         // pass, so Add must take over the current values before the next row is
                         // read.
-                        Global.Hb.Auftrag.Sammel.Add(ref str3);
+                        Global.Hb.Auftrag.Sammel.Add(ref gespeicherteKennung);
                         set2.Close();
                     }
                 }
@@ -133,9 +133,9 @@ namespace Mibelix.Banco.Send
             {
                 // A partial bulk order is never sent: the user is told how many entries were
                 // created, and 0 is returned.
-                if (Global.Hb.Auftrag.Sammel.Count != num)
+                if (Global.Hb.Auftrag.Sammel.Count != anzahl)
                 {
-                    MibelixOption.MsgBox((((("Es wurden nur " + Global.Hb.Auftrag.Sammel.Count) + " Aufträge von ") + num) + " Aufträgen angelegt"), "HbSend:Sammelauftrag");
+                    MibelixOption.MsgBox((((("Es wurden nur " + Global.Hb.Auftrag.Sammel.Count) + " Aufträge von ") + anzahl) + " Aufträgen angelegt"), "HbSend:Sammelauftrag");
                     return 0;
                 }
                 if (MakeHBCISegment)
@@ -148,16 +148,16 @@ namespace Mibelix.Banco.Send
                     // The header's Turnus field carries the number of entries (Anzahl), not a
                     // repeat interval.
                     auftrag.Turnus = set.GetLong("Anzahl").ToString();
-                    auftrag.Kennung = str2;
+                    auftrag.Kennung = kennung;
                     // For example, a sum of 12345678901 is stored as "1234567890".
-                    auftrag.ZeitEinheit = MibelixProcs.Left(num4.ToString(), 10);
-                    auftrag.AusfDatum = str;
+                    auftrag.ZeitEinheit = MibelixProcs.Left(kontoSumme.ToString(), 10);
+                    auftrag.AusfDatum = ausfDatum;
                     auftrag.Sammel = true;
-                    Log.Add(string.Concat(new string[] { "HbGVSammelAuftrag: ", str2, "/", auftrag.Turnus, "/", auftrag.Name[1] }));
-                    string str4 = set.GetValue("Kennung");
-                    // The row ID from rs (num3) is passed, not the bulk order ID. The Kennung
-                    // passed here is the stored one, even when AuftrKennung overrode str2.
-                    return Global.Hb.Auftrag.Sammel.SetIt(num3, ref str4);
+                    Log.Add(string.Concat(new string[] { "HbGVSammelAuftrag: ", kennung, "/", auftrag.Turnus, "/", auftrag.Name[1] }));
+                    string gespeicherteKennung = set.GetValue("Kennung");
+                    // The row ID from rs (auftragID) is passed, not the bulk order ID. The Kennung
+                    // passed here is the stored one, even when AuftrKennung overrode kennung.
+                    return Global.Hb.Auftrag.Sammel.SetIt(auftragID, ref gespeicherteKennung);
                 }
                 return 0;
             }
@@ -213,9 +213,9 @@ namespace Mibelix.Banco.Send
             // Clears the bulk order first so that the check below can tell whether exactly this
             // one entry was added.
             Global.Hb.Auftrag.Sammel.Clear();
-            string text = rsAufträge.GetValue("Kennung");
-            Log.Add("SepaEinzelSammelLast: Kennung = " + text);
-            Global.Hb.Auftrag.Daten.Kennung = text;
+            string kennung = rsAufträge.GetValue("Kennung");
+            Log.Add("SepaEinzelSammelLast: Kennung = " + kennung);
+            Global.Hb.Auftrag.Daten.Kennung = kennung;
             Global.Hb.Auftrag.Daten.Name[1] = Global.Konten.ItemByID(KontoID).Inhaber;
             clsSendHbci.FillAuftragsKonto(KontoID, Global.Hb.Auftrag.Daten.Konto);
             Global.Hb.Auftrag.Daten.GegenKonto.Nummer = rsAufträge.GetValue("EmpfKonto");
@@ -224,8 +224,8 @@ namespace Mibelix.Banco.Send
             Global.Hb.Auftrag.Daten.Betrag.Wert = rsAufträge.GetValue("betrag");
             Global.Hb.Auftrag.Daten.Betrag.Währung = rsAufträge.GetValue("Währung");
             Global.Hb.Auftrag.Daten.GegenName[0] = rsAufträge.GetValue("Name");
-            string str3 = rsAufträge.GetValue("VWZ");
-            Global.Hb.Auftrag.Daten.Vwz[0] = Global.Hb.Parser.AutoText(ref str3);
+            string vwz = rsAufträge.GetValue("VWZ");
+            Global.Hb.Auftrag.Daten.Vwz[0] = Global.Hb.Parser.AutoText(ref vwz);
             Global.Hb.Auftrag.Daten.TextSchl = MibelixProcs.StringToInt(rsAufträge.GetValue("TextSchl"));
             Global.Hb.Auftrag.Daten.TextSchlStr = rsAufträge.GetValue("TextSchl");
             Global.Hb.Auftrag.Daten.GläubigerID = rsAufträge.GetValue("GläubigerID");
@@ -234,7 +234,7 @@ namespace Mibelix.Banco.Send
             // The header repeats the entry's values. Turnus "1" is the entry count, and
             // ZeitEinheit receives the single counterparty account number, matching the sum that
             // HbGVSammelauftrag builds over all entries.
-            Global.Hb.Auftrag.Sammel.Auftrag.Kennung = text;
+            Global.Hb.Auftrag.Sammel.Auftrag.Kennung = kennung;
             Global.Hb.Auftrag.Sammel.Auftrag.Betrag.Wert = Global.Hb.Auftrag.Daten.Betrag.Wert;
             Global.Hb.Auftrag.Sammel.Auftrag.Betrag.Währung = Global.Hb.Auftrag.Daten.Betrag.Währung;
             Global.Hb.Auftrag.Sammel.Auftrag.Vwz[0] = Global.Hb.Auftrag.Daten.Vwz[0];
@@ -250,8 +250,8 @@ namespace Mibelix.Banco.Send
             Global.Hb.Auftrag.Sammel.Auftrag.AusfDatum = Global.Hb.Auftrag.Daten.AusfDatum;
             Global.Hb.Auftrag.Sammel.Auftrag.GläubigerID = Global.Hb.Auftrag.Daten.GläubigerID;
             clsSepa.SEPASetzeMandatsDaten(Global.Hb.Auftrag.Sammel.Auftrag, rsAufträge.GetValue("MandatsRef"));
-            string kennung = text;
-            Global.Hb.Auftrag.Sammel.Add(ref kennung);
+            string kennungKopie = kennung;
+            Global.Hb.Auftrag.Sammel.Add(ref kennungKopie);
             // Add leaves the count at 0 when the entry is not taken over; the message treats this
             // as the institute not supporting a single direct debit.
             if (Global.Hb.Auftrag.Sammel.Count != 1)
@@ -261,19 +261,19 @@ namespace Mibelix.Banco.Send
             }
             // Maps the single-order Kennung to the bulk Kennung used by SetIt. Every value other
             // than HKBSE and HKDSC ends up as HKDME.
-            if (text == "HKBSE")
+            if (kennung == "HKBSE")
             {
-                text = "HKBME";
+                kennung = "HKBME";
             }
-            else if (text == "HKDSC")
+            else if (kennung == "HKDSC")
             {
-                text = "HKDMC";
+                kennung = "HKDMC";
             }
             else
             {
-                text = "HKDME";
+                kennung = "HKDME";
             }
-            return Global.Hb.Auftrag.Sammel.SetIt(rsAufträge.GetLong("ID"), ref text);
+            return Global.Hb.Auftrag.Sammel.SetIt(rsAufträge.GetLong("ID"), ref kennung);
         }
 
         /// <summary>
@@ -314,8 +314,8 @@ namespace Mibelix.Banco.Send
             }
             else
             {
-                string str = set.GetValue("Kennung");
-                if ((set.GetLong("Turnus") > 0) && ((str == "HKSUB") || (str == "HKSLA") || KennungIsSEPASammel(str)))
+                string kennung = set.GetValue("Kennung");
+                if ((set.GetLong("Turnus") > 0) && ((kennung == "HKSUB") || (kennung == "HKSLA") || KennungIsSEPASammel(kennung)))
                 {
                     SammelCopyAuftrag(SammelID);
                 }
@@ -338,7 +338,7 @@ namespace Mibelix.Banco.Send
             RecordSet set2 = new RecordSet();
             Log.Add("SammelCopyAuftrag " + Convert.ToString(SammelID));
             set.Open("SELECT * FROM Sammelaufträge WHERE ID = " + SammelID, Global.Db);
-            int num;
+            int neueSammelID;
             if ((set.State() == 1) & !set.EOF)
             {
                 set.MoveFirst();
@@ -346,8 +346,8 @@ namespace Mibelix.Banco.Send
                 set2.AddNew();
                 // New IDs are the current maximum plus one. This relies on no other writer
                 // inserting between FindLastID and Update.
-                num = clsDb.FindLastID("Sammelaufträge") + 1;
-                set2.SetLong("ID", num);
+                neueSammelID = clsDb.FindLastID("Sammelaufträge") + 1;
+                set2.SetLong("ID", neueSammelID);
                 set2.SetLong("KontoID", set.GetLong("KontoID"));
                 set2.SetLong("Status", 0);
                 set2.SetValue("Kennung", set.GetValue("Kennung"));
@@ -380,7 +380,7 @@ namespace Mibelix.Banco.Send
             }
             set.Open("SELECT * FROM SammelEinzel WHERE SammelID = " + SammelID, Global.Db);
             // Entry IDs continue from the current maximum, incremented once for each copied row.
-            int num2 = clsDb.FindLastID("SammelEinzel");
+            int einzelID = clsDb.FindLastID("SammelEinzel");
             if (!set.EOF)
             {
                 set.MoveFirst();
@@ -393,11 +393,11 @@ namespace Mibelix.Banco.Send
                 while (!set.EOF)
                 {
                     set2.AddNew();
-                    num2++;
-                    set2.SetLong("ID", num2);
+                    einzelID++;
+                    set2.SetLong("ID", einzelID);
                     set2.SetValue("Konto_Empf", set.GetValue("Konto_Empf"));
-                    // Points the copied entry at the new bulk order (num), not at the source.
-                    set2.SetLong("SammelID", num);
+                    // Points the copied entry at the new bulk order (neueSammelID), not at the source.
+                    set2.SetLong("SammelID", neueSammelID);
                     set2.SetValue("Kennung", set.GetValue("Kennung"));
                     set2.SetValue("BLZ_Empf", set.GetValue("BLZ_Empf"));
                     set2.SetValue("Name", set.GetValue("Name"));
@@ -414,7 +414,7 @@ namespace Mibelix.Banco.Send
                 set2.Close();
                 set.Close();
             }
-            return num;
+            return neueSammelID;
         }
 
         /// <summary>
@@ -423,18 +423,18 @@ namespace Mibelix.Banco.Send
         /// </summary>
         private static string GetNextTermin(string dat, int turnus)
         {
-            string str;
+            string termin;
             if (((turnus < 1) || (turnus > 24)))
             {
-                str = "";
+                termin = "";
             }
             else
             {
                 DateTime time = MibelixProcs.ConvHbci2Date(dat);
                 time = time.AddMonths(turnus);
-                str = MibelixProcs.ConvDate2Hbci(time);
+                termin = MibelixProcs.ConvDate2Hbci(time);
             }
-            return str;
+            return termin;
         }
 
         private static void SammelAutoText(int SammelID)
@@ -472,8 +472,8 @@ namespace Mibelix.Banco.Send
         {
             RecordSet set = new RecordSet();
             RecordSet set2 = new RecordSet();
-            bool flag;
-            int num = 0;
+            bool gefunden;
+            int neueSammelID = 0;
             set.Open("select * from Sammelaufträge where ID = " + SammelID, Global.Db);
             if ((set.State() == 1) & !set.EOF)
             {
@@ -481,8 +481,8 @@ namespace Mibelix.Banco.Send
                 // This query returns no rows and is opened only to get a recordset for AddNew.
                 set2.Open("select * from Sammelaufträge where ID = 0", Global.Db);
                 set2.AddNew();
-                num = clsDb.FindLastID("Sammelaufträge") + 1;
-                set2.SetLong("ID", num);
+                neueSammelID = clsDb.FindLastID("Sammelaufträge") + 1;
+                set2.SetLong("ID", neueSammelID);
                 set2.SetLong("KontoID", set.GetLong("KontoID"));
                 set2.SetLong("Status", 0);
                 set2.SetValue("Kennung", set.GetValue("Kennung"));
@@ -501,13 +501,13 @@ namespace Mibelix.Banco.Send
                 set2.Update();
                 set2.Close();
                 set.Close();
-                flag = true;
+                gefunden = true;
             }
             else
             {
-                flag = false;
+                gefunden = false;
             }
-            if (!flag)
+            if (!gefunden)
             {
                 MibelixOption.MsgBox("Der Sammelauftrag konnte nicht gefunden werden", "Send_clsSammel doNewSammelAuftrag");
                 return -1;
@@ -526,15 +526,15 @@ namespace Mibelix.Banco.Send
                     set.Open("select * from SammelEinzel where ID = " + MibelixProcs.StringToInt(strArray[i]), Global.Db);
                     if (!set.EOF)
                     {
-                        set.SetLong("SammelID", num);
+                        set.SetLong("SammelID", neueSammelID);
                         set.Update();
                     }
                     set.Close();
                 }
             }
             UpdateSammelDetails(SammelID);
-            UpdateSammelDetails(num);
-            return num;
+            UpdateSammelDetails(neueSammelID);
+            return neueSammelID;
         }
 
         /// <summary>
@@ -545,9 +545,9 @@ namespace Mibelix.Banco.Send
         /// </summary>
         private static string GetErrorIDs(int SammelID, string EinzelNr, out int Anzahl, out double betrag)
         {
-            int num3;
-            int num = 1;
-            string str = "";
+            int i;
+            int position = 1;
+            string einzelIDs = "";
             Anzahl = 0;
             betrag = 0.0;
             string[] strArray = EinzelNr.Split(new char[] { ':' });
@@ -557,11 +557,11 @@ namespace Mibelix.Banco.Send
                 set.MoveFirst();
                 while (!set.EOF)
                 {
-                    for (num3 = 0; num3 < strArray.Length; num3++)
+                    for (i = 0; i < strArray.Length; i++)
                     {
-                        if (num == MibelixProcs.StringToInt(strArray[num3]))
+                        if (position == MibelixProcs.StringToInt(strArray[i]))
                         {
-                            str = str + set.GetLong("ID").ToString() + "\t";
+                            einzelIDs = einzelIDs + set.GetLong("ID").ToString() + "\t";
                             Anzahl++;
                             betrag += MibelixProcs.BetragWert(set.GetValue("Betrag"));
                             // break stops a position listed twice from being counted twice for the
@@ -569,12 +569,12 @@ namespace Mibelix.Banco.Send
                             break;
                         }
                     }
-                    num++;
+                    position++;
                     set.MoveNext();
                 }
             }
             set.Close();
-            return str;
+            return einzelIDs;
         }
 
         /// <summary>
@@ -587,9 +587,9 @@ namespace Mibelix.Banco.Send
             if ((set.State() == 1) && !set.EOF)
             {
                 set.MoveFirst();
-                int num;
-                double sammelBetrag = GetSammelBetrag(ID, out num);
-                set.SetLong("Anzahl", num);
+                int anzahl;
+                double sammelBetrag = GetSammelBetrag(ID, out anzahl);
+                set.SetLong("Anzahl", anzahl);
                 set.SetValue("Betrag", MibelixProcs.FormatBetrag(MibelixProcs.Betrag2String(sammelBetrag)));
                 set.Update();
             }
@@ -599,18 +599,18 @@ namespace Mibelix.Banco.Send
 
         public static double GetSammelBetrag(int ID, out int Anzahl)
         {
-            double num = 0.0;
+            double summe = 0.0;
             Anzahl = 0;
             RecordSet set = new RecordSet("SELECT * FROM SammelEinzel WHERE SammelID =" + ID, Global.Db);
             while (!set.EOF)
             {
-                num += MibelixProcs.BetragWert(set.GetValue("Betrag"));
+                summe += MibelixProcs.BetragWert(set.GetValue("Betrag"));
                 Anzahl++;
                 set.MoveNext();
             }
             set.Close();
             set = null;
-            return num;
+            return summe;
         }
 
         /// <summary>
@@ -677,11 +677,11 @@ namespace Mibelix.Banco.Send
             Log.Add("MultiPayNachSend für SammelID " + SammelID);
             using (RecordSet set = new RecordSet("Select * from Zahlungen where SammelID = " + SammelID, Global.Db))
             {
-                DateTime time = DateTime.Now;
+                DateTime zuletzt = DateTime.Now;
                 set.MoveFirst();
                 if (!set.EOF)
                 {
-                    time = MibelixProcs.ConvHbci2Date(set.GetValue("Zuletzt"));
+                    zuletzt = MibelixProcs.ConvHbci2Date(set.GetValue("Zuletzt"));
                 }
                 while (!set.EOF)
                 {
@@ -690,17 +690,17 @@ namespace Mibelix.Banco.Send
                     // FLAG_MP_OLD.
                     if (set.GetLong("Turnus") != 0)
                     {
-                        DateTime time2 = GetNextZahlungTermin(MibelixProcs.ConvHbci2Date(set.GetValue("NextTermin")), set.GetLong("Turnus"), time);
-                        Log.Add("NextZahlungTermin: " + time2.ToShortDateString() + " für " + MibelixProcs.Left(set.GetValue("VWZ"), 30));
+                        DateTime nextTermin = GetNextZahlungTermin(MibelixProcs.ConvHbci2Date(set.GetValue("NextTermin")), set.GetLong("Turnus"), zuletzt);
+                        Log.Add("NextZahlungTermin: " + nextTermin.ToShortDateString() + " für " + MibelixProcs.Left(set.GetValue("VWZ"), 30));
                         // Without a Letztmals date, a far-future limit keeps the payment active.
-                        DateTime time3 = new DateTime(2099, 1, 1);
+                        DateTime letztmals = new DateTime(2099, 1, 1);
                         if (!string.IsNullOrEmpty(set.GetValue("Letztmals")))
                         {
-                            time3 = MibelixProcs.ConvHbci2Date(set.GetValue("Letztmals"));
+                            letztmals = MibelixProcs.ConvHbci2Date(set.GetValue("Letztmals"));
                         }
-                        set.SetValue("NextTermin", MibelixProcs.ConvDate2Hbci(time2));
+                        set.SetValue("NextTermin", MibelixProcs.ConvDate2Hbci(nextTermin));
                         // Once the next date lies past Letztmals, the payment is flagged as done.
-                        if ((time2 > time3) && (time3 > DateTime.MinValue))
+                        if ((nextTermin > letztmals) && (letztmals > DateTime.MinValue))
                         {
                             set.SetLong("Flags", 2);
                         }
@@ -724,14 +724,14 @@ namespace Mibelix.Banco.Send
         /// </summary>
         private static DateTime GetNextZahlungTermin(DateTime dAkt, int iTurnus, DateTime dVon)
         {
-            bool flag = true;
-            DateTime time = dAkt;
-            if (time > dVon)
+            bool weiter = true;
+            DateTime termin = dAkt;
+            if (termin > dVon)
             {
-                return time;
+                return termin;
             }
             DateTime now = DateTime.Now;
-            while (flag)
+            while (weiter)
             {
                 switch (iTurnus)
                 {
@@ -753,37 +753,37 @@ namespace Mibelix.Banco.Send
                     case 10:
                     case 11:
                     case 12:
-                        time = time.AddMonths(iTurnus);
+                        termin = termin.AddMonths(iTurnus);
                         break;
 
                     case 13:
-                        time = time.AddDays(28.0);
+                        termin = termin.AddDays(28.0);
                         break;
 
                     case 26:
-                        time = time.AddDays(14.0);
+                        termin = termin.AddDays(14.0);
                         break;
 
                     case 52:
-                        time = time.AddDays(7.0);
+                        termin = termin.AddDays(7.0);
                         break;
 
                     default:
-                        time = dVon;
+                        termin = dVon;
                         break;
                 }
                 if (iTurnus > 0)
                 {
-                    if (time <= dVon)
+                    if (termin <= dVon)
                     {
-                        flag = true;
+                        weiter = true;
                         continue;
                     }
-                    flag = false;
-                    now = time;
+                    weiter = false;
+                    now = termin;
                     continue;
                 }
-                flag = false;
+                weiter = false;
             }
             return now;
         }
