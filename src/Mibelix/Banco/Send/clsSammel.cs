@@ -702,12 +702,12 @@ namespace Mibelix.Banco.Send
                         // Once the next date lies past Letztmals, the payment is flagged as done.
                         if ((nextTermin > letztmals) && (letztmals > DateTime.MinValue))
                         {
-                            set.SetLong("Flags", 2);
+                            set.SetLong("Flags", FLAG_MP_OLD);
                         }
                     }
                     else
                     {
-                        set.SetLong("Flags", 2);
+                        set.SetLong("Flags", FLAG_MP_OLD);
                     }
                     set.MoveNext();
                 }
