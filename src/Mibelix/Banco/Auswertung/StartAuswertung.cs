@@ -48,8 +48,8 @@ public static class StartAuswertung
 				// The first stored row is a '\0'-separated header whose fifth field holds the
 				// saved start date.
 				string[] aRows = sData.Split('\r');
-				string[] arg = aRows[0].Split('\0');
-				Global.gAusw.dVon = Convert.ToDateTime(arg[4]);
+				string[] aHeader = aRows[0].Split('\0');
+				Global.gAusw.dVon = Convert.ToDateTime(aHeader[4]);
 				Global.FillParameters(sData);
 			}
 			mRS.Close();
@@ -95,8 +95,8 @@ public static class StartAuswertung
 				string sSQL = mRS.GetValue("SQL");
 				string sKey = mRS.GetValue("KEY");
 				string[] aRows = sData.Split('\r');
-				string[] arg = aRows[0].Split('\0');
-				Global.gAusw.dVon = Convert.ToDateTime(arg[4]);
+				string[] aHeader = aRows[0].Split('\0');
+				Global.gAusw.dVon = Convert.ToDateTime(aHeader[4]);
 				Global.FillParameters(sData);
 				mRS.Close();
 				// A range of "aktuelles Quartal" is never renewed incrementally. It is always
@@ -201,24 +201,24 @@ static bool RenewStartAuswertung(string sData, string sSQL, string sKey, DateTim
 		string[] aRows = sData.Split('\r');
 		string[] aSQL = sSQL.Split('\t');
 		string[] aKey = sKey.Split('\t');
-		string[] arg = aRows[1].Replace('\n', ' ').Split('\0');
+		string[] aColumnTitles = aRows[1].Replace('\n', ' ').Split('\0');
 		// Empty cells are dropped so that counts and positions from the end refer only to filled
 		// header cells.
-		arg = arg.Where(x => !string.IsNullOrEmpty(x)).ToArray();
-		int iCountCells = arg.Count();
-		string[] arg0 = new string[iCountCells];
-		string[] arg1 = new string[iCountCells];
+		aColumnTitles = aColumnTitles.Where(x => !string.IsNullOrEmpty(x)).ToArray();
+		int iCountCells = aColumnTitles.Count();
+		string[] aFilledTitles = new string[iCountCells];
+		string[] aPeriods = new string[iCountCells];
 		bool l_dekl = true;
 		int i = 0; int j = 0;
 		int iFirstRow = 0;
 		for (i = 0; i < iCountCells; i++)
 		{
-			if (arg[i] != " ")
+			if (aColumnTitles[i] != " ")
 			{
 				// This records the index of the first non-blank cell, but only when that index is
 				// above 0. If it stays 0, the later data loop starts at row 0, the header.
 				if (iFirstRow < 1) iFirstRow = i;
-				arg0[j++] = arg[i];
+				aFilledTitles[j++] = aColumnTitles[i];
 			}
 		}
 		i = 0;
@@ -248,15 +248,15 @@ static bool RenewStartAuswertung(string sData, string sSQL, string sKey, DateTim
 		Global.WriteProtokoll("RenewStartAuswertung aRows[0] " + aRows[0]);
 		DateTime d1 = Global.gAusw.dVon, d2 = DateTime.Now;
 		DateTime datum = Global.gAusw.dVon;
-		// Fills arg1 with one period label per interval from dVon, stopping at dBis, at today, or
-		// when arg1 is full.
+		// Fills aPeriods with one period label per interval from dVon, stopping at dBis, at today, or
+		// when aPeriods is full.
 		while (l_dekl)
 		{
-			if (i > arg1.Count() - 1)
+			if (i > aPeriods.Count() - 1)
 			{
 				break;
 			}
-			arg1[i++] = Global.Zeitabschnitt(datum, Global.gAusw.Darstellung);
+			aPeriods[i++] = Global.Zeitabschnitt(datum, Global.gAusw.Darstellung);
 			l_dekl = Berechnung.GetNextInterval(ref d1, ref d2, ref datum, Global.gAusw.dBis, Global.gAusw.Darstellung);
 			if (datum > Global.gAusw.dBis) l_dekl = false;
 			if (datum > DateTime.Now) l_dekl = false;
@@ -265,13 +265,13 @@ static bool RenewStartAuswertung(string sData, string sSQL, string sKey, DateTim
 		// The last computed period label is normally the second-to-last cell of the header row.
 		// For KategorieVergleich it is the fourth-to-last, and if that cell holds the
 		// "Durchschnitt" or "Summe" column, the cell before it is taken instead.
-		string aLetzteBerechnung = arg[arg.Count() - 2].Trim();
+		string aLetzteBerechnung = aColumnTitles[aColumnTitles.Count() - 2].Trim();
 		if(Global.gAusw.Variante==Global.eVariante.KategorieVergleich)
-			aLetzteBerechnung = arg[arg.Count() - 4].Trim();
+			aLetzteBerechnung = aColumnTitles[aColumnTitles.Count() - 4].Trim();
 		if (aLetzteBerechnung == "Durchschnitt" || aLetzteBerechnung=="Summe")
-			aLetzteBerechnung = arg[arg.Count() - (Global.gAusw.Variante == Global.eVariante.KategorieVergleich ? 5 : 3)].Trim();
+			aLetzteBerechnung = aColumnTitles[aColumnTitles.Count() - (Global.gAusw.Variante == Global.eVariante.KategorieVergleich ? 5 : 3)].Trim();
 		int iLastRow = -1;
-		foreach (string a in arg)
+		foreach (string a in aColumnTitles)
 		{
 			iLastRow++;
 			if (a == aLetzteBerechnung)
@@ -435,12 +435,12 @@ static bool RenewStartAuswertung(string sData, string sSQL, string sKey, DateTim
 		Global.WriteProtokoll("RenewStartAuswertung Summe berechnen");
 		// Only these variants get a horizontal row sum. The others keep the merged cells as they
 		// are.
-		switch ((int)Global.gAusw.Variante)
+		switch (Global.gAusw.Variante)
 		{
-			case 0:
-			case 1:
-			case 10:
-			case 11:
+			case Global.eVariante.EinAus:
+			case Global.eVariante.Kontostand:
+			case Global.eVariante.Ein:
+			case Global.eVariante.Aus:
 				_cData.SummeHorizontal();
 				break;
 		}
