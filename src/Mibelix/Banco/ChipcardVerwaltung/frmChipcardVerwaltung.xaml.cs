@@ -202,8 +202,8 @@ namespace Mibelix.Banco.ChipcardVerwaltung
 
                 if (bNew)
                 {
-                    string str1;
-                    string str2;
+                    string sNeuePIN;
+                    string sKontrollPIN;
 
                     // The old PIN is asked only when none is held yet, so a PIN entered earlier in
                     // this session is reused as the old PIN.
@@ -215,17 +215,17 @@ namespace Mibelix.Banco.ChipcardVerwaltung
                             return false;
                     }
 
-                    str1 = Global.GetPIN("Bitte geben Sie Ihre neue Chipkarte-Pin ein", Window.GetWindow(this));
+                    sNeuePIN = Global.GetPIN("Bitte geben Sie Ihre neue Chipkarte-Pin ein", Window.GetWindow(this));
                     // An empty new PIN skips the confirmation and leaves Global.gPIN as the old
                     // PIN, and true is still returned.
-                    if (str1 != "")
+                    if (sNeuePIN != "")
                     {
-                        str2 = Global.GetPIN("Bitte geben Sie zur Kontrolle Ihre neue Chipkarte-Pin erneut ein", Window.GetWindow(this));
-                        if (str1 == str2)
+                        sKontrollPIN = Global.GetPIN("Bitte geben Sie zur Kontrolle Ihre neue Chipkarte-Pin erneut ein", Window.GetWindow(this));
+                        if (sNeuePIN == sKontrollPIN)
                         {
                             // Global.gPIN now holds the new PIN, while mReader.Session.pin keeps
                             // the old one that the card must verify against.
-                            Global.gPIN = str1;
+                            Global.gPIN = sNeuePIN;
                         }
                         else
                         {
