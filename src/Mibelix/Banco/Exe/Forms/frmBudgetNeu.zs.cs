@@ -35,10 +35,9 @@ namespace Mibelix.Banco.Exe.Forms
 			ControlSettings.Foreground = Mibelix.Banco.Option.MibelixOption.Serializer.Colors.Farben.GetColor(Serialize.BanCoColors.eColors.DialogLetter);
 			this.tbUnten.Background = base.Background;
 			this.FillTurnusCombo();
-			Procs.MibelixKategorien mibelixKategorien = new Procs.MibelixKategorien(User.Db, false, false);
 			// The category grid is only used for selection here. The choice reaches clsEdit
 			// through grdKat_GridClicked.
-			this.grdKat.Init(mibelixKategorien, MibelixGridBase.eKategorieModus.NurSelect, false);
+			this.grdKat.Init(new Procs.MibelixKategorien(User.Db, false, false), MibelixGridBase.eKategorieModus.NurSelect, false);
 			if (this.clsEdit.Edit)
 			{
 				base.Title = "Budget-Eintrag bearbeiten";
@@ -82,9 +81,9 @@ namespace Mibelix.Banco.Exe.Forms
 
 		private void FillAlleMonateCombo()
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int iMonate = 0;
+			int iStart = 0;
+			int iSchritt = 0;
 			this.cboAlleMonate.Items.Clear();
 			switch (this.cboTurnus.SelectedIndex)
 			{
@@ -93,35 +92,35 @@ namespace Mibelix.Banco.Exe.Forms
 				return;
 			case 1:
 				this.EnableAnpassung(true);
-				num2 = 1;
-				num3 = 1;
+				iStart = 1;
+				iSchritt = 1;
 				break;
 			case 2:
 				this.EnableAnpassung(true);
-				num2 = 3;
-				num3 = 3;
+				iStart = 3;
+				iSchritt = 3;
 				break;
 			case 3:
 				this.EnableAnpassung(true);
-				num2 = 6;
-				num3 = 6;
+				iStart = 6;
+				iSchritt = 6;
 				break;
 			case 4:
 				this.EnableAnpassung(true);
-				num2 = 12;
-				num3 = 12;
+				iStart = 12;
+				iSchritt = 12;
 				break;
 			default:
 				this.EnableAnpassung(true);
-				num2 = 12;
-				num3 = 12;
+				iStart = 12;
+				iSchritt = 12;
 				break;
 			}
-			num = num2;
-			while (num < 12)
+			iMonate = iStart;
+			while (iMonate < 12)
 			{
-				this.cboAlleMonate.Items.Add(num.ToString());
-				num += num3;
+				this.cboAlleMonate.Items.Add(iMonate.ToString());
+				iMonate += iSchritt;
 			}
 			this.cboAlleMonate.SelectedIndex = 0;
 		}
@@ -149,14 +148,14 @@ namespace Mibelix.Banco.Exe.Forms
 					this.clsEdit.KatID = recordSet.GetLong("KatID");
 					this.txtBetrag.Text = MibelixProcs.FormatBetragOut(recordSet.GetValue("Betrag"));
 					this.clsEdit.Betrag = this.txtBetrag.Text;
-					double num = MibelixProcs.BetragWert(this.txtBetrag.Text);
+					double dBetrag = MibelixProcs.BetragWert(this.txtBetrag.Text);
 					// The sign of the stored amount picks Einnahme or Ausgabe. A zero amount falls
 					// back to the category's Einnahme flag.
-					if (num > 0.0)
+					if (dBetrag > 0.0)
 					{
 						this.rbEin.IsChecked = new bool?(true);
 					}
-					else if (num == 0.0)
+					else if (dBetrag == 0.0)
 					{
 						this.rbEin.IsChecked = new bool?(User.Kategorien.ItemById(this.clsEdit.KatID).Einnahme);
 					}
@@ -230,12 +229,12 @@ namespace Mibelix.Banco.Exe.Forms
 		private void LoadUnplaned()
 		{
 			this.txtBetrag.Text = MibelixProcs.FormatBetragOut(this.clsEdit.Betrag);
-			double num = MibelixProcs.BetragWert(this.txtBetrag.Text);
-			if (num > 0.0)
+			double dBetrag = MibelixProcs.BetragWert(this.txtBetrag.Text);
+			if (dBetrag > 0.0)
 			{
 				this.rbEin.IsChecked = new bool?(true);
 			}
-			else if (num == 0.0)
+			else if (dBetrag == 0.0)
 			{
 				this.rbEin.IsChecked = new bool?(User.Kategorien.ItemById(this.clsEdit.KatID).Einnahme);
 			}
@@ -264,19 +263,19 @@ namespace Mibelix.Banco.Exe.Forms
 
 		private bool Plausi()
 		{
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
+			List<string> lFehler = new List<string>();
+			List<string> lWarnungen = new List<string>();
 			// A zero amount is allowed in two cases. One is editing a top-level category (ParentID
 			// 0) that has subdivided entries. The other is the last recurrence, "Individuell",
 			// when individual data is already present.
 			if (MibelixProcs.BetragWert(this.txtBetrag.Text) == 0.0 && !(this.clsEdit.Edit && User.Kategorien.ItemById(this.clsEdit.KatID).ParentID == 0 && clsBudget.HasUntergegliedeteEinträge(this.clsEdit.KatID)) && (this.cboTurnus.SelectedIndex != this.cboTurnus.Items.Count - 1 || !(this.clsEdit.Individuell != "")))
 			{
-				list.Add("Bitte geben Sie einen Betrag ein!");
+				lFehler.Add("Bitte geben Sie einen Betrag ein!");
 				this.txtBetrag.Focus();
 			}
 			if (this.clsEdit.KatID == 0)
 			{
-				list.Add("Bitte wählen Sie eine Kategorie aus!");
+				lFehler.Add("Bitte wählen Sie eine Kategorie aus!");
 			}
 			DateTime? selectedDate;
 			bool bVergangenheit;
@@ -284,8 +283,7 @@ namespace Mibelix.Banco.Exe.Forms
 			if (this.chkLetztmals.IsChecked.Value)
 			{
 				selectedDate = this.dtLetztmalig.SelectedDate;
-				DateTime now = DateTime.Now;
-				bVergangenheit = (selectedDate.HasValue && selectedDate.GetValueOrDefault() < now);
+				bVergangenheit = (selectedDate.HasValue && selectedDate.GetValueOrDefault() < DateTime.Now);
 			}
 			else
 			{
@@ -293,41 +291,41 @@ namespace Mibelix.Banco.Exe.Forms
 			}
 			if (bVergangenheit)
 			{
-				list2.Add("Datum >Letztmalig< ist in der Vergangenheit!");
+				lWarnungen.Add("Datum >Letztmalig< ist in der Vergangenheit!");
 			}
 			if (this.chkAnpassung.IsChecked.Value)
 			{
 				if (this.txtAnpassung.Text.Trim() == "")
 				{
-					list.Add("Bitte geben Sie einen Anpassungswert ein!");
+					lFehler.Add("Bitte geben Sie einen Anpassungswert ein!");
 					this.txtAnpassung.Focus();
 				}
 				if (this.txtAnzahl.Text.Trim() == "")
 				{
-					list.Add("Bitte geben Sie einen Zeitraum für die Anpassung ein!");
+					lFehler.Add("Bitte geben Sie einen Zeitraum für die Anpassung ein!");
 					this.txtAnzahl.Focus();
 				}
 			}
-			string text = "";
-			// Errors block saving. Warnings in list2 only ask for confirmation, so a past last
+			string sMeldung = "";
+			// Errors block saving. Warnings in lWarnungen only ask for confirmation, so a past last
 			// date can still be saved.
-			if (list.Count > 0)
+			if (lFehler.Count > 0)
 			{
-				for (int i = 0; i < list.Count; i++)
+				for (int i = 0; i < lFehler.Count; i++)
 				{
-					text = text + list[i] + Environment.NewLine;
+					sMeldung = sMeldung + lFehler[i] + Environment.NewLine;
 				}
-				MessageBox.Show(text, "Fehler", MessageBoxButton.OK);
+				MessageBox.Show(sMeldung, "Fehler", MessageBoxButton.OK);
 				return false;
 			}
-			if (list2.Count > 0)
+			if (lWarnungen.Count > 0)
 			{
-				for (int j = 0; j < list2.Count; j++)
+				for (int j = 0; j < lWarnungen.Count; j++)
 				{
-					text = text + list2[j] + Environment.NewLine;
+					sMeldung = sMeldung + lWarnungen[j] + Environment.NewLine;
 				}
-				text = text + Environment.NewLine + "Möchten Sie diese Budget-Plan trotzdem speichern?";
-				if (MessageBox.Show(text, "Fehler", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
+				sMeldung = sMeldung + Environment.NewLine + "Möchten Sie diese Budget-Plan trotzdem speichern?";
+				if (MessageBox.Show(sMeldung, "Fehler", MessageBoxButton.YesNo) != MessageBoxResult.Yes)
 				{
 					return false;
 				}
@@ -340,20 +338,20 @@ namespace Mibelix.Banco.Exe.Forms
 			bool result;
 			try
 			{
-				double num = 0.0;
-				string str = "";
+				double dBetrag = 0.0;
+				string sAnpassung = "";
 				// A new entry takes over an existing row of the same category whose amount is
 				// zero, so that placeholder row is filled in rather than left next to a second
 				// row. If no such row exists, the result is 0 and a new row is added.
-				int num2 = this.HasNullEintrag();
+				int iID = this.HasNullEintrag();
 				string sql;
-				if (num2 == 0)
+				if (iID == 0)
 				{
 					sql = "Select * from Planung";
 				}
 				else
 				{
-					sql = "Select * from Planung where ID = " + num2;
+					sql = "Select * from Planung where ID = " + iID;
 				}
 				// For a subcategory, the parent's planning entry is ensured before this row is
 				// written.
@@ -366,14 +364,14 @@ namespace Mibelix.Banco.Exe.Forms
 					// A failed parse leaves 0. Math.Abs drops any typed sign, so the stored sign
 					// comes only from rbEin/rbAus. For example, 12,50 with Ausgabe checked is
 					// stored as "-12,5".
-					double.TryParse(this.txtBetrag.Text, out num);
-					num = Math.Abs(num);
-					if (num2 == 0)
+					double.TryParse(this.txtBetrag.Text, out dBetrag);
+					dBetrag = Math.Abs(dBetrag);
+					if (iID == 0)
 					{
 						recordSet.AddNew();
 						// The new ID is the current highest ID plus one.
-						num2 = clsDb.FindLastID("Planung") + 1;
-						recordSet.SetLong("ID", num2);
+						iID = clsDb.FindLastID("Planung") + 1;
+						recordSet.SetLong("ID", iID);
 					}
 					recordSet.SetLong("Typ", 0);
 					recordSet.SetLong("status", 0);
@@ -382,7 +380,7 @@ namespace Mibelix.Banco.Exe.Forms
 					if (this.cboTurnus.SelectedIndex != this.cboTurnus.Items.Count - 1)
 					{
 						recordSet.SetLong("Turnus", clsSammel.GetTurnusAsLong(this.cboTurnus.SelectedIndex, false));
-						recordSet.SetValue("Betrag", this.rbEin.IsChecked.Value ? num.ToString() : ("-" + num.ToString()));
+						recordSet.SetValue("Betrag", this.rbEin.IsChecked.Value ? dBetrag.ToString() : ("-" + dBetrag.ToString()));
 						// A regular recurrence discards any individual plan that was chosen
 						// earlier.
 						this.clsEdit.Individuell = "";
@@ -391,7 +389,7 @@ namespace Mibelix.Banco.Exe.Forms
 					{
 						// Turnus 999 marks an individual plan. Betrag then holds only the sign,
 						// "+" or "-", and the amounts themselves are in Individuell.
-						recordSet.SetLong("Turnus", 999);
+						recordSet.SetLong("Turnus", clsBudget.TURNUS_INDIVIDUELL_NUM);
 						recordSet.SetValue("Betrag", this.rbEin.IsChecked.Value ? "+" : "-");
 					}
 					// ZeitEinheit holds the month of the first date, zero-based. A first date in
@@ -407,7 +405,7 @@ namespace Mibelix.Banco.Exe.Forms
 						// index, cboZuAb index, count text and cboEinheit index. LoadBudget
 						// restores it only when it splits into exactly five fields, so this order
 						// must match there.
-						str = string.Concat(new object[]
+						sAnpassung = string.Concat(new object[]
 						{
 							this.txtAnpassung.Text,
 							"\t",
@@ -420,7 +418,7 @@ namespace Mibelix.Banco.Exe.Forms
 							this.cboEinheit.SelectedIndex
 						});
 					}
-					recordSet.SetValue("Anpassung", str);
+					recordSet.SetValue("Anpassung", sAnpassung);
 					recordSet.SetValue("Individuell", this.clsEdit.Individuell);
 					recordSet.SetValue("Notiz", this.txtNotizen.Text);
 					recordSet.Update();
@@ -440,15 +438,15 @@ namespace Mibelix.Banco.Exe.Forms
 			bool result;
 			try
 			{
-				double num = 0.0;
-				string str = "";
+				double dBetrag = 0.0;
+				string sAnpassung = "";
 				using (Db.RecordSet recordSet = new Db.RecordSet("Select * from Planung where ID = " + this.clsEdit.ID, User.Db))
 				{
 					recordSet.MoveFirst();
 					if (!recordSet.EOF)
 					{
-						double.TryParse(this.txtBetrag.Text, out num);
-						num = Math.Abs(num);
+						double.TryParse(this.txtBetrag.Text, out dBetrag);
+						dBetrag = Math.Abs(dBetrag);
 						recordSet.SetLong("KatID", this.clsEdit.KatID);
 						recordSet.SetLong("KontoID", 0);
 						// An edit with a zero amount and a non-individual recurrence does not save
@@ -469,12 +467,12 @@ namespace Mibelix.Banco.Exe.Forms
 							if (this.cboTurnus.SelectedIndex != this.cboTurnus.Items.Count - 1)
 							{
 								recordSet.SetLong("Turnus", clsSammel.GetTurnusAsLong(this.cboTurnus.SelectedIndex, false));
-								recordSet.SetValue("Betrag", this.rbEin.IsChecked.Value ? num.ToString() : ("-" + num.ToString()));
+								recordSet.SetValue("Betrag", this.rbEin.IsChecked.Value ? dBetrag.ToString() : ("-" + dBetrag.ToString()));
 								this.clsEdit.Individuell = "";
 							}
 							else
 							{
-								recordSet.SetLong("Turnus", 999);
+								recordSet.SetLong("Turnus", clsBudget.TURNUS_INDIVIDUELL_NUM);
 								recordSet.SetValue("Betrag", this.rbEin.IsChecked.Value ? "+" : "-");
 							}
 							recordSet.SetLong("ZeitEinheit", this.dtErstmalig.SelectedDate.Value.Month - 1);
@@ -482,7 +480,7 @@ namespace Mibelix.Banco.Exe.Forms
 							recordSet.SetValue("Letztmals", this.chkLetztmals.IsChecked.Value ? MibelixProcs.ConvDate2Hbci(this.dtLetztmalig.SelectedDate.Value) : "0");
 							if (this.chkAnpassung.IsChecked.Value)
 							{
-								str = string.Concat(new object[]
+								sAnpassung = string.Concat(new object[]
 								{
 									this.txtAnpassung.Text,
 									"\t",
@@ -495,7 +493,7 @@ namespace Mibelix.Banco.Exe.Forms
 									this.cboEinheit.SelectedIndex
 								});
 							}
-							recordSet.SetValue("Anpassung", str);
+							recordSet.SetValue("Anpassung", sAnpassung);
 							recordSet.SetValue("Individuell", this.clsEdit.Individuell);
 						}
 						recordSet.SetValue("Notiz", this.txtNotizen.Text);
@@ -514,7 +512,6 @@ namespace Mibelix.Banco.Exe.Forms
 
 		private int HasNullEintrag()
 		{
-			int result;
 			using (Db.RecordSet recordSet = new Db.RecordSet("Select * from Planung where KatID = " + this.clsEdit.KatID, User.Db))
 			{
 				recordSet.MoveFirst();
@@ -522,14 +519,12 @@ namespace Mibelix.Banco.Exe.Forms
 				{
 					if (MibelixProcs.BetragWert(recordSet.GetValue("Betrag")) == 0.0)
 					{
-						result = (int)recordSet.GetLong("ID");
-						return result;
+						return recordSet.GetLong("ID");
 					}
 					recordSet.MoveNext();
 				}
 			}
-			result = 0;
-			return result;
+			return 0;
 		}
 
 		private void grdKat_GridClicked(int Row, int ID)
@@ -566,10 +561,9 @@ namespace Mibelix.Banco.Exe.Forms
 
 		private void cboTurnus_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			int selectedIndex = this.cboTurnus.SelectedIndex;
 			// A one-off entry has no last date and no adjustment, so both are cleared and
 			// disabled.
-			if (selectedIndex == 0)
+			if (this.cboTurnus.SelectedIndex == 0)
 			{
 				this.lblErstmalig.Content = "am";
 				this.txtBetrag.IsEnabled = true;
@@ -624,8 +618,7 @@ namespace Mibelix.Banco.Exe.Forms
 				e.Handled = true;
 				return;
 			}
-			MibelixTextBox mibelixTextBox = (MibelixTextBox)sender;
-			e.Handled = clsBudget.CheckIsNumber(mibelixTextBox.Text, e.Key, e, true);
+			e.Handled = clsBudget.CheckIsNumber(((MibelixTextBox)sender).Text, e.Key, e, true);
 		}
 
 		private void txtAnzahl_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -635,8 +628,7 @@ namespace Mibelix.Banco.Exe.Forms
 				e.Handled = true;
 				return;
 			}
-			MibelixTextBox mibelixTextBox = (MibelixTextBox)sender;
-			e.Handled = clsBudget.CheckIsNumber(mibelixTextBox.Text, e.Key, e, false);
+			e.Handled = clsBudget.CheckIsNumber(((MibelixTextBox)sender).Text, e.Key, e, false);
 		}
 
 		/// <summary>
