@@ -38,7 +38,7 @@ namespace Mibelix.Banco.Exe.Pages
     private bool mLoaded = false;
     private List<string> WKNs = new List<string>();
     private List<string> ISINs = new List<string>();
-    private UCBanco7Chart mChart = (UCBanco7Chart) null;
+    private UCBanco7Chart mChart = null;
     private List<string> DepotChartMarkierung = new List<string>();
     private string DepotChartZeitraum;
     private int DepotChartAbweichnung;
@@ -137,8 +137,8 @@ namespace Mibelix.Banco.Exe.Pages
 
     private void MibelixPageBase_Loaded(object sender, RoutedEventArgs e)
     {
-      this.chkBeschriftung_Click((object) null, (RoutedEventArgs) null);
-      this.chkLegende_Click((object) null, (RoutedEventArgs) null);
+      this.chkBeschriftung_Click(null, null);
+      this.chkLegende_Click(null, null);
     }
 
     private void MibelixPageBase_Unloaded(object sender, RoutedEventArgs e)
@@ -148,7 +148,7 @@ namespace Mibelix.Banco.Exe.Pages
 
     private void Init()
     {
-      this.lblNoData.Content = (object) "In diesem Zeitraum sind keine Wertpapierkurse vorhanden.\r\nBitte wählen Sie einen anderen Zeitraum oder aktualisieren\r\nSie die Kurse, indem Sie auf 'Abruf' klicken.";
+      this.lblNoData.Content = "In diesem Zeitraum sind keine Wertpapierkurse vorhanden.\r\nBitte wählen Sie einen anderen Zeitraum oder aktualisieren\r\nSie die Kurse, indem Sie auf 'Abruf' klicken.";
       Global.Comm.Aktien.ReadDB();
       this.depotchart.Init(this.spDock);
       this.auswGrid_Checked("", false);
@@ -170,7 +170,7 @@ namespace Mibelix.Banco.Exe.Pages
       this.mChart = new UCBanco7Chart();
       this.SetChartBackground();
       this.bereich.Bereich = this.DepotChartZeitraum;
-      this.cboAnzeige.SelectedItem = (object) this.DepotChartAbweichnung;
+      this.cboAnzeige.SelectedItem = this.DepotChartAbweichnung;
       this.mChart.ChartTypeAsInt = this.DepotChartAnzeigeTyp;
       this.chkLegende.IsChecked = new bool?(MibelixOption.Serializer.CurUser.Option.Setting.DepotLegende);
       this.chkBeschriftung.IsChecked = new bool?(MibelixOption.Serializer.CurUser.Option.Setting.DepotBeschriftung);
@@ -200,14 +200,14 @@ namespace Mibelix.Banco.Exe.Pages
       foreach (string sChartType in clsDepot.sChartTypes)
       {
         ComboBoxItem item = new ComboBoxItem();
-        item.Content = (object) sChartType;
-        item.Tag = (object) clsDepot.iChartTypes[index];
+        item.Content = sChartType;
+        item.Tag = clsDepot.iChartTypes[index];
         if (clsDepot.iChartTypes[index] == this.DepotChartAnzeigeTyp)
           selectedItem = item;
-        this.cboChartTyp.Items.Add((object) item);
+        this.cboChartTyp.Items.Add(item);
         ++index;
       }
-      this.cboChartTyp.SelectedItem = (object) selectedItem;
+      this.cboChartTyp.SelectedItem = selectedItem;
     }
 
     private void FillDepotGrid()
@@ -247,7 +247,7 @@ namespace Mibelix.Banco.Exe.Pages
             gridIndex = this.AktieInGrid(recordSet.GetValue("WKN"), recordSet.GetValue("ISIN"));
             if (gridIndex < 0)
             {
-              depotId = (int) recordSet.GetLong("ID");
+              depotId = recordSet.GetLong("ID");
               // The grid grows one row at a time, so `row` is always the index of the row just
               // added.
               this.grdDaten.Rows = this.grdDaten.Rows + 1;
@@ -303,7 +303,7 @@ namespace Mibelix.Banco.Exe.Pages
               // The depot ID goes into row data. New() stores -1 for temporary rows, and
               // grdDaten_GridClicked and AlleKurswerteHolen tell temporary rows apart by the sign.
               this.grdDaten.SetRowData(row, depotId);
-              this.grdDaten.SetRowDataAsObject(row, (object) rowData);
+              this.grdDaten.SetRowDataAsObject(row, rowData);
               this.grdDaten.SetRowNumber(row, row);
               ++row;
             }
@@ -327,21 +327,21 @@ namespace Mibelix.Banco.Exe.Pages
         else if (ohneKurse == row)
         {
           this.tbUnten.Button("delete").IsEnabled = false;
-          ((System.Windows.Forms.Control) this.mChart).Visible = false;
+          this.mChart.Visible = false;
         }
         else
         {
           this.tbUnten.Button("delete").IsEnabled = false;
-          ((System.Windows.Forms.Control) this.mChart).Visible = true;
+          this.mChart.Visible = true;
           this.cboAnzeige.SelectedIndex = this.DepotChartAbweichnung;
         }
         // "Fetch" is only enabled when at least one stored marking matched a row.
         this.tbUnten.Button("holen").IsEnabled = markiert;
-        System.Windows.Input.Mouse.OverrideCursor = (Cursor) null;
+        System.Windows.Input.Mouse.OverrideCursor = null;
       }
       catch (Exception ex)
       {
-        System.Windows.Input.Mouse.OverrideCursor = (Cursor) null;
+        System.Windows.Input.Mouse.OverrideCursor = null;
         System.Windows.MessageBox.Show("Ein Fehler ist aufgetreten!\r\n" + ex.Message, "FillDepotChart");
       }
     }
@@ -363,7 +363,7 @@ namespace Mibelix.Banco.Exe.Pages
       foreach (int headerRow in this.lKursRows)
       {
         int position = aktienRows.IndexOf(headerRow);
-        spaltenAktien.Add(position > -1 && position < this.lAktien.Count ? this.lAktien[position] : (clsAktie) null);
+        spaltenAktien.Add(position > -1 && position < this.lAktien.Count ? this.lAktien[position] : null);
       }
       this.grdKurs.Clear();
       this.grdKurs.Init(kurseHeader, true);
@@ -426,7 +426,7 @@ namespace Mibelix.Banco.Exe.Pages
         ++aktieIndex;
       }
       // Dates are yyyymmdd integers, so numeric order equals chronological order.
-      dates.Sort((Comparison<int>) ((left, right) => left.CompareTo(right)));
+      dates.Sort((left, right) => left.CompareTo(right));
       datumText = "";
       column = 1;
       foreach (int date in dates)
@@ -532,7 +532,7 @@ namespace Mibelix.Banco.Exe.Pages
         else
           rgb = (int) Convert.ToUInt32(hexColor, 16);
         this.mChart.BackgroundColorAreaAsRgb = rgb;
-        ((System.Windows.Forms.Control) this.mChart).BackColor = (System.Drawing.Color) new System.Drawing.ColorConverter().ConvertFromString("#" + hexColor);
+        this.mChart.BackColor = (System.Drawing.Color) new System.Drawing.ColorConverter().ConvertFromString("#" + hexColor);
       }
       catch
       {
@@ -608,10 +608,10 @@ namespace Mibelix.Banco.Exe.Pages
                 // 50 and a price of 55 gives 0.1, and the Percent axis format displays it. Empty
                 // or zero cells are skipped, so gaps do not drop to zero.
                 if (kurs != 0.0)
-                  seria.addDataPoint((double) zeile, (kurs - startKurs) / startKurs, MibelixProcs.ConvHbci2DateString(this.grdKurs.GetText(zeile, 0)));
+                  seria.addDataPoint(zeile, (kurs - startKurs) / startKurs, MibelixProcs.ConvHbci2DateString(this.grdKurs.GetText(zeile, 0)));
               }
               else if (kurs != 0.0)
-                seria.addDataPoint((double) zeile, kurs, MibelixProcs.ConvHbci2DateString(this.grdKurs.GetText(zeile, 0)));
+                seria.addDataPoint(zeile, kurs, MibelixProcs.ConvHbci2DateString(this.grdKurs.GetText(zeile, 0)));
             }
             dataContainerBanco.addDataSeria(seria);
           }
@@ -629,8 +629,7 @@ namespace Mibelix.Banco.Exe.Pages
         else
           this.mChart.AxisXInterval = rows;
         this.mChart.showData(dataContainerBanco);
-        ComboBoxItem selectedItem = (ComboBoxItem) this.cboChartTyp.SelectedItem;
-        this.mChart.ChartTypeAsInt = Convert.ToInt32(selectedItem.Tag);
+        this.mChart.ChartTypeAsInt = Convert.ToInt32(((ComboBoxItem) this.cboChartTyp.SelectedItem).Tag);
         this.ShowImage();
       }
     }
@@ -726,7 +725,7 @@ namespace Mibelix.Banco.Exe.Pages
       this.cboChartTyp.IsEnabled = enb;
       this.lblZeitraum.IsEnabled = enb;
       this.lblAnzeige.IsEnabled = enb;
-      ((System.Windows.Forms.Control) this.mChart).Visible = enb;
+      this.mChart.Visible = enb;
     }
 
     private DataTable GetKurseHeader()
@@ -975,25 +974,25 @@ namespace Mibelix.Banco.Exe.Pages
       if (this.grdDaten.RowHeight == 0.0)
         return;
       MibelixContextMenu mibelixContextMenu = new MibelixContextMenu(clickEvent);
-      bool flag1 = this.lAktien.Count > 0;
-      bool flag2 = false;
+      bool aktienVorhanden = this.lAktien.Count > 0;
+      bool aktieGewaehlt = false;
       if (this.grdDaten.SelectedRows.Count == 1)
       {
         clsDepotRowData rowData = this.grdDaten.GetRowDataAsObject(this.grdDaten.GetRowNumber(this.grdDaten.Row)) as clsDepotRowData;
-        flag2 = rowData != null && rowData.CommID != 0;
+        aktieGewaehlt = rowData != null && rowData.CommID != 0;
       }
-      mibelixContextMenu.AddMenu("Alle Kurswerte erneut holen", "AlleHolen", flag1);
+      mibelixContextMenu.AddMenu("Alle Kurswerte erneut holen", "AlleHolen", aktienVorhanden);
       mibelixContextMenu.AddSeparator();
       // Assigning a colour needs a single selected row with a non-zero security ID.
-      mibelixContextMenu.AddMenu("Farbe zuordnen", "Farbe", flag1 && flag2);
+      mibelixContextMenu.AddMenu("Farbe zuordnen", "Farbe", aktienVorhanden && aktieGewaehlt);
       mibelixContextMenu.AddSeparator();
-      mibelixContextMenu.AddMenu("Depotkurs Stand als Tabelle drucken", "DruckTabelle", flag1);
-      mibelixContextMenu.AddMenu("Depotkurs Verlauf als Tabelle drucken", "DruckKurse", flag1);
+      mibelixContextMenu.AddMenu("Depotkurs Stand als Tabelle drucken", "DruckTabelle", aktienVorhanden);
+      mibelixContextMenu.AddMenu("Depotkurs Verlauf als Tabelle drucken", "DruckKurse", aktienVorhanden);
       mibelixContextMenu.AddSeparator();
-      mibelixContextMenu.AddMenu("Depotkurs Stand als csv exportieren", "CSVExportStand", flag1);
-      mibelixContextMenu.AddMenu("Depotkurs Verlauf als csv exportieren", "CSVExport", flag1);
+      mibelixContextMenu.AddMenu("Depotkurs Stand als csv exportieren", "CSVExportStand", aktienVorhanden);
+      mibelixContextMenu.AddMenu("Depotkurs Verlauf als csv exportieren", "CSVExport", aktienVorhanden);
       mibelixContextMenu.AddSeparator();
-      mibelixContextMenu.AddMenu("Depotkurs Verlauf als Grafik drucken", "DruckChart", flag1);
+      mibelixContextMenu.AddMenu("Depotkurs Verlauf als Grafik drucken", "DruckChart", aktienVorhanden);
       if (bMehr)
         this.tbUnten.SetContextMenu(mibelixContextMenu.GetContextMenu);
       else
@@ -1003,12 +1002,12 @@ namespace Mibelix.Banco.Exe.Pages
     private void ShowPopupKurs(MibelixContextMenu.PopupClickEvent clickEvent)
     {
       MibelixContextMenu mibelixContextMenu = new MibelixContextMenu(clickEvent);
-      bool flag = this.lAktien.Count > 0;
+      bool aktienVorhanden = this.lAktien.Count > 0;
       if (this.grdGrid.Visibility == Visibility.Visible)
       {
-        mibelixContextMenu.AddMenu("Depotkurs Verlauf als Tabelle drucken", "DruckKurse", flag);
+        mibelixContextMenu.AddMenu("Depotkurs Verlauf als Tabelle drucken", "DruckKurse", aktienVorhanden);
         mibelixContextMenu.AddSeparator();
-        mibelixContextMenu.AddMenu("Depotkurs Verlauf als csv exportieren", "CSVExport", flag);
+        mibelixContextMenu.AddMenu("Depotkurs Verlauf als csv exportieren", "CSVExport", aktienVorhanden);
       }
       this.grdKurs.CtxMenu = mibelixContextMenu.GetContextMenu;
     }
@@ -1094,7 +1093,7 @@ namespace Mibelix.Banco.Exe.Pages
               newDepot.name = clsAktie.Name;
               this.ShowPerformanceGrid(Row, clsAktie);
               this.grdDaten.SetRowData(Row, -1);
-              this.grdDaten.SetRowDataAsObject(Row, (object) newDepot);
+              this.grdDaten.SetRowDataAsObject(Row, newDepot);
               this.grdDaten.SetRowNumber(Row, Row);
               this.grdDaten.SetItemSource(false);
             }
@@ -1190,11 +1189,11 @@ namespace Mibelix.Banco.Exe.Pages
       legende = "#" + legende.Substring(length - 2) + legende.Substring(length - 4, 2) + legende.Substring(length - 6, 2);
       System.Drawing.Color color = System.Drawing.ColorTranslator.FromHtml(legende);
       System.Windows.Forms.ColorDialog colorDialog = new System.Windows.Forms.ColorDialog();
-      colorDialog.Color = System.Drawing.Color.FromArgb((int) color.A, (int) color.R, (int) color.G, (int) color.B);
+      colorDialog.Color = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
       if (colorDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
         return;
       clsDepotRowData rowDataAsObject = this.grdDaten.GetRowDataAsObject(Row) as clsDepotRowData;
-      this.FarbenNeu(2, (int) rowDataAsObject.CommID, colorDialog.Color.ToArgb(), rowDataAsObject.wkn + "/" + rowDataAsObject.isin);
+      this.FarbenNeu(2, rowDataAsObject.CommID, colorDialog.Color.ToArgb(), rowDataAsObject.wkn + "/" + rowDataAsObject.isin);
       // The grid cell gets the chosen colour back as plain RRGGBB text. The stored record gets the
       // full ARGB integer from ToArgb.
       this.grdDaten.SetText(Row, "Legende", colorDialog.Color.R.ToString("X2") + colorDialog.Color.G.ToString("X2") + colorDialog.Color.B.ToString("X2"));
@@ -1216,8 +1215,7 @@ namespace Mibelix.Banco.Exe.Pages
     {
       if (!this.mLoaded)
         return;
-      ComboBoxItem selectedItem = (ComboBoxItem) this.cboChartTyp.SelectedItem;
-      this.mChart.ChartTypeAsInt = (int) selectedItem.Tag;
+      this.mChart.ChartTypeAsInt = (int) ((ComboBoxItem) this.cboChartTyp.SelectedItem).Tag;
       this.ShowImage();
     }
 
