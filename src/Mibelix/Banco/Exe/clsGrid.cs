@@ -1707,7 +1707,7 @@ namespace Mibelix.Banco.Exe
                                                 // Transaction rows carry the transaction ID, but
                                                 // those are level 1 and are skipped by the outline
                                                 // check.
-                                                if (LastKonto == (int)grd.GetRowData(i))
+                                                if (LastKonto == grd.GetRowData(i))
                                                 {
                                                     // lastGrp starts at Rows in case the header has no
                                                     // child rows yet. Otherwise it is the first child,
@@ -1792,7 +1792,7 @@ namespace Mibelix.Banco.Exe
 
             // The right is checked once for the given account, because this list shows a single
             // account. Rows continue only while Rows is at most 54.
-            if (MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.ReadTransactions, (int)KontoID))
+            if (MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.ReadTransactions, KontoID))
             {
 
                 if (!rs.EOF)
