@@ -123,7 +123,7 @@ namespace Mibelix.Banco.Exe.Pages
                         {
                             while (!rsKonten.EOF)
                             {
-                                AddKonto(rsKonten, ref Row);
+                                AddKonto(rsKonten, (HbSecModus)rs.GetLong("SicherheitsModus"), ref Row);
                                 anzahlKonten++;
                                 rsKonten.MoveNext();
                             }
@@ -229,9 +229,9 @@ namespace Mibelix.Banco.Exe.Pages
         /// <summary>
         /// Account rows use the negated KontoID as their row key, so they do not clash with bank
         /// rows keyed by the positive BankID. BankID is kept so that details and deletion can refer
-        /// back to the owning access entry.
+        /// back to the owning access entry; modus is that entry's security mode, read by the caller.
         /// </summary>
-        private void AddKonto(RecordSet rsKonten, ref int Row)
+        private void AddKonto(RecordSet rsKonten, HbSecModus modus, ref int Row)
         {
             try
             {
@@ -249,8 +249,7 @@ namespace Mibelix.Banco.Exe.Pages
                 daten.KontoID = KontoID;
                 daten.BankID = BankID;
                 daten.KontoTyp = (mibelixKontoTyp)rsKonten.GetLong("KontoTyp");
-                RecordSet rsBank = new RecordSet();
-                if (clsDb.SucheBankByID(BankID, rsBank) == true) daten.Modus = (HbSecModus)rsBank.GetLong("SicherheitsModus");
+                daten.Modus = modus;
                 grdDaten.SetRowData(Row, -KontoID);
                 grdDaten.SetRowDataAsObject(-KontoID, daten);
 
