@@ -2220,7 +2220,7 @@ namespace Mibelix.Banco.Exe.Pages
                 if (kItem.KontoID < 1) return;
                 // The depot shown becomes the active account, and the account list follows (as pageDepot.Init).
                 User.SetzeAktivesKonto(cboKonto);
-                if (Global.MainWin.ktoListe.KontoID != kItem.KontoID) Global.MainWin.ktoListe.KontoID = kItem.KontoID;
+                Global.MainWin.ktoListe.KontoID = kItem.KontoID;
                 _KontoOnline = (kItem.KontoTyp & Procs.mibelixKontoTyp.mibelixDepot) != 0;     // online depot (4), also with giro (5)
                 if (_KontoOnline && !clsGVs.HbGVErlaubt("HKWPO", false,0))
                 {
