@@ -385,7 +385,9 @@ namespace Mibelix.Banco.Exe.Forms
 
                 List<int> lstQuellen = new List<int>(grdDaten.SelectedRows);
                 if (!lstQuellen.Contains(mSammelID)) lstQuellen.Add(mSammelID);
-                RecordSet rs = new RecordSet("Select * from SammelEinzel where SammelID in (" + String.Join(",", lstQuellen.ConvertAll(q => "@p" + lstQuellen.IndexOf(q))) + ")", User.Db, lstQuellen.ConvertAll(q => (object)q).ToArray());
+                List<string> lstPar = new List<string>();
+                for (int i = 0; i < lstQuellen.Count; i++) lstPar.Add(User.Db.Par(i));
+                RecordSet rs = new RecordSet("Select * from SammelEinzel where SammelID in (" + String.Join(",", lstPar) + ")", User.Db, lstQuellen.ConvertAll(q => (object)q).ToArray());
                 rs.MoveFirst();
                 if (rs.EOF) return;
 
