@@ -33,6 +33,11 @@ namespace Mibelix.Banco.Controls
         List<int> lBoldRows = new List<int>(); 
         private bool mbDoEvents = true;
         private bool _isUms = false;
+        /// <summary>
+        /// Variants count as booking lists when their enum name contains "Umsätze" or "Umsaetze" after
+        /// the first character, so renaming an enum member changes which path it takes.
+        /// </summary>
+        private bool IsUmsatzVariante => mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0;
         private bool mbLoaded = false;
         private bool _Details = false;
 
@@ -72,11 +77,7 @@ namespace Mibelix.Banco.Controls
                 grdData.Visibility = System.Windows.Visibility.Hidden;
             else
                 grdKats.Visibility = System.Windows.Visibility.Hidden;
-            // Variants count as booking lists when their enum name contains "Umsätze" or
-            // "Umsaetze" after the first character. This check is repeated in UpdateAuswertung,
-            // RedoAuswertung, Row, ID and Rows, so renaming an enum member changes which path it
-            // takes.
-            if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
+            if (IsUmsatzVariante)
             {
                 _isUms = true;
                 grdKats.GridDblClicked += KatsGridClicked;
@@ -234,7 +235,7 @@ namespace Mibelix.Banco.Controls
             grdData.AuswertungData = mAuswData;
             mChart = chart;
             mDT = dt;
-            if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
+            if (IsUmsatzVariante)
             {
                 _isUms = true;
                 ShowAuswertungUms();
@@ -655,7 +656,7 @@ namespace Mibelix.Banco.Controls
             if (ausw.Result == "OK")
             {
                 mAuswData.IsDirty = false;
-                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
+                if (IsUmsatzVariante)
                 {
                     ShowAuswertungUms();
                 }
@@ -1137,7 +1138,7 @@ namespace Mibelix.Banco.Controls
         {
             get
             {
-                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
+                if (IsUmsatzVariante)
                     return grdKats.Row;
                 else
                     return grdDetails.Row;
@@ -1148,7 +1149,7 @@ namespace Mibelix.Banco.Controls
         {
             get
             {
-                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
+                if (IsUmsatzVariante)
                     return grdKats.GetRowData(grdKats.Row);
                 else
                     return grdDetails.GetRowData(grdDetails.Row);
@@ -1164,7 +1165,7 @@ namespace Mibelix.Banco.Controls
             get
             {
                 int iRet = 0;
-                if (mAuswData.Variante.ToString().Replace("ä", "ae").IndexOf("Umsaetze") > 0)
+                if (IsUmsatzVariante)
                 {
                     for (int i = 0; i < grdKats.Rows; i++)
                     {
