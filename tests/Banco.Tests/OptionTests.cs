@@ -184,9 +184,16 @@ public class OptionTests
 
     // Unter Mono fehlt PresentationFramework: MibelixSerializer nennt MessageBox, GridColumn DataGridLengthUnitType. In einer
     // eigenen AppDomain gibt ein hier erzeugtes PresentationFramework diese Typen, so laufen MibelixSerializer und XmlSerializer selbst.
-    private static Assembly mWpf;
+    private static Assembly mWpf, mCore;
     private static Assembly Wpf(object sender, ResolveEventArgs a)
     {
+        if (a.Name.StartsWith("PresentationCore,"))                                             // 025 GridDef: Brush-Eigenschaften
+        {
+            if (mCore != null) return mCore;
+            var core = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationCore"), AssemblyBuilderAccess.Run);
+            core.DefineDynamicModule("PresentationCore").DefineType("System.Windows.Media.Brush", TypeAttributes.Public | TypeAttributes.Abstract).CreateType();
+            return mCore = core;
+        }
         if (!a.Name.StartsWith("PresentationFramework,")) return null;
         if (mWpf != null) return mWpf;
         var ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("PresentationFramework"), AssemblyBuilderAccess.Run);
@@ -195,6 +202,9 @@ public class OptionTests
         string[] namen = { "Auto", "Pixel", "SizeToCells", "SizeToHeader", "Star" };
         for (int i = 0; i < namen.Length; i++) unit.DefineLiteral(namen[i], i);
         unit.CreateType();
+        EnumBuilder linien = mb.DefineEnum("System.Windows.Controls.DataGridGridLinesVisibility", TypeAttributes.Public, typeof(int));
+        linien.DefineLiteral("All", 0);
+        linien.CreateType();
         EnumBuilder res = mb.DefineEnum("System.Windows.MessageBoxResult", TypeAttributes.Public, typeof(int));
         res.DefineLiteral("None", 0);
         TypeBuilder box = mb.DefineType("System.Windows.MessageBox", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);

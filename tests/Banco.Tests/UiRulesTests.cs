@@ -2,8 +2,11 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Threading;
+using System.Linq;
+using Mibelix.Banco.Auswertung;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Export;
+using Mibelix.Banco.Grids;
 using Mibelix.Banco.WpfControls;
 using Xunit;
 using static Mibelix.Banco.Grids.Global;
@@ -37,6 +40,25 @@ namespace Banco.Tests
             Assert.Equal("Buchungstag\tValuta\tKonto\tName\tVerwendungszweck\tBetrag\tWährung\tKategorie\tNotiz", l[0]);
             Assert.Equal("01.03.2024\t01.03.2024\t202051\tStadtwerke\tAbschlag März\t-45,50\tEUR\tHaushalt:Strom\t\"a\"\"b\"", l[1]);
             db.Close();
+        }
+
+        // 025 GridDef from an analysis (AuswData): row 0 of the table is the header of the columns, each other row
+        // becomes a grid row that shows the texts of its cells.
+        [Fact]
+        public void GridAusAuswertungZeigtDieZeilenMitIhrenTexten() => OptionTests.ImWpf(GridAusAuswertung);     // GridDef holds WPF brushes
+
+        static void GridAusAuswertung()
+        {
+            var t = new AuswDataTable();
+            foreach (string[] z in new[] { new[] { "Kategorie", "Jan 24" }, new[] { "Haushalt", "-10,00" }, new[] { "Gehalt", "2000,00" } })
+            {
+                var r = new AuswDataRow();
+                for (int c = 0; c < z.Length; c++) r.Add(new AuswDataCell(c, z[c], 0, false, false));
+                t.Add(r);
+            }
+            var g = new GridDef(new AuswData { cData = t });
+            Assert.Equal(new[] { "Kategorie", "Jan 24" }, g.Columns.Select(c => c.Title));
+            Assert.Equal(new[] { "Haushalt", "-10,00", "Gehalt", "2000,00" }, g.Display.SelectMany(r => r.Cells).Select(c => c.cell));
         }
 
         // 039 MibelixText: with exactly one payee found, each earlier payment to him is offered with

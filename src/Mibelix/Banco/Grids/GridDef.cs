@@ -121,6 +121,7 @@ namespace Mibelix.Banco.Grids {
 		public GridDef(AuswData ausw) {
 			_ausw = ausw;
 			_dt = ausw.cData.GetData(1);
+			_outline = ausw.cData.Rows.Select(r => r.Outlinelevel).ToList();
 			Init();
 			LoadData();
 		}
@@ -211,14 +212,14 @@ namespace Mibelix.Banco.Grids {
 			Int32 lvl = 0;
 			Int32 childrows = 0;
 			AuswDataRow dr;
-			for (Int32 row = 0; row < _ausw.cData.Rows.Count; row++) {
+			for (Int32 row = 1; row < _ausw.cData.Rows.Count; row++) {
 				dr = _ausw.cData.Rows[row];
 				lvl = _outline[row];
 				RowDef rd = new RowDef();
 				rd.RowNumber = _rowNumber++;
 				rd.IsVisible = false;
 				for (int col = 0; col < _dt.Columns.Count; col++) {
-					rd.Cells.Add(new clsCell(dr.Cells[col].ToString()));
+					rd.Cells.Add(new clsCell(dr.Cells[col].Data));
 				}
 				childrows = AddChildren(rd.Children, row, lvl);
 				if (childrows > 0) {
@@ -243,7 +244,7 @@ namespace Mibelix.Banco.Grids {
 					rd.RowNumber = _rowNumber++;
 					rd.IsVisible = false;
 					for (int col = 0; col < _dt.Columns.Count; col++) {
-						rd.Cells.Add(new clsCell(dr.Cells[col].ToString()));
+						rd.Cells.Add(new clsCell(dr.Cells[col].Data));
 					}
 					children++;
 					childs = AddChildren(rd.Children, row, lvl);
