@@ -289,6 +289,8 @@ namespace Mibelix.Banco.WpfControls
         /// </summary>
         private void AddChar(string chr)
         {
+            // The text is pushed before each character, so Undo removes the most recent one.
+            SaveLast();
             var i = txtBox.SelectionStart;
 
             if (txtBox.SelectionLength == 0)
@@ -302,8 +304,6 @@ namespace Mibelix.Banco.WpfControls
             txtBox.SelectionStart = i + 1;
 
             txtBox.SetFocus();
-            // The text is pushed after each character, so Undo removes the most recent one.
-            SaveLast();
         }
 
         private void linkRechnungen_Click(object sender, RoutedEventArgs e)
