@@ -251,9 +251,7 @@ namespace Mibelix.Banco.WpfControls
                 dbl = dbl / dblTmp;
                 lblAktuell.Content = MibelixProcs.FormatBetrag(txtBox.Text) + " abzgl. " + txtMwst.Text + " % MwSt = " + MibelixProcs.FormatBetrag(Math.Round(dbl, 4).ToString());
 
-                // The field is set before SetNext, so the undo stack receives the new value, not
-                // the old one.
-                SetNext(txtBox.Text = MibelixProcs.Betrag2String(dbl));
+                SetNext(MibelixProcs.Betrag2String(dbl));
                 MibelixOption.SettAllUser.Setting.MwSt = txtMwst.Text;
             }
         }
