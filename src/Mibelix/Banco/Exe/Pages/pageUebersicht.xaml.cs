@@ -1200,10 +1200,11 @@ namespace Mibelix.Banco.Exe.Pages
 
                     eExportParams flags = eExportParams.spalteMehrfachauswahl;
                     // Clipboard export replaces the multi-selection flag with noMessageBox and
-                    // shows no dialog.
+                    // shows no dialog. It looks the booking up in all accounts (0), as the grid
+                    // may show another account's booking than the active one.
                     if (bClipboard) flags = eExportParams.noMessageBox;
 
-                    MibelixExport f = new MibelixExport(flags, User.Db, showExp, User.AktivKontoId);
+                    MibelixExport f = new MibelixExport(flags, User.Db, showExp, bClipboard ? 0 : User.AktivKontoId);
                     if (!bClipboard) f.ShowDialog();
                 }
             }
