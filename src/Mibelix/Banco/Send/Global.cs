@@ -229,8 +229,7 @@ namespace Mibelix.Banco.Send
                         }
                         break;
                      }
-                // Mode 2 with showMsg returns whatever the user answers, so the sync only runs
-                // when showMsg is false.
+                // Mode 2, like mode 1, asks first and only goes on to the sync when the user says yes.
                 case 2 : {
                         if (showMsg)
                         {
@@ -238,8 +237,8 @@ namespace Mibelix.Banco.Send
                                     "Dies kann daran liegen, daß sie eine ältere Version ihrer Sicherheitsdiskette verwenden wollen, weil ihre aktuelle Version z.B. verloren ging." + System.Environment.NewLine + System.Environment.NewLine +
                                 "Möchten Sie jetzt eine Synchronisierung durchführen, um dieses Problem zu beheben?", "Synchronisierung?", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.No)
                             {
+                                return;
                             }
-                            return;
                         }
                         break;
                      }
