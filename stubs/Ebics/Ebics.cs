@@ -2,7 +2,7 @@
 // with PIN), orders, transaction and transport, with only the members 040 MibelixNet calls. The "server" is the
 // stand-in bank of the banking-engine stand-in (stubs/BankEngine, StandInBank/Bank.xml) at the contact's HostURL:
 // downloads (STA/VMK MT940/MT942, HKD accounts; the bank offers no C53) return its bookings, uploads (CCT/CDD/CD1/CDB pain
-// XML) are booked there. HostID = bank code, UserID = bank user. Nothing is encrypted or signed: the bank keeps the
+// XML; CIP only with INST) are booked there. HostID = bank code, UserID = bank user. Nothing is encrypted or signed: the bank keeps the
 // hash of the key a user sent with INI and HIA (attributes INI/HIA of the user in the bank file, taken once) and
 // refuses every other order whose key is not that one (091002).
 using System;
@@ -386,6 +386,9 @@ namespace Subsembly.EBICS
                 case "HVE":
                 case "HVS":
                     return "091104";
+                case "CIP":
+                    if (!o.OrderData.ToString().Contains(">INST<")) return "090004";
+                    return Pain(bank, konten, o.OrderData.ToString(), true);
                 case "CCT":
                 case "CDD":
                 case "CD1":

@@ -129,6 +129,22 @@ namespace Banco.Tests
             Assert.Equal(4, new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db).GetLong("Status"));
         }
 
+        /// <summary>A real-time batch transfer (HKIPM) goes to the bank as an instant transfer (CIP, local instrument INST) and is booked.</summary>
+        [Fact]
+        public void EchtzeitSammelueberweisungPerEbicsWirdBeiDerBankGebucht() => OptionTests.ImWpf(EchtzeitSammelGebucht);
+
+        static void EchtzeitSammelGebucht()
+        {
+            new EbicsTests();
+            string bank = SendTests.NeueBank();
+            var db = NeueDb(bank, "HKIPM", rs => { rs.SetLong("SammelID", 1); rs.SetValue("Betrag", "12,50"); rs.SetValue("Währung", "EUR"); });
+            db.Execute("INSERT INTO Sammelaufträge (ID, KontoID, Kennung, Name, Betrag, Währung, Anzahl) VALUES (1, 1, 'HKIPM', 'Sofort', '12,50', 'EUR', 1)");
+            db.Execute("INSERT INTO SammelEinzel (ID, SammelID, Konto_Empf, BLZ_Empf, Name, Betrag, Währung, Vwz) VALUES (1, 1, 'DE27100200301234567891', 'STDIDEB1XXX', 'Max Muster', '12,50', 'EUR', 'Sofort')");
+            Assert.True(Sende(db));
+            Assert.Contains(XDocument.Load(bank).Root.Elements("Konto").First().Elements("Buchung"), b => (string)b.Attribute("Betrag") == "-12.50" && (string)b.Attribute("VWZ") == "Sofort");
+            Assert.Equal(4, new RecordSet("SELECT * FROM Aufträge WHERE ID = 1", db).GetLong("Status"));
+        }
+
         static void Ueberweisung(RecordSet rs)
         {
             rs.SetValue("EmpfKonto", "DE27100200301234567891"); rs.SetValue("EmpfBLZ", "STDIDEB1XXX"); rs.SetValue("Name", "Max Muster");

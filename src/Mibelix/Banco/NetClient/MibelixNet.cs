@@ -1392,7 +1392,7 @@ namespace Mibelix.Banco.NetClient
 				Log.Add("  Einzelaufträge in Parser: " + Sepa.Count);
 				if(Sepa.Count > 0)
 				{
-					return Sepa.GenerateXMLSammel(mibelixXMLFormat.EBICS, mibelixXMLVersion.Version_08, false);
+					return Sepa.GenerateXMLSammel(mibelixXMLFormat.EBICS, mibelixXMLVersion.Version_08, Kennung == "HKIPM");
 				}
 				else
 				{
@@ -1534,6 +1534,7 @@ namespace Mibelix.Banco.NetClient
                     case "HKCCS":
                     case "HKCME":
                     case "HKCSE":
+                    case "HKIPM":
                         if (MibelixOption.Rechte.HasRight(MibelixOption.mibelixRights.GVG_Senden, KontoID)) bRight = true;
                         else Log.Add("Kein Recht für Senden von KontoID = " + KontoID.ToString());
                         break;
@@ -3365,6 +3366,9 @@ namespace Mibelix.Banco.NetClient
 						break;
 					case "HKDME":
 						Order.OrderType = "CDD";
+						break;
+					case "HKIPM":
+						Order.OrderType = "CIP";
 						break;
 				}
 				Log.Add("  Sende EBICS-Kennung " + Order.OrderType);
