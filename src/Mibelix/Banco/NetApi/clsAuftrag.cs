@@ -237,7 +237,8 @@ namespace Mibelix.Banco.NetApi
 
         /// <summary>
         /// Writes the batch header, its items and an Aufträge row. Returns the new Aufträge ID, or
-        /// 0 if there are no items or on any error.
+        /// 0 if there are no items or on any error; an error is set as the last error and leaves
+        /// none of these rows.
         /// </summary>
         private int pAddSammel( string SammelName )
         {
@@ -246,6 +247,7 @@ namespace Mibelix.Banco.NetApi
                 if (mSammel.Count < 1)
                     return 0;
 
+                Global.Db.BeginTrans();
                 RecordSet rsSammel = new RecordSet();
                 // IDs are taken as the highest existing ID plus one, so two concurrent writers
                 // could pick the same ID.
@@ -309,12 +311,15 @@ namespace Mibelix.Banco.NetApi
                 rsSammel.Update();
                 ID = pSammelToAuftrag(rsSammel);
                 rsSammel.Close();
+                Global.Db.CommitTrans();
 
                 return ID;
             }
             catch (Exception ex)
             {
+                if (Global.Db != null) Global.Db.RollbackTrans();
                 System.Windows.Forms.MessageBox.Show("Ein Fehler ist aufgetreten:" + Environment.NewLine + ex.Message, "Import Sammel");
+                Global.Error.SetLastError(ErrCodes.Unspecified, ex.Message);
                 return 0;
             }
         }
