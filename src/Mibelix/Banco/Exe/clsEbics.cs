@@ -28,6 +28,7 @@ namespace Mibelix.Banco.Exe
                 case "HKDME": Bankorder = "CDD"; break;
                 case "HKDSC": Bankorder = "CD1"; break;
                 case "HKDSE": Bankorder = "CDD"; break;
+                case "HKIPM": Bankorder = "CIP"; break;
                 case "HKEKA": Bankorder = "BKA"; break;
                 case "HKEKP": Bankorder = "BKA"; break;
                 case "HKSUB": Bankorder = "IZV"; break;
