@@ -25,15 +25,15 @@ namespace Mibelix.Banco.Chipcard
         public static CT_data pCT_Data;
 
         [DllImport("kernel32", EntryPoint = "LoadLibrary")]
-        public static extern int LoadLibrary(string libraryName);
+        public static extern IntPtr LoadLibrary(string libraryName);
 
         [DllImport("kernel32", EntryPoint = "GetProcAddress", CharSet = CharSet.Ansi)]
-        public static extern int GetProcAddress(int hwnd, string procedureName);
+        public static extern IntPtr GetProcAddress(IntPtr hwnd, string procedureName);
 
         [DllImport("kernel32", EntryPoint = "FreeLibrary")]
-        public static extern bool FreeLibrary(int hwnd);
+        public static extern bool FreeLibrary(IntPtr hwnd);
 
-        public static int hDLL{ get; set; }
+        public static IntPtr hDLL{ get; set; }
 
         public static bool LoadCTAPITreiber(String sDriver)
         {
@@ -45,11 +45,11 @@ namespace Mibelix.Banco.Chipcard
                 // release the same library.
                 // A driver that no native load serves here (no kernel32, no vendor DLL) may be the managed
                 // stand-in of stubs/CardReader: it hands over its functions itself (hDLL -1).
-                hDLL = CTAPITreiber.Laden(sDriver) ? -1 : LoadLibrary(sDriver); //Loads the DLL file
-                if (hDLL != 0)
+                hDLL = CTAPITreiber.Laden(sDriver) ? (IntPtr)(-1) : LoadLibrary(sDriver); //Loads the DLL file
+                if (hDLL != IntPtr.Zero)
                 {
                     sWhere = "pCT_Init";
-                    if (hDLL != -1) {
+                    if (hDLL != (IntPtr)(-1)) {
                     var IpFuncInit = GetProcAddress(hDLL, "CT_init");
                     // GetDelegateForFunctionPointer throws on a zero pointer rather than returning
                     // null, so a missing export lands in the catch, where sWhere names the step
@@ -103,7 +103,7 @@ namespace Mibelix.Banco.Chipcard
             // The terminal is closed before the library is freed, because pCT_Close points into
             // the library and cannot be called once it is unloaded.
             Close_CT();
-            if (hDLL != -1) FreeLibrary(hDLL);
+            if (hDLL != (IntPtr)(-1)) FreeLibrary(hDLL);
             Globals.ResetGlobals();
         }
 
