@@ -713,11 +713,12 @@ namespace Mibelix.Banco.Hbci.Einr
             prg = null;
 
             USrequest = "";
-            // Profilwechsel gets the mode as its numeric value; USrequest is filled by reference.
+            // Profilwechsel gets the mode as its numeric value; USrequest is filled by reference with the
+            // new card's number, ended by NUL, which the send of the switch takes as ProfilCardNr.
             if (Hb.Profilwechsel((int)Global.Modus, 0, ref USrequest))
             {
-                strKartenNr = new string(' ', 30);
-                if (strKartenNr.IndexOf('\0') > 0) { }
+                strKartenNr = USrequest;
+                if (strKartenNr.IndexOf('\0') > 0) { Global.ProfilCardNr = strKartenNr.Substring(0, strKartenNr.IndexOf('\0')); }
                 else
                 {
                     MibelixOption.MsgBox("Keine gültige Kartennummer der neuen Karte!" + Environment.NewLine + strKartenNr);
