@@ -505,10 +505,10 @@ namespace Mibelix.Banco.Exe.Forms
                         {
                             if (bDate) rs.SetValue("Erstmals", _ersTerm);
                             if (bTurnus) rs.SetLong("Turnus", iTurnus);
-                            // NextTermin is recomputed for every row from the date picker,
-                            // datum.Turnus and the current time, whichever of the two checkboxes
-                            // is set.
-                            rs.SetValue("NextTermin", Procs.MibelixProcs.ConvDate2Hbci(clsSammel.GetNextTermin(datum.dtErstmalig.SelectedDate.Value, iTurnus, DateTime.Now)));
+                            // NextTermin is recomputed for every row from its first date and
+                            // interval (as just set, or as stored) and the current time, whichever
+                            // of the two checkboxes is set.
+                            rs.SetValue("NextTermin", Procs.MibelixProcs.ConvDate2Hbci(clsSammel.GetNextTermin(Procs.MibelixProcs.ConvHbci2Date(rs.GetValue("Erstmals")), rs.GetLong("Turnus"), DateTime.Now)));
                             ++i;
                             rs.MoveNext();
                         }
