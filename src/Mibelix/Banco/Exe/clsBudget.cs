@@ -254,14 +254,14 @@ namespace Mibelix.Banco.Exe
                 compLast = Convert.ToInt32(arrData[arrData.Count - 1]);
             }
 
-            if (k > ss.Length)
+            if (k == ss.Length)
             {
                 if (j < 0)
                 {
                     return "0";
                 }
                 else
-                    arrData = GetInduviduelMonths(ss[k]);
+                    arrData = GetInduviduelMonths(ss[j]);
             }
 
             dErst = sErstmals;
