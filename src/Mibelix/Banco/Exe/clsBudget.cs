@@ -517,6 +517,7 @@ namespace Mibelix.Banco.Exe
                 case EINHEIT_FEBRUAR_KURZ:
                     monthIndex = 1;
                     break;
+                case "Mär":
                 case "Mrz":
                 case "Mar":
                     monthIndex = 2;
