@@ -40,6 +40,7 @@ namespace Mibelix.Banco.Exe.DemoDaten
         /// </summary>
         public static void ErzeugeDemoDaten()
         {
+            MibelixProgress Pr = null;
             try
             {
                 // Objekte erzeugen
@@ -58,7 +59,7 @@ namespace Mibelix.Banco.Exe.DemoDaten
                 Int32 EmpfID = 0;
                 Double Saldo = 0;
 
-                MibelixProgress Pr = new MibelixProgress();
+                Pr = new MibelixProgress();
                 Pr.Show("Demo-Daten erzeugen", "", true);
                 Pr.Text = "DemoDaten erzeugen";
 
@@ -198,8 +199,11 @@ namespace Mibelix.Banco.Exe.DemoDaten
             }
             catch (Exception Exc1)
             {
-                 // An exception from any step ends up here. Only its message is shown, and none of
-                 // the steps after the failing one run.
+                 // An exception from any step ends up here. None of the steps after the failing one
+                 // run; what the steps wrote is rolled back, the progress window closed and the message shown.
+                 User.Db.RollbackTrans();
+                 if (Pr != null)
+                     Pr.Close();
                  MessageBox.Show("Fehler beim Erzeugen der Demo-Daten: \n" + Exc1.Message, "Demo-Daten");
             }
         }
