@@ -1609,6 +1609,7 @@ namespace Mibelix.Banco.Exe
                         sMonth = "08";
                         break;
                     case EINHEIT_SEPTEMBER:
+                    case EINHEIT_SEPTEMBER_KURZ:
                     case "Sep":
                         sMonth = "09";
                         break;
