@@ -667,6 +667,21 @@ namespace Banco.Tests
             Assert.Equal("3231,13", t.Abruf(bank, NeueDb()));
         }
 
+        /// <summary>The holdings of HKWPD, as ResultWPD writes them, set the balance of the depot account (Konten, KontoTyp 4) and leave the holding's own.</summary>
+        [Fact]
+        public void FetchedHoldingsSetTheDepotAccountsBalance()
+        {
+            Connection db = NeueDb(Depot);
+            db.Execute("UPDATE Konten SET KontoTyp = 4 WHERE ID = 1");
+            var hb = Engine(NeueBank(), 0);
+            int wpd = hb.Depot.SetWPD(-1, Depot, Blz, "");
+            Assert.True(hb.Send(), hb.Fehler.Text);
+            Assert.True(hb.Depot.ResultWPD(wpd));
+            hb.Parser.Depot.WriteToDatabase(1, db);
+            Assert.Equal(new[] { "2355,00", MibelixProcs.TodayHbci(), "EUR" }, new[] { "Saldo", "SaldoDatum", "KontoWährung" }.Select(new RecordSet("SELECT * FROM Konten WHERE ID = 1", db).GetValue));
+            Assert.Equal("2355,00", new RecordSet("SELECT * FROM Depot WHERE KontoID = 1", db).GetValue("Saldo"));
+        }
+
         /// <summary>The statement as PDF (HKEKP, as AddGV_AuszugAbruf queues it when PDF is chosen) goes into Auszüge as ResultEKA writes it;
         /// the bookings as camt.052 (HKCAZ, which FillRequests prefers when offered) are written as ResultCAZ does, a future one pending.</summary>
         [Fact]

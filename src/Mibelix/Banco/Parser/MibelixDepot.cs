@@ -70,7 +70,7 @@ namespace Mibelix.Banco.Parser
 
         /// <summary>
         /// Inserts or updates one Depot row per holding and again for each of its sub-balances,
-        /// then writes the balance only if the first Depot row of this account has type CreditCard.
+        /// then writes the balance to the account only if it is a depot account.
         /// Errors are logged and shown, not thrown. Always returns 0, since i is never changed.
         /// </summary>
         public int WriteToDatabase(int KontoID, Db.Connection Db)
@@ -116,12 +116,12 @@ namespace Mibelix.Banco.Parser
 
                 index++;
                 // Kontosaldo aktualisieren
-                using (Db.RecordSet rsKto = new Db.RecordSet("SELECT * FROM Depot WHERE KontoID = " + KontoID.ToString(), Db))
+                using (Db.RecordSet rsKto = new Db.RecordSet("SELECT * FROM Konten WHERE ID = @p0", Db, KontoID))
                 {
                     rsKto.MoveFirst();
                     if (!rsKto.EOF)
                     {
-                        if (rsKto.GetValue("KontoTyp") == mibelixKontoTyp.CreditCard.ToString())
+                        if (rsKto.GetLong("KontoTyp") == (int)mibelixKontoTyp.Depot)
                         {
                             Logger.WriteLog("Depot: WriteToDatabase, Kontosaldo aktualisieren ", false);
 

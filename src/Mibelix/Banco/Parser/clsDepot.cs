@@ -84,15 +84,15 @@ namespace Mibelix.Banco.Parser
                 }
 
 
-                // The account balance is written to the first Depot row of the account, and only
-                // when its KontoTyp is K_Depot. When the account has no rows, nothing is written.
-                using (RecordSet rsKonto = new RecordSet("SELECT * FROM Depot WHERE KontoID = " + KontoID.ToString(), Db))
+                // The account balance is written to the account's row in Konten, and only when its
+                // KontoTyp is K_Depot. When the account does not exist, nothing is written.
+                using (RecordSet rsKonto = new RecordSet("SELECT * FROM Konten WHERE ID = @p0", Db, KontoID))
                 {
                     rsKonto.MoveFirst();
 
                     if (!rsKonto.EOF)
                     {
-                        if (rsKonto.GetValue("KontoTyp") == mibelixKontoTyp.K_Depot.ToString())
+                        if (rsKonto.GetLong("KontoTyp") == (int)mibelixKontoTyp.K_Depot)
                         {
                             Logger.WriteLog("Depot: WriteToDatabase, Kontosaldo aktualisieren ");
                             rsKonto.SetValue("SaldoDatum", SaldoDatum);
