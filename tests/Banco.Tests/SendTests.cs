@@ -682,6 +682,25 @@ namespace Banco.Tests
             Assert.Equal("2355,00", new RecordSet("SELECT * FROM Depot WHERE KontoID = 1", db).GetValue("Saldo"));
         }
 
+        /// <summary>A holding with two sub-balances, as a bank's MT535 gives them, fetched twice: the holding's row (Typ 0) and one row
+        /// per sub-balance (Typ 1) under it, with their own amounts.</summary>
+        [Fact]
+        public void SubBalancesOfAHoldingGetTheirOwnRows()
+        {
+            Connection db = NeueDb(Depot);
+            var dep = new MibelixDepot { Saldo = "2355,00", Waehrung = "EUR" };
+            var sap = new MibelixDepotdaten { WKN = "716460", ISIN = "DE0007164600", WPName = "SAP SE", strAnzahl = "10", Saldo = "2355,00", Waehrung = "EUR" };
+            sap.Add(new MibelixUntersaldo { Qualifier = "AVAI", Anzahl = "6", Betrag = "1413,00", Waehrung = "EUR" });
+            sap.Add(new MibelixUntersaldo { Qualifier = "NAVL", Anzahl = "4", Betrag = "942,00", Waehrung = "EUR" });
+            dep.Add(sap);
+            dep.WriteToDatabase(1, db);
+            dep.WriteToDatabase(1, db);
+            var rs = new RecordSet("SELECT * FROM Depot WHERE KontoID = 1 ORDER BY Nr, Typ", db);
+            var zeilen = new List<string>();
+            for (; !rs.EOF; rs.MoveNext()) zeilen.Add(string.Join("|", new[] { "Typ", "WKN", "Qualifier", "Anzahl", "Saldo" }.Select(rs.GetValue)));
+            Assert.Equal(new[] { "0|716460|AVAI|10|2355,00", "1|716460|AVAI|6|1413,00", "1|716460|NAVL|4|942,00" }, zeilen);
+        }
+
         /// <summary>The statement as PDF (HKEKP, as AddGV_AuszugAbruf queues it when PDF is chosen) goes into Auszüge as ResultEKA writes it;
         /// the bookings as camt.052 (HKCAZ, which FillRequests prefers when offered) are written as ResultCAZ does, a future one pending.</summary>
         [Fact]

@@ -69,7 +69,7 @@ namespace Mibelix.Banco.Parser
 
 
         /// <summary>
-        /// Inserts or updates one Depot row per holding and again for each of its sub-balances,
+        /// Inserts or updates one Depot row per holding (Typ 0) and one per sub-balance (Typ 1),
         /// then writes the balance to the account only if it is a depot account.
         /// Errors are logged and shown, not thrown. Always returns 0, since i is never changed.
         /// </summary>
@@ -91,7 +91,7 @@ namespace Mibelix.Banco.Parser
                 {
                     // index stays 1 during the loop because it is only raised after it, so
                     // DepotExists never counts earlier duplicates here.
-                    ID = DepotExists(index, cDep.WKN, cDep.ISIN, KontoID, Db);
+                    ID = DepotExists(index, cDep.WKN, cDep.ISIN, null, KontoID, Db);
                     Wkn.Add(cDep.WKN);
                     Isin.Add(cDep.ISIN);                    
                     if (ID > 0)
@@ -99,17 +99,16 @@ namespace Mibelix.Banco.Parser
                     else
                         InsertDepot(cDep, null, KontoID, Wkn.Count - 1, 0, Db);
 
-                    // uSaldo is not passed on: each sub-balance rewrites the holding's own Typ 0
-                    // values.
+                    // Each sub-balance has its own Typ 1 row after the holding's.
                     foreach (MibelixUntersaldo uSaldo in cDep.Items)
                     {
-                        ID = DepotExists(index, cDep.WKN, cDep.ISIN, KontoID, Db);
+                        ID = DepotExists(index, cDep.WKN, cDep.ISIN, uSaldo, KontoID, Db);
                         Wkn.Add(cDep.WKN);
                         Isin.Add(cDep.ISIN);
                         if (ID > 0)
-                            UpdateDepot(cDep, null, ID, 0, Db);
+                            UpdateDepot(cDep, uSaldo, ID, 1, Db);
                         else
-                            InsertDepot(cDep, null, KontoID, Wkn.Count - 1, 0, Db);
+                            InsertDepot(cDep, uSaldo, KontoID, Wkn.Count - 1, 1, Db);
                     }
                 }
 
@@ -152,9 +151,10 @@ namespace Mibelix.Banco.Parser
 
         }
         /// <summary>
-        /// Checks for same depot values if exists in table; else returns 0
+        /// Checks for same depot values if exists in table; else returns 0. A holding (uSaldo null)
+        /// is looked for among the Typ 0 rows, a sub-balance among the Typ 1 rows with its qualifier.
         /// </summary>
-        private int DepotExists(int Index, string wkn, string isin, int KontoID, Db.Connection Db)
+        private int DepotExists(int Index, string wkn, string isin, MibelixUntersaldo uSaldo, int KontoID, Db.Connection Db)
         {
             MibelixDepotdaten cDep = null;
             int c = 0; // weil WKN und ISIN gleiche Bezeichnung haben können
@@ -179,6 +179,11 @@ namespace Mibelix.Banco.Parser
 
                 while (!rs.EOF)
                 {
+                    if (rs.GetLong("Typ") != (uSaldo == null ? 0 : 1) || (uSaldo != null && rs.GetValue("Qualifier") != (uSaldo.Qualifier ?? "")))
+                    {
+                        rs.MoveNext();
+                        continue;
+                    }
                     if (!string.IsNullOrEmpty(wkn))
                     {
                         if (rs.GetValue("WKN").Trim() == wkn)
