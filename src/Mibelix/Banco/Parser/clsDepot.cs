@@ -61,7 +61,7 @@ namespace Mibelix.Banco.Parser
                 {
                     // Index is the position of the current holding in the list, so each lookup
                     // compares against the earlier list entries only.
-                    depid = DepotExists(Index, cDep.WKN, cDep.ISIN, KontoID, Db);
+                    depid = DepotExists(Index, cDep.WKN, cDep.ISIN, null, KontoID, Db);
 
                     _WKNs.Add(cDep.WKN);
                     _ISINs.Add(cDep.ISIN);
@@ -69,16 +69,15 @@ namespace Mibelix.Banco.Parser
                     if (depid > 0) UpdateDepot(cDep, null, depid, 0, Db);
                     else InsertDepot(cDep, null, KontoID, _WKNs.Count - 1, 0, Db);
 
-                    // Each sub-balance repeats the same lookup and writes with the parent
-                    // holding's data. uSaldo is not passed on, and Typ stays 0.
+                    // Each sub-balance has its own Typ 1 row after the holding's.
                     foreach (MibelixUntersaldo uSaldo in cDep.Items)
                     {
-                        depid = DepotExists(Index, cDep.WKN, cDep.ISIN, KontoID, Db);
+                        depid = DepotExists(Index, cDep.WKN, cDep.ISIN, uSaldo, KontoID, Db);
                         _WKNs.Add(cDep.WKN);
                         _ISINs.Add(cDep.ISIN);
 
-                        if (depid > 0) UpdateDepot(cDep, null, depid, 0, Db);
-                        else InsertDepot(cDep, null, KontoID, _WKNs.Count - 1, 0, Db);
+                        if (depid > 0) UpdateDepot(cDep, uSaldo, depid, 1, Db);
+                        else InsertDepot(cDep, uSaldo, KontoID, _WKNs.Count - 1, 1, Db);
                     }
                     Index++;
                 }
@@ -130,9 +129,10 @@ namespace Mibelix.Banco.Parser
         /// must be inserted. A WKN, when present, is the key, and the ISIN is the key only when the
         /// WKN is empty. The first matching row is returned only while no earlier list entry
         /// (positions 0 to Index-1) has the same WKN and ISIN. Once such an entry exists, every
-        /// match, and even an empty table, yields 0.
+        /// match, and even an empty table, yields 0. A holding (uSaldo null) is looked for among the
+        /// Typ 0 rows, a sub-balance among the Typ 1 rows with its qualifier.
         /// </summary>
-        private int DepotExists(int Index, string wkn, string isin, int KontoID, Connection Db)
+        private int DepotExists(int Index, string wkn, string isin, MibelixUntersaldo uSaldo, int KontoID, Connection Db)
         {
             MibelixDepotdaten cDep = null;
             int Existiert = 0;
@@ -158,6 +158,11 @@ namespace Mibelix.Banco.Parser
                 rs.MoveFirst();
                 while (!rs.EOF)
                 {
+                    if (rs.GetLong("Typ") != (uSaldo == null ? 0 : 1) || (uSaldo != null && rs.GetValue("Qualifier") != (uSaldo.Qualifier ?? "")))
+                    {
+                        rs.MoveNext();
+                        continue;
+                    }
                     if (wkn.Length > 0)
                     {
                         if (rs.GetValue("WKN").Trim() == wkn)
