@@ -290,5 +290,17 @@ namespace Banco.Tests
             Assert.Equal("1500,00", rs.GetValue("Betrag"));
             db.Close();
         }
+
+        // Eine Einnahmen-Kategorie aus WriteToDB wird über GetKatID (wie beim Schreiben der Umsätze) wiedergefunden, nicht doppelt angelegt.
+        [Fact]
+        public void Einnahmen_Kategorie_aus_WriteToDB_wird_wiedergefunden()
+        {
+            Connection db = NeueDb();
+            MibelixKategorie kat = new MibelixKategorie();
+            kat.Add(new MibelixKategorieDaten { Name = "Einkommen:Gehalt", Einnahme = true });
+            Assert.Equal(1, kat.WriteToDB(db, Callback));
+            Assert.Equal(2, new MibelixKategorie().GetKatID("Einkommen:Gehalt", true, new RecordSet("SELECT * FROM Kategorien", db), db, false));
+            db.Close();
+        }
     }
 }

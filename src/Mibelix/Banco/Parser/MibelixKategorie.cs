@@ -133,9 +133,8 @@ namespace Mibelix.Banco.Parser
         }
 
         /// <summary>
-        /// Stores every listed category path split on ':'. Income is written as -1 here, unlike the
-        /// 1 used by GetKatID, so the same name is matched as a different category depending on the
-        /// entry point.
+        /// Stores every listed category path split on ':'. Income is written as 1, as GetKatID
+        /// looks for it.
         /// </summary>
         public int WriteToDB(Db.Connection db, CallbackDelegate callback)
         {
@@ -148,7 +147,7 @@ namespace Mibelix.Banco.Parser
             foreach (MibelixKategorieDaten kat in mList)
             {
                 string[] Kat = kat.Name.Split(':');
-                int ein = kat.Einnahme ? -1 : 0;
+                int ein = kat.Einnahme ? 1 : 0;
                 GetID(Kat, ein, db_rs, db, true);
                 // mbNewKat is never reset inside the loop, so after the first insert every later
                 // entry is counted as new, even if it already existed.
