@@ -248,6 +248,28 @@ namespace Banco.Tests
             Assert.Null(new MibelixDTAZV(s.Substring(0, 500), false).Data);
         }
 
+        // Wertpapierorder wie pageDepotKauf sie füllt; GenerateMT502 schreibt sie, Parse liest sie (037 MibelixDepot.WriteOrderToDatabase).
+        private static MibelixMT502 Order(string limitArt, string sonder, string guelt)
+        {
+            MibelixMT502 o = new MibelixMT502 { Buy = true, ISIN = "DE0007164600", WKN = "716460", WPName = "SAP SE", Anzahl = "5", AnzahlTyp = "UNIT", Kaufpreis = "",
+                Boerse = "XETR", LimitArt = limitArt, KursArt = "AUCT", SonderBed = sonder, LimitGuelt = guelt, LimitDatum = "", Fon = "" };
+            if (limitArt != "MAKT") { o.LimitPreis.Wert = "190,00"; o.LimitPreis.Datum = "LIMI"; o.LimitPreis.Waehrung = "EUR"; }
+            o.DepotKonto.Nummer = "1234567"; o.DepotKonto.BLZ = "37040044";
+            o.Geldzahlung.Nummer = "532013000"; o.Geldzahlung.BLZ = "37040044";
+            return o;
+        }
+
+        [Fact]
+        public void MT502_Sonderbedingung_ist_das_zweite_TOOR_Feld()
+        {
+            MibelixMT502 p = new MibelixMT502();
+            Assert.True(p.Parse(Order("LMTO", "", "GDAY").GenerateMT502(3)));
+            Assert.True(string.IsNullOrEmpty(p.SonderBed));     // nur die Limitart
+            p = new MibelixMT502();
+            Assert.True(p.Parse(Order("LMTO", "ALNO", "GDAY").GenerateMT502(3)));
+            Assert.Equal(new[] { "LMTO", "ALNO" }, new[] { p.LimitArt, p.SonderBed });
+        }
+
         [Fact]
         public void SepaCheck_IBAN_GlaeubigerID_Vorlauf()
         {

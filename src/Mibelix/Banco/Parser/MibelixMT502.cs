@@ -809,7 +809,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //Get Sonderbed-----------------------------
-                mPosAnf = bFolge.IndexOf(":22F::TOOR/", PosBFolgeAnf + 1);
+                mPosAnf = bFolge.IndexOf(":22F::TOOR/", mPosAnf + 1);
                 if (mPosAnf > -1)
                 {
                     mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
@@ -952,7 +952,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //Get Sonderbed-----------------------------
-                mPosAnf = bFolge.IndexOf(":22F::TOOR/", PosBFolgeAnf + 1);
+                mPosAnf = bFolge.IndexOf(":22F::TOOR/", mPosAnf + 1);
                 if (mPosAnf > -1)
                 {
                     mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
