@@ -271,6 +271,14 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void MT502_Bestensorder_ohne_Gueltigkeit_wird_gelesen()
+        {
+            MibelixMT502 p = new MibelixMT502();
+            Assert.True(p.Parse(Order("MAKT", "", "").GenerateMT502(2)));     // TRADPRTY steht im Auftragsblock vor der Stelle, an der der Block in der Nachricht beginnt
+            Assert.Equal(new[] { "MAKT", "5", "DE0007164600" }, new[] { p.LimitArt, p.Anzahl, p.ISIN });
+        }
+
+        [Fact]
         public void SepaCheck_IBAN_GlaeubigerID_Vorlauf()
         {
             string iban = "", bic = "";

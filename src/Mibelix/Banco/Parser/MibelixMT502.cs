@@ -841,7 +841,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //----------------------------------------
-                b2Folge = ReadB2Folge(bFolge, ref PosBFolgeAnf);
+                b2Folge = ReadB2Folge(bFolge, ref PosB1FolgeAnf);
                 if (String.IsNullOrEmpty(b2Folge))
                     return false;
                 GetB2Details(b2Folge);
@@ -980,7 +980,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //----------------------------------------
-                b2Folge = ReadB2Folge(bFolge, ref PosBFolgeAnf);
+                b2Folge = ReadB2Folge(bFolge, ref PosB1FolgeAnf);
                 if (String.IsNullOrEmpty(b2Folge))
                     return false;
                 // This layout expects a CASH account line as well. If one is missing, the
