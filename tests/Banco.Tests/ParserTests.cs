@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using Mibelix.Banco.Db;
 using Mibelix.Banco.Option;
 using Mibelix.Banco.Parser;
@@ -216,6 +217,28 @@ namespace Banco.Tests
             Assert.Equal("Hans Müller", b.getEmpfaenger(0));
             Assert.Equal("Rechnung 42", b.getVerwendungszweck(0));
             Assert.Equal("20240315", b.AusfDatum);
+        }
+
+        [Fact]
+        public void SEPA_Lastschrift_3_2_4_traegt_den_Namen_ihres_Schemas()
+        {
+            MibelixSepa sepa = new MibelixSepa(mibelixGutLastKennung.Lastschrift);
+            MibelixAuftrag a = new MibelixAuftrag();
+            a.AuftragGeber = "Sportverein Musterstadt";
+            a.Konto.IBAN = "DE89370400440532013000";
+            a.Konto.BIC = "COBADEFFXXX";
+            a.GegenKonto.IBAN = "DE02500105170137075030";
+            a.GegenKonto.BIC = "INGDDEFFXXX";
+            a.Betrag.Wert = "30";
+            a.Empfaenger = "Hans Müller";
+            a.Verwendungszweck = "Beitrag 2024";
+            a.Mandatsref = "M-1";
+            a.DtOfSgntr = "20230101";
+            a.GläubigerID = "DE98ZZZ09999999999";
+            a.AusfDatum = "20240315";
+            sepa.Add(a);
+            XDocument xml = XDocument.Parse(sepa.GenerateXML(mibelixXMLFormat.standard, mibelixXMLVersion.anlage_3_2_4));
+            Assert.Equal(XName.Get("pain.008.002.01", "urn:swift:xsd:$pain.008.002.01"), xml.Root.Elements().Single().Name);
         }
 
         [Fact]

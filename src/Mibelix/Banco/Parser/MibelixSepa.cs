@@ -1086,11 +1086,11 @@ namespace Mibelix.Banco.Parser
                                   new XAttribute("xmlns", xNS),
                                   new XAttribute(XNamespace.Xmlns + "xsi", SEPA_XML_SCHEMA),
                                   new XAttribute(xNSSchema + "schemaLocation", "urn:swift:xsd:$pain.008.002.01 pain.008.002.01.xsd"),
-                                  new XElement(xNS + "pain.008.001.01")));
+                                  new XElement(xNS + "pain.008.002.01")));
 
                 string sMSGID = GetSEPAMessageID();
 
-                XElement xE = sepaDoc.Root.Element(xNS + "pain.008.001.01");
+                XElement xE = sepaDoc.Root.Element(xNS + "pain.008.002.01");
                 GetSEPAHeader(xE, sMSGID, dCtrlSum);
                 xE.Add(AddAuftrageberLast(sMSGID, dCtrlSum));
                 xE = xE.Element(xNS + "PmtInf");
