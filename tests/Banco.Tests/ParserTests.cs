@@ -242,6 +242,17 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void ZUGFeRD_Rechnung_gibt_ID_und_Name_heraus()
+        {
+            string datei = Path.GetTempFileName();
+            File.WriteAllText(datei, "%PDF-1.4\n<rsm:CrossIndustryDocument xmlns:rsm=\"urn:ferd:CrossIndustryDocument:invoice:1p0\" " +
+                "xmlns:ram=\"urn:un:unece:uncefact:data:standard:ReusableAggregateBusinessInformationEntity:12\"><ram:ID>RE-4711</ram:ID><ram:Name>RECHNUNG</ram:Name>" +
+                "</rsm:CrossIndustryDocument>\n%%EOF\n");
+            MibelixZUGFeRD z = new MibelixZUGFeRD(datei);
+            Assert.Equal(new object[] { true, "RE-4711", "RECHNUNG" }, new object[] { z.OK, z.ID, z.Name });
+        }
+
+        [Fact]
         public void DTAZV_Auslandsauftrag_wird_geschrieben_und_gelesen()
         {
             MibelixDTAZVDaten d = new MibelixDTAZVDaten();

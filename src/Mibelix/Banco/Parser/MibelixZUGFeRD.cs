@@ -12,6 +12,11 @@ namespace Mibelix.Banco.Parser
     {
         private string pdfFile;
 
+        // ram:ID and ram:Name as the parse reads them; OK is its result.
+        public string ID { get; private set; }
+        public string Name { get; private set; }
+        public bool OK { get; private set; }
+
         // Konstruktor
         public MibelixZUGFeRD() { }
 
@@ -19,8 +24,7 @@ namespace Mibelix.Banco.Parser
         public MibelixZUGFeRD(string sFile)
         {
             pdfFile = sFile;
-            // The result of ParseZUGFeRD is discarded here.
-            ParseZUGFeRD();
+            OK = ParseZUGFeRD();
         }
 
         private bool ParseZUGFeRD()
@@ -44,6 +48,8 @@ namespace Mibelix.Banco.Parser
                     sUEid = n["ram:ID"].InnerText;
                     sUEnam = n["ram:Name"].InnerText;
                 }
+                ID = sUEid;
+                Name = sUEnam;
             }
             catch
             {
