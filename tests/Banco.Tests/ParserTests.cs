@@ -313,6 +313,14 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void MT502_Limitorder_der_Version_1_wird_gelesen()
+        {
+            MibelixMT502 p = new MibelixMT502();
+            Assert.True(p.Parse(Order("LMTO", "ALNO", "GDAY").GenerateMT502(1)));     // TOOR und TILI mit 22H
+            Assert.Equal(new[] { "LMTO", "ALNO", "GDAY" }, new[] { p.LimitArt, p.SonderBed, p.LimitGuelt });
+        }
+
+        [Fact]
         public void SepaCheck_IBAN_GlaeubigerID_Vorlauf()
         {
             string iban = "", bic = "";

@@ -944,7 +944,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //Get LimitArt----------------------------
-                mPosAnf = bFolge.IndexOf(":22F::TOOR/");
+                mPosAnf = bFolge.IndexOf(":22H::TOOR/");
                 if (mPosAnf > -1)
                 {
                     mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
@@ -952,7 +952,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //Get Sonderbed-----------------------------
-                mPosAnf = bFolge.IndexOf(":22F::TOOR/", mPosAnf + 1);
+                mPosAnf = bFolge.IndexOf(":22H::TOOR/", mPosAnf + 1);
                 if (mPosAnf > -1)
                 {
                     mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
@@ -960,7 +960,7 @@ namespace Mibelix.Banco.Parser
                 }
 
                 //Get LimitGuelt----------------------------
-                mPosAnf = bFolge.IndexOf(":22F::TILI/", mPosAnf + 1);
+                mPosAnf = bFolge.IndexOf(":22H::TILI/", mPosAnf + 1);
                 if (mPosAnf > -1)
                 {
                     mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
