@@ -321,6 +321,16 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void MT502_Gueltigkeitsdatum_wird_gelesen()
+        {
+            MibelixMT502 o = Order("LMTO", "", "GTHD");
+            o.LimitDatum = "20251231";     // wie pageDepotKauf es aus dem Datumsfeld schreibt
+            MibelixMT502 p = new MibelixMT502();
+            Assert.True(p.Parse(o.GenerateMT502(3)));
+            Assert.Equal("20251231", p.LimitDatum);
+        }
+
+        [Fact]
         public void SepaCheck_IBAN_GlaeubigerID_Vorlauf()
         {
             string iban = "", bic = "";

@@ -833,9 +833,9 @@ namespace Mibelix.Banco.Parser
                     if (mPosAnf > -1)
                     {
                         mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
-                        // LimitDatum is set only when the EXPI value is longer than 12 characters.
-                        // Otherwise the previous value is kept.
-                        if ((mPosEnd - mPosAnf - 12) > 12)
+                        // LimitDatum is set only when the EXPI value is not empty. Otherwise the
+                        // previous value is kept.
+                        if ((mPosEnd - mPosAnf - 12) > 0)
                             LimitDatum = bFolge.Substring(mPosAnf + 12, mPosEnd - mPosAnf - 12);
                     }
                 }
@@ -974,7 +974,7 @@ namespace Mibelix.Banco.Parser
                     if (mPosAnf > -1)
                     {
                         mPosEnd = bFolge.IndexOf(MT502_TRENN, mPosAnf + 1);
-                        if ((mPosEnd - mPosAnf - 12) > 12)
+                        if ((mPosEnd - mPosAnf - 12) > 0)
                             LimitDatum = bFolge.Substring(mPosAnf + 12, mPosEnd - mPosAnf - 12);
                     }
                 }
