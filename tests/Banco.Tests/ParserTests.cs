@@ -331,6 +331,19 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void MT502_freier_und_ausserboerslicher_Handelsplatz_wird_gelesen()
+        {
+            foreach (string boerse in new[] { "FREE", "OTCO" })     // erster Eintrag der Börsenliste und "Außerbörslich"
+            {
+                MibelixMT502 o = Order("MAKT", "", "GDAY");
+                o.Boerse = boerse;
+                MibelixMT502 p = new MibelixMT502();
+                Assert.True(p.Parse(o.GenerateMT502(5)));     // Standard-Aufbau ab HKWPO Version 5
+                Assert.Equal(boerse, p.Boerse);
+            }
+        }
+
+        [Fact]
         public void SepaCheck_IBAN_GlaeubigerID_Vorlauf()
         {
             string iban = "", bic = "";

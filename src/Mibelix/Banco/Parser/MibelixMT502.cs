@@ -1084,13 +1084,13 @@ namespace Mibelix.Banco.Parser
                 int mPosAnf;
                 int mPosEnd;
 
-                // Any ":ZEKR" in sequence B maps to "FREE", and ":OTCO" maps to "OTCO". Otherwise
-                // the exchange code after "//EXCH/" is taken. Any exception leaves Boerse
+                // A ZEKR trade place ("TRAD/ZEKR") maps to "FREE", and "TRAD//OTCO" to "OTCO".
+                // Otherwise the exchange code after "//EXCH/" is taken. Any exception leaves Boerse
                 // unchanged.
-                mPosAnf = bFolge.IndexOf(":ZEKR");
+                mPosAnf = bFolge.IndexOf("TRAD/ZEKR");
                 if (mPosAnf < 0)
                 {
-                    mPosAnf = bFolge.IndexOf(":OTCO");
+                    mPosAnf = bFolge.IndexOf("TRAD//OTCO");
                     if (mPosAnf < 0)
                     {
                         mPosAnf = bFolge.IndexOf("//EXCH/");
