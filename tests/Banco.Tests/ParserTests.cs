@@ -125,6 +125,34 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void Scheitert_das_Schreiben_bleiben_die_ersetzten_Tage_stehen()
+        {
+            Connection db = NeueDb();
+            Assert.True(MibelixWriteToDB.WriteToDatabase(1, MT940, false, db, Callback));
+            // derselbe Auszug noch einmal, das Gehalt lässt sich nicht schreiben (Platte voll)
+            db.Execute("CREATE TRIGGER voll BEFORE INSERT ON Umsätze WHEN NEW.Betrag = '1500,00' BEGIN SELECT RAISE(ABORT, 'database or disk is full'); END");
+            Assert.True(UiThread.Run(() =>
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                var t = new System.Windows.Forms.Timer { Interval = 50 };      // der Benutzer schließt die Fehlermeldung
+                t.Tick += (o, e) => { foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) f.Close(); };
+                t.Start();
+                try { return MibelixWriteToDB.WriteToDatabase(1, MT940, false, db, Callback); } finally { t.Stop(); }
+            }, out bool ok, out Exception fehler), "message still open");
+            Assert.Null(fehler);
+            Assert.False(ok);
+            db.Close();
+            // gelöscht wurde nichts: beide Tage stehen nach dem Wiederöffnen wie zuvor in der Datenbank
+            db = DbTests.OpenConnection(db.DBPath());
+            RecordSet rs = new RecordSet("SELECT * FROM Umsätze WHERE KontoID = 1 ORDER BY BuchungsID", db);
+            Assert.Equal(2, rs.RecordCount);
+            Assert.Equal("-50,25", rs.GetValue("Betrag"));
+            rs.MoveNext();
+            Assert.Equal("1500,00", rs.GetValue("Betrag"));
+            db.Close();
+        }
+
+        [Fact]
         public void CAMT053_wird_in_Umsaetze_geschrieben()
         {
             Connection db = NeueDb();

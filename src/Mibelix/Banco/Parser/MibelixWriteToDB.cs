@@ -150,6 +150,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 30, "SetBuchungIDs");
         Logger.WriteLog("SetBuchungIDs");
         bRet = SetBuchungIDs();
+        // Matching, the deleted days and the write are one transaction, which a failed write rolls back.
+        m_DB.BeginTrans();
         Logger.WriteLog("passende Einträge in Bestand und OffeneUmsätze suchen");
         bRet = SucheUms(callback);
         callback(1, 50, "Regeln auf neue Umsätze anwenden");
@@ -163,6 +165,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 60, "Umsätze in Datenbank schreiben");
         Logger.WriteLog("Umsätze in Datenbank schreiben");
         iWriteCount = UmsWriteDb(KontoID, ref sID1st, callback);
+        if (iWriteCount < 0) return false;
+        m_DB.CommitTrans();
         if (!string.IsNullOrEmpty(sLastBuchID))
         {
           if (MibelixOption.GetFlag(MibelixOption.mibelixFlags.CheckKorrekturBuchung))
@@ -182,6 +186,7 @@ namespace Mibelix.Banco.Parser
       }
       catch (Exception e)
       {
+        db.RollbackTrans();
         Logger.WriteLog("Parser: WriteEBICSToDatabase " + e.ToString());
         MessageBox.Show(e.ToString(), "Parser: WriteEBICSToDatabase");
         return false;
@@ -301,6 +306,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 30, "Neue Umsätze einlesen");
         Logger.WriteLog("SetBuchungIDs");
         bRet = SetBuchungIDs();
+        // Matching, the deleted days and the write are one transaction, which a failed write rolls back.
+        m_DB.BeginTrans();
         Logger.WriteLog("passende Einträge in Bestand und OffeneUmsätze suchen");
         bRet = SucheUms(callback);
         callback(1, 50, "Regeln auf neue Umsätze anwenden");
@@ -312,6 +319,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 60, "Umsätze in Datenbank schreiben");
         Logger.WriteLog("Umsätze in Datenbank schreiben");
         WriteCount = UmsWriteDb(KontoID, ref sID1st, callback);
+        if (WriteCount < 0) return false;
+        m_DB.CommitTrans();
         // Unlike the other paths, this runs even when sLastBuchID is empty.
         if (MibelixOption.GetFlag(MibelixOption.mibelixFlags.CheckKorrekturBuchung)) bRet = CheckKorrekturBuchung(sLastBuchID);
         bRet = SaveUmsStand(KontoID);
@@ -320,6 +329,7 @@ namespace Mibelix.Banco.Parser
       }
       catch (Exception e)
       {
+        db.RollbackTrans();
         Logger.WriteLog("Parser: WriteSSCToDatabase " + e.ToString());
         MessageBox.Show(e.ToString(), "Parser: WriteSSCToDatabase");
         return false;
@@ -401,6 +411,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 30, "SetBuchungIDs");
         Logger.WriteLog("SetBuchungIDs");
         bRet = SetBuchungIDs();
+        // Matching, the deleted days and the write are one transaction, which a failed write rolls back.
+        m_DB.BeginTrans();
         if (mRegelAbgleich)
         {
           Logger.WriteLog("passende Einträge in Bestand und OffeneUmsätze suchen");
@@ -418,6 +430,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 60, "Umsätze in Datenbank schreiben");
         Logger.WriteLog("Umsätze in Datenbank schreiben");
         WriteCount = UmsWriteDb(KontoID, ref sID1st, callback);
+        if (WriteCount < 0) return false;
+        m_DB.CommitTrans();
         if (!string.IsNullOrEmpty(sLastBuchID))
         {
           if (MibelixOption.GetFlag(MibelixOption.mibelixFlags.CheckKorrekturBuchung))
@@ -431,6 +445,7 @@ namespace Mibelix.Banco.Parser
       }
       catch (Exception e)
       {
+        db.RollbackTrans();
         Logger.WriteLog("Parser: WriteToDatabase " + e.ToString());
         MessageBox.Show(e.ToString(), "Parser: WriteToDatabase");
         return false;
@@ -500,6 +515,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 30, "SetBuchungIDs");
         Logger.WriteLog("SetBuchungIDs");
         bRet = SetBuchungIDs();
+        // Matching, the deleted days and the write are one transaction, which a failed write rolls back.
+        m_DB.BeginTrans();
         Logger.WriteLog("passende Einträge in Bestand und OffeneUmsätze suchen");
         bRet = SucheUms(callback);
         callback(1, 50, "Regeln auf neue Umsätze anwenden");
@@ -510,6 +527,8 @@ namespace Mibelix.Banco.Parser
         callback(1, 60, "Umsätze in Datenbank schreiben");
         Logger.WriteLog("Umsätze in Datenbank schreiben");
         WriteCount = UmsWriteDb(KontoID, ref sID1st, callback);
+        if (WriteCount < 0) return false;
+        m_DB.CommitTrans();
         // The given closing balance is stored as the account balance here. CheckUmsSaldo may then
         // replace it with the last transaction's balance.
         bRet = SaveUmsStand(KontoID, sSaldo);
@@ -517,6 +536,7 @@ namespace Mibelix.Banco.Parser
       }
       catch (Exception e)
       {
+        db.RollbackTrans();
         MessageBox.Show(e.ToString(), "Parser: WriteToDatabase");
         Logger.WriteLog("Parser: WriteToDatabase " + e.ToString());
         return false;
@@ -1320,7 +1340,8 @@ namespace Mibelix.Banco.Parser
     }
     /// <summary>
     /// Inserts the batch and its split bookings in one transaction, with IDs from max+1. Pre-booked
-    /// items and items without an amount are skipped, and the number of rows written is returned.
+    /// items and items without an amount are skipped, and the number of rows written is returned;
+    /// a failed write rolls back the caller's transaction too and returns -1.
     /// </summary>
     private static int UmsWriteDb(int KontoID, ref string FirstID, CallbackDelegate callback)
     {
@@ -1458,6 +1479,8 @@ namespace Mibelix.Banco.Parser
       }
       catch (Exception e)
       {
+        m_DB.RollbackTrans();
+        count = -1;
         Logger.WriteLog("Parser: UmsWriteDb " + e.ToString());
         MessageBox.Show(e.ToString(), "Parser: UmsWriteDb ");
       }
