@@ -143,6 +143,7 @@ namespace Mibelix.Banco.Import
 
                     // Each option counts only if its section is visible. A hidden section yields
                     // false or "", whatever its controls still hold.
+                    Global.ShowImportOptions anzeigen = Global.gOptions;
                     Global.gOptions.CheckEmpf = (spZahlSend.Visibility == Visibility.Visible && chkCheckEmpf.IsChecked == true);
                     Global.gOptions.GutLast = (spGutLast.Visibility == Visibility.Visible && rbGut.IsChecked == true);
                     Global.gOptions.Sammel = (spSammelEinz.Visibility == Visibility.Visible && rbSammel.IsChecked == true);
@@ -157,6 +158,12 @@ namespace Mibelix.Banco.Import
                         bRes = WriteToDB.WriteMultiPayZahlungenToDB();
                     else
                         bRes = WriteToDB.WriteZahlungenToDB();
+
+                    // GutLast, Sammel and ZuAuftraege also say which sections grd_Loaded shows, so
+                    // they get their flags back once the write has read the choices.
+                    Global.gOptions.GutLast = anzeigen.GutLast;
+                    Global.gOptions.Sammel = anzeigen.Sammel;
+                    Global.gOptions.ZuAuftraege = anzeigen.ZuAuftraege;
 
                     if (bRes)
                     {
