@@ -149,7 +149,9 @@ namespace Mibelix.Banco.Import
                     Global.gOptions.Sammel = (spSammelEinz.Visibility == Visibility.Visible && rbSammel.IsChecked == true);
                     Global.gOptions.AlsGesendet = (spZahlSend.Visibility == Visibility.Visible && chkZahlSend.IsChecked == true);
                     Global.gOptions.Sofort = rbSofort.IsChecked.Value;
-                    Global.gOptions.Date = dtAm.SelectedDate.Value;
+                    // The picker starts empty, and MultiPay passes the page unseen: with no date
+                    // picked, the date is today, as Clear() sets it.
+                    Global.gOptions.Date = dtAm.SelectedDate ?? DateTime.Now;
                     Global.gOptions.SammelName = (spSammelEinz.Visibility == Visibility.Visible ? txtSammelName.Text : "");
                     Global.gOptions.KennLas = (spTyp.Visibility == Visibility.Visible ? GetKennung() : "");
                     Global.gOptions.ZuAuftraege = (spZahlSend.Visibility == Visibility.Visible && chkAuftrag.IsChecked == true);
