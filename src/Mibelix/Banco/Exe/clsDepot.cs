@@ -877,7 +877,9 @@ namespace Mibelix.Banco.Exe
                 rsDepot.MoveFirst();
                 while (!rsDepot.EOF)
                 {
-                    dsaldo = dsaldo + BetragWertDepot(rsDepot.GetValue(clsDepot.DEP_COL_SDO));
+                    // Only Typ 0 rows are holdings; a sub-balance (Typ 1) is part of its holding's value.
+                    if (rsDepot.GetLong("Typ") == 0)
+                        dsaldo = dsaldo + BetragWertDepot(rsDepot.GetValue(clsDepot.DEP_COL_SDO));
                     rsDepot.MoveNext();
                 }
             }
