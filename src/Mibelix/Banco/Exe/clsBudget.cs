@@ -404,7 +404,7 @@ namespace Mibelix.Banco.Exe
                 // therefore counts only if that day is not before the start day.
                 d = new DateTime(DateTime.Now.Year, k, day2);
                 if (d >= dErst && d <= dLetz)
-                    dBetrag += arrData[k];
+                    dBetrag += arrData[k - 1];
             }
 
             ss = sAnpassung.Split('\t');
