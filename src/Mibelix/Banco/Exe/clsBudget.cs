@@ -400,9 +400,10 @@ namespace Mibelix.Banco.Exe
 
             for (k = 1; k <= 12; k++)
             {
-                // The test date uses the day of the first date in each month. The first month
-                // therefore counts only if that day is not before the start day.
-                d = new DateTime(DateTime.Now.Year, k, day2);
+                // The test date uses the day of the first date in each month (the month's last day
+                // if it is shorter). The first month therefore counts only if that day is not before
+                // the start day.
+                d = new DateTime(DateTime.Now.Year, k, Math.Min(day2, DateTime.DaysInMonth(DateTime.Now.Year, k)));
                 if (d >= dErst && d <= dLetz)
                     dBetrag += arrData[k - 1];
             }
