@@ -349,7 +349,7 @@ namespace Mibelix.Banco.Exe
             DateTime dErst, dLetz, d;
 
             int mon2 = 0;
-            int yea2 = 0;
+            int yea2 = DateTime.Now.Year;
             int day2 = 0;
             int monthsBetween = 0;
             int compLast = 0;
@@ -366,6 +366,8 @@ namespace Mibelix.Banco.Exe
             for (k = 0; k < ss.Length; k++)
             {
                 arrData = GetInduviduelMonths(ss[k]);
+                if (arrData == null)
+                    return 0;
 
                 if (arrData[arrData.Count - 1] == yea2)
                     break;
@@ -376,7 +378,7 @@ namespace Mibelix.Banco.Exe
                 compLast = Convert.ToInt32(arrData[arrData.Count - 1]);
             }
 
-            if (k > ss.Length)
+            if (k == ss.Length)
             {
                 if (j < 0)
                 {
