@@ -792,7 +792,7 @@ namespace Mibelix.Banco.Exe
                         if (sletztmals < colDate && sletztmals.Year > 1920)
                             colDate = sletztmals;
 
-                        dFaktor = GetFactor(clsSammel.GetTurnusFromText(clsSammel.GetTurnusAsText(Turnus)), MibelixProcs.ConvHbci2DateString(sErstmals), MibelixProcs.ConvDate2Hbci(sletztmals), MibelixProcs.ConvDate2Hbci(colDate), bMonat);
+                        dFaktor = GetFactor(clsSammel.GetTurnusFromText(clsSammel.GetTurnusAsText(Turnus)), MibelixProcs.ConvHbci2DateString(sErstmals), sletztmals.Year > 1920 ? MibelixProcs.ConvDate2String(sletztmals) : "", MibelixProcs.ConvDate2Hbci(colDate), bMonat);
 
 
                         return dFaktor * Betrag;
