@@ -1864,8 +1864,8 @@ namespace Mibelix.Banco.Exe.Pages
         }
 
         /// <summary>
-        /// Applies a sale to a holding row. When the remaining value (dBetrag) is not positive, the
-        /// row is deleted. An empty result set returns without changing anything.
+        /// Applies a sale to a holding row. When the remaining nominal or quantity (dBetrag) is not
+        /// positive, the row is deleted. An empty result set returns without changing anything.
         /// </summary>
         private void AktualisiereDatenbank(int ID)
         {
@@ -1896,12 +1896,12 @@ namespace Mibelix.Banco.Exe.Pages
                     else  //Wertpapier Kauf auf Stk. oder Nominal, Summe in Saldo
                     {
                         menge = clsDepot.BetragWertDepot(txtMenge.Text);
-                        dBetrag = menge * clsDepot.BetragWertDepot(txtKaufPreis.Text);
                         dsaldo = clsDepot.BetragWertDepot(rec.GetValue("Saldo"));
                         anzahl = clsDepot.BetragWertDepot(rec.GetValue("Anzahl"));
+                        dBetrag = anzahl - menge;
                     }
-                    // When the remaining value is zero or negative, the whole holding has been
-                    // sold and the row is removed.
+                    // When the remaining nominal or quantity is zero or negative, the whole
+                    // holding has been sold and the row is removed.
                     if (dBetrag > 0)  // Depot wird nicht gelöscht
                     {
                         if (rec.GetValue("KursWaehrung") == "%")
@@ -1916,10 +1916,10 @@ namespace Mibelix.Banco.Exe.Pages
                         {
                                rec.SetValue("Anzahl", (anzahl - menge).ToString());
                                // The remaining units are revalued at the price entered for this
-                               // sale.
-                               dBetrag = clsDepot.BetragWertDepot(txtKaufPreis.Text) * (anzahl - menge);
+                               // sale, or at the stored price when none was entered.
+                               if (txtKaufPreis.Text.Trim() != "") rec.SetValue("kurspreis", txtKaufPreis.Text);
+                               dBetrag = clsDepot.BetragWertDepot(rec.GetValue("kurspreis")) * (anzahl - menge);
                                rec.SetValue("Saldo", dBetrag.ToString());
-                               rec.SetValue("kurspreis", txtKaufPreis.Text);
                         }
                         rec.Update();
                     }
