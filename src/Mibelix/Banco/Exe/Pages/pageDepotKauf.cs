@@ -1563,9 +1563,8 @@ namespace Mibelix.Banco.Exe.Pages
                                     rec.SetValue("Anzahl", clsDepot.CBetrag2StrDepot(dAnzahl - dDiff, 3));
                                     dTemp3 = clsDepot.BetragWertDepot(txtKaufPreis.Text);
                                     if (rec.GetValue("Kaufpreis") != "") rec.SetValue("Kaufpreis", clsDepot.CBetrag2StrDepot(dTemp2, 3));
-                                    // Saldo is the old Anzahl times the entered price, because
-                                    // dAnzahl was read before Anzahl was rewritten.
-                                    rec.SetValue("Saldo", clsDepot.CBetrag2StrDepot(dAnzahl * dTemp3, 3));
+                                    // Saldo is the new Anzahl times the entered price.
+                                    rec.SetValue("Saldo", clsDepot.CBetrag2StrDepot((dAnzahl - dDiff) * dTemp3, 3));
                                 }
                                 rec.Update();
                             }
