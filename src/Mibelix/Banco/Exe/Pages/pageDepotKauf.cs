@@ -1518,6 +1518,7 @@ namespace Mibelix.Banco.Exe.Pages
                                 }
                                 else
                                 {
+                                    dAnzahl = clsDepot.BetragWertDepot(rec.GetValue("Anzahl"));
                                     // The holding consists only of this order, so the new purchase
                                     // price is simply the entered price.
                                     if (clsDepot.BetragWertDepot(rec.GetValue("Anzahl")) - depParams.StartMenge == 0)
