@@ -677,7 +677,7 @@ namespace Mibelix.Banco.Exe.Pages
                 }
                 txtTelefon.Text = cMT502.Fon;
                 string sGuelt = clsDepot.GetGueltigkeitAsString(cMT502.LimitGuelt);
-                if (sGuelt == "gültig bis Ende") dtGuelt.DisplayDate = MibelixProcs.ConvHbci2Date(cMT502.LimitDatum);
+                if (sGuelt == "gültig bis Ende") dtGuelt.SelectedDate = dtGuelt.DisplayDate = MibelixProcs.ConvHbci2Date(cMT502.LimitDatum);
                 SelectCboItem(sGuelt, cboGueltigkeit);
                 cboHandelsZusatz.SelectedIndex = (cMT502.KursArt == "AUCT" ? 0 : 1);
                 if (cMT502.SonderBed == "") cboSonder.SelectedIndex = 0;
