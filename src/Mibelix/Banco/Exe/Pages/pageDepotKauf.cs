@@ -303,6 +303,11 @@ namespace Mibelix.Banco.Exe.Pages
         /// </summary>
         private void FillDepotCombos()
         {
+            cboWKN.Items.Clear();
+            cboBez.Items.Clear();
+            cboISIN.Items.Clear();
+            cboMaxMenge.Items.Clear();
+            cboMengeWaehrung.Items.Clear();
             using (RecordSet rec = new RecordSet("Select * from Depot where KontoID = " + User.AktivKontoId.ToString() + " ORDER BY Nr, Typ",User.Db))
             {
                 rec.MoveFirst();
@@ -2249,8 +2254,7 @@ namespace Mibelix.Banco.Exe.Pages
                     rbOnline_Click(null, null);
                 }
                 ShowControls();
-                // Depot lists are filled after the mode is set. Because they append without
-                // clearing, changing the account again adds duplicate entries.
+                // Depot lists are filled after the mode is set.
                 FillBoerseCombo();
                 FillDepotCombos();
                 FillAndSelectVerKonto(); 
@@ -2329,7 +2333,7 @@ namespace Mibelix.Banco.Exe.Pages
 
         private void SetText()
         {
-            if (!mLoaded && depParams.OrderID > 0) return;
+            if ((!mLoaded && depParams.OrderID > 0) || cboWKN.SelectedItem == null) return;   // none selected after the lists are refilled
             // A percent currency selects "Nominal"; anything else selects "Stück".
             if (cboMengeWaehrung.Text == "%") cboMenge.SelectedIndex = 2;
             else cboMenge.SelectedIndex = 1;
