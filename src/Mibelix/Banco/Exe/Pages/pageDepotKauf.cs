@@ -1318,9 +1318,8 @@ namespace Mibelix.Banco.Exe.Pages
             if (!Plausi_Abfrage()) return false;
             else
             {
-                // This checks DisplayDate, the month shown in the calendar, rather than
-                // SelectedDate.
-                if ((dtGuelt.Visibility == Visibility.Visible) & dtGuelt.DisplayDate < DateTime.Now)
+                // This checks the selected date, which FillMT502Data sends as the validity date.
+                if ((dtGuelt.Visibility == Visibility.Visible) & dtGuelt.SelectedDate < DateTime.Today)
                 {
                     msg.Add("- die Gültigkeitsdatum liegt in der Vergangenheit");
                 }
