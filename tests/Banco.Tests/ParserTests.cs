@@ -349,6 +349,16 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void MT502_Version_1_ohne_Verrechnungskonto_behaelt_die_Telefonnummer()
+        {
+            MibelixMT502 o = Order("LMTO", "", "GDAY");
+            o.Geldzahlung.BLZ = ""; o.Geldzahlung.Nummer = ""; o.Fon = "0301234567";     // kein Verrechnungskonto gewählt
+            MibelixMT502 p = new MibelixMT502();
+            Assert.True(p.Parse(o.GenerateMT502(1)));
+            Assert.Equal(new[] { "", "0301234567" }, new[] { p.Geldzahlung.BLZ, p.Fon });
+        }
+
+        [Fact]
         public void MT502_Gueltigkeitsdatum_wird_gelesen()
         {
             MibelixMT502 o = Order("LMTO", "", "GTHD");

@@ -983,8 +983,8 @@ namespace Mibelix.Banco.Parser
                 b2Folge = ReadB2Folge(bFolge, ref PosB1FolgeAnf);
                 if (String.IsNullOrEmpty(b2Folge))
                     return false;
-                // This layout expects a CASH account line as well. If one is missing, the
-                // exception is swallowed and the previous account values stay in place.
+                // This layout may carry a CASH account line as well. Without one the cash account
+                // stays as it was.
                 GetB2Details_Version1(b2Folge);
 
                 mPosAnf = bFolge.IndexOf(":36B::ORDR//", mPosAnf + 1);
@@ -1245,11 +1245,14 @@ namespace Mibelix.Banco.Parser
                 DepotKonto.Nummer = b2Folge.Substring(mPosAnf + 21, mPosEnd - mPosAnf - 21);
 
                 mPosAnf = b2Folge.IndexOf(":97A::CASH//");
-                mPosEnd = b2Folge.IndexOf(MT502_TRENN, mPosAnf + 1);
-                Geldzahlung.BLZ = b2Folge.Substring(mPosAnf + 12, 8);
-                // The cash account is read with the same fixed layout as the depot account: an
-                // 8-character bank code, a slash, then the number.
-                Geldzahlung.Nummer = b2Folge.Substring(mPosAnf + 21, mPosEnd - mPosAnf - 21);
+                if (mPosAnf > -1)
+                {
+                    mPosEnd = b2Folge.IndexOf(MT502_TRENN, mPosAnf + 1);
+                    Geldzahlung.BLZ = b2Folge.Substring(mPosAnf + 12, 8);
+                    // The cash account is read with the same fixed layout as the depot account: an
+                    // 8-character bank code, a slash, then the number.
+                    Geldzahlung.Nummer = b2Folge.Substring(mPosAnf + 21, mPosEnd - mPosAnf - 21);
+                }
 
                 //Get FON number
                 mPosAnf = b2Folge.IndexOf(":70E::DECL//");
