@@ -382,6 +382,15 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void MT502_Standard_Preisblock_wird_geoeffnet_und_geschlossen()
+        {
+            Assert.DoesNotContain(":16S:PRIC", Order("MAKT", "", "GDAY").GenerateMT502(5));     // Bestens: kein Preisblock
+            MibelixMT502 p = new MibelixMT502();
+            Assert.True(p.Parse(Order("STLI", "", "GDAY").GenerateMT502(5)));
+            Assert.Equal(new[] { "STLI", "190,00" }, new[] { p.LimitArt, p.LimitPreis.Wert });
+        }
+
+        [Fact]
         public void SepaCheck_IBAN_GlaeubigerID_Vorlauf()
         {
             string iban = "", bic = "";

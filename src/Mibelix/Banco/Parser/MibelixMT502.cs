@@ -182,7 +182,7 @@ namespace Mibelix.Banco.Parser
                 if (LimitArt != "MAKT")
                     sbB.Append(SetB1Folge_Limit());
 
-                if (LimitArt != "STLI")
+                if (LimitArt != "MAKT")
                     sbB.Append(SetB1Folge_StopPreis());
 
                 sbB.Append(MT502_TRENN + ":22H::BUSE//");
@@ -575,8 +575,8 @@ namespace Mibelix.Banco.Parser
         private string SetB1Folge_StopPreis()
         {
             StringBuilder sbB1 = new StringBuilder();
-            // A stop price is skipped for "STLI", and the closing ":16S:PRIC" is skipped with it.
-            if (LimitArt == "STLI") return "";
+            // A stop price is skipped for "STLI"; the closing ":16S:PRIC" is still written.
+            if (LimitArt == "STLI") return MT502_TRENN + ":16S:PRIC";
             else if (StopPreis.Waehrung == "%") sbB1.Append(MT502_TRENN + ":90A::STOP//PRCT/" + StopPreis.Wert);
             else sbB1.Append(MT502_TRENN + ":90B::STOP//ACTU/" + StopPreis.Waehrung + StopPreis.Wert);
 
