@@ -281,6 +281,25 @@ namespace Banco.Tests
         }
 
         [Fact]
+        public void ZUGFeRD_Rechnung_im_gepackten_Strom_wird_gefunden()
+        {
+            string datei = Path.GetTempFileName();
+            MemoryStream gepackt = new MemoryStream();
+            using (System.IO.Compression.DeflateStream ds = new System.IO.Compression.DeflateStream(gepackt, System.IO.Compression.CompressionMode.Compress))
+            {
+                byte[] xml = System.Text.Encoding.UTF8.GetBytes("<rsm:CrossIndustryDocument xmlns:rsm=\"urn:ferd:CrossIndustryDocument:invoice:1p0\" " +
+                    "xmlns:ram=\"urn:un:unece:uncefact:data:standard:ReusableAggregateBusinessInformationEntity:12\"><ram:ID>RE-4712</ram:ID><ram:Name>RECHNUNG</ram:Name>" +
+                    "</rsm:CrossIndustryDocument>");
+                ds.Write(xml, 0, xml.Length);
+            }
+            byte[] pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4\n1 0 obj\n<< /Type /EmbeddedFile /Filter /FlateDecode >>\nstream\n")
+                .Concat(new byte[] { 0x78, 0x9C }).Concat(gepackt.ToArray()).Concat(System.Text.Encoding.ASCII.GetBytes("\nendstream\nendobj\n%%EOF\n")).ToArray();
+            File.WriteAllBytes(datei, pdf);
+            MibelixZUGFeRD z = new MibelixZUGFeRD(datei);
+            Assert.Equal(new object[] { true, "RE-4712", "RECHNUNG" }, new object[] { z.OK, z.ID, z.Name });
+        }
+
+        [Fact]
         public void DTAZV_Auslandsauftrag_wird_geschrieben_und_gelesen()
         {
             MibelixDTAZVDaten d = new MibelixDTAZVDaten();

@@ -3,6 +3,8 @@ using System;
 using System.Data.SqlClient;
 
 using System.IO;
+using System.IO.Compression;
+using System.Text;
 using System.Xml;
 
 
@@ -72,6 +74,29 @@ namespace Mibelix.Banco.Parser
 
                     sSource = sr.ReadToEnd();
                     iStart = sSource.IndexOf("<rsm:CrossIndustryDocument");
+                    // The embedded invoice is mostly a FlateDecode (zlib) stream, so when the plain
+                    // text lacks it, each stream is inflated in turn and searched the same way.
+                    if (iStart < 0)
+                    {
+                        byte[] bPdf = File.ReadAllBytes(pdfFile);
+                        string sRoh = Encoding.GetEncoding(28591).GetString(bPdf);
+                        int iPos = 0;
+                        while ((iStart < 0) && ((iPos = sRoh.IndexOf("stream", iPos, StringComparison.Ordinal)) >= 0))
+                        {
+                            int iDaten = iPos + ((iPos + 6 < sRoh.Length) && (sRoh[iPos + 6] == '\r') ? 8 : 7);
+                            iPos = sRoh.IndexOf("endstream", Math.Min(iDaten, sRoh.Length), StringComparison.Ordinal);
+                            if (iPos < 0)
+                                break;
+                            try
+                            {
+                                using (StreamReader sd = new StreamReader(new DeflateStream(new MemoryStream(bPdf, iDaten + 2, iPos - iDaten - 2), CompressionMode.Decompress)))
+                                    sSource = sd.ReadToEnd();
+                                iStart = sSource.IndexOf("<rsm:CrossIndustryDocument");
+                            }
+                            catch { }
+                            iPos += "endstream".Length;
+                        }
+                    }
                     // IndexOf returns -1 when the closing tag is missing, so iEnd becomes the tag
                     // length minus 1; the iEnd > iStart check rejects that case instead of cutting
                     // a wrong range.
