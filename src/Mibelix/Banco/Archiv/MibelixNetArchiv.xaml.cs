@@ -517,6 +517,7 @@ namespace Mibelix.Banco.Archiv
             }
             catch (System.Exception e)
             {
+                Global.CloseProgress();
                 nConn.RollbackTrans();
                 MessageBox.Show(e.Message, "Daten archivieren");
                 return false;
@@ -562,7 +563,8 @@ namespace Mibelix.Banco.Archiv
         /// <summary>
         /// Copies the rows of sql + where from gDB into db and returns how many were copied. When
         /// gEntfern is set, the same rows are deleted from gDB inside the archive's transaction,
-        /// after the copy. On an error the count so far is returned and only db is rolled back.
+        /// after the copy. On an error only db is rolled back, and after the message the error is
+        /// passed on, so the caller stops and reports the failure.
         /// </summary>
         private static int CopyData(Db.Connection db, string sql, string sTable, string @where)
         {
@@ -603,6 +605,7 @@ namespace Mibelix.Banco.Archiv
                 db.RollbackTrans();
                 Global.gsInfo = "Es wurden nur " + count + " von insgesammt " + iMax + " Einträgen archiviert!" + System.Environment.NewLine + "Es werden keine Änderungen an der Benutzer-Datenbank vorgenommen." + System.Environment.NewLine + "FEHLER: " + e.Message;
                 MessageBox.Show(Global.gsInfo, "Daten archivieren");
+                throw;
             }
             return count;
         }
