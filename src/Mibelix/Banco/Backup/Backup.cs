@@ -235,8 +235,8 @@ namespace Mibelix.Banco.Backup
                                 WriteProgress("nach " + sDBTo, false, false);
 
                                 // overwrite is false, so an existing target file throws; the inner
-                                // catch then marks bOpenError and the user's backup date is not
-                                // updated.
+                                // catch then shows the error, marks bOpenError and the user's backup
+                                // date is not updated.
                                 File.Copy(sDBFrom, sDBTo, false);
 
                                 // SQL Server users also get a server-side backup named after the
@@ -288,9 +288,10 @@ namespace Mibelix.Banco.Backup
                                 cls.CurUser.Option.Setting.BackupManLast = MibelixProcs.TodayHbci();
                                 cls.Write();
                             }
-                            catch
+                            catch (Exception ex)
                             {
                                 bOpenError = true;
+                                WriteProgress("Ein Fehler ist aufgetreten" + Environment.NewLine + ex.Message, false);
                             }
                         }
                         else
@@ -306,15 +307,14 @@ namespace Mibelix.Banco.Backup
 
                 WriteProgress("Fertig", false);
 
-                // The global last-backup date and path are only set when every user was copied
-                // without an error.
+                // The global last-backup date and path are only set, and the backup only counts
+                // as done, when every user was copied without an error.
                 if (!bOpenError)
                 {
                     MibelixOption.Setting.BackupManLast = MibelixProcs.TodayHbci();
                     MibelixOption.Setting.PathBackupMan = Global.gDateiname;
+                    Global.gResult = 1;
                 }
-
-                Global.gResult = 1;
 
             }
             catch (Exception ex)
