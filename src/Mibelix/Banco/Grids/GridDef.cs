@@ -131,7 +131,7 @@ namespace Mibelix.Banco.Grids {
 			_source = new ObservableCollection<RowDef>();
 			_rowNumber = 0;
 			// These events are static, so every GridDef created subscribes and receives events
-			// raised by any RowDef.
+			// raised by any RowDef until RemoveEvents detaches it.
 			RowDef.RowExpanding += RowDef_RowExpanding;
 			RowDef.RowCollapsing += RowDef_RowCollapsing;
 			RowDef.RowSelected += RowDef_RowSelected;
@@ -146,6 +146,17 @@ namespace Mibelix.Banco.Grids {
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Detaches this grid from the static RowDef events once its grid shows a new GridDef, or
+		/// the static events keep it alive and let it handle the rows of every later grid.
+		/// </summary>
+		public void RemoveEvents() {
+			RowDef.RowExpanding -= RowDef_RowExpanding;
+			RowDef.RowCollapsing -= RowDef_RowCollapsing;
+			RowDef.RowSelected -= RowDef_RowSelected;
+			RowDef.RowChanged -= RowDef_RowChanged;
 		}
 
 		/// <summary>

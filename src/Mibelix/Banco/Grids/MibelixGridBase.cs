@@ -3151,6 +3151,7 @@ namespace Mibelix.Banco.Grids
                 if (Global.gModus == eModus.Planung_Umsatz) lstMergedText.Add("Keine aktuellen Zahlungs-Eingänge in den Umsätzen vorhanden");
                 else lstMergedText.Add("keine Daten vorhanden");
             }
+            if (mGridDef != null) mGridDef.RemoveEvents();
             if (mGridTyp == eGridTyp.UmsGrid || mKey == eModus.Kategorien.ToString() ||
                 mKey == eModus.Zugänge_Medien.ToString())
             {
