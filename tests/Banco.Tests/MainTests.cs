@@ -321,6 +321,22 @@ public class MainTests
         File.Delete(path);
     }
 
+    // Sammelauftrag senden (clsSammel.CheckMandatsRef; nennt MessageBox, darum in ImWpf): fehlt einem Einzelauftrag die
+    // Mandatsreferenz, fällt die Prüfung auch ohne Meldung durch.
+    [Fact]
+    public void Sammel_OhneMandatsreferenz_FaelltAuchStillDurch() => OptionTests.ImWpf(OhneMandat);
+
+    private static void OhneMandat()
+    {
+        Connection db = NeueDb(out string path);
+        SetzeUserDb(db);
+        db.Execute("INSERT INTO SammelEinzel (ID, SammelID, MandatsRef) VALUES (1, 1, 'MANDAT-1\t01.02.2020'), (2, 1, '')");
+        Assert.False((bool)Rufe("clsSammel", "CheckMandatsRef", 1, false));
+        SetzeUserDb(null);
+        db.Close();
+        File.Delete(path);
+    }
+
     // Wiederkehrende Rechnung (pageRechnung, frmSammelRechnung → clsRechnung.UpdateRechnung; nennt MessageBox, darum
     // in ImWpf): die Fälligkeit rückt einen Monat weiter, das Skontodatum 7 Tage davor rückt mit.
     [Fact]

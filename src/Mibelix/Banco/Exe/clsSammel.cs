@@ -1000,8 +1000,8 @@ namespace Mibelix.Banco.Exe
                                s1 = "Sie haben Mandatsreferenzen nicht für alle Empfänger eingetragen (Pos. "
                                      + cnt + ").\r\nSie können die Mandatsreferenzen direkt im Zahlungsformular eingeben.";
                                System.Windows.MessageBox.Show(s1, "Auftrag senden");
-                               return false;
                             }
+                            return false;
                         }
                     }
                 }
@@ -1012,8 +1012,8 @@ namespace Mibelix.Banco.Exe
                         s1 = "Sie haben Mandatsreferenzen nicht für alle Empfänger eingetragen (Pos. "
                               + cnt + ").\r\nSie können die Mandatsreferenzen direkt im Zahlungsformular eingeben.";
                         System.Windows.MessageBox.Show(s1, "Auftrag senden");
-                        return false;
                     }
+                    return false;
                 }
                 rsEinzel.MoveNext();
             }
@@ -1033,8 +1033,8 @@ namespace Mibelix.Banco.Exe
                     {
                         string s1 = "Für die auszuführende Sammellastschrift wurde keine Sequenz eingetragen.\r\nSie können diese eingeben, indem Sie auf 'Ändern' klicken.";
                         System.Windows.MessageBox.Show(s1, "Auftrag senden");
-                        return false;
                     }
+                    return false;
                 }
             }
             return true;
