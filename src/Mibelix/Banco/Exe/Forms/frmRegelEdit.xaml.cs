@@ -407,7 +407,7 @@ namespace Mibelix.Banco.Exe.Forms
                     if (mKatID != 0)
                     {
                         clsFarbe f = MibelixOption.Farben.Typ(1).FarbeByRef(mKatID);
-                        txtRegel.Text = f.Name;
+                        if (f != null) txtRegel.Text = f.Name;
                     }
 
                     break;
@@ -462,13 +462,13 @@ namespace Mibelix.Banco.Exe.Forms
             }
             else
             {
-                // Fallback colour entries when colour editing is not allowed. The Tags "mark_4"
-                // and so on do not parse as int, so choosing one sets mKatID to 0 in Menu_Click.
-                item = AddMenu("rote Markierung", "mark_4", 3158271);
+                // Fallback colour entries when colour editing is not allowed. Their Tags are the
+                // colour references 4, 5 and 6 that the transaction grid also sets as marks.
+                item = AddMenu("rote Markierung", "4", 3158271);
                 cxm.Items.Add(item);
-                item = AddMenu("grüne Markierung", "mark_5", 2413604);
+                item = AddMenu("grüne Markierung", "5", 2413604);
                 cxm.Items.Add(item);
-                item = AddMenu("gelbe Markierung", "mark_6", 4253182);
+                item = AddMenu("gelbe Markierung", "6", 4253182);
                 cxm.Items.Add(item);
             }
 
