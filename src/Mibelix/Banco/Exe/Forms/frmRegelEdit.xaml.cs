@@ -382,7 +382,7 @@ namespace Mibelix.Banco.Exe.Forms
                         MessageBox.Show("Gegenbuchungen sind nicht möglich, da keine Offline-Konten vorhanden sind.", "Regel-Assistent");
                         return;
                     }
-                    if (mKatID != 0)
+                    if (User.Konten.ItemByID(mKatID) != null)
                         txtRegel.Text = User.Konten.ItemByID(mKatID).KontoName;
                     break;
                 case 2:  //VWZ
