@@ -168,8 +168,8 @@ namespace Mibelix.Banco.Sammellauf
                     sTyp = "HKDMC";
 
                 // Commits once per sequence group that saved, then opens the next transaction,
-                // which is committed after the loop. If an exception is thrown, the transaction
-                // stays open.
+                // which is committed after the loop. If an exception is thrown, the open
+                // transaction is rolled back.
                 Global.gDB.BeginTrans();
                 RecordSet rZahl = new RecordSet("Select * from Zahlungen where Typ = " + ((int)AuftragTyp.AuftragsTyp.Lastschrift).ToString(), Global.gDB);
                 RecordSet rEmpf = new RecordSet("Select * from Empfänger", Global.gDB);
@@ -305,6 +305,7 @@ namespace Mibelix.Banco.Sammellauf
             }
             catch (Exception ex)
             {
+                if (Global.gDB != null) Global.gDB.RollbackTrans();
                 MessageBox.Show("Ein Fehler ist aufgetreten:" + Environment.NewLine + ex.Message, "Sammellastschrift erstellen");
                 return false;
             }
