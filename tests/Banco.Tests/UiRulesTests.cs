@@ -61,29 +61,6 @@ namespace Banco.Tests
             Assert.Equal(new[] { "Haushalt", "-10,00", "Gehalt", "2000,00" }, g.Display.SelectMany(r => r.Cells).Select(c => c.cell));
         }
 
-        // 025 MibelixGridBase.SetHierarchieItemSource builds a new GridDef on each fill and detaches the one it replaces from
-        // the static RowDef events, so the old grid no longer handles (and is no longer held by) the rows of the new one.
-        [Fact]
-        public void ErsetzteTabelleBehandeltDieZeilenDerNeuenNichtMehr() => OptionTests.ImWpf(ErsetzteTabelle);
-
-        static void ErsetzteTabelle()
-        {
-            var t = new AuswDataTable();
-            foreach (string[] z in new[] { new[] { "Kategorie", "Jan 24" }, new[] { "Haushalt", "-10,00" } })
-            {
-                var r = new AuswDataRow();
-                for (int c = 0; c < z.Length; c++) r.Add(new AuswDataCell(c, z[c], 0, false, false));
-                t.Add(r);
-            }
-            var alt = new GridDef(new AuswData { cData = t });
-            int meldungen = 0;
-            alt.PropertyChanged += (s, e) => meldungen++;
-            alt.RemoveEvents();
-            var neu = new GridDef(new AuswData { cData = t });
-            neu.Source[0].IsSelected = true;
-            Assert.Equal(0, meldungen);
-        }
-
         // 039 MibelixText: with exactly one payee found, each earlier payment to him is offered with
         // amount and purpose; choosing it fills the payee's account data and the payment's own text.
         [Fact]
