@@ -73,7 +73,7 @@ namespace Mibelix.Banco.Controls
             this.grdDetails.GridLoaded += DetailsGridLoaded;
             // Booking variants use the hierarchy grid grdKats. All others use grdData. The unused
             // one is hidden, not collapsed, so it still takes up layout space.
-            if (mAuswData.Variante == Mibelix.Banco.Auswertung.Global.eVariante.eKontenUmsaetze || mAuswData.Variante == Mibelix.Banco.Auswertung.Global.eVariante.eKatSubUmsaetze || mAuswData.Variante == Mibelix.Banco.Auswertung.Global.eVariante.eKabUmsaetze || IsUmsatzVariante)
+            if (IsUmsatzVariante)
                 grdData.Visibility = System.Windows.Visibility.Hidden;
             else
                 grdKats.Visibility = System.Windows.Visibility.Hidden;
